@@ -1,0 +1,9 @@
+using MeasuringComponents.Pressure.MatrixSensor;
+
+namespace VisuPressPlugins
+{
+    public interface IRecordDataOperationPlugin : IVisuPressPlugin
+    {
+        MatrixSensorDataRecordBase CurrentRecordData { set; }
+    }
+}

@@ -1,0 +1,435 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data.SqlTypes;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Serialization;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Automation;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using MasterDataComponents;
+using Microsoft.Win32;
+using Talmevio.AppConstructionKit.AppControls;
+using Talmevio.AppConstructionKit.AppPage;
+using VisuPress.CoreTypes;
+using VisuPress.Logging;
+using VisuPressPlugins;
+using static VPResX.VisuPressMainWindow;
+using _SingletonResources = VisuPress.Resources.Translation.SingletonResources;
+
+namespace VisuPress.SeatMat
+{
+    [GuidAttribute("BD3BD9A5-E41D-4FCA-8D47-8A678B2A1F48")]
+    public partial class Measurement :
+        SeatMatPageBase,
+        
+        ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, // PlantaPress //
+        ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin,
+        ISupportPageMenuIntegrationPlugin,
+        ISupportMasterDataOperationPlugin,
+        ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
+
+    {
+        #region StartViewBtn_Click event
+
+        /// <summary>
+        /// True while no download-and-view run is active. It is cleared under AsyncStartViewBtnLock
+        /// and set again in the finally block.
+        /// </summary>
+        public bool SeatMat_IsAsyncStartViewBtnClickFinished { get; set; } = true;
+
+        public object AsyncStartViewBtnLock { get; } = new object();
+
+        private async void StartViewBtn_ClickAsync()
+        {
+            // The lock makes the check and the clearing of the flag one step, so a second click
+            // arriving before the first has set the flag to false returns at once instead of
+            // starting a second download.
+            lock (AsyncStartViewBtnLock)
+            {
+                if (!SeatMat_IsAsyncStartViewBtnClickFinished) return;
+
+                SeatMat_IsAsyncStartViewBtnClickFinished = false;
+            }
+
+            try
+            {
+                await ShowWaitScreenAsync(WaitScreenMsg_HandleDownload);
+
+                // Device connection operations are stopped before the download starts, so the
+                // download does not compete with other device traffic.
+                VisuPressMainWindow.SeatMat_StopDeviceConnectionOperations();
+
+                if (await PrepareForRecordDownloadAsync())
+                {
+                    await SelectionFinishedForDownload(SelectedDevRecordItems, FileSelectionResultType.Load);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException("RemoveRecordButton_ClickAsync() failed!", ex);
+            }
+            finally
+            {
+                await HideWaitScreenAsync(false);
+
+                // The dispatcher call returns a task that wraps the task of LoadDBRecordList, so
+                // the double await waits until the record list has actually finished reloading,
+                // not just until the call has been queued.
+                await await Helpers.CurrentAppDispatcher.InvokeAsync(() => LoadDBRecordList());
+
+                // The flag is reset only in finally, after the wait screen is hidden and the list
+                // is reloaded, so a new click is accepted only when this run has fully ended, even
+                // after an exception.
+                SeatMat_IsAsyncStartViewBtnClickFinished = true;
+            }
+        }
+
+        #endregion StartViewBtn_Click event
+
+        #region Export Data
+
+        private async Task<bool> ExportCsvRecordData()
+        {
+            if (CurrentDataRecord == null) return false;
+
+            // The default folder is the user's Documents folder. The proposed name is "export",
+            // then the person's short display string, then the date.
+            SaveFileDialog SaveExportCsvDialog = new SaveFileDialog();
+            string defaultDialogPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            SaveExportCsvDialog.InitialDirectory = defaultDialogPath;
+            SaveExportCsvDialog.Title = GetPageStringResource("SaveExportCsvDialogTitle");
+            SaveExportCsvDialog.Filter = GetPageStringResource("SaveExportCsvDialogFilter");
+
+            MasterDataComponents.HumanPatientData currentMasterData = CurrentMasterDataCollection.GetDataById(CurrentMasterDataCollection.ActiveDataId) as MasterDataComponents.HumanPatientData;
+            DateTime CurrentTime = DateTime.Now;
+            // The short date uses the current culture. For example, with de-DE this gives
+            // "24.03.2024". Characters that are invalid in file names are stripped later.
+            string initFileName = CurrentTime.ToString("d", CultureInfo.CurrentCulture.DateTimeFormat);
+            string FileName = "export ";
+            if (CurrentDataRecord != null)
+            {
+                MasterDataComponents.HumanPatientData currentDataRecordOwner = CurrentMasterDataCollection.GetDataById(CurrentDataRecord.OwnerId) as MasterDataComponents.HumanPatientData;
+                // The record owner replaces the active master data only when both share the same
+                // Id, so the file name always names the active person.
+                if (currentDataRecordOwner != null && currentMasterData != null)
+                {
+                    if (currentMasterData.Id.Equals(currentDataRecordOwner.Id))
+                        currentMasterData = currentDataRecordOwner;
+                }
+            }
+            string currentUserString = currentMasterData.MasterDataShortDisplayString;
+            // An empty name shows up as "()" in the short display string. It is replaced so the
+            // file name still says that no name was given.
+            if (currentUserString.Contains("()"))
+            {
+                currentUserString = currentUserString.Replace("()", "(no name)");
+            }
+            FileName += currentUserString;
+            FileName = FileName + " " + initFileName;
+            FileName = Helpers.RegexUtil.RgxFilterInvalidFileName.Replace(FileName, "");
+            SaveExportCsvDialog.FileName = FileName;
+
+            try
+            {
+                await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_CreatingExport"));
+
+                bool isOperationCanceled = false;
+
+                // The dialog is shown again after a locked-file warning. The loop ends when the
+                // user cancels the dialog or when the export task reports cancellation.
+                do
+                {
+                    if (SaveExportCsvDialog.ShowDialog() == true)
+                    {
+                        // The view parameters are handed to the record before the export file
+                        // names are derived, because both the names and the export content may
+                        // depend on them.
+                        CurrentDataRecord.SetVisSpecificParametersForExport(ref VizViewSingleton);
+
+                        var exportDataFileNames = CurrentDataRecord.GetSpecificExportDataFileNames(SaveExportCsvDialog.FileName, m_bUseAbsoluteTimeStamps);
+
+                        bool b_FileInUse = false;
+
+                        foreach (var expFileName in exportDataFileNames)
+                        {
+                            // Null or empty entries in the list of target names are skipped, so
+                            // only real paths are checked for locks.
+                            if (expFileName?.Length > 0 && Helpers.FileAndFolderHelper.IsFileLocked(expFileName))
+                            {
+                                // Show Warning File is in use
+                                MessageDialog messageDialog = new MessageDialog(string.Format(GetPageStringResource("SaveExportWarningFileInUseDialogText"), Path.GetFileName(SaveExportCsvDialog.FileName)), GetPageStringResource("SaveExportWarningFileInUseDialogTitle"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+
+                                messageDialog.Show(false);
+
+                                b_FileInUse = true;
+                                break;
+                            }
+                        }
+
+                        // With any target file locked, nothing is written and the save dialog
+                        // reopens so another name can be picked.
+                        if (b_FileInUse) continue;
+
+                        // The plantar export runs on a pool thread so the UI thread stays free for
+                        // the wait screen. Its result decides whether the loop ends.
+                        var task = Task.Run(ExportPlantarDataAsync);
+
+                        isOperationCanceled = await task;
+
+                        await SaveCompleteStatisticFiles(SaveExportCsvDialog.FileName,
+                            CsvOptionsCtrl.CSVSettings.StatisticValues_Raw_CheckBoxIsChecked,
+                            CsvOptionsCtrl.CSVSettings.StatisticValues_Tared_CheckBoxIsChecked && IsTaraSet,
+                            m_bUseAbsoluteTimeStamps, ";");
+
+                        await ExportCopCSV(SaveExportCsvDialog.FileName,
+                            CsvOptionsCtrl.CSVSettings.CopPoints_Raw_CheckBoxIsChecked,
+                            CsvOptionsCtrl.CSVSettings.CopPoints_Tared_CheckBoxIsChecked && IsTaraSet,
+                            m_bUseAbsoluteTimeStamps, ";");
+
+                        await SaveSensorspecificFiles(SaveExportCsvDialog.FileName, false);
+                    }
+                    else
+                    {
+                        // Abort Operation
+                        isOperationCanceled = true;
+
+                        await Logger.LogDebugAsync("ExportCsvRecordData(): Operation cancelled.");
+                    }
+                } while (!isOperationCanceled);
+
+                // Returns true after the user cancels the dialog, and also when the export task
+                // reports cancellation. Returns false when no record is loaded or an exception
+                // occurred.
+                return isOperationCanceled;
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("ExportCsvRecordData() failed! Could not create csv files!", ex);
+                return false;
+            }
+            finally
+            {
+                await HideWaitScreenAsync(false);
+            }
+        }
+
+        /// <summary>
+        /// Vertical and lateral averages as well as forces for each sensor are saved.
+        /// </summary>
+        /// <param name="fileName">Path with filename to save to</param>
+        private async Task<bool> SaveCompleteStatisticFiles(
+             string fileName,
+             bool raw,
+             bool tared,
+             bool Absolute_UTC_TimeStamps,
+             string separator)
+        {
+            // Export currently selected Phase and Film only
+            List<RecordInfoCore> lstDataRecordInfoToExport = null;
+
+            await Helpers.CurrentAppDispatcher.InvokeAsync(() =>
+            {
+                // The list is built on the dispatcher thread because CurrentDataRecord belongs to
+                // the UI. Only the current record is exported, marked as selected.
+                lstDataRecordInfoToExport = new List<RecordInfoCore>() { CurrentDataRecord.RecordInfoCore };
+                lstDataRecordInfoToExport = this.CurrentDataRecord.SetDataRecordsIsDataRecordSelectedPropertyToTrue(lstDataRecordInfoToExport).ToList();
+            });
+
+            if (lstDataRecordInfoToExport == null)
+                return false;
+
+            IEnumerator<bool> currentExportVersionEnumerator = FileExportVersionEnumerable.GetEnumerator();
+
+            // pro Export-Version
+            while (currentExportVersionEnumerator.MoveNext())
+            {
+                // The export type depends only on the tared and raw flags. It is the same on every
+                // pass, so when neither flag is set the message shows once and the loop stops at
+                // the first pass.
+                VisuPressExportType currentExportType = FileExportVersionSelection.GetExportTypeFromCheckBoxes(tared, raw);
+
+                if (currentExportType == VisuPressExportType.None)
+                {
+                    // Show message box no data stream selected
+                    MessageBoxResult messageBoxResult = new MessageDialog(GetPageStringResource("no_data_selected_for_export_message_text"), GetPageStringResource("no_data_selected_for_export_message_title"),
+                        MessageBoxButton.OK, MessageBoxImage.Information).Show(false);
+                    
+                    break;
+                }
+
+                string csvStatisticText = await HumanSitStatisticCsvFile.MakeCsvTextAsync(lstDataRecordInfoToExport,
+                    notifyStatusAsync: null,
+                    ignoreRecordFormat: false, absoluteTimeStamps: Absolute_UTC_TimeStamps, tared: tared, raw: raw, csv_sep);
+
+                try
+                {
+                    // Every '.' in the generated text becomes ',', decimal points as well as any
+                    // dots in timestamps or labels. This gives comma decimals for the
+                    // semicolon-separated files.
+                    csvStatisticText = csvStatisticText.Replace('.', ',');
+
+                    // The statistics file keeps the base export name. The COP and sensor files add
+                    // "_COP" and "_sensor" to it, so the three outputs do not overwrite each
+                    // other.
+                    string specificFileName = Path.ChangeExtension(GetExportFileName(fileName, null, tared, raw), "csv");
+
+                    await Helpers.FileAndFolderHelper.WriteTextToFileAsync(specificFileName, csvStatisticText);
+                }
+                catch (Exception ex)
+                {
+                }
+            }
+
+            // The wait screen is hidden here as well as in ExportCsvRecordData, so it disappears
+            // after the first export step even though later steps are still running.
+            await HideWaitScreenAsync(false);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Force and Index for each COP Point is saved,
+        /// </summary>
+        /// <param name="fileName">Path with filename to save to</param>
+        /// <param name="raw">export the raw data</param>
+        /// <param name="tared">Export the tared data</param>
+        /// <param name="delimiter">The used separator to split the values. If none is used a ';' is taken</param>
+        private async Task<bool> ExportCopCSV(string fileName,
+            bool raw,
+            bool tared,
+            bool Absolute_UTC_TimeStamps,
+            string delimiter = ";")
+        {
+            // Export currently selected Phase and Film only
+            List<RecordInfoCore> lstDataRecordInfoToExport = null;
+
+            await Helpers.CurrentAppDispatcher.InvokeAsync(() =>
+            {
+                lstDataRecordInfoToExport = new List<RecordInfoCore>() { CurrentDataRecord.RecordInfoCore };
+                lstDataRecordInfoToExport = this.CurrentDataRecord.SetDataRecordsIsDataRecordSelectedPropertyToTrue(lstDataRecordInfoToExport).ToList();
+            });
+
+            if (lstDataRecordInfoToExport == null)
+                return false;
+
+            IEnumerator<bool> currentExportVersionEnumerator = FileExportVersionEnumerable.GetEnumerator();
+
+            // pro Export-Version
+            while (currentExportVersionEnumerator.MoveNext())
+            {
+                VisuPressExportType currentExportType = FileExportVersionSelection.GetExportTypeFromCheckBoxes(tared, raw);
+
+                if (currentExportType == VisuPressExportType.None)
+                {
+                    // Show message box no data stream selected
+                    MessageBoxResult messageBoxResult = new MessageDialog(GetPageStringResource("no_data_selected_for_export_message_text"), GetPageStringResource("no_data_selected_for_export_message_title"),
+                        MessageBoxButton.OK, MessageBoxImage.Information).Show(false);
+
+                    break;
+                }
+
+                string mdFilename = GetExportFileName(fileName, null, tared, raw);
+
+                string csvCopText = await SeatMatCopCsvFile.MakeCsvTextAsync(lstDataRecordInfoToExport,
+                    currentExportType, notifyStatusAsync: null, delimiter, Absolute_UTC_TimeStamps);
+
+                try
+                {
+                    csvCopText = csvCopText.Replace('.', ',');
+
+                    // Path.ChangeExtension replaces only what follows the last dot. A dot in the
+                    // base name therefore stays part of the name.
+                    string specificFileName = Path.ChangeExtension(mdFilename + "_COP", "csv");
+
+                    await Helpers.FileAndFolderHelper.WriteTextToFileAsync(specificFileName, csvCopText);
+                }
+                catch
+                {
+                }
+            }
+
+            await HideWaitScreenAsync(false);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Ortogonal forces and moments are saved
+        /// </summary>
+        /// <param name="fileName">Filename to store</param>
+        /// <param name="dilimiter">The used char to split the values. If none is used a ';' is taken</param>
+        private async Task<bool> SaveSensorspecificFiles(string fileName,
+            bool Absolute_UTC_TimeStamps,
+            char dilimiter = ';')
+        {
+            // Export currently selected Phase and Film only
+            List<RecordInfoCore> lstDataRecordInfoToExport = null;
+
+            await Helpers.CurrentAppDispatcher.InvokeAsync(() =>
+            {
+                lstDataRecordInfoToExport = new List<RecordInfoCore>() { CurrentDataRecord.RecordInfoCore };
+                lstDataRecordInfoToExport = this.CurrentDataRecord.SetDataRecordsIsDataRecordSelectedPropertyToTrue(lstDataRecordInfoToExport).ToList();
+            });
+
+            if (lstDataRecordInfoToExport == null)
+                return false;
+
+            // Both raw and tared are always requested here, whatever the CSV options say and
+            // whether or not a tare is set.
+            bool raw = true, tared = true;
+
+            IEnumerator<bool> currentExportVersionEnumerator = FileExportVersionEnumerable.GetEnumerator();
+
+            // pro Export-Version
+            while (currentExportVersionEnumerator.MoveNext())
+            {
+                VisuPressExportType currentExportType = FileExportVersionSelection.GetExportTypeFromCheckBoxes(tared, raw);
+
+                if (currentExportType == VisuPressExportType.None)
+                {
+                    // Show message box no data stream selected
+                    MessageBoxResult messageBoxResult = new MessageDialog(GetPageStringResource("no_data_selected_for_export_message_text"), GetPageStringResource("no_data_selected_for_export_message_title"),
+                        MessageBoxButton.OK, MessageBoxImage.Information).Show(false);
+
+                    break;
+                }
+
+                string mdFilename = GetExportFileName(fileName, null, tared, raw);
+
+                string csvText = await SeatMatSensorSpecificCsvFile.MakeCsvTextAsync(lstDataRecordInfoToExport,
+                    currentExportType, notifyStatusAsync: null, dilimiter, Absolute_UTC_TimeStamps);
+
+                try
+                {
+                    csvText = csvText.Replace('.', ',');
+
+                    string specificFileName = Path.ChangeExtension(mdFilename + "_sensor", "csv");
+
+                    await Helpers.FileAndFolderHelper.WriteTextToFileAsync(specificFileName, csvText);
+                }
+                catch
+                {
+                }
+            }
+
+            await HideWaitScreenAsync(false);
+
+            return true;
+        }
+
+        #endregion Export Data
+    }
+}
