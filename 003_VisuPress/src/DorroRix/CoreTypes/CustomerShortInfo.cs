@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 
-using DorroRix.Models.MasterData.Human;
+using VisuPress.Models.MasterData.Human;
 
-namespace DorroRix.CoreTypes
+namespace VisuPress.CoreTypes
 {
     /// <summary>
     /// Short customer record with links to detail, image and records.

@@ -1,4 +1,4 @@
-namespace DorroRix.CoreTypes
+namespace VisuPress.CoreTypes
 {
     /// <summary>
     /// Link addresses of a customer; Image and Records are null when absent.

@@ -6,9 +6,9 @@ using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
-using DorroRix.DataTransfer;
+using VisuPress.DataTransfer;
 
-namespace DorroRix.CoreTypes
+namespace VisuPress.CoreTypes
 {
     /// <summary>
     /// Only Version, Id and GUID are data members; colour, label and client addresses are carried

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 
-using DorroRix.DataTransfer;
-using DorroRix.Extensions;
-using DorroRix.Logging;
+using VisuPress.DataTransfer;
+using VisuPress.Extensions;
+using VisuPress.Logging;
 
-namespace DorroRix.CoreTypes
+namespace VisuPress.CoreTypes
 {
     /// <summary>
     /// Reads and writes the binary record layout: one flag byte, then a payload holding a record

@@ -3,14 +3,14 @@ using System.Threading.Tasks;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Collections.Generic;
-using DorroRix.Serializing;
-using DorroRix.Logging;
-using DorroRix.CoreTypes;
-using DorroRix.Extensions;
+using VisuPress.Serializing;
+using VisuPress.Logging;
+using VisuPress.CoreTypes;
+using VisuPress.Extensions;
 using System.Linq;
 using System.Runtime.Serialization.Json;
 
-namespace DorroRix.CoreTypes
+namespace VisuPress.CoreTypes
 {
     [DataContract]
     public class RecordInfoCore : IEquatable<RecordInfoCore>, IComparable<RecordInfoCore>

@@ -1,6 +1,6 @@
 using System;
 
-namespace DorroRix.CoreTypes
+namespace VisuPress.CoreTypes
 {
     /// <summary>
     /// Short listing entry for one record, with links built from a base URL.

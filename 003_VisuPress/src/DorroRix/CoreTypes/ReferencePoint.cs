@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace DorroRix.CoreTypes
+namespace VisuPress.CoreTypes
 {
     /// <summary>
     /// Data class definition of a single Reference point in a normalized coordinate

@@ -2,9 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-using DorroRix.Extensions;
+using VisuPress.Extensions;
 
-namespace DorroRix.CoreTypes
+namespace VisuPress.CoreTypes
 {
     /// <summary>
     /// Left and right size codes; -1 means no code for that side.

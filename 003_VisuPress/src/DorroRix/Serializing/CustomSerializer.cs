@@ -4,15 +4,15 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
-using DorroRix.Logging;
+using VisuPress.Logging;
 
-using DorroRix.Extensions;
+using VisuPress.Extensions;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Runtime.Serialization;
 using System.Globalization;
 
-namespace DorroRix.Serializing
+namespace VisuPress.Serializing
 {
     /// <summary>
     /// Saves and loads objects as DataContract JSON, optionally UTF-8 bytes compressed and then

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
 
-namespace DorroRix.UpdateService
+namespace VisuPress.UpdateService
 {
     /// <summary>
     /// One download link together with the version patterns it serves.

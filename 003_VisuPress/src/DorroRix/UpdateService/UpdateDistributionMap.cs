@@ -1,10 +1,10 @@
 using System;
 using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations.Schema;
-using DorroRix.Extensions;
+using VisuPress.Extensions;
 using System.ComponentModel.DataAnnotations;
 
-namespace DorroRix.UpdateService
+namespace VisuPress.UpdateService
 {
     /// <summary>
     /// Maps installed versions to download links. Entries are searched in array order.

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
 
-namespace DorroRix.UpdateService
+namespace VisuPress.UpdateService
 {
     /// <summary>
     /// Update details read from JSON. Versions are kept as strings and parsed on access.

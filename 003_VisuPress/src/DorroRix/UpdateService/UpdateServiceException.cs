@@ -1,6 +1,6 @@
 using System;
 
-namespace DorroRix.UpdateService
+namespace VisuPress.UpdateService
 {
     public class UpdateServiceException : Exception
     {

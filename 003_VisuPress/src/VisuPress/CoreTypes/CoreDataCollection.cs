@@ -14,7 +14,7 @@ namespace VisuPress.CoreTypes
     /// loads, saves and deletes those folders and their files. T must have a parameterless
     /// constructor because loading creates an empty instance first.
     /// </summary>
-    public class CoreDataCollection<T> where T : CoreTypes.ICoreData, new() 
+    public class CoreDataCollection<T> where T : ICoreData, new() 
     {
         #region Members
         /// <summary>

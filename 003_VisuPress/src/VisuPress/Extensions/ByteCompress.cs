@@ -11,7 +11,7 @@ namespace VisuPress.Extensions
     /// </summary>
     public static class ByteCompress
     {  
-        public static byte[] Compress(byte[] data, CompressionLevel compressionLevel = CompressionLevel.Optimal)
+        public static byte[] Compress(this byte[] data, CompressionLevel compressionLevel = CompressionLevel.Optimal)
         {
             using (MemoryStream compressedStream = new MemoryStream())
             {
@@ -25,7 +25,7 @@ namespace VisuPress.Extensions
             }
         }
 
-        public static byte[] Decompress(byte[] data)
+        public static byte[] Decompress(this byte[] data)
         {
             using (MemoryStream dataStream = new MemoryStream(data))
             using (MemoryStream decompressedObjectStream = new MemoryStream())
