@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using DorroRix.Logging;
+using VisuPress.Logging;
 
 namespace Direct2D.Controls.Charts
 {

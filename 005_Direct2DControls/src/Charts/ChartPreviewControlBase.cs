@@ -2,8 +2,9 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Helpers.EventArgs;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
+using PathGeometry = Microsoft.WindowsAPICodePack.DirectX.Direct2D1.PathGeometry;
+using SolidColorBrush = Microsoft.WindowsAPICodePack.DirectX.Direct2D1.SolidColorBrush;
 
 namespace Direct2D.Controls.Charts
 {

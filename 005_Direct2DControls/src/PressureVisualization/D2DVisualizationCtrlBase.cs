@@ -9,6 +9,7 @@ namespace Direct2D.Controls.PressureVisualization {
     using System.Windows.Media.Imaging;
     using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
     using Microsoft.WindowsAPICodePack.DirectX.DirectWrite;
+    using SolidColorBrush = Microsoft.WindowsAPICodePack.DirectX.Direct2D1.SolidColorBrush;
     using Helpers;
     using VisuPress.Logging;
 

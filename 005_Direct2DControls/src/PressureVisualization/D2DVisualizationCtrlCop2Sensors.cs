@@ -6,6 +6,7 @@ namespace Direct2D.Controls.PressureVisualization {
     using System.Windows;
     using System.Windows.Media;
     using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
+    using SolidColorBrush = Microsoft.WindowsAPICodePack.DirectX.Direct2D1.SolidColorBrush;
     using VisuPress.Logging;
 
     #endregion using
