@@ -1,0 +1,27 @@
+using VisuPress.DataTransfer;
+using Xunit;
+
+namespace VisuPress.Tests.BaseComponents
+{
+    public class TransferDataTests
+    {
+        [Fact]
+        public void ConvertToBytesFrom_ConvertBytesTo_HandleBothByteOrders()
+        {
+            Assert.Equal(new byte[] { 0x01, 0x02, 0x03, 0x04 }, TransferData.ConvertToBytesFrom(0x01020304, Endianess.BigEndian));
+            Assert.Equal(new byte[] { 0x04, 0x03, 0x02, 0x01 }, TransferData.ConvertToBytesFrom(0x01020304, Endianess.LittleEndian));
+
+            Assert.Equal(0x0102, TransferData.ConvertBytesTo<ushort>(new byte[] { 0x01, 0x02 }, 0, Endianess.BigEndian));
+            Assert.Equal(0x0201, TransferData.ConvertBytesTo<ushort>(new byte[] { 0x01, 0x02 }, 0, Endianess.LittleEndian));
+
+            var stamp = new System.DateTime(2024, 3, 1, 12, 30, 15, 250, System.DateTimeKind.Utc);
+            Assert.Equal(stamp, TransferData.GetTimestampFromBytes(TransferData.GetUnixTimeStampBytes(stamp, Endianess.BigEndian), Endianess.BigEndian));
+        }
+
+        [Fact]
+        public void GetTimestampFromBytes_TooFewBytes_ReturnsNull()
+        {
+            Assert.Null(TransferData.GetTimestampFromBytes(new byte[] { 1, 2, 3, 4 }, Endianess.LittleEndian));
+        }
+    }
+}
