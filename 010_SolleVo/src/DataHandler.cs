@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DorroRix;
-using DorroRix.CoreTypes;
+using VisuPress;
+using VisuPress.CoreTypes;
 
 namespace SolleVo
 {
@@ -12,14 +12,14 @@ namespace SolleVo
         private static volatile DataHandler? m_instance = null;
         protected GeneralSettingsBase m_GeneralSettings;
         public CoreDataCollection<HumanPatientDataCore> CustomerCollection;
-        protected IDorroRixSettings m_DorroRixSettings;
+        protected IVisuPressSettings m_DorroRixSettings;
         
         /// <summary>
         /// Not a strict singleton: the check is outside the lock, so two threads that both see null
         /// each create an instance. Later calls return the existing instance and ignore the
         /// settings argument.
         /// </summary>
-        public static DataHandler GetInstance(IDorroRixSettings dorroRixSettings)
+        public static DataHandler GetInstance(IVisuPressSettings dorroRixSettings)
         {
             if (m_instance == null)
             {
@@ -56,7 +56,7 @@ namespace SolleVo
             }
         }
 
-        public virtual IDorroRixSettings DorroRixSettings // As reference
+        public virtual IVisuPressSettings DorroRixSettings // As reference
         {
             get
             {
@@ -68,7 +68,7 @@ namespace SolleVo
             }
         }
 
-        public DataHandler(IDorroRixSettings dorroRixSettings)
+        public DataHandler(IVisuPressSettings dorroRixSettings)
         {
             if (dorroRixSettings != null)
             {

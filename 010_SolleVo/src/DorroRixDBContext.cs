@@ -1,9 +1,9 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Data.Sqlite;
-using DorroRix.CoreTypes;
-using DorroRix.Models.MasterData.Human;
-using DorroRix.Models.PdfReportData;
-using DorroRix.Models.RecordData;
+using VisuPress.CoreTypes;
+using VisuPress.Models.MasterData.Human;
+using VisuPress.Models.PdfReportData;
+using VisuPress.Models.RecordData;
 using SolleVo.Sources;
 using System.Linq;
 

@@ -4,8 +4,8 @@ using System;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using DorroRix.CoreTypes;
-using DorroRix.Logging;
+using VisuPress.CoreTypes;
+using VisuPress.Logging;
 
 namespace SolleVo
 {

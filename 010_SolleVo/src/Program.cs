@@ -17,8 +17,8 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
-using DorroRix;
-using DorroRix.Logging;
+using VisuPress;
+using VisuPress.Logging;
 using SolleVo.Sources;
 
 namespace SolleVo
@@ -44,7 +44,7 @@ namespace SolleVo
                 // Create a General settings object...
                 GeneralSettings generalSettings = new GeneralSettings();
                 // Get Logger
-                Logger.GetInstance().OutputPath = generalSettings.GetDorroRixDocumentFolder();
+                Logger.GetInstance().OutputPath = generalSettings.GetVisuPressDocumentFolder();
                 Logger.GetInstance().DefaultOutputFilename = "DorroRixHuman_WebAPIServer.vplog";
                 // Get logging level...
                 Logger.GetInstance().UseLogLevel = generalSettings.DefinedLogLevel;
@@ -63,8 +63,8 @@ namespace SolleVo
 
                 // Get the application context base directory path...
                 string locDatabaseDefFilepath = AppContext.BaseDirectory;
-                string dbFilePath = DataHandlerInstance.GeneralSettings.GetDorroRixDatabaseFolder();
-                string dbFile = DataHandlerInstance.GeneralSettings.GetDorroRixDatabaseFilename();
+                string dbFilePath = DataHandlerInstance.GeneralSettings.GetVisuPressDatabaseFolder();
+                string dbFile = DataHandlerInstance.GeneralSettings.GetVisuPressDatabaseFilename();
                 // Create the complete database file path...
                 string dbFilePath_child = Path.Combine(dbFilePath, dbFile);
                 // Expand for the configuration file path...

@@ -109,7 +109,7 @@ namespace SolleVo
         // This method gets called by the runtime. Use this method to add services to the container.
         public void ConfigureServices(IServiceCollection services)
         {
-            services.AddDbContext<VisuPressDBContext>();
+            services.AddDbContext<DorroRixDBContext>();
             services.AddControllers();
 
             services.Configure<IISServerOptions>(options =>

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using System.Security.Claims;
-using VisuPress.Constants;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPress.Models.MasterData.Human;
@@ -11,23 +10,22 @@ using VisuPress.Serializing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;
-using VisuPress.Helpers;
 using System.Net.Http.Headers;
 
 namespace SolleVo.Controllers
 {
     [Route("visupress/api/1.0/[controller]")]
     [ApiController]
-    public class CustomersController : VisuPressBaseController
+    public class CustomersController : DorroRixBaseController
     {
 
-        private readonly VisuPressDBContext m_Context;
+        private readonly DorroRixDBContext m_Context;
 
         private bool m_bIsOperationInProgress;
 
         #region private properties
 
-        public VisuPressDBContext Context
+        public DorroRixDBContext Context
         {
             get
             {
@@ -79,7 +77,7 @@ namespace SolleVo.Controllers
 
         #region constructor
 
-        public CustomersController(VisuPressDBContext context) 
+        public CustomersController(DorroRixDBContext context) 
         {
             m_Context = context;
         }

@@ -1,10 +1,9 @@
 using Microsoft.AspNetCore.Mvc;
-using DorroRix.CoreTypes;
-using DorroRix.Logging;
+using VisuPress.CoreTypes;
+using VisuPress.Logging;
 using System.Net; 
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using DorroRix.Definitions;
 using Microsoft.AspNetCore.Authorization;
 
 namespace SolleVo.Controllers

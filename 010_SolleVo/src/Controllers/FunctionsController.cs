@@ -1,10 +1,9 @@
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System.Net;
-using DorroRix;
-using DorroRix.CoreTypes;
-using DorroRix.Definitions;
-using DorroRix.Logging;
+using VisuPress;
+using VisuPress.CoreTypes;
+using VisuPress.Logging;
 
 namespace SolleVo.Controllers
 {
@@ -54,7 +53,7 @@ namespace SolleVo.Controllers
                     response.Headers.Append("Content-Type", "text/event-stream");
                     DataHandler.OnDorroRixFunctionsSubscriberResponse.Add(subscriberid, 
                         new FunctionsCallEventHandler(subscriberid, Response));
-                    dataObject = new FunctionCallInfo(DorroRixFunctionType.ON_INIT_SUBSCRIBER_CALL, subscriberid);
+                    dataObject = new FunctionCallInfo(VisuPressFunctionType.SubscriptionResponse, subscriberid);
                     await DataHandler.OnDorroRixFunctionsSubscriberResponse[subscriberid].SendFunctionCall(dataObject);
 
                     //Prevent closing the connection while the client is still expecting responses
@@ -64,7 +63,7 @@ namespace SolleVo.Controllers
                     }
                     if (!DataHandler.OnDorroRixFunctionsSubscriberResponse[subscriberid].IsDisposedWithError)
                     {
-                        dataObject = new FunctionCallInfo(DorroRixFunctionType.ON_UNSUBSCRIBER_CALL, subscriberid);
+                        dataObject = new FunctionCallInfo(VisuPressFunctionType.UnsubscriptionResponse, subscriberid);
                         await DataHandler.OnDorroRixFunctionsSubscriberResponse[subscriberid].SendFunctionCall(dataObject);
                     }
 
@@ -72,8 +71,8 @@ namespace SolleVo.Controllers
                 }
                 else
                 {
-                    dataObject = new FunctionCallInfo(DorroRixFunctionType.ON_ERROR_CALL, subscriberid);
-                    dataObject.RequestParameter.Add("OriginalRequestType", DorroRixFunctionType.ON_INIT_SUBSCRIBER_CALL.ToString());
+                    dataObject = new FunctionCallInfo(VisuPressFunctionType.ErrorResponse, subscriberid);
+                    dataObject.RequestParameter.Add("OriginalRequestType", VisuPressFunctionType.SubscriptionResponse.ToString());
                     dataObject.RequestParameter.Add("ErrorMessage", "Subscription already exist!");
                     string jsonStr = JsonConvert.SerializeObject(dataObject);
 
@@ -187,7 +186,7 @@ namespace SolleVo.Controllers
                 if (DataHandler.OnDorroRixFunctionsSubscriberResponse.ContainsKey(subscriberid))
                 {
 
-                    dataObject = new FunctionCallInfo(DorroRixFunctionType.ON_OPEN_CUSTOMER_LIST_CALL, subscriberid);
+                    dataObject = new FunctionCallInfo(VisuPressFunctionType.OpenCustomerList, subscriberid);
                     await DataHandler.OnDorroRixFunctionsSubscriberResponse[subscriberid].SendFunctionCall(dataObject);
 
                     return Ok();
@@ -232,7 +231,7 @@ namespace SolleVo.Controllers
                 if (DataHandler.OnDorroRixFunctionsSubscriberResponse.ContainsKey(subscriberid))
                 {
                     dataObject = new FunctionCallInfo(
-                        DorroRixFunctionType.ON_OPEN_CUSTOMER_MASTER_DATA_VIEW_CALL,
+                        VisuPressFunctionType.OpenCustomersMasterDataView,
                         subscriberid,
                         new Dictionary<string, string>
                         {
@@ -282,7 +281,7 @@ namespace SolleVo.Controllers
                 if (DataHandler.OnDorroRixFunctionsSubscriberResponse.ContainsKey(subscriberid))
                 {
                     dataObject = new FunctionCallInfo(
-                        DorroRixFunctionType.ON_OPEN_CUSTOMER_RECORDS_LIST_CALL,
+                        VisuPressFunctionType.OpenCustomersRecordList,
                         subscriberid,
                         new Dictionary<string, string>
                         {
@@ -338,7 +337,7 @@ namespace SolleVo.Controllers
                 if (DataHandler.OnDorroRixFunctionsSubscriberResponse.ContainsKey(subscriberid))
                 {
                     dataObject = new FunctionCallInfo(
-                        DorroRixFunctionType.ON_OPEN_CUSTOMER_RECORD_VIEW_CALL,
+                        VisuPressFunctionType.OpenCustomersRecordDataView,
                         subscriberid,
                         new Dictionary<string, string>
                         {
@@ -404,7 +403,7 @@ namespace SolleVo.Controllers
                 if (DataHandler.OnDorroRixFunctionsSubscriberResponse.ContainsKey(subscriberid))
                 {
                     dataObject = new FunctionCallInfo(
-                        DorroRixFunctionType.ON_OPEN_CUSTOMER_RECORD_VIEW_CALL,
+                        VisuPressFunctionType.OpenCustomersRecordDataView,
                         subscriberid,
                         new Dictionary<string, string>
                         {
@@ -467,7 +466,7 @@ namespace SolleVo.Controllers
                     }
 
                     dataObject = new FunctionCallInfo(
-                        DorroRixFunctionType.ON_OPEN_CUSTOMER_MEASURING_VIEW_CALL,
+                        VisuPressFunctionType.OpenCustomersMeasuringView,
                         subscriberid,
                         sendDataDict
                     );
@@ -525,7 +524,7 @@ namespace SolleVo.Controllers
                     }
 
                     dataObject = new FunctionCallInfo(
-                        DorroRixFunctionType.ON_OPEN_CUSTOMER_DOWNLOAD_VIEW_CALL,
+                        VisuPressFunctionType.OpenCustomersDownloadView,
                         subscriberid,
                         sendDataDict
                     );

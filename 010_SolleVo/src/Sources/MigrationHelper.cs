@@ -6,11 +6,9 @@ using System.Collections.Concurrent;
 using Newtonsoft.Json;
 
 using VisuPress;
-using VisuPress.Security;
 using VisuPress.Serializing;
 using VisuPress.Logging;
 
-using SolleVo.Exceptions;
 
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
@@ -33,7 +31,7 @@ namespace SolleVo.Sources
         /// Returns applied migration ids in ascending order, or null on any error, such as a
         /// missing history table.
         /// </summary>
-        public static List<string> GetMigrationHistoryIds(ref VisuPressDBContext databaseContext)
+        public static List<string> GetMigrationHistoryIds(ref DorroRixDBContext databaseContext)
         {
             try
             {
@@ -92,7 +90,7 @@ namespace SolleVo.Sources
         /// Replaces the entire history in one transaction, so a failure before Commit leaves the
         /// old rows in place. The rows inserted depend on the database file name.
         /// </summary>
-        public static bool DoUnifyMigrationHistory(ref VisuPressDBContext databaseContext, string dbFile)
+        public static bool DoUnifyMigrationHistory(ref DorroRixDBContext databaseContext, string dbFile)
         {
             try
             {

@@ -76,6 +76,16 @@ namespace VisuPress.CoreTypes
             return File.Exists(filePath);
         }
 
+        /// <summary>
+        /// Copies the image and its format into other; the key is left as it is.
+        /// </summary>
+        public void CopyTo(ImageDataCore other)
+        {
+            other.Base64Image = Base64Image;
+            other.ImageFormat = ImageFormat;
+            other.ImageBytes = ImageBytes;
+        }
+
         private void SetImageBytes(byte[] bytes, string imageFormat)
         {
             ImageBytes = bytes;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Reflection;
 
-namespace DorroRix.Serializing
+namespace VisuPress.Serializing
 {
     /// <summary>
     /// Contract resolver which skips the serialization of the given property names.
