@@ -27,49 +27,20 @@ namespace VisuPress.Tests
         private const string Customers = "visupress/api/1.0/Customers";
         private const string Functions = "dorrorix/api/1.0/Functions";
 
-        private readonly string m_TempFolder = Path.Combine(Path.GetTempPath(), "sollevo-" + Guid.NewGuid().ToString("N"));
-        private readonly string m_LocationFile;
+        private readonly SolleVoServer m_SolleVo = new SolleVoServer();
         private readonly Task m_Server;
         private readonly HttpClient m_Client;
 
         public SolleVoTests()
         {
-            var settings = Settings.Default;
-            Directory.CreateDirectory(m_TempFolder);
-            // Documents and logs go to the temp folder, the database through the location file.
-            settings.VisuPressModeSpecificSettings[settings.VisuPressMode]["VisuPressDocumentFolder"] = m_TempFolder;
-            m_LocationFile = Path.Combine(AppContext.BaseDirectory, settings.DatabaseLocationFileName);
-            File.WriteAllText(m_LocationFile, Path.Combine(m_TempFolder, "db", "SolleVoTest.db"));
-
-            int port;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            Program.ShutDown_CancelationToken = new CancellationTokenSource();
-            m_Server = Task.Run(() => Program.Main(new[] { "--urls", $"http://127.0.0.1:{port}" }));
-            m_Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromSeconds(30) };
-
-            for (int i = 0; !m_Server.IsCompleted; i++)
-            {
-                try { using (new TcpClient("127.0.0.1", port)) { return; } }
-                catch (SocketException) when (i < 300) { Thread.Sleep(100); }
-            }
-            throw new InvalidOperationException("SolleVo did not start.");
+            m_Server = m_SolleVo.Server;
+            m_Client = new HttpClient { BaseAddress = new Uri(m_SolleVo.Address), Timeout = TimeSpan.FromSeconds(30) };
         }
 
         public void Dispose()
         {
-            Program.ShutDown_CancelationToken.Cancel();
-            m_Server.Wait(TimeSpan.FromSeconds(30));
+            m_SolleVo.Dispose();
             m_Client.Dispose();
-            var settings = Settings.Default;
-            settings.VisuPressModeSpecificSettings[settings.VisuPressMode].Remove("VisuPressDocumentFolder");
-            settings.Save();
-            File.Delete(m_LocationFile);
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            Directory.Delete(m_TempFolder, true);
         }
 
         #region Helpers
@@ -77,7 +48,7 @@ namespace VisuPress.Tests
         /// <summary>
         /// A record whose parent id can be set, as a child record has it.
         /// </summary>
-        private sealed class TestRecord : RecordDataMetaInfo
+        internal sealed class TestRecord : RecordDataMetaInfo
         {
             public TestRecord(string accountNumber, DateTime timeStamp, string parentRecordId = "")
             {
@@ -92,7 +63,7 @@ namespace VisuPress.Tests
         /// A record file as RecordDataMetaInfoReader reads it: flag byte 0 (not compressed), then
         /// the record info table written by the reader's own table writer.
         /// </summary>
-        private sealed class RecordFile : RecordDataMetaInfoReader
+        internal sealed class RecordFile : RecordDataMetaInfoReader
         {
             public static byte[] Build(RecordDataMetaInfo record)
             {

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using SolleVo;
+using SolleVo.Properties;
+
+namespace VisuPress.Tests
+{
+    /// <summary>
+    /// Runs SolleVo's own Program.Main on a free loopback port, with documents and logs in a temp
+    /// folder and the database there too (set through the database location file beside the
+    /// program). Tests using it share the collection "SolleVo server", as Program is static.
+    /// </summary>
+    internal sealed class SolleVoServer : IDisposable
+    {
+        private readonly string m_TempFolder = Path.Combine(Path.GetTempPath(), "sollevo-" + Guid.NewGuid().ToString("N"));
+        private readonly string m_LocationFile;
+
+        public SolleVoServer()
+        {
+            var settings = Settings.Default;
+            Directory.CreateDirectory(m_TempFolder);
+            settings.VisuPressModeSpecificSettings[settings.VisuPressMode]["VisuPressDocumentFolder"] = m_TempFolder;
+            m_LocationFile = Path.Combine(AppContext.BaseDirectory, settings.DatabaseLocationFileName);
+            File.WriteAllText(m_LocationFile, Path.Combine(m_TempFolder, "db", "SolleVoTest.db"));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            Program.ShutDown_CancelationToken = new CancellationTokenSource();
+            Server = Task.Run(() => Program.Main(new[] { "--urls", $"http://127.0.0.1:{port}" }));
+            Address = $"http://127.0.0.1:{port}/";
+
+            for (int i = 0; !Server.IsCompleted; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) { return; } }
+                catch (SocketException) when (i < 300) { Thread.Sleep(100); }
+            }
+            throw new InvalidOperationException("SolleVo did not start.");
+        }
+
+        /// <summary>Base address, ending with '/'.</summary>
+        public string Address { get; }
+
+        /// <summary>The running Program.Main.</summary>
+        public Task Server { get; }
+
+        public void Dispose()
+        {
+            Program.ShutDown_CancelationToken.Cancel();
+            Server.Wait(TimeSpan.FromSeconds(30));
+            var settings = Settings.Default;
+            settings.VisuPressModeSpecificSettings[settings.VisuPressMode].Remove("VisuPressDocumentFolder");
+            settings.Save();
+            File.Delete(m_LocationFile);
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            Directory.Delete(m_TempFolder, true);
+        }
+    }
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+using VisuPress.CoreTypes;
+using WebAPIClientCommunication;
+using Xunit;
+
+namespace VisuPress.Tests
+{
+    /// <summary>
+    /// VisuPress's web API clients against SolleVo on a loopback port.
+    /// </summary>
+    [Collection("SolleVo server")]
+    public sealed class WebAPIClientTests : IDisposable
+    {
+        private const string Customers = "visupress/api/1.0/Customers";
+
+        private readonly SolleVoServer m_Server = new SolleVoServer();
+        private readonly HttpClient m_Http;
+
+        public WebAPIClientTests()
+        {
+            m_Http = new HttpClient { BaseAddress = new Uri(m_Server.Address), Timeout = TimeSpan.FromSeconds(30) };
+        }
+
+        public void Dispose()
+        {
+            m_Http.Dispose();
+            m_Server.Dispose();
+        }
+
+        #region Helpers
+
+        private async Task PostCustomer(string accountNumber)
+        {
+            var masterData = new StringContent($"{{\"AccountNumber\":\"{accountNumber}\",\"FamilyName\":\"Berg\"}}", Encoding.UTF8, "application/json");
+            using var response = await m_Http.PostAsync($"{Customers}/{accountNumber}/masterdata", masterData);
+            Assert.Equal(HttpStatusCode.Created, response.StatusCode);
+        }
+
+        private async Task PutRecord(string path, RecordDataMetaInfo record)
+        {
+            var file = new ByteArrayContent(SolleVoTests.RecordFile.Build(record));
+            file.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            using var response = await m_Http.PutAsync(path, new MultipartFormDataContent { { file, "recordFile", "record.vprec" } });
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        }
+
+        private static FunctionCallInfo Next(BlockingCollection<FunctionCallInfo> calls)
+        {
+            Assert.True(calls.TryTake(out FunctionCallInfo call, TimeSpan.FromSeconds(10)), "No function call arrived.");
+            return call;
+        }
+
+        #endregion
+
+        [Fact]
+        public async Task Subscription_RaisesFunctionCalls_UntilUnsubscribed()
+        {
+            var client = new FunctionsWebAPIClient(m_Server.Address);
+            var calls = new BlockingCollection<FunctionCallInfo>();
+            client.OnNewFunctionCall += (sender, call) => calls.Add(call);
+
+            Assert.True(await client.SubscribeFunctionsAPI("vp-1"));
+            Assert.Equal(VisuPressFunctionType.SubscriptionResponse, Next(calls).RequestType);
+
+            using (var request = await m_Http.GetAsync("dorrorix/api/1.0/Functions/vp-1/customers/K-1/records/R-1/childrecords/R-2"))
+            {
+                Assert.Equal(HttpStatusCode.OK, request.StatusCode);
+            }
+            FunctionCallInfo received = Next(calls);
+            Assert.Equal(VisuPressFunctionType.OpenCustomersRecordDataView, received.RequestType);
+            Assert.Equal("vp-1", received.SubscriberId);
+            Assert.Equal("K-1", received.RequestParameter["CustomerId"]);
+            Assert.Equal("R-1", received.RequestParameter["RecordId"]);
+            Assert.Equal("R-2", received.RequestParameter["ChildRecordId"]);
+
+            // Once unsubscribed, the stream has ended with the server's last answer and the
+            // server no longer knows the subscriber.
+            Assert.True(await client.UnsubscribeFunctionsAPI("vp-1"));
+            Assert.Equal(VisuPressFunctionType.UnsubscriptionResponse, Next(calls).RequestType);
+            using (var request = await m_Http.GetAsync("dorrorix/api/1.0/Functions/vp-1/customers"))
+            {
+                Assert.Equal(HttpStatusCode.NotFound, request.StatusCode);
+            }
+            Assert.Empty(calls);
+        }
+
+        [Fact]
+        public async Task RecordInfo_OfRecordAndChildRecord_ComesBack()
+        {
+            await PostCustomer("K-3");
+            var start = new DateTime(2024, 3, 1, 9, 15, 0, DateTimeKind.Utc);
+            var parent = new SolleVoTests.TestRecord("K-3", start);
+            var child = new SolleVoTests.TestRecord("K-3", start.AddMinutes(1), parent.RecordId);
+            await PutRecord($"{Customers}/K-3/records", parent);
+            await PutRecord($"{Customers}/K-3/records/{parent.RecordId}/childrecords", child);
+            var client = new RecordDataWebAPIClient(m_Server.Address);
+
+            RecordInfoCore parentInfo = await client.Http_GetCustomerRecordInfoAsync("K-3", parent.RecordId);
+            Assert.Equal(parent.RecordId, parentInfo.Id);
+            Assert.Equal("K-3", parentInfo.AccountNumber);
+            Assert.Equal(start, parentInfo.RecordStart);
+            Assert.False(parentInfo.IsChildRecord);
+
+            RecordInfoCore childInfo = await client.Http_GetCustomerChildRecordInfoAsync("K-3", parent.RecordId, child.RecordId);
+            Assert.Equal(child.RecordId, childInfo.Id);
+            Assert.Equal(parent.RecordId, childInfo.ParentRecordId);
+            Assert.True(childInfo.IsChildRecord);
+        }
+
+        [Fact]
+        public async Task RecordInfo_OfMissingRecord_IsNull()
+        {
+            await PostCustomer("K-4");
+
+            Assert.Null(await new RecordDataWebAPIClient(m_Server.Address).Http_GetCustomerRecordInfoAsync("K-4", "R-404"));
+        }
+    }
+}
