@@ -103,7 +103,7 @@ namespace Helpers
                             }
                             else if (tP == typeof(int))
                             {
-                                propertyValueSigned = (int)(Int32.MaxValue + (propertyValue) + 1);
+                                propertyValueSigned = (int)(UInt32.MaxValue + (propertyValue) + 1);
                             } // casten notwendig, da z.B. bei einer 9Bit-Int-Breite das Bit 10 für den short-bereich bereits + (2^15) wäre wäre, was jedoch über den max Bereich von short liegt.
                             else if (tP == typeof(long))
                             {

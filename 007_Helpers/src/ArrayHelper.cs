@@ -41,7 +41,7 @@ namespace Helpers {
 		/// <summary>
 		/// Prüft, ob irgendein Element des Markierungsarrays die Markierung enthält
 		/// </summary>
-		public static bool IfAny<T>(T[] arrayToCheck, T compareValue) {
+		public static bool IfAny<T>(this T[] arrayToCheck, T compareValue) {
 			// For an empty array this returns false.
 			for (int i = 0; i < arrayToCheck.Length; i++) {
 				if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(arrayToCheck[i], compareValue))
@@ -72,7 +72,7 @@ namespace Helpers {
 			return Comparer<T>.Default.Compare(value, default) >= 0;
 		}
 
-		public static T[] FilterNegativeValues<T>(T[] inputArray) {
+		public static T[] FilterNegativeValues<T>(this T[] inputArray) {
 			if (inputArray == null)
 				return null;
 

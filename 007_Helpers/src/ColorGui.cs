@@ -8,8 +8,6 @@ using System.Windows.Media;
 using VisuPress;
 using VisuPress.Logging;
 
-using VPGlobalData;
-using VPGlobalData.Projects;
 
 using Color = System.Windows.Media.Color;
 

@@ -52,6 +52,8 @@ namespace Helpers
 
                 // Ending the frame makes PushFrame return.
                 frame.Continue = false;
+                // Wakes the waiting dispatcher so PushFrame sees it (WPF's setter does this itself, Mono's does not).
+                frame.Dispatcher.BeginInvoke(DispatcherPriority.Send, new Action(() => { }));
             }).Start();
 
             // Blocks here while still pumping UI messages; it must be called on a dispatcher

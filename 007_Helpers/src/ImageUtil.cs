@@ -228,6 +228,14 @@ namespace Helpers
         }
 
         /// <summary>
+        /// BytesToImage with the default pixel format (Pbgra32) and 96 DPI.
+        /// </summary>
+        public static BitmapSource BytesToImage(byte[] imageDataArray, int width, int height)
+        {
+            return BytesToImage(imageDataArray, width, height, DefaultPixelformat);
+        }
+
+        /// <summary>
         /// Same stride rule as BytesToImage. The bitmap is created on a thread-pool thread.
         /// </summary>
         public static async Task<BitmapSource> BytesToImageAsync(

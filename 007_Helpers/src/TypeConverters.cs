@@ -479,12 +479,12 @@ namespace Helpers {
 						{
 							VisuPress.CoreTypes.ReferenceMarkerData refMarkerData = (VisuPress.CoreTypes.ReferenceMarkerData)values[1];
 
-							if (refMarkerData.ReferenceMarkerType == VisuPress.CoreTypes.ReferenceMarkerType.Typ0)
+							if (refMarkerData.ReferenceMarkerType == VisuPress.CoreTypes.ReferenceMarkerType.Type0)
 							{
 								return ReferenceMarkerTyp0SolidColorBrushValue as System.Windows.Media.SolidColorBrush;
 							}
 
-							if (refMarkerData.ReferenceMarkerType == VisuPress.CoreTypes.ReferenceMarkerType.Typ1)
+							if (refMarkerData.ReferenceMarkerType == VisuPress.CoreTypes.ReferenceMarkerType.Type1)
 							{
 								return ReferenceMarkerTyp1SolidColorBrushValue as System.Windows.Media.SolidColorBrush;
 							}
@@ -495,12 +495,12 @@ namespace Helpers {
 							// fall through to the None brush.
 							VisuPress.CoreTypes.ReferenceMarkerType refMarkerType = (VisuPress.CoreTypes.ReferenceMarkerType)System.Convert.ToInt32(values[1]);
 
-							if (refMarkerType == VisuPress.CoreTypes.ReferenceMarkerType.Typ0)
+							if (refMarkerType == VisuPress.CoreTypes.ReferenceMarkerType.Type0)
 							{
 								return ReferenceMarkerTyp0SolidColorBrushValue as System.Windows.Media.SolidColorBrush;
 							}
 
-							if (refMarkerType == VisuPress.CoreTypes.ReferenceMarkerType.Typ1)
+							if (refMarkerType == VisuPress.CoreTypes.ReferenceMarkerType.Type1)
 							{
 								return ReferenceMarkerTyp1SolidColorBrushValue as System.Windows.Media.SolidColorBrush;
 							}

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Text;
+using VisuPress.Extensions;
 
 namespace Helpers.Extensions
 {

@@ -17,6 +17,11 @@ namespace VisuPress.CoreTypes
         [Description("NoneMarker")]
         NoneMarker = 0,
 
+        /// <summary>
+        /// Value of data stored without a marker type; same number as NoneMarker.
+        /// </summary>
+        Unknown = NoneMarker,
+
         [EnumMember]
         [Description("LiveMarker")]
         LiveMarker = 1,

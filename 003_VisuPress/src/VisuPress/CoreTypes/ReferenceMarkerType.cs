@@ -23,5 +23,13 @@ namespace VisuPress.CoreTypes
     [EnumMember]
     [Description("Type1")]
     Type1 = 1,
+
+    [EnumMember]
+    [Description("VisuProcess")]
+    VisuProcess = 2,
+
+    [EnumMember]
+    [Description("PipingModel")]
+    PipingModel = 3,
   }
 }
