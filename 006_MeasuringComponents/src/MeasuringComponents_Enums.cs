@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using System.ComponentModel;
 
-using Talmevio.AppConstructionKit.Extensions;
 
 namespace MeasuringComponents
 {

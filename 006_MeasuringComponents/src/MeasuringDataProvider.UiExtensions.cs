@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using System.Runtime.CompilerServices;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using System.Windows.Controls;
-using Helpers.Enums;
 
 namespace MeasuringComponents
 {

@@ -29,6 +29,13 @@ namespace MeasuringComponents
 		public delegate DateTime ConvertDateTimeFromCore(String dateTimeToConvert);
 
 		/// <summary>
+		/// Helper delegates to convert the remark list between the core type (app service) and the app type.
+		/// </summary>
+		public delegate List<RemarkItem> ConvertRemarkItemCoreList(List<RemarkItemCore> remarkItemsToConvert);
+		public delegate String ConvertRemarkItemCoreListToShortString(List<RemarkItemCore> remarkItemsToConvert);
+		public delegate List<RemarkItemCore> ConvertRemarkItemList(List<RemarkItem> remarkItemsToConvert);
+
+		/// <summary>
 		/// Constructor
 		/// </summary>
 		/// <param name="recordFilePathname">String that contains the whole database filename incl. its path</param>

@@ -294,7 +294,7 @@ namespace MeasuringComponents
                 if (record is IRecordInfo)
                 {
                     dVersion = (record as IRecordInfo).Version;
-                    nNoOfVisuPressSensorTypes = (record as IRecordInfo).VisuPressSensorType;
+                    nNoOfVisuPressSensorTypes = (int)(record as IRecordInfo).VisuPressSensorType;
                 }
 
                 // Sizes an array that is not used further. Note that the cast needs the record to
@@ -716,7 +716,7 @@ namespace MeasuringComponents
                 if (record is IRecordInfo)
                 {
                     double dVersion = (record as IRecordInfo).Version;
-                    int nNoOfVisuPressSensorTypes = (record as IRecordInfo).VisuPressSensorType;
+                    int nNoOfVisuPressSensorTypes = (int)(record as IRecordInfo).VisuPressSensorType;
                 }
 
                 if (record != null && sensorDeviceIndex >= 0)
@@ -851,7 +851,7 @@ namespace MeasuringComponents
                 if (record is IRecordInfo)
                 {
                     dVersion = (record as IRecordInfo).Version;
-                    nNoOfVisuPressSensorTypes = (record as IRecordInfo).VisuPressSensorType;
+                    nNoOfVisuPressSensorTypes = (int)(record as IRecordInfo).VisuPressSensorType;
                 }
 
                 SortedDictionary<DateTime, float[]> dctSubFrames = new SortedDictionary<DateTime, float[]>();

@@ -164,7 +164,7 @@ namespace MeasuringComponents
 
                             // The return value is discarded here; this call is made only for its
                             // side effects on the zone state.
-                            CalculateZoneStatisticData(currSelectedZone, minScale, maxScale, this.CurrentAllPixelsPressureSum, m_CurrentCompletePixelSensorValueMatrix, neutralValue: _tempVar);
+                            CalculateZoneStatisticData(currSelectedZone, minScale, maxScale, this.CurrentAllPixelsPressureSum, m_CurrentCompletePixelSensorValueMatrix, fltNeutralValue: _tempVar);
                         }
                     }
                 }
@@ -561,7 +561,7 @@ namespace MeasuringComponents
                     string currSelectedZone = m_dictDisplayedZones.ToArray().ElementAt(i).Key;
                     if (m_dictDisplayedZones.ToArray().ElementAt(i).Value || eZoneDrawing != ZoneDraw.SelectedOnly)
                     {
-                        dictToReturn[currSelectedZone] = CalculateZoneStatisticData(currSelectedZone, minScale, maxScale, totalPressure, vectCompletePixelSensorValueMatrix, neutralValue: _tempVar, shallSearchForMaximum: true, measuringTimestamp: timeKey);
+                        dictToReturn[currSelectedZone] = CalculateZoneStatisticData(currSelectedZone, minScale, maxScale, totalPressure, vectCompletePixelSensorValueMatrix, fltNeutralValue: _tempVar, calcOnly: true, timeKey: timeKey);
                     }
                 }
             }

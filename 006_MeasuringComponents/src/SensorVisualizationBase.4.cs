@@ -487,77 +487,6 @@ namespace MeasuringComponents
         }
 
         #region Solver
-        /// <summary>
-        /// Initializes the interpolation with the C++ library.
-        /// </summary>
-        /// <returns></returns>
-        protected virtual async Task<bool> Initialize_KoehlerLineInterpolation()
-        {
-            // Any null or default point stops initialisation, so the weight branches below never
-            // meet a default point here.
-            if (Helpers.ArrayHelper.IfAny(this.m_oInterpolation.Points, p => (null == p || default == p)))
-            {
-                return false;
-            }
-
-
-            float[] cellWeights = new float[this.m_oInterpolation.Points.Length];
-
-            // Without valid weights, every real point gets weight 1.
-            if (this.m_oInterpolation.CellWeights == null || this.m_oInterpolation.CellWeights.Length != cellWeights.Length)
-            {
-                for (int pointIdx = 0; pointIdx < cellWeights.Length; pointIdx++)
-                {
-                    if (this.m_oInterpolation.Points[pointIdx] != default)
-                    {
-                        cellWeights[pointIdx] = 1;
-                    }
-                    else
-                    {
-                        cellWeights[pointIdx] = 0;
-                    }
-                }
-            }
-            else
-            {
-                double weightMin = this.m_oInterpolation.CellWeights.Min();
-                double weightMax = this.m_oInterpolation.CellWeights.Max();
-
-                for (int pointIdx = 0; pointIdx < cellWeights.Length; pointIdx++)
-                {
-                    if (this.m_oInterpolation.Points[pointIdx] != default)
-                    {
-                        // Weights are scaled to 0..1 between the smallest and largest given
-                        // weight, e.g. min 2 and max 6 turn 4 into 0.5.
-                        cellWeights[pointIdx] = (float)Helpers.Scaler.Scale(this.m_oInterpolation.CellWeights[pointIdx], weightMin, weightMax, 0, 1);
-                    }
-                    else
-                    {
-                        cellWeights[pointIdx] = 0;
-                    }
-                }
-            }
-
-            bool interpolationInit = await ExternalSensorInterpolation.InitInterpolation(
-                this.m_oInterpolation.Points,
-                cellWeights,
-                Helpers.NumericHelper.ParseInt(MeasuringComponents.Properties.Settings.Default.InterpolatedImageWidth),
-                Helpers.NumericHelper.ParseInt(MeasuringComponents.Properties.Settings.Default.InterpolatedImageHeight));
-
-            // The mirror flags are read only after a successful init, so a failed init leaves the
-            // previous values in place.
-            if (interpolationInit)
-            {
-                this.KoehlerLineMirrorX = (bool)MeasuringComponents.Properties.Settings.Default.KoehlerLineMirrorX;
-                this.KoehlerLineMirrorY = (bool)MeasuringComponents.Properties.Settings.Default.KoehlerLineMirrorY;
-            }
-
-
-
-            System.IntPtr handle = await ExternalSensorInterpolation.CreateInterpolationInstance();
-
-            return interpolationInit;
-        }
 
         #region Inidividual Visualization
         private byte[] ComputeVisualizationWith_KoehlerLineInterpolation(float[] sensorValueMatrix, float minScale, float maxScale, ZoneDraw eZoneDrawing = ZoneDraw.SelectedOnly)
@@ -920,7 +849,7 @@ namespace MeasuringComponents
                     KeyValuePair<string, bool> kvpZone = this.m_dictDisplayedZones.ElementAt(currentCalculatedZoneIndex);
                     if (kvpZone.Value || eZoneDrawing != ZoneDraw.SelectedOnly)
                     {
-                        ZoneFrameStatistic frameResult = CalculateZoneStatisticData(kvpZone.Key, minScale, maxScale, allPixelsPressureSum, completePixelSensorValueMatrix, MeasuringComponents.Properties.Settings.Default.NeutralValueForPressureAreaCalculation, asynchron: true, timeIndex: timeKey);
+                        ZoneFrameStatistic frameResult = CalculateZoneStatisticData(kvpZone.Key, minScale, maxScale, allPixelsPressureSum, completePixelSensorValueMatrix, MeasuringComponents.Properties.Settings.Default.NeutralValueForPressureAreaCalculation, calcOnly: true, timeKey: timeKey);
                         oRet[kvpZone.Key] = frameResult;
                     }
                 }

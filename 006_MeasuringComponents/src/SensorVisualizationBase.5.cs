@@ -9,13 +9,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Point = System.Drawing.Point;
 using Helpers;
-using FtdiCommunication.SensorData;
 using FtdiCommunication.MatrixSensor.Pressure;
-using FtdiCommunication.Render;
-using SegmentAnalysisResult = FtdiCommunication.MatrixSensor.Pressure.SegmentAnalysisResult;
 using VisuPress.Logging;
-using WriteableBitmapExtension;
-using KoehlerLineInterpolation;
 
 namespace MeasuringComponents
 {

@@ -6,27 +6,15 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
 using VisuPress.Logging;
-using VisuPress.Logging.Contract;
 using System.Windows.Interop;
-using VisuPress.Diagnostics.Log;
-using VisuPress.Statistics;
-using VisuPress.Media.Imaging;
 using Helpers;
 using static Helpers.ImageUtil;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
-using System.Runtime.InteropServices.WindowsRuntime;
 using Newtonsoft.Json;
-using ControlCommands;
 using System.Windows.Media.Effects;
 using System.Linq;
 using MatrixSensor = MeasuringComponents.Pressure.MatrixSensor;
-using VisuPress.Media.Visualization;
-using static VisuPress.Media.Imaging.BitmapSourceExtensions.BitmapSourceExtensions;
-using static VisuPress.Media.Visualization.Contour;
 using System.Runtime.CompilerServices;
-using VisuPress.Helpers;
-using VisuPress.Media.Visualization.Pressure;
-using VisuPress.Media.Visualization.PathAnimations;
 using Microsoft.Win32;
 #nullable enable
 

@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 
 using VisuPress.Logging;
 
-using Microsoft.WindowsAPICodePack.DirectX.WindowsImagingComponent;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 
 using Newtonsoft.Json;
@@ -25,10 +24,6 @@ using MatrixSensorData = FtdiCommunication.MatrixSensor.Pressure.MatrixDeviceSet
 
 namespace MeasuringComponents
 {    
-    public delegate void NewVizDataReceivedEvent();
-    public delegate void NewStatisticDataReceivedEvent(int overallAverageTtlPercent, double overallAverageTtlAreaInMM2, double overallMaxValue, double overallAvgValue, double overallMinValue, double currentAverageTtlPercent, double currentAverageTtlAreaInMM2, double currentMaxValue, double currentAvgValue, double currentMinValue, double ttlValue, double ttlFrontValue, double ttlBackValue, double timeInMs);
-    public delegate void NewStatisticDataReceivedEvent2(Dictionary<string, System.Drawing.Point> dictOriginsForText, Dictionary<string, string> dictTextResults, double timeInMs);
-    public delegate void NewZoneStatisticDataReceivedEvent(Dictionary<string, System.Drawing.Point> dictOriginsForText, float[] arrAverages, float[] arrMaximums, float[] arrTotals, int[] arrAreasProzent, double[] arrAreasMM2, double timeInMs);
 
     public partial class SensorVisualizationBase : INotifyPropertyChanged
     {
@@ -829,7 +824,7 @@ namespace MeasuringComponents
             }
         }
 
-        public bool IsInRangeOf(Point2F point1, Point2F point2, uint accuracy, PointInRangeMatchOptions rangeType)
+        public static bool IsInRangeOf(Point2F point1, Point2F point2, uint accuracy, PointInRangeMatchOptions rangeType)
         {
             switch (rangeType)
             {

@@ -1,4 +1,3 @@
-using Talmevio.AppConstructionKit.Extensions;
 
 namespace MeasuringComponents
 {

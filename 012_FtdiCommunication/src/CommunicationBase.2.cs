@@ -4,12 +4,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using VisuPress.CommunicationTypes.Abstract;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using VisuPress.Security;
-using VisuPress.Security.Abstract;
 
 namespace FtdiCommunication
 {

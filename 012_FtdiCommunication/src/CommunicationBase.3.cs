@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using VisuPress.Threading;
 
 namespace FtdiCommunication
 {

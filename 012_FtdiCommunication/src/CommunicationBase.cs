@@ -21,7 +21,7 @@ namespace FtdiCommunication
         /// </summary>
         /// <param name="pnpDeviceId">Identifies the serial port to operate on (serial port where the device should be connected to)</param>
         /// <param name="devAddr">Device address</param>
-        public async Task<FlashStorageStatus> GetFlashstorageStatus(string pnpDeviceId, ushort devAddr)
+        public async Task<FlashStorageStatus?> GetFlashstorageStatus(string pnpDeviceId, ushort devAddr)
         {
             var recFileheaderBytes = await GetSensorProperty(pnpDeviceId, devAddr, (ushort)ESensorProperty.RecFileheader);
             // The flash storage status is parsed from a fixed 16-byte header. A missing reply or a

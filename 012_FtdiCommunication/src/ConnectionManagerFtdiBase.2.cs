@@ -5,12 +5,6 @@ using System.Windows.Threading;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using static VisuPress.CoreTypes.BaseConstants;
-using static VisuPress.CoreTypes.CommunicationHelper;
-using FileUpdateControl = VisuPress.CommunicationResources.FileUpdateControl;
-using static VisuPress.Helpers.JsonHelpers;
-using VisuPress.CommunicationResources;
-using static VisuPress.CoreTypes.CommunicationConstants;
-using VisuPress.Helpers;
 using Helpers;
 using VisuPress.Logging;
 namespace FtdiCommunication

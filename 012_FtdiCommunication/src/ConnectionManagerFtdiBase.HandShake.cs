@@ -3,7 +3,6 @@ using Helpers;
 using TT_FTD2XX_NET;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using static VisuPress.Logging.AppLog;
 
 namespace FtdiCommunication
 {
@@ -360,7 +359,7 @@ namespace FtdiCommunication
                         // and passed on unchanged.
                         string strFileList = TransferData.ByteArrayToString(evtTransaction.PayloadData, false, CommunicationEndianess);
 
-                        await NotifyForFileListInfoUpdated((ushort)Communication.MASTERID, nClntIdx, strFileList, bFilesPresent);
+                        await NotifyForFileListInfoUpdated((ushort)Communication.MASTERID, (ushort)nClntIdx, strFileList, bFilesPresent);
                     }
                 }   // end if event contains file list update
             }

@@ -7,8 +7,6 @@ namespace FtdiCommunication
     using System.Threading.Tasks;
     using System.Windows;
     using System.Xaml;
-    using TT_ConversionHelper;
-    using TT_CRC;
     using VisuPress;
     using VisuPress.DataTransfer;
 

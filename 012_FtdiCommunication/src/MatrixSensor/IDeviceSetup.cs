@@ -6,7 +6,6 @@ namespace FtdiCommunication.MatrixSensor
     using System.Linq;
     using System.Runtime.Serialization;
     using System.Threading.Tasks;
-    using TT_ConversionHelper;
     using VisuPress;
     using VisuPress.CoreTypes;
     using VisuPress.DataTransfer;

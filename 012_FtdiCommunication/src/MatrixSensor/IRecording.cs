@@ -3,7 +3,6 @@ namespace FtdiCommunication.MatrixSensor
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using TT_ConversionHelper;
     using Helpers;
 
     ///<summary>Provides methods for downloading records and time synchronization from record device sets.</summary>

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using Talmevio.AppConstructionKit.Extensions;
 
 namespace MeasuringComponents.Pressure.GaitAnalysis
 {

@@ -1,15 +1,15 @@
 using System;
 
-using DorroRix.CoreTypes;
+using VisuPress.CoreTypes;
 
 namespace MeasuringComponents.Pressure.MatrixSensor
 {
   public interface IRecordInfo
   {
     /// <summary>
-    /// The property has the same name as its type, DorroRixSensorType.
+    /// The property has the same name as its type, VisuPressSensorType.
     /// </summary>
-    DorroRixSensorType DorroRixSensorType { get; }
+    VisuPressSensorType VisuPressSensorType { get; }
     double Version { get; }
   }
 }

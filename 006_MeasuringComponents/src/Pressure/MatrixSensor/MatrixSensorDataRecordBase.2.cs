@@ -1,6 +1,5 @@
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
-using Helpers.CoreTypes;
 using Helpers.Extensions;
 using MeasuringComponents.Properties;
 using Newtonsoft.Json;

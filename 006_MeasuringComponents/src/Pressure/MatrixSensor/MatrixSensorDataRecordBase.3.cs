@@ -1,8 +1,5 @@
 using FtdiCommunication.MatrixSensor.IMU;
 using FtdiCommunication.MatrixSensor.Pressure;
-using MeasuringComponents.BaseClasses;
-using MeasuringComponents.Data.Base;
-using MeasuringComponents.Data.Tools;
 using MeasuringComponents.Properties;
 using Newtonsoft.Json;
 using Talmevio.AppConstructionKit.AppControls;
@@ -21,7 +18,6 @@ using System.Windows.Controls;
 using VisuPress.Logging;
 using System.Runtime.Serialization;
 using System.Reflection;
-using VisuPress.Feature.LicenceFeature;
 using Helpers.Extensions;
 
 namespace MeasuringComponents.Pressure.MatrixSensor

@@ -129,15 +129,15 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 									// "\r" is left as is unless it matches Environment.NewLine.
 									strCurrLiveMarkerText = strCurrLiveMarkerText.Replace(delimiter, " ");
 									strCurrLiveMarkerText = strCurrLiveMarkerText.Replace(System.Environment.NewLine, " ");
-									if (firstLMItem.MarkerType == MarkerType.MT_ActionMarker)
+									if (firstLMItem.MarkerType == MarkerType.AnalyseMarker)
 									{
 										strLiveMarkerType = "AM: ";
 									}
-									else if (firstLMItem.MarkerType == MarkerType.MT_LiveMarker)
+									else if (firstLMItem.MarkerType == MarkerType.LiveMarker)
 									{
 										strLiveMarkerType = "LM: ";
 									}
-									else if (firstLMItem.MarkerType == MarkerType.MT_ReEvalMarker)
+									else if (firstLMItem.MarkerType == MarkerType.ReferenceMarker)
 									{
 										strLiveMarkerType = "RM: ";
 									}
@@ -262,15 +262,15 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 									strCurrLiveMarkerText = firstLMItem.Text;
 									strCurrLiveMarkerText = strCurrLiveMarkerText.Replace(delimiter, " ");
 									strCurrLiveMarkerText = strCurrLiveMarkerText.Replace(System.Environment.NewLine, " ");
-									if (firstLMItem.MarkerType == MarkerType.MT_ActionMarker)
+									if (firstLMItem.MarkerType == MarkerType.AnalyseMarker)
                                     {
 										strLiveMarkerType = "AM: ";
                                     }
-									else if (firstLMItem.MarkerType == MarkerType.MT_LiveMarker)
+									else if (firstLMItem.MarkerType == MarkerType.LiveMarker)
                                     {
 										strLiveMarkerType = "LM: ";
                                     }
-									else if(firstLMItem.MarkerType == MarkerType.MT_ReEvalMarker)
+									else if(firstLMItem.MarkerType == MarkerType.ReferenceMarker)
                                     {
 										strLiveMarkerType = "RM: ";
                                     }
@@ -409,7 +409,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 								int svIdx = visSensorIdx;
 								arrTasks[visualizerIdx] = Task.Run(async () =>
 								{
-									return await ExportDataCSVSensor_AbsoluteTimeStamps(sIdx, svIdx, lstExportFilenames[visualizerIdx], lstLiveMarker, doWrite_SensorValues_Raw, doWrite_SensorValues_Tared, doWrite_StatisticValues_Raw, doWrite_StatisticValues_Tared, doWrite_IMUValues, progressCallback, delimiter);
+									return await ExportDataCSVSensor_AbsoluteTimeStamps(lstExportFilenames[visualizerIdx], progressCallback, sIdx, svIdx, delimiter, doWrite_SensorValues_Raw, doWrite_SensorValues_Tared, doWrite_StatisticValues_Raw, doWrite_StatisticValues_Tared, lstLiveMarker, doWrite_IMUValues);
 								});
 							}
 						}
@@ -483,7 +483,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 								int svIdx = visSensorIdx;
 								arrTasks[visualizerIdx] = Task.Run(async () =>
 								{
-									return await ExportDataCSVSensor_RelativeTimeStamps(sIdx, svIdx, lstExportFilenames[visualizerIdx], lstLiveMarker, doWrite_SensorValues_Raw, doWrite_SensorValues_Tared, doWrite_StatisticValues_Raw, doWrite_StatisticValues_Tared, doWrite_IMUValues, progressCallback, delimiter);
+									return await ExportDataCSVSensor_RelativeTimeStamps(progressCallback, sIdx, svIdx, delimiter, lstExportFilenames[visualizerIdx], doWrite_SensorValues_Raw, doWrite_SensorValues_Tared, doWrite_StatisticValues_Raw, doWrite_StatisticValues_Tared, lstLiveMarker, doWrite_IMUValues);
 								});
 							}
 						}
@@ -531,333 +531,6 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 				return false;
 			}
 			return bRes;
-		}
-
-		protected virtual async Task<bool> ExportDataCSVSensor_AbsoluteTimeStamps(int streamIdx, int streamVisIndex, string fullExportPath, List<RemarkItem> lstLiveMarker, bool doWrite_SensorValues_Raw, bool doWrite_SensorValues_Tared, bool doWrite_StatisticValues_Raw, bool doWrite_StatisticValues_Tared, bool doWrite_IMUValues, PercentProgressCallbackEx progressCallback = null, string delimiter = ";")
-		{
-			if (null == progressCallback)
-				progressCallback = (percentDone, infoStr) => { };
-			// Rejects an out-of-range stream index, a view index beyond the row/column limit, and
-			// an empty path, before any file is touched.
-			int maxCellSize = (int)Defaults.MaxRowColumnSize;
-			if (streamIdx >= m_StreamCount || streamVisIndex >= maxCellSize || (fullExportPath == null || fullExportPath.Length == 0))
-				return false;
-
-			// Throws if the stream has no frames; the caller only schedules this for non-empty
-			// streams.
-			int sensorCellSize = m_SensorValuesFramesetsRaw[streamIdx].First().Value.Length;
-			string exportFileExt = System.IO.Path.GetExtension(fullExportPath);
-			// With n = integer square root of VisualizationCountPerStream, this is i % n + (i / n)
-			// * n, which equals i; e.g. n = 2 and i = 3 gives 1 + 1·2 = 3. It is sent as the info
-			// text with each progress step.
-			int x = streamVisIndex % (int)System.Math.Sqrt(Defaults.VisualizationCountPerStream) + (streamVisIndex / (int)System.Math.Sqrt(Defaults.VisualizationCountPerStream)) * (int)System.Math.Sqrt(Defaults.VisualizationCountPerStream);
-			if (doWrite_SensorValues_Raw && exportFileExt != null && m_SensorValuesFramesetsRaw != null && lstLiveMarker != null && progressCallback != null)
-			{
-				System.Text.StringBuilder sbRaw = new System.Text.StringBuilder();
-				// The "sep=" hint line makes Excel split columns on this delimiter.
-				sbRaw.AppendLine("sep=" + delimiter);  // setting this seperator guaranties that MSExcel will auto recognize column splitting
-
-				string stringCols = "Timestamp(txt)" + delimiter;
-				for (int sCell = 0; sCell < sensorCellSize; sCell++)
-				{
-					string add = delimiter;
-					if (sCell == sensorCellSize - 1) add = "";
-					stringCols += string.Format("SensorCell{0}{1}", sCell.ToString("D3"), add);
-				}
-				stringCols += delimiter + "Marker";
-				sbRaw.AppendLine(stringCols);
-
-				System.Globalization.DateTimeFormatInfo df = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat;
-				for (int frameIdx = 0; frameIdx < m_SensorValuesFramesetsRaw[streamIdx].Count; frameIdx++)
-				{
-					KeyValuePair<System.DateTime, float[]> keySenRawItem = m_SensorValuesFramesetsRaw[streamIdx].ElementAt(frameIdx);
-					System.DateTimeOffset currRecordItem_DT = new DateTimeOffset(keySenRawItem.Key);
-					System.TimeSpan tsRel = currRecordItem_DT - TimeStamp;      // Relative time stamp is calculated
-					System.TimeSpan tsRelNext = tsRel;
-					if (frameIdx + 1 < m_SensorValuesFramesetsRaw[streamIdx].Count)
-						tsRelNext = m_SensorValuesFramesetsRaw[streamIdx].ElementAt(frameIdx + 1).Key - TimeStamp;
-					string strLiveMarkerType = "";
-					if (lstLiveMarker != null && lstLiveMarker.Count > 0)
-					{
-						string strCurrLiveMarkerText = "";
-						IEnumerable<RemarkItem> LMItems = null;
-						if (tsRelNext > tsRel)
-						{
-							LMItems = lstLiveMarker.Where(it => it.CreationDateTime.ToLocalTime() - TimeStamp.ToLocalTime() >= tsRel && it.CreationDateTime.ToLocalTime() - TimeStamp.ToLocalTime() < tsRelNext);
-						}
-						else
-						{
-							LMItems = lstLiveMarker.Where(it => it.CreationDateTime.ToLocalTime() - TimeStamp.ToLocalTime() >= tsRel);
-						}
-						if (LMItems != null && LMItems.Count() > 0)
-						{
-							RemarkItem firstLMItem = LMItems.First();
-							strCurrLiveMarkerText = firstLMItem.Text;
-							strCurrLiveMarkerText = strCurrLiveMarkerText.Replace(delimiter, " ");
-							strCurrLiveMarkerText = strCurrLiveMarkerText.Replace(System.Environment.NewLine, " ");
-							if (firstLMItem.MarkerType == MarkerType.MT_ActionMarker)
-							{
-								strLiveMarkerType = "AM: ";
-							}
-							else if (firstLMItem.MarkerType == MarkerType.MT_LiveMarker)
-							{
-								strLiveMarkerType = "LM: ";
-							}
-							else if (firstLMItem.MarkerType == MarkerType.MT_ReEvalMarker)
-							{
-								strLiveMarkerType = "RM: ";
-							}
-							strLiveMarkerType += strCurrLiveMarkerText;   // NOT Clipped in this case perhaps clip marker and float conversion
-						}
-					}
-
-					string strSenRawTimeDT = string.Format("{0:dd.MM.yyyy HH:mm:ss.fff zzz}", currRecordItem_DT);
-					string strSenRawRowVals = "";
-					for (int sCell = 0; sCell < keySenRawItem.Value.Length; sCell++)
-					{
-						string add = delimiter;
-						if (sCell == keySenRawItem.Value.Length - 1) add = "";
-						strSenRawRowVals += string.Format("{0}{1}", keySenRawItem.Value[sCell].ToString("F2", System.Globalization.CultureInfo.CurrentCulture), add);
-					}
-					string strSenRawRow = string.Format("{0}{1}{2}{3}{4}", strSenRawTimeDT.ToString(), delimiter, strSenRawRowVals, delimiter, strLiveMarkerType);
-					sbRaw.AppendLine(strSenRawRow);
-				}
-				string exportFilenameSenValOrg = System.IO.Path.GetFileNameWithoutExtension(fullExportPath) + "_ValuesRaw" + System.IO.Path.GetExtension(fullExportPath);
-				string exportFilePathSenValRaw = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fullExportPath), exportFilenameSenValOrg);
-
-				using (var sw = new StreamWriter(exportFilePathSenValRaw))
-				{
-					await sw.WriteAsync(sbRaw.ToString());
-				}
-			}
-
-			// Progress is reported in fixed steps of 20, 40, 60 and 80 whether or not the step
-			// wrote anything.
-			progressCallback(20.0f, x.ToString());
-			if (doWrite_SensorValues_Tared && exportFileExt != null && m_SensorValuesFramesetsRaw != null && SensorThresholdParameters != null && progressCallback != null)
-			{
-				string exportFilenameSenTarar = System.IO.Path.GetFileNameWithoutExtension(fullExportPath) + "_TaraValues" + System.IO.Path.GetExtension(fullExportPath);
-				string exportFilePathSenTarar = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fullExportPath), exportFilenameSenTarar);
-				if (SensorThresholdParameters != null && streamIdx < SensorThresholdParameters.Length && SensorThresholdParameters[streamIdx] != null)
-				{
-					await ExportTaraCSV(exportFilePathSenTarar, SensorThresholdParameters[streamIdx], delimiter);
-				}
-			}
-
-			progressCallback(40.0f, x.ToString());
-			if (doWrite_StatisticValues_Raw && exportFileExt != null && m_SensorValuesFramesetsRaw != null && progressCallback != null)
-			{
-                // Use here the Analysis-Class for this demand...
-				Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser senValueAnalyser = new Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser();
-				// File.OpenWrite does not truncate an existing file, so shorter output leaves
-				// stale bytes at the end. The statistics export writes to the base path itself,
-				// not a suffixed one.
-				using (Stream outputStream = File.OpenWrite(fullExportPath))
-				{
-					uint numSensorsPerDimension = Defaults.VizCountPerStreamPerDimension;
-					int visCountPerSensor = (int)Defaults.VisualizationCountPerStream / (int)Defaults.SensorCountPerStream;
-					// Indexes SensorThresholdParameters without the null or length checks used for
-					// the tare file; a missing entry throws before the export.
-					FtdiCommunication.MatrixSensor.Pressure.SensorThresholdParameters threshParams = SensorThresholdParameters[streamIdx];
-					// The analyser receives the full RemarkList, not the filtered marker list, and
-					// uses the original-data separator instead of the delimiter argument. Its
-					// result is not checked.
-					bool ok = await senValueAnalyser.DoExportSensorDataWithTaraThresholdValues(outputStream, m_SensorValuesFramesetsRaw[streamIdx], RemarkList, threshParams.TaraThresholds, progressCallback, Defaults.GetOriginalSensorDataSeperator(), visCountPerSensor, numSensorsPerDimension, numSensorsPerDimension);
-				}
-			}
-
-			progressCallback(60.0f, x.ToString());
-			if (doWrite_IMUValues && exportFileExt != null && m_SensorValuesFramesetsRaw != null && progressCallback != null)
-			{
-                // Use here the Analysis-Class for this demand...
-				Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser senValueAnalyser = new Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser();
-				string exportFileName = System.IO.Path.GetFileNameWithoutExtension(fullExportPath) + "_ImuValues" + exportFileExt;
-				string exportfileFullPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fullExportPath), exportFileName);
-				using (Stream outputStream = File.OpenWrite(exportfileFullPath))
-				{
-					uint numSensorsPerDimension = Defaults.VizCountPerStreamPerDimension;
-					int visCountPerSensor = (int)Defaults.VisualizationCountPerStream / (int)Defaults.SensorCountPerStream;
-					FtdiCommunication.MatrixSensor.Pressure.SensorThresholdParameters threshParams = SensorThresholdParameters[streamIdx];
-					bool ok = await senValueAnalyser.DoExportIMUData(outputStream, m_SensorValuesFramesetsRaw[streamIdx], RemarkList, progressCallback, Defaults.GetOriginalSensorDataSeperator(), visCountPerSensor, numSensorsPerDimension, numSensorsPerDimension);
-				}
-			}
-			progressCallback(80.0f, x.ToString());
-			if (doWrite_StatisticValues_Tared && exportFileExt != null && m_SensorValuesFramesetsRaw != null && progressCallback != null)
-			{
-				// Use here the Analysis-Class for this demand...
-				Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser senValueAnalyser = new Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser();
-				// The tared statistics open the same base path as the raw statistics; when both
-				// flags are set, this run overwrites the earlier one in place.
-				using (Stream outputStream = File.OpenWrite(fullExportPath))
-				{
-					uint numSensorsPerDimension = Defaults.VizCountPerStreamPerDimension;
-					int visCountPerSensor = (int)Defaults.VisualizationCountPerStream / (int)Defaults.SensorCountPerStream;
-					FtdiCommunication.MatrixSensor.Pressure.SensorThresholdParameters threshParams = SensorThresholdParameters[streamIdx];
-					bool ok = await senValueAnalyser.DoExportTaredSensorDataWithTaraThresholdValues(outputStream, m_SensorValuesFramesetsRaw[streamIdx], RemarkList, threshParams.TaraThresholds, progressCallback, Defaults.GetOriginalSensorDataSeperator(), visCountPerSensor, numSensorsPerDimension, numSensorsPerDimension);
-				}
-			}
-
-			// The final call passes VisualizationCountPerStream as the percent value and a
-			// formatted 100% string with the view index as info.
-			progressCallback(Defaults.VisualizationCountPerStream, string.Format(Defaults.PercentFormatString, 100.0f, streamVisIndex));
-			// Always returns true once the guard passes; exceptions from any step propagate to the
-			// WhenAll in the caller.
-			return true;
-		}
-
-		protected virtual async Task<bool> ExportDataCSVSensor_RelativeTimeStamps(int streamIdx, int streamVisIndex, string fullExportPath, List<RemarkItem> lstLiveMarker, bool doWrite_SensorValues_Raw, bool doWrite_SensorValues_Tared, bool doWrite_StatisticValues_Raw, bool doWrite_StatisticValues_Tared, bool doWrite_IMUValues, PercentProgressCallbackEx progressCallback = null, string delimiter = ";")
-		{
-			if (null == progressCallback)
-				progressCallback = (percentDone, infoStr) => { };
-			int maxCellSize = (int)Defaults.MaxRowColumnSize;
-			// Same guards as the absolute variant.
-			if (streamIdx >= m_StreamCount || streamVisIndex >= maxCellSize || (fullExportPath == null || fullExportPath.Length == 0))
-				return false;
-
-			int sensorCellSize = m_SensorValuesFramesetsRaw[streamIdx].First().Value.Length;
-			string exportFileExt = System.IO.Path.GetExtension(fullExportPath);
-			// This equals streamVisIndex for any non-negative index; see the absolute variant.
-			int x = streamVisIndex % (int)System.Math.Sqrt(Defaults.VisualizationCountPerStream) + (streamVisIndex / (int)System.Math.Sqrt(Defaults.VisualizationCountPerStream)) * (int)System.Math.Sqrt(Defaults.VisualizationCountPerStream);
-			if (doWrite_SensorValues_Raw && exportFileExt != null && m_SensorValuesFramesetsRaw != null && lstLiveMarker != null && progressCallback != null)
-			{
-				System.Text.StringBuilder sbRaw = new System.Text.StringBuilder();
-				sbRaw.AppendLine("sep=" + delimiter);  // setting this seperator guaranties that MSExcel will auto recognize column splitting
-
-				string stringCols = "Timestamp(ms)" + delimiter;
-				for (int sCell = 0; sCell < sensorCellSize; sCell++)
-				{
-					string add = delimiter;
-					if (sCell == sensorCellSize - 1) add = "";
-					stringCols += string.Format("SensorCell{0}{1}", sCell.ToString("D3"), add);
-				}
-				stringCols += delimiter + "Marker";
-				sbRaw.AppendLine(stringCols);
-
-				System.Globalization.DateTimeFormatInfo df = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat;
-				for (int frameIdx = 0; frameIdx < m_SensorValuesFramesetsRaw[streamIdx].Count; frameIdx++)
-				{
-					KeyValuePair<System.DateTime, float[]> keySenRawItem = m_SensorValuesFramesetsRaw[streamIdx].ElementAt(frameIdx);
-					System.DateTimeOffset currRecordItem_DT = new DateTimeOffset(keySenRawItem.Key);
-					// Relative time to the record TimeStamp; the marker window uses the same
-					// offsets.
-					System.TimeSpan ts = currRecordItem_DT - TimeStamp;
-					System.TimeSpan tsNext = ts;
-					if (frameIdx + 1 < m_SensorValuesFramesetsRaw[streamIdx].Count)
-						tsNext = m_SensorValuesFramesetsRaw[streamIdx].ElementAt(frameIdx + 1).Key - TimeStamp;
-					string strLiveMarkerType = "";
-					if (lstLiveMarker != null && lstLiveMarker.Count > 0)
-					{
-						string strCurrLiveMarkerText = "";
-						IEnumerable<RemarkItem> LMItems = null;
-						if (tsNext > ts)
-						{
-							LMItems = lstLiveMarker.Where(it => it.CreationDateTime.ToLocalTime() - TimeStamp.ToLocalTime() >= ts && it.CreationDateTime.ToLocalTime() - TimeStamp.ToLocalTime() < tsNext);
-						}
-						else
-						{
-							LMItems = lstLiveMarker.Where(it => it.CreationDateTime.ToLocalTime() - TimeStamp.ToLocalTime() >= ts);
-						}
-						if (LMItems != null && LMItems.Count() > 0)
-						{
-							RemarkItem firstLMItem = LMItems.First();
-							strCurrLiveMarkerText = firstLMItem.Text;
-							strCurrLiveMarkerText = strCurrLiveMarkerText.Replace(delimiter, " ");
-							strCurrLiveMarkerText = strCurrLiveMarkerText.Replace(System.Environment.NewLine, " ");
-							if (firstLMItem.MarkerType == MarkerType.MT_ActionMarker)
-							{
-								strLiveMarkerType = "AM: ";
-							}
-							else if (firstLMItem.MarkerType == MarkerType.MT_LiveMarker)
-							{
-								strLiveMarkerType = "LM: ";
-							}
-							else if (firstLMItem.MarkerType == MarkerType.MT_ReEvalMarker)
-							{
-								strLiveMarkerType = "RM: ";
-							}
-							strLiveMarkerType += strCurrLiveMarkerText;     // NOT Clipped in this case perhaps clip marker and float conversion
-						}
-					}
-
-					// Written in milliseconds with current-culture decimals.
-					string strSenOrgTimeMS = ts.TotalMilliseconds.ToString();
-					string strSenRawRowVals = "";
-					for (int sCell = 0; sCell < keySenRawItem.Value.Length; sCell++)
-					{
-						string add = delimiter;
-						if (sCell == keySenRawItem.Value.Length - 1) add = "";
-						strSenRawRowVals += string.Format("{0}{1}", keySenRawItem.Value[sCell].ToString("F2", System.Globalization.CultureInfo.CurrentCulture), add);
-					}
-					string strSenRawRow = string.Format("{0}{1}{2}{3}{4}", strSenOrgTimeMS.ToString(), delimiter, strSenRawRowVals, delimiter, strLiveMarkerType);
-					sbRaw.AppendLine(strSenRawRow);
-				}
-				string exportFilenameSenValOrg = System.IO.Path.GetFileNameWithoutExtension(fullExportPath) + "_ValuesRaw" + System.IO.Path.GetExtension(fullExportPath);
-				string exportFilePathSenValRaw = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fullExportPath), exportFilenameSenValOrg);
-
-				using (var sw = new StreamWriter(exportFilePathSenValRaw))
-				{
-					await sw.WriteAsync(sbRaw.ToString());
-				}
-			}
-
-			progressCallback(20.0f, x.ToString());
-			if (doWrite_SensorValues_Tared && exportFileExt != null && m_SensorValuesFramesetsRaw != null && SensorThresholdParameters != null && progressCallback != null)
-			{
-				string exportFilenameSenTarar = System.IO.Path.GetFileNameWithoutExtension(fullExportPath) + "_TaraValues" + System.IO.Path.GetExtension(fullExportPath);
-				string exportFilePathSenTarar = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fullExportPath), exportFilenameSenTarar);
-				if (SensorThresholdParameters != null && streamIdx < SensorThresholdParameters.Length && SensorThresholdParameters[streamIdx] != null)
-				{
-					await ExportTaraCSV(exportFilePathSenTarar, SensorThresholdParameters[streamIdx], delimiter);
-				}
-			}
-
-			progressCallback(40.0f, x.ToString());
-			if (doWrite_StatisticValues_Raw && exportFileExt != null && m_SensorValuesFramesetsRaw != null && progressCallback != null)
-			{
-				// Use here the Analysis-Class for this demand...
-				Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser senValueAnalyser = new Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser();
-				// Same non-truncating OpenWrite onto the base path as in the absolute variant.
-				using (Stream outputStream = File.OpenWrite(fullExportPath))
-				{
-					uint numSensorsPerDimension = Defaults.VizCountPerStreamPerDimension;
-					int visCountPerSensor = (int)Defaults.VisualizationCountPerStream / (int)Defaults.SensorCountPerStream;
-					FtdiCommunication.MatrixSensor.Pressure.SensorThresholdParameters threshParams = SensorThresholdParameters[streamIdx];
-					bool ok = await senValueAnalyser.DoExportSensorDataWithTaraThresholdValues(outputStream, m_SensorValuesFramesetsRaw[streamIdx], RemarkList, threshParams.TaraThresholds, progressCallback, Defaults.GetOriginalSensorDataSeperator(), visCountPerSensor, numSensorsPerDimension, numSensorsPerDimension);
-				}
-			}
-
-			progressCallback(60.0f, x.ToString());
-			if (doWrite_IMUValues && exportFileExt != null && m_SensorValuesFramesetsRaw != null && progressCallback != null)
-			{
-				// Use here the Analysis-Class for this demand...
-				Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser senValueAnalyser = new Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser();
-				string exportFileName = System.IO.Path.GetFileNameWithoutExtension(fullExportPath) + "_ImuValues" + exportFileExt;
-				string exportfileFullPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(fullExportPath), exportFileName);
-				using (Stream outputStream = File.OpenWrite(exportfileFullPath))
-				{
-					uint numSensorsPerDimension = Defaults.VizCountPerStreamPerDimension;
-					int visCountPerSensor = (int)Defaults.VisualizationCountPerStream / (int)Defaults.SensorCountPerStream;
-					FtdiCommunication.MatrixSensor.Pressure.SensorThresholdParameters threshParams = SensorThresholdParameters[streamIdx];
-					bool ok = await senValueAnalyser.DoExportIMUData(outputStream, m_SensorValuesFramesetsRaw[streamIdx], RemarkList, progressCallback, Defaults.GetOriginalSensorDataSeperator(), visCountPerSensor, numSensorsPerDimension, numSensorsPerDimension);
-				}
-			}
-			progressCallback(80.0f, x.ToString());
-			if (doWrite_StatisticValues_Tared && exportFileExt != null && m_SensorValuesFramesetsRaw != null && progressCallback != null)
-			{
-				// Use here the Analysis-Class for this demand...
-				Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser senValueAnalyser = new Talmevio.AppConstructionKit.AppControls.SensorValuesAnalyser();
-				// Overwrites the raw statistics file in place when both statistics flags are set.
-				using (Stream outputStream = File.OpenWrite(fullExportPath))
-				{
-					uint numSensorsPerDimension = Defaults.VizCountPerStreamPerDimension;
-					int visCountPerSensor = (int)Defaults.VisualizationCountPerStream / (int)Defaults.SensorCountPerStream;
-					FtdiCommunication.MatrixSensor.Pressure.SensorThresholdParameters threshParams = SensorThresholdParameters[streamIdx];
-					bool ok = await senValueAnalyser.DoExportTaredSensorDataWithTaraThresholdValues(outputStream, m_SensorValuesFramesetsRaw[streamIdx], RemarkList, threshParams.TaraThresholds, progressCallback, Defaults.GetOriginalSensorDataSeperator(), visCountPerSensor, numSensorsPerDimension, numSensorsPerDimension);
-				}
-			}
-
-			progressCallback(Defaults.VisualizationCountPerStream, string.Format(Defaults.PercentFormatString, 100.0f, streamVisIndex));
-			return true;
 		}
 
 		protected virtual async Task<bool> ExportTaraCSV(string taraFilePath, FtdiCommunication.MatrixSensor.Pressure.SensorThresholdParameters thresholdParameters, string delimiter = ";")

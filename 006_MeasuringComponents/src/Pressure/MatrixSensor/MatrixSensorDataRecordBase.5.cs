@@ -10,7 +10,6 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
     using VisuPress;
     using VisuPress.CoreTypes;
-    using VisuPress.Methods;
 
     public partial class MatrixSensorDataRecordBase : INotifyPropertyChanged, ILastModified
     {

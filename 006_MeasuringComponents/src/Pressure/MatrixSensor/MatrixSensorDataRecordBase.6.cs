@@ -25,7 +25,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
       try
       {
         // Matrix is the default when no device set info or sensor data exists for this stream.
-        VisuPressSensorType cVisuPressSensorType = VisuPressSensorType.Matrix;
+        VisuPressSensorType cVisuPressSensorType = VisuPressSensorType.PlantaPress;
 
         if ((this.DeviceSetInfo != null) && (this.DeviceSetInfo.IsSensorDataDefined(streamIdx)))
         {
@@ -47,7 +47,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
         // Matrix and radial matrix sensors get the front and back pressure columns. All other
         // sensor types leave them out of both the header and the rows.
-        if ((cVisuPressSensorType == VisuPressSensorType.Matrix) || (cVisuPressSensorType == VisuPressSensorType.Matrix_Radial))
+        if ((cVisuPressSensorType == VisuPressSensorType.PlantaPress) || (cVisuPressSensorType == VisuPressSensorType.UngulaPressC))
         {
           strHeader_Statistics = "Timestamp(ms)" + delimiter + "Minimum" + delimiter + "Maximum" + delimiter + "Average" + delimiter +
             "PressureAreaPercent" + delimiter + "PressureAreaCm2" + delimiter + "FrontPressurePercent" + delimiter + "BackPressurePercent" + delimiter + "TotalPressureSum";
@@ -226,7 +226,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                   // split a cell or a row in the CSV.
                   text = text.Replace(delimiter, " ");
                   text = text.Replace(Environment.NewLine, " ");
-                  if (info.MarkerType == MarkerType.ActuatingMarker)
+                  if (info.MarkerType == MarkerType.AnalyseMarker)
                   {
                     strMarker = "AM: ";
                   }
@@ -363,7 +363,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
               if (percNew > lastReportedPercent)
               {
                 // Report once every 1% only
-                await CurrentAppDispatcher.InvokeAsync(async () => progressCallback(percNew, $"        CSV Export: resolve {percNew}% (EXPORT no overlap)"));
+                await CurrentAppDispatcher.InvokeAsync(async () => progressCallback($"        CSV Export: resolve {percNew}% (EXPORT no overlap)", percNew));
               }
               // This is stored on every frame, so the callback fires only when the integer
               // percentage rises. For example, with 1000 frames it fires at frames 10, 20 and so
@@ -378,7 +378,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
             await CurrentAppDispatcher.InvokeAsync(async () =>
             {
               int lPercent = 100;
-              progressCallback(lPercent, $"        CSV Export: resolve {lPercent}% (EXPORT no overlap)");
+              progressCallback($"        CSV Export: resolve {lPercent}% (EXPORT no overlap)", lPercent);
             });
           }
         }

@@ -21,7 +21,6 @@ using Newtonsoft.Json;
 using Talmevio.AppConstructionKit.AppControls;
 
 using VisuPress;
-using VisuPress.AppControls;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 
@@ -41,7 +40,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
             try
             {
-                VisuPressSensorType sensorType = VisuPressSensorType.NONE;
+                VisuPressSensorType sensorType = VisuPressSensorType.Unknown;
                 if ((this.DeviceSetInfo != null) && this.DeviceSetInfo.IsSensorDataDefined(streamIdx))
                 {
                     MatrixDeviceSetInfo.MatrixSensorData mSensorData = this.DeviceSetInfo.GetSensorDataByIndex(streamIdx);
@@ -61,7 +60,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
                 // An unknown sensor type (NONE) falls back to the full layout with front and back
                 // columns.
-                if ((sensorType == VisuPressSensorType.NONE) || (sensorType == VisuPressSensorType.FOOT_InSole_LPCB))
+                if ((sensorType == VisuPressSensorType.Unknown) || (sensorType == VisuPressSensorType.PlantaPress))
                 {
                     strSensorHeader = "Timestamp(ms)" + delimiter + "Minimum" + delimiter + "Maximum" + delimiter + "Average" + delimiter
                             + "PressureAreaPercent" + delimiter + "PressureAreaCm2" + delimiter + "FrontPressurePercent" + delimiter
@@ -121,7 +120,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 // streamIdx 1 and streamVisIndex 2 select visualizer 5.
                 int visualizerIdx = (int)(this.VizViewInstance.VisualizationCount / (long)this.m_StreamCount) * streamIdx + streamVisIndex;
 
-                Visualizer visualizer = this.VizViewInstance.GetVisualizer(visualizerIdx);
+                SensorVisualizationBase visualizer = this.VizViewInstance.GetVisualizer(visualizerIdx);
 
                 int cellCount = (int)visualizer.VisualizationCellCount;
                 uint PressureAreaMM2 = 0;
@@ -244,15 +243,15 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                                 strTxt = strTxt.Replace(delimiter, " ");
                                 strTxt = strTxt.Replace(Environment.NewLine, " ");
 
-                                if (aRemark.MarkerType == MarkerType.AUTOMATIC)
+                                if (aRemark.MarkerType == MarkerType.AnalyseMarker)
                                 {
                                     strAnnotation = "AM: ";
                                 }
-                                else if (aRemark.MarkerType == MarkerType.LIVE_MARKER)
+                                else if (aRemark.MarkerType == MarkerType.LiveMarker)
                                 {
                                     strAnnotation = "LM: ";
                                 }
-                                else if (aRemark.MarkerType == MarkerType.REMARK)
+                                else if (aRemark.MarkerType == MarkerType.ReferenceMarker)
                                 {
                                     strAnnotation = "RM: ";
                                 }
@@ -393,7 +392,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                             {
                                 await Helpers.CurrentAppDispatcher.InvokeAsync(new Func<Task>(async () =>
                                 {
-                                    await progressCallback.Invoke(percNew, 100, null);
+                                    await progressCallback.Invoke(null, percNew);
                                 }));
                             }
 
@@ -408,7 +407,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                         // no frames.
                         await Helpers.CurrentAppDispatcher.InvokeAsync(new Func<Task>(async () =>
                         {
-                            await progressCallback.Invoke(1, 1, null);
+                            await progressCallback.Invoke(null, 100);
                         }));
                     }
 

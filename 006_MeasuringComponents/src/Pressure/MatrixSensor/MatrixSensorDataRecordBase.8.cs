@@ -39,14 +39,14 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                     // a property is missing from the device.
                     ushort u16_clientType = 0;
                     string st_clientType = "unknown";
-                    if (TransferData.GetDeviceProperty(clientProperties, BaseConstants.PROP_DEVICE_TYPE, ref u16_clientType))
+                    if (TransferData.GetDeviceProperty(clientProperties, BaseConstants.PROP_DEVICE_TYPE, out u16_clientType))
                     {
                         st_clientType = u16_clientType.ToString();
                     }
 
                     ushort u16_clientSubType = 0;
                     string st_clientSubType = "unknown";
-                    if (TransferData.GetDeviceProperty(clientProperties, BaseConstants.PROP_DEVICE_SUBTYPE, ref u16_clientSubType))
+                    if (TransferData.GetDeviceProperty(clientProperties, BaseConstants.PROP_DEVICE_SUBTYPE, out u16_clientSubType))
                     {
                         string subComment = "";
                         try
@@ -168,7 +168,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
                     ushort u16_sensorType = 0;
                     string st_sensorType = "unknown";
-                    if (TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_TYPE, ref u16_sensorType))
+                    if (TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_TYPE, out u16_sensorType))
                     {
                         string subComment = "";
                         try
@@ -184,12 +184,12 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
                     ushort u16_sensorSubType = 0;
                     string st_sensorSubType = "unknown";
-                    if (TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_SUBTYPE, ref u16_sensorSubType))
+                    if (TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_SUBTYPE, out u16_sensorSubType))
                     {
                         // The subtype is read as a horizontal position only for the hybrid sensor
                         // type. Any other type writes the bare number, so this check depends on
                         // the sensor type having been read first.
-                        if(u16_sensorType == (ushort)VisuPressSensorType.MatrixPressureSensorHybrid)
+                        if(u16_sensorType == (ushort)VisuPressSensorType.PlantaPressCC)
                         {
                             string subComment = "";
                             try
@@ -217,11 +217,11 @@ namespace MeasuringComponents.Pressure.MatrixSensor
 
                     ushort u16_sensorVariant = 0;
                     string st_sensorVariant = "unknown";
-                    if (TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_MODEL, ref u16_sensorVariant))
+                    if (TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_MODEL, out u16_sensorVariant))
                     {
                         // The variant decoding into size names applies only to the hybrid sensor
                         // type; other types write the raw number.
-                        if (u16_sensorType == (ushort)VisuPressSensorType.MatrixPressureSensorHybrid)
+                        if (u16_sensorType == (ushort)VisuPressSensorType.PlantaPressCC)
                         {
                             string subComment = "";
                             try
@@ -264,7 +264,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                     string st_sensorPositionId = "unknown"; 
                     // Only ids within the HorizontalPosition range get a name. Anything outside it
                     // stays "unknown" rather than printing a number with no matching position.
-                    if (u16_sensorPositionId >= (int)HorizontalPosition.NotSet && u16_sensorPositionId <= (int)HorizontalPosition.Right)
+                    if (u16_sensorPositionId >= (int)HorizontalPosition.None && u16_sensorPositionId <= (int)HorizontalPosition.Right)
                     {
                         string subComment = "";
                         try
@@ -302,7 +302,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                     byte isRecordRepaired = 0;
                     string recordRepairedStringBool = "NO";
                     if (TransferData.GetDeviceProperty(sensorProperties,
-                        BaseConstants.PROP_SENSOR_RECORDREPAIRED, ref isRecordRepaired))
+                        BaseConstants.PROP_SENSOR_RECORDREPAIRED, out isRecordRepaired))
                     {
                         // Only a stored byte value of 1 counts as repaired; a missing property or
                         // any other value writes "NO".

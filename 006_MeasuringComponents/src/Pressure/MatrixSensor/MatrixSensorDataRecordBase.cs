@@ -13,11 +13,7 @@ using System.Windows.Media;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress;
 using VisuPress.CoreTypes;
-using VisuPress.Language;
 using VisuPress.Logging;
-using VisuPress.Messages;
-using VisuPress.Pressure.Settings;
-using VisuPress.Settings.Framework;
 
 namespace MeasuringComponents.Pressure.MatrixSensor
 {
@@ -255,7 +251,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
         /// VisuPress sensor type member read-only.
         /// </summary>
         [DataMember(Name = "VisuPressSensorType")]
-        protected VisuPressSensorType m_VisuPressSensorType = VisuPressSensorType.Undefined;
+        protected VisuPressSensorType m_VisuPressSensorType = VisuPressSensorType.Unknown;
 
         public VisuPressSensorType VisuPressSensorType
         {

@@ -1,0 +1,148 @@
+using System;
+using System.Globalization;
+using System.Linq;
+
+namespace FtdiCommunication.MatrixSensor.IMU
+{
+    /// <summary>
+    /// A vector of IMU values; ToString gives the components separated by ';' (one CSV column each).
+    /// </summary>
+    public class IMUVector
+    {
+        public float[] Values { get; private set; }
+
+        public IMUVector(int length)
+        {
+            Values = new float[length];
+        }
+
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            return string.Join(";", Values.Select(v => v.ToString(format, formatProvider)));
+        }
+
+        public override string ToString()
+        {
+            return ToString("G", CultureInfo.CurrentCulture);
+        }
+    }
+
+    /// <summary>
+    /// The IMU values of one frame; only the requested ones are filled.
+    /// </summary>
+    public class IMUValues
+    {
+        public IMUVector Acceleration { get; } = new IMUVector(3);
+        public IMUVector MagneticFieldStrength { get; } = new IMUVector(3);
+        public IMUVector AngularRate { get; } = new IMUVector(3);
+        public IMUVector EulerAngles { get; } = new IMUVector(3);
+        public IMUVector Quaternion { get; } = new IMUVector(4);
+        public IMUVector LinearAcceleration { get; } = new IMUVector(3);
+        public IMUVector GravityVector { get; } = new IMUVector(3);
+        public float Temperature { get; set; }
+    }
+
+    /// <summary>
+    /// One IMU frame of a client, decoded from the raw little-endian float values the client sends in
+    /// the order of the IMUDataRequest bits.
+    /// </summary>
+    public class MatrixIMUData
+    {
+        public IMUDataRequest Request { get; private set; }
+        public IMUValues Data { get; } = new IMUValues();
+
+        public MatrixIMUData()
+        {
+            Request = new IMUDataRequest();
+        }
+
+        public MatrixIMUData(byte[] rawData, IMUDataRequest request)
+        {
+            Request = request ?? new IMUDataRequest();
+            int offset = 0;
+            if (Request.Acceleration) offset = Read(rawData, offset, Data.Acceleration);
+            if (Request.MagneticFieldStrength) offset = Read(rawData, offset, Data.MagneticFieldStrength);
+            if (Request.AngularRate) offset = Read(rawData, offset, Data.AngularRate);
+            if (Request.EulerAngles) offset = Read(rawData, offset, Data.EulerAngles);
+            if (Request.Quaternion) offset = Read(rawData, offset, Data.Quaternion);
+            if (Request.LinearAcceleration) offset = Read(rawData, offset, Data.LinearAcceleration);
+            if (Request.GravityVector) offset = Read(rawData, offset, Data.GravityVector);
+            if (Request.Temperature) Data.Temperature = BitConverter.ToSingle(rawData, offset);
+        }
+
+        private static int Read(byte[] rawData, int offset, IMUVector vector)
+        {
+            for (int i = 0; i < vector.Values.Length; i++, offset += 4)
+                vector.Values[i] = BitConverter.ToSingle(rawData, offset);
+            return offset;
+        }
+
+        private static int Write(byte[] rawData, int offset, IMUVector vector)
+        {
+            for (int i = 0; i < vector.Values.Length; i++, offset += 4)
+                Buffer.BlockCopy(BitConverter.GetBytes(vector.Values[i]), 0, rawData, offset, 4);
+            return offset;
+        }
+
+        /// <summary>
+        /// The frame as raw bytes in the layout the (byte[], IMUDataRequest) constructor reads;
+        /// GetIMURawDataByteLength(Request) long.
+        /// </summary>
+        public byte[] GetRawDataAsByteArray()
+        {
+            byte[] rawData = new byte[GetIMURawDataByteLength(Request)];
+            int offset = 0;
+            if (Request.Acceleration) offset = Write(rawData, offset, Data.Acceleration);
+            if (Request.MagneticFieldStrength) offset = Write(rawData, offset, Data.MagneticFieldStrength);
+            if (Request.AngularRate) offset = Write(rawData, offset, Data.AngularRate);
+            if (Request.EulerAngles) offset = Write(rawData, offset, Data.EulerAngles);
+            if (Request.Quaternion) offset = Write(rawData, offset, Data.Quaternion);
+            if (Request.LinearAcceleration) offset = Write(rawData, offset, Data.LinearAcceleration);
+            if (Request.GravityVector) offset = Write(rawData, offset, Data.GravityVector);
+            if (Request.Temperature) Buffer.BlockCopy(BitConverter.GetBytes(Data.Temperature), 0, rawData, offset, 4);
+            return rawData;
+        }
+
+        /// <summary>
+        /// Bytes of one raw frame for the request: 4 per float value.
+        /// </summary>
+        public static int GetIMURawDataByteLength(IMUDataRequest request)
+        {
+            if (request == null)
+                return 0;
+            int floats = 0;
+            if (request.Acceleration) floats += 3;
+            if (request.MagneticFieldStrength) floats += 3;
+            if (request.AngularRate) floats += 3;
+            if (request.EulerAngles) floats += 3;
+            if (request.Quaternion) floats += 4;
+            if (request.LinearAcceleration) floats += 3;
+            if (request.GravityVector) floats += 3;
+            if (request.Temperature) floats += 1;
+            return floats * 4;
+        }
+
+        #region Flat values (seat mat IMU control)
+
+        public long TimeStamp { get; set; }
+        public string SensorId { get; set; } = "";
+        public float LinAccX { get { return Data.LinearAcceleration.Values[0]; } }
+        public float LinAccY { get { return Data.LinearAcceleration.Values[1]; } }
+        public float LinAccZ { get { return Data.LinearAcceleration.Values[2]; } }
+        public float AngVelX { get { return Data.AngularRate.Values[0]; } }
+        public float AngVelY { get { return Data.AngularRate.Values[1]; } }
+        public float AngVelZ { get { return Data.AngularRate.Values[2]; } }
+        public float TempData { get { return Data.Temperature; } }
+        /// <summary>Magnitude of the acceleration in g.</summary>
+        public float GForceData
+        {
+            get
+            {
+                float[] a = Data.Acceleration.Values;
+                return (float)(Math.Sqrt(a[0] * a[0] + a[1] * a[1] + a[2] * a[2]) / 9.80665);
+            }
+        }
+
+        #endregion
+    }
+}
