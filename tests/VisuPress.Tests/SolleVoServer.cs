@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,25 +16,21 @@ namespace VisuPress.Tests
     /// </summary>
     internal sealed class SolleVoServer : IDisposable
     {
-        private readonly string m_TempFolder = Path.Combine(Path.GetTempPath(), "sollevo-" + Guid.NewGuid().ToString("N"));
+        private readonly TempFolder m_TempFolder = new TempFolder();
         private readonly string m_LocationFile;
 
         public SolleVoServer()
         {
             var settings = Settings.Default;
-            Directory.CreateDirectory(m_TempFolder);
-            settings.VisuPressModeSpecificSettings[settings.VisuPressMode]["VisuPressDocumentFolder"] = m_TempFolder;
+            settings.VisuPressModeSpecificSettings[settings.VisuPressMode]["VisuPressDocumentFolder"] = m_TempFolder.Path;
             m_LocationFile = Path.Combine(AppContext.BaseDirectory, settings.DatabaseLocationFileName);
-            File.WriteAllText(m_LocationFile, Path.Combine(m_TempFolder, "db", "SolleVoTest.db"));
+            File.WriteAllText(m_LocationFile, Path.Combine(m_TempFolder.Path, "db", "SolleVoTest.db"));
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
+            int port = Loopback.FreePort();
             Program.ShutDown_CancelationToken = new CancellationTokenSource();
             Server = Task.Run(() => Program.Main(new[] { "--urls", $"http://127.0.0.1:{port}" }));
             Address = $"http://127.0.0.1:{port}/";
+            Client = new HttpClient { BaseAddress = new Uri(Address), Timeout = TimeSpan.FromSeconds(30) };
 
             for (int i = 0; !Server.IsCompleted; i++)
             {
@@ -47,11 +43,15 @@ namespace VisuPress.Tests
         /// <summary>Base address, ending with '/'.</summary>
         public string Address { get; }
 
+        /// <summary>A client with Address as its base address.</summary>
+        public HttpClient Client { get; }
+
         /// <summary>The running Program.Main.</summary>
         public Task Server { get; }
 
         public void Dispose()
         {
+            Client.Dispose();
             Program.ShutDown_CancelationToken.Cancel();
             Server.Wait(TimeSpan.FromSeconds(30));
             var settings = Settings.Default;
@@ -59,7 +59,7 @@ namespace VisuPress.Tests
             settings.Save();
             File.Delete(m_LocationFile);
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            Directory.Delete(m_TempFolder, true);
+            m_TempFolder.Dispose();
         }
     }
 }

@@ -28,19 +28,11 @@ namespace VisuPress.Tests
         private const string Functions = "dorrorix/api/1.0/Functions";
 
         private readonly SolleVoServer m_SolleVo = new SolleVoServer();
-        private readonly Task m_Server;
-        private readonly HttpClient m_Client;
-
-        public SolleVoTests()
-        {
-            m_Server = m_SolleVo.Server;
-            m_Client = new HttpClient { BaseAddress = new Uri(m_SolleVo.Address), Timeout = TimeSpan.FromSeconds(30) };
-        }
+        private HttpClient Client => m_SolleVo.Client;
 
         public void Dispose()
         {
             m_SolleVo.Dispose();
-            m_Client.Dispose();
         }
 
         #region Helpers
@@ -71,7 +63,7 @@ namespace VisuPress.Tests
             }
         }
 
-        private static MultipartFormDataContent Form(string field, byte[] content, string fileName)
+        internal static MultipartFormDataContent Form(string field, byte[] content, string fileName)
         {
             var file = new ByteArrayContent(content);
             file.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
@@ -80,13 +72,13 @@ namespace VisuPress.Tests
 
         private async Task<HttpStatusCode> Send(HttpMethod method, string path, HttpContent content = null)
         {
-            using var response = await m_Client.SendAsync(new HttpRequestMessage(method, path) { Content = content });
+            using var response = await Client.SendAsync(new HttpRequestMessage(method, path) { Content = content });
             return response.StatusCode;
         }
 
         private async Task<JToken> GetJson(string path)
         {
-            using var response = await m_Client.GetAsync(path);
+            using var response = await Client.GetAsync(path);
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             return JToken.Parse(await response.Content.ReadAsStringAsync());
         }
@@ -115,7 +107,7 @@ namespace VisuPress.Tests
 
             byte[] png = { 0x89, (byte)'P', (byte)'N', (byte)'G', 1, 2, 3 };
             Assert.Equal(HttpStatusCode.OK, await Send(HttpMethod.Put, $"{Customers}/K-1/image", Form("imageFile", png, "me.png")));
-            Assert.Equal(png, await m_Client.GetByteArrayAsync($"{Customers}/K-1/image"));
+            Assert.Equal(png, await Client.GetByteArrayAsync($"{Customers}/K-1/image"));
             Assert.Equal($"/{Customers}/K-1/image", (string)(await GetJson($"{Customers}/K-1/masterdata/info"))["Links"]["Image"]);
             Assert.Equal(HttpStatusCode.OK, await Send(HttpMethod.Delete, $"{Customers}/K-1/image"));
             Assert.Equal(HttpStatusCode.NotFound, await Send(HttpMethod.Get, $"{Customers}/K-1/image"));
@@ -147,18 +139,18 @@ namespace VisuPress.Tests
             Assert.Equal(parent.RecordId, (string)parentInfo["Id"]);
             Assert.Equal($"/{records}/childrecords", (string)parentInfo["Links"]["ChildRecords"]);
             Assert.Equal(start, (DateTime)(await GetJson($"{records}/info"))["RecordStart"]);
-            Assert.Equal(parentFile, await m_Client.GetByteArrayAsync(records));
+            Assert.Equal(parentFile, await Client.GetByteArrayAsync(records));
 
             Assert.Equal(2, (await GetJson($"{records}/childrecords")).Count());
             string child = $"{records}/childrecords/{child1.RecordId}";
             Assert.Equal(parent.RecordId, (string)(await GetJson($"{child}/info"))["ParentRecordId"]);
-            Assert.Equal(childFile1, await m_Client.GetByteArrayAsync(child));
+            Assert.Equal(childFile1, await Client.GetByteArrayAsync(child));
 
             byte[] pdf = Encoding.ASCII.GetBytes("%PDF-1.4 report");
             foreach (string level in new[] { records, child })
             {
                 Assert.Equal(HttpStatusCode.OK, await Send(HttpMethod.Put, $"{level}/pdfreport", Form("reportFile", pdf, "report.pdf")));
-                Assert.Equal(pdf, await m_Client.GetByteArrayAsync($"{level}/pdfreport"));
+                Assert.Equal(pdf, await Client.GetByteArrayAsync($"{level}/pdfreport"));
                 Assert.Equal(HttpStatusCode.OK, await Send(HttpMethod.Delete, $"{level}/pdfreport"));
                 Assert.Equal(HttpStatusCode.NotFound, await Send(HttpMethod.Get, $"{level}/pdfreport"));
             }
@@ -183,7 +175,7 @@ namespace VisuPress.Tests
         [Fact]
         public async Task Functions_StreamCallsToSubscriberAndShutDown()
         {
-            using var stream = await m_Client.GetAsync($"{Functions}/app-1/subscribe", HttpCompletionOption.ResponseHeadersRead);
+            using var stream = await Client.GetAsync($"{Functions}/app-1/subscribe", HttpCompletionOption.ResponseHeadersRead);
             using var reader = new StreamReader(await stream.Content.ReadAsStreamAsync());
 
             async Task<JObject> NextCall()
@@ -224,7 +216,7 @@ namespace VisuPress.Tests
             Assert.Null(await reader.ReadLineAsync());
 
             Assert.Equal(HttpStatusCode.OK, await Send(HttpMethod.Get, $"{Functions}/shutdown_for_service"));
-            Assert.True(m_Server.Wait(TimeSpan.FromSeconds(30)));
+            Assert.True(m_SolleVo.Server.Wait(TimeSpan.FromSeconds(30)));
         }
 
         [Fact]

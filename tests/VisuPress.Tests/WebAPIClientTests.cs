@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using VisuPress.CoreTypes;
@@ -21,16 +20,10 @@ namespace VisuPress.Tests
         private const string Customers = "visupress/api/1.0/Customers";
 
         private readonly SolleVoServer m_Server = new SolleVoServer();
-        private readonly HttpClient m_Http;
-
-        public WebAPIClientTests()
-        {
-            m_Http = new HttpClient { BaseAddress = new Uri(m_Server.Address), Timeout = TimeSpan.FromSeconds(30) };
-        }
+        private HttpClient Http => m_Server.Client;
 
         public void Dispose()
         {
-            m_Http.Dispose();
             m_Server.Dispose();
         }
 
@@ -39,15 +32,13 @@ namespace VisuPress.Tests
         private async Task PostCustomer(string accountNumber)
         {
             var masterData = new StringContent($"{{\"AccountNumber\":\"{accountNumber}\",\"FamilyName\":\"Berg\"}}", Encoding.UTF8, "application/json");
-            using var response = await m_Http.PostAsync($"{Customers}/{accountNumber}/masterdata", masterData);
+            using var response = await Http.PostAsync($"{Customers}/{accountNumber}/masterdata", masterData);
             Assert.Equal(HttpStatusCode.Created, response.StatusCode);
         }
 
         private async Task PutRecord(string path, RecordDataMetaInfo record)
         {
-            var file = new ByteArrayContent(SolleVoTests.RecordFile.Build(record));
-            file.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-            using var response = await m_Http.PutAsync(path, new MultipartFormDataContent { { file, "recordFile", "record.vprec" } });
+            using var response = await Http.PutAsync(path, SolleVoTests.Form("recordFile", SolleVoTests.RecordFile.Build(record), "record.vprec"));
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         }
 
@@ -69,7 +60,7 @@ namespace VisuPress.Tests
             Assert.True(await client.SubscribeFunctionsAPI("vp-1"));
             Assert.Equal(VisuPressFunctionType.SubscriptionResponse, Next(calls).RequestType);
 
-            using (var request = await m_Http.GetAsync("dorrorix/api/1.0/Functions/vp-1/customers/K-1/records/R-1/childrecords/R-2"))
+            using (var request = await Http.GetAsync("dorrorix/api/1.0/Functions/vp-1/customers/K-1/records/R-1/childrecords/R-2"))
             {
                 Assert.Equal(HttpStatusCode.OK, request.StatusCode);
             }
@@ -84,7 +75,7 @@ namespace VisuPress.Tests
             // server no longer knows the subscriber.
             Assert.True(await client.UnsubscribeFunctionsAPI("vp-1"));
             Assert.Equal(VisuPressFunctionType.UnsubscriptionResponse, Next(calls).RequestType);
-            using (var request = await m_Http.GetAsync("dorrorix/api/1.0/Functions/vp-1/customers"))
+            using (var request = await Http.GetAsync("dorrorix/api/1.0/Functions/vp-1/customers"))
             {
                 Assert.Equal(HttpStatusCode.NotFound, request.StatusCode);
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using VisuPress.UpdateService;
@@ -20,12 +19,7 @@ namespace VisuPress.Tests.BaseComponents
 
             public JsonServer(Func<string, Dictionary<string, string>> files)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-
-                BaseUrl = "http://127.0.0.1:" + port;
+                BaseUrl = "http://127.0.0.1:" + Loopback.FreePort();
                 var bodies = files(BaseUrl);
                 m_Listener.Prefixes.Add(BaseUrl + "/");
                 m_Listener.Start();

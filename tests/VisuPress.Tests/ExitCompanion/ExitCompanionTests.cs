@@ -27,23 +27,17 @@ namespace VisuPress.Tests.ExitCompanion
         {
             // A copy of a harmless program under a short name no other process has.
             string name = "vpx" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            string copy = Path.Combine(Path.GetTempPath(), name);
+            using var temp = new TempFolder();
+            string copy = Path.Combine(temp.Path, name);
             File.Copy("/bin/sleep", copy);
             File.SetUnixFileMode(copy, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
-            try
+            using (Process target = Process.Start(copy, "60"))
             {
-                using (Process target = Process.Start(copy, "60"))
-                {
-                    string output = RunExitCompanion(name);
+                string output = RunExitCompanion(name);
 
-                    Assert.True(target.WaitForExit(10000));
-                    Assert.Contains("Process " + name + " closed successful.", output);
-                }
-            }
-            finally
-            {
-                File.Delete(copy);
+                Assert.True(target.WaitForExit(10000));
+                Assert.Contains("Process " + name + " closed successful.", output);
             }
         }
 

@@ -73,7 +73,7 @@ namespace VisuPress.CoreTypes
             byte[] bytes = ImageBytes ?? CreateImageBytesFromBase64();
             if (bytes.Length == 0) return false;
             File.WriteAllBytes(filePath, bytes);
-            return File.Exists(filePath);
+            return true;
         }
 
         /// <summary>

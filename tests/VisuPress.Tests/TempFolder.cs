@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace VisuPress.Tests.BaseComponents
+namespace VisuPress.Tests
 {
     /// <summary>
     /// A fresh folder under the system temp path, removed again on Dispose.
@@ -10,7 +10,7 @@ namespace VisuPress.Tests.BaseComponents
     {
         public TempFolder()
         {
-            Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vp003-" + Guid.NewGuid().ToString("N"));
+            Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "vptest-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path);
         }
 
