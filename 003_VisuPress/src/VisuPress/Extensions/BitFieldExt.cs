@@ -78,7 +78,7 @@ namespace VisuPress.Extensions
                         }
                         else if (propType == typeof(int))
                         {
-                            result = (int)(int.MaxValue + raw + 1);
+                            result = (int)(uint.MaxValue + raw + 1);
                         }
                         else if (propType == typeof(long))
                         {

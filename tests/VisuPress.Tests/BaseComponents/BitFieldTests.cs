@@ -1,0 +1,24 @@
+using VisuPress.Extensions;
+using Xunit;
+
+namespace VisuPress.Tests.BaseComponents
+{
+    public class BitFieldTests
+    {
+        [BitFieldNumberOfBits(8)]
+        public struct LevelBits : IBitField
+        {
+            [BitFieldInfo(0, 4)] public byte Mode { get; set; }
+            [BitFieldInfo(4, 4)] public int Level { get; set; }
+        }
+
+        [Fact]
+        public void Create_SignedIntFieldWithTopBitSetIsNegative()
+        {
+            LevelBits bits = BitField.Create<LevelBits>(0xE5);
+
+            Assert.Equal(5, bits.Mode);
+            Assert.Equal(-2, bits.Level);
+        }
+    }
+}
