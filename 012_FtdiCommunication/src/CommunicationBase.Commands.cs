@@ -97,14 +97,15 @@ namespace FtdiCommunication
             return Concat((events ?? new ushort[0]).Select(e => ConvertToBytesFrom<ushort>(e)).ToArray());
         }
 
-        protected ushort[] BytesToEvents(byte[] reply)
+        /// <summary>A reply that lists 2-byte values (events, client addresses); null stays null.</summary>
+        protected ushort[] ToUInt16Array(byte[] reply)
         {
             if (reply == null)
                 return null;
-            ushort[] events = new ushort[reply.Length / 2];
-            for (int i = 0; i < events.Length; i++)
-                events[i] = ReadValue<ushort>(reply, 2 * i, 2);
-            return events;
+            ushort[] values = new ushort[reply.Length / 2];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = ReadValue<ushort>(reply, 2 * i, 2);
+            return values;
         }
 
         #endregion
@@ -167,18 +168,24 @@ namespace FtdiCommunication
         /// <summary>The reply lists the events that are subscribed now.</summary>
         protected async Task<ushort[]> SubscribeEventsBase(string pnpDeviceId, ushort devAddr, ushort[] arrEventsToSubscribe)
         {
-            return BytesToEvents(await TransactAsync(pnpDeviceId, devAddr, CMD_SUBSCRIBEEVENTS, EventsToBytes(arrEventsToSubscribe)));
+            return ToUInt16Array(await TransactAsync(pnpDeviceId, devAddr, CMD_SUBSCRIBEEVENTS, EventsToBytes(arrEventsToSubscribe)));
         }
 
         /// <summary>The reply lists the events that were unsubscribed.</summary>
         protected async Task<ushort[]> UnsubscribeEventsBase(string pnpDeviceId, ushort devAddr, ushort[] arrEventsToUnsubscribe)
         {
-            return BytesToEvents(await TransactAsync(pnpDeviceId, devAddr, CMD_UNSUBSCRIBEEVENTS, EventsToBytes(arrEventsToUnsubscribe)));
+            return ToUInt16Array(await TransactAsync(pnpDeviceId, devAddr, CMD_UNSUBSCRIBEEVENTS, EventsToBytes(arrEventsToUnsubscribe)));
+        }
+
+        /// <summary>Addresses of the clients the hub has connected; null when the hub does not answer.</summary>
+        internal async Task<ushort[]> GetConnectedClientsBase(string pnpDeviceId)
+        {
+            return ToUInt16Array(await TransactAsync(pnpDeviceId, (ushort)EInternalClientAddresses.HubDevAddrZero, CMD_GETCONNECTEDCLIENTS, null));
         }
 
         protected async Task<ushort[]> GetEventsBase(string pnpDeviceId, ushort devAddr, EGetEventsFilter requestedEvents)
         {
-            return BytesToEvents(await TransactAsync(pnpDeviceId, devAddr, CMD_GETEVENS, new byte[] { (byte)requestedEvents }));
+            return ToUInt16Array(await TransactAsync(pnpDeviceId, devAddr, CMD_GETEVENS, new byte[] { (byte)requestedEvents }));
         }
 
         #endregion
@@ -251,7 +258,7 @@ namespace FtdiCommunication
             int nEnd = Array.IndexOf(reply, (byte)0);
             if (nEnd < 0 || (reply.Length - nEnd - 1) % 4 != 0)
                 return null;
-            string sUnit = TransferData.ByteArrayToString(reply.Take(nEnd).ToArray(), false, CommunicationIsBigEndian);
+            string sUnit = ByteArrayToString(reply.Take(nEnd).ToArray());
             float[] values = new float[(reply.Length - nEnd - 1) / 4];
             for (int i = 0; i < values.Length; i++)
                 values[i] = ReadValue<float>(reply, nEnd + 1 + 4 * i, 4);

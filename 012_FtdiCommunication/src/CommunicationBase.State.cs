@@ -65,7 +65,7 @@ namespace FtdiCommunication
         /// A new message id on every read, unique within the process (0 is never used), so replies
         /// can be matched to requests of any connection manager.
         /// </summary>
-        protected internal ushort MessageId
+        protected ushort MessageId
         {
             get
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
@@ -60,14 +61,23 @@ namespace FtdiCommunication.MatrixSensor.IMU
         {
             Request = request ?? new IMUDataRequest();
             int offset = 0;
-            if (Request.Acceleration) offset = Read(rawData, offset, Data.Acceleration);
-            if (Request.MagneticFieldStrength) offset = Read(rawData, offset, Data.MagneticFieldStrength);
-            if (Request.AngularRate) offset = Read(rawData, offset, Data.AngularRate);
-            if (Request.EulerAngles) offset = Read(rawData, offset, Data.EulerAngles);
-            if (Request.Quaternion) offset = Read(rawData, offset, Data.Quaternion);
-            if (Request.LinearAcceleration) offset = Read(rawData, offset, Data.LinearAcceleration);
-            if (Request.GravityVector) offset = Read(rawData, offset, Data.GravityVector);
+            foreach (IMUVector vector in RequestedVectors())
+                offset = Read(rawData, offset, vector);
             if (Request.Temperature) Data.Temperature = BitConverter.ToSingle(rawData, offset);
+        }
+
+        /// <summary>
+        /// The requested vectors in the order of the raw frame; the temperature follows them.
+        /// </summary>
+        private IEnumerable<IMUVector> RequestedVectors()
+        {
+            if (Request.Acceleration) yield return Data.Acceleration;
+            if (Request.MagneticFieldStrength) yield return Data.MagneticFieldStrength;
+            if (Request.AngularRate) yield return Data.AngularRate;
+            if (Request.EulerAngles) yield return Data.EulerAngles;
+            if (Request.Quaternion) yield return Data.Quaternion;
+            if (Request.LinearAcceleration) yield return Data.LinearAcceleration;
+            if (Request.GravityVector) yield return Data.GravityVector;
         }
 
         private static int Read(byte[] rawData, int offset, IMUVector vector)
@@ -92,13 +102,8 @@ namespace FtdiCommunication.MatrixSensor.IMU
         {
             byte[] rawData = new byte[GetIMURawDataByteLength(Request)];
             int offset = 0;
-            if (Request.Acceleration) offset = Write(rawData, offset, Data.Acceleration);
-            if (Request.MagneticFieldStrength) offset = Write(rawData, offset, Data.MagneticFieldStrength);
-            if (Request.AngularRate) offset = Write(rawData, offset, Data.AngularRate);
-            if (Request.EulerAngles) offset = Write(rawData, offset, Data.EulerAngles);
-            if (Request.Quaternion) offset = Write(rawData, offset, Data.Quaternion);
-            if (Request.LinearAcceleration) offset = Write(rawData, offset, Data.LinearAcceleration);
-            if (Request.GravityVector) offset = Write(rawData, offset, Data.GravityVector);
+            foreach (IMUVector vector in RequestedVectors())
+                offset = Write(rawData, offset, vector);
             if (Request.Temperature) Buffer.BlockCopy(BitConverter.GetBytes(Data.Temperature), 0, rawData, offset, 4);
             return rawData;
         }

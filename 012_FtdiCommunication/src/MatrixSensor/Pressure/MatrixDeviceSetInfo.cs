@@ -186,7 +186,7 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             byte[] value;
             if (data == null || !data.ClientProperties.TryGetValue(BaseConstants.PROP_DEVICE_IMUSUPPORTEDVERSION, out value) || value == null)
                 return null;
-            return TransferData.ByteArrayToString((byte[])value.Clone(), true, BaseConstants.CommunicationIsBigEndian);
+            return PropertyString(value);
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             data.ClientProperties = new Dictionary<ushort, byte[]>(clientProperties);
             byte[] serial;
             if (clientProperties.TryGetValue(BaseConstants.PROP_DEVICE_SERIALNUMBER, out serial) && serial != null)
-                data.DeviceSerialNumber = TransferData.ByteArrayToString((byte[])serial.Clone(), true, BaseConstants.CommunicationIsBigEndian);
+                data.DeviceSerialNumber = PropertyString(serial);
         }
 
         /// <summary>
@@ -227,9 +227,9 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             data.SensorProperties = new Dictionary<ushort, byte[]>(sensorProperties);
             byte[] value;
             if (sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_SERIALNUMBER, out value) && value != null)
-                data.SensorSerialNumber = TransferData.ByteArrayToString((byte[])value.Clone(), true, BaseConstants.CommunicationIsBigEndian);
+                data.SensorSerialNumber = PropertyString(value);
             if (sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_SENSORSURFACEAREA, out value) && value != null && value.Length >= 4)
-                data.SensorSurfaceAreaInMM2 = TransferData.ConvertBytesTo<uint>((byte[])value.Clone(), 0, BaseConstants.CommunicationIsBigEndian);
+                data.SensorSurfaceAreaInMM2 = PropertyValue<uint>(value);
             m_SensorDataArray[clientIndex] = data;
             SetGenericSensorRenderParametersForConnectedSensor(clientIndex, ref sensorProperties);
         }
@@ -250,15 +250,29 @@ namespace FtdiCommunication.MatrixSensor.Pressure
                 || !sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_NUMOFCELLS, out cells) || cells == null || cells.Length < 2
                 || !sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_HWVERSION, out hw) || hw == null)
                 return false;
-            bool bigEndian = BaseConstants.CommunicationIsBigEndian;
-            sensorTypeId = TransferData.ConvertBytesTo<ushort>((byte[])type.Clone(), 0, bigEndian);
-            sensorSubTypeId = TransferData.ConvertBytesTo<ushort>((byte[])subType.Clone(), 0, bigEndian);
-            sensorCellCount = TransferData.ConvertBytesTo<ushort>((byte[])cells.Clone(), 0, bigEndian);
-            sensorHWVersion = TransferData.ByteArrayToString((byte[])hw.Clone(), true, bigEndian);
+            sensorTypeId = PropertyValue<ushort>(type);
+            sensorSubTypeId = PropertyValue<ushort>(subType);
+            sensorCellCount = PropertyValue<ushort>(cells);
+            sensorHWVersion = PropertyString(hw);
             sensorVariantId = 0xFFFF;
             if (sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_MODEL, out model) && model != null && model.Length >= 2)
-                sensorVariantId = TransferData.ConvertBytesTo<ushort>((byte[])model.Clone(), 0, bigEndian);
+                sensorVariantId = PropertyValue<ushort>(model);
             return true;
+        }
+
+        /// <summary>
+        /// Property values are decoded from a copy: TransferData reverses a big-endian array in place,
+        /// and the property dictionaries keep the values as received.
+        /// </summary>
+        private static T PropertyValue<T>(byte[] value)
+        {
+            return TransferData.ConvertBytesTo<T>((byte[])value.Clone(), 0, BaseConstants.CommunicationIsBigEndian);
+        }
+
+        /// <summary>A zero-terminated string property.</summary>
+        private static string PropertyString(byte[] value)
+        {
+            return TransferData.ByteArrayToString((byte[])value.Clone(), true, BaseConstants.CommunicationIsBigEndian);
         }
 
         #region Generic render parameters
