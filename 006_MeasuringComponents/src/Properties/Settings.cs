@@ -10,9 +10,6 @@ namespace MeasuringComponents.Properties {
             get {
                 return (global::System.Windows.Media.Color)global::System.Windows.Media.ColorConverter.ConvertFromString(this.ZonesFontColorText);
             }
-            set {
-                this.ZonesFontColorText = value.ToString();
-            }
         }
     }
 }

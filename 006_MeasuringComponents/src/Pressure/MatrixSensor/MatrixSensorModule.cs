@@ -1,64 +1,43 @@
-using System.Collections.Generic;
-using System.Threading;
-
 using MeasuringComponents.Pressure.MatrixSensor;
 
 namespace FtdiCommunication.MatrixSensor
 {
     /// <summary>
     /// The serial matrix sensor module(s) of this application: port, read frequency and error
-    /// counter, plus which module instance serves which device index.
+    /// counter, plus which module instance serves which device index. No serial sensor module is
+    /// created in this build, so no device index is assigned to a module instance and the values
+    /// stay at "no module".
     /// </summary>
     public class MatrixSensorModule : BaseSensorDevice
     {
         #region Singleton
-        private static readonly MatrixSensorModule m_Instance = new MatrixSensorModule();
-
-        public static MatrixSensorModule Instance
-        {
-            get { return m_Instance; }
-        }
+        public static MatrixSensorModule Instance { get; } = new MatrixSensorModule();
 
         private MatrixSensorModule()
         {
         }
         #endregion
 
-        #region Members
-        private int m_ErrorCounter = 0;
-        private readonly List<int> m_AssignedDeviceIndices = new List<int>();
-        #endregion
-
         #region Properties
         /// <summary>
         /// True once a module instance was created for a connected sensor module.
         /// </summary>
-        public bool WasInstanceCreationSuccessfull { get; set; } = false;
+        public bool WasInstanceCreationSuccessfull => false;
 
         /// <summary>
         /// Reads per second of the module (0 while unknown).
         /// </summary>
-        public float AccessFrequency { get; set; } = 0f;
+        public float AccessFrequency => 0f;
 
-        public string SerialSensorModulePortName { get; set; } = "";
+        public string SerialSensorModulePortName => "";
 
-        public string SerialSensorModulePortDescription { get; set; } = "";
-
-        /// <summary>
-        /// Device indices in the order of the module instances (position = instance index).
-        /// </summary>
-        public List<int> AssignedDeviceIndices
-        {
-            get { return m_AssignedDeviceIndices; }
-        }
+        public string SerialSensorModulePortDescription => "";
 
         /// <summary>
-        /// Returns the number of errors counted since the last read and sets the counter back to 0.
+        /// Returns the number of errors counted since the last read and sets the counter back to 0
+        /// (always 0 without a module).
         /// </summary>
-        public int ResetErrorCounterAndGetCurrValue
-        {
-            get { return Interlocked.Exchange(ref m_ErrorCounter, 0); }
-        }
+        public int ResetErrorCounterAndGetCurrValue => 0;
         #endregion
 
         #region Methods
@@ -67,10 +46,7 @@ namespace FtdiCommunication.MatrixSensor
         /// </summary>
         public int GetSensorModuleInstanceIndexByAssignedDeviceIndex(int assignedDeviceIndex)
         {
-            lock (m_AssignedDeviceIndices)
-            {
-                return m_AssignedDeviceIndices.IndexOf(assignedDeviceIndex);
-            }
+            return -1;
         }
         #endregion
     }

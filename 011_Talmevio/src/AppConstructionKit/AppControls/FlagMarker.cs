@@ -13,7 +13,6 @@ namespace Talmevio.AppConstructionKit.AppControls {
 		#region Members
 		private readonly Path m_FlagPath = new Path();
 		private readonly TextBlock m_FlagText = new TextBlock();
-		private int m_SensorConfigurationIndex = 0;
 		private int m_Flag = 0;
 		private bool m_bIsReference = false;
 		#endregion
@@ -44,14 +43,7 @@ namespace Talmevio.AppConstructionKit.AppControls {
 		/// <summary>
 		/// Index of the sensor configuration (sensor) the flag belongs to.
 		/// </summary>
-		public int SensorConfigurationIndex {
-			get {
-				return m_SensorConfigurationIndex;
-			}
-			set {
-				m_SensorConfigurationIndex = value;
-			}
-		}
+		public int SensorConfigurationIndex { get; set; }
 
 		/// <summary>
 		/// Number of the flag; shown on the flag counting from 1.
