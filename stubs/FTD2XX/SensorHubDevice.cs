@@ -21,8 +21,8 @@ namespace FTD2XX_NET.Simulation
     {
         public static readonly byte[] Token = { 0xA5, 0x5A };
         public const int HeaderLength = 20;
-        public const byte FLAG_SENSORCONNECTED = 0x01, FLAG_SENSORVALIDATED = 0x02, FLAG_EVENT = 0x04, FLAG_REQUEST = 0x08,
-            FLAG_RESPONSE = 0x10, FLAG_RECORDSTREAM = 0x20, FLAG_LASTMESSAGE = 0x40, FLAG_LIVESTREAM = 0x80;
+        public const byte FLAG_SENSORCONNECTED = 0x01, FLAG_SENSORVALIDATED = 0x02, FLAG_EVENT = 0x04,
+            FLAG_RESPONSE = 0x10, FLAG_LASTMESSAGE = 0x40, FLAG_LIVESTREAM = 0x80;
 
         public ushort Address, Command, MessageId;
         public sbyte Rssi;
@@ -281,28 +281,10 @@ namespace FTD2XX_NET.Simulation
             SendHubEvent(EVT_CLIENTCONNECTED, BitConverter.GetBytes(client.Address));
         }
 
-        public void DisconnectClient(InsoleClient client)
-        {
-            lock (m_lock)
-            {
-                client.IsConnected = false;
-                client.IsStreaming = false;
-                client.SubscribedEvents.Clear();
-            }
-            SendHubEvent(EVT_CLIENTDISCONNECTED, BitConverter.GetBytes(client.Address));
-        }
-
         public void PlugSensor(InsoleClient client, InsoleSensor sensor)
         {
             client.Sensor = sensor;
             SendClientEvent(client, EVT_SENSORCONNECTED);
-        }
-
-        public void UnplugSensor(InsoleClient client)
-        {
-            client.Sensor = null;
-            client.IsStreaming = false;
-            SendClientEvent(client, EVT_SENSORDISCONNECTED);
         }
 
         private InsoleClient FindConnectedClient(ushort address)

@@ -68,7 +68,6 @@ namespace FTD2XX_NET.Simulation
                 m_isOpen = true;
                 m_toHost.Clear();
             }
-            OnOpened();
             return true;
         }
 
@@ -117,7 +116,6 @@ namespace FTD2XX_NET.Simulation
             }
         }
 
-        protected virtual void OnOpened() { }
         protected virtual void OnClosed() { }
         protected abstract void OnDataFromHost(byte[] data);
     }
