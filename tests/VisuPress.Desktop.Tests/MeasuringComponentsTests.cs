@@ -10,6 +10,7 @@ using MeasuringComponents.Pressure.GaitAnalysis;
 using MeasuringComponents.Pressure.MatrixSensor;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
+using VisuPress.Tests;
 using Xunit;
 
 namespace VisuPress.Desktop.Tests
@@ -179,6 +180,23 @@ namespace VisuPress.Desktop.Tests
 
             Assert.False(parser.IsInitialized);
             Assert.Null(parser.ParseRecordData(raw => raw, CalculateStatistic));
+        }
+        #endregion
+
+        #region Record info
+        [Fact]
+        public void RecordInfo_OfARecordFileIsInitializedWithItsDateTimeLabel()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                string path = Path.Combine(folder.Path, "240314_103005_123.vprec");
+                File.WriteAllText(path, "record");
+
+                RecordInfo info = new RecordInfo(path);
+
+                Assert.True(info.IsInitialized);
+                Assert.Equal("Record: " + RecordInfo.CreateDateTimeStringFromRecordFileName(path), info.RecordDateTimeLabel);
+            }
         }
         #endregion
 

@@ -51,8 +51,7 @@ namespace MeasuringComponents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ascended: {0} {1}
-        ///Descended: {2} {3}.
+        ///   Looks up a localized string similar to Child record: {0}.
         /// </summary>
         public static string ChildRecordDateTimeLabelFormatText {
             get {
@@ -647,10 +646,9 @@ namespace MeasuringComponents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to NEW: Sub record created successfully: {0} {1}
-        ///Param.Set: {2} {3}
-        ///Sens.Set: {4} {5}
-        ///Measured: {6} {7}.
+        ///   Looks up a localized string similar to NEW: Sub record created successfully: {0}
+        ///From: {1}
+        ///To: {2}.
         /// </summary>
         public static string NewCreatedSubRecordDataRemarkText {
             get {
@@ -659,8 +657,7 @@ namespace MeasuringComponents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ascended: {0} {1}
-        ///Descended: {2} {3}.
+        ///   Looks up a localized string similar to Record: {0}.
         /// </summary>
         public static string RecordDateTimeLabelFormatText {
             get {
@@ -669,15 +666,7 @@ namespace MeasuringComponents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Name	:	{0}
-        ///Date	:	{1}
-        ///Position	:	{2}
-        ///
-        ///{3}
-        ///
-        ///Default Device Driver Version:	{4}
-        ///Evaluation Script Version(s) using this record:	{5}
-        ///Torque Rating Version(s) using this record:	{6}.
+        ///   Looks up a localized string similar to Child record: {0}.
         /// </summary>
         public static string RecordInfoFormatText_ChildRecord {
             get {
@@ -686,13 +675,7 @@ namespace MeasuringComponents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Name	:	{0}
-        ///Date	:	{1}
-        ///Position	:	{2}
-        ///
-        ///Measuring device driver version:	{3}
-        ///Evaluation script(s) version:	{4}
-        ///Torque rating version:	{5}.
+        ///   Looks up a localized string similar to Record: {0}.
         /// </summary>
         public static string RecordInfoFormatText_ParentRecord {
             get {
