@@ -300,6 +300,26 @@ namespace VisuPress.Desktop.Tests
             Assert.Equal(2, read.RawFrames[0].Count);
             Assert.Null(read.RawFrames[1]);
         }
+
+        [Fact]
+        public async Task Record_SavedWithTheDefaultSettingsIsReadByTheBinaryReader()
+        {
+            // SaveRecordDataAsync takes this branch; its record model needs WPF, which Mono lacks.
+            // The readers of 003 and SolleVo read binary records only.
+            using (TempFolder folder = new TempFolder())
+            {
+                string path = Path.Combine(folder.Path, "240314_103005_123.vprec");
+                if (MeasuringComponents.Properties.Settings.Default.SerializeRecordsAsBinary)
+                    await SensorDataRecordConverter.SaveRecordToBinaryFile(CreateBinaryRecord(), path, BaseConstants.CompressBinaryRecords);
+                else
+                    await VisuPress.Serializing.CustomSerializer.SaveToFile(CreateBinaryRecord(), path, false, false, true);
+
+                RecordDataMetaInfo read = await RecordDataMetaInfoReader.LoadRecordFromBinaryFile<RecordDataMetaInfo>(path);
+
+                Assert.NotNull(read);
+                Assert.Equal(BaseConstants.RECORDFORMATVERSION_USESFLOAT_SENSORVALUES, read.Version);
+            }
+        }
         #endregion
     }
 }

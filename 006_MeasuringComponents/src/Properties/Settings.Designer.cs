@@ -75,7 +75,7 @@ namespace MeasuringComponents.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool SerializeRecordsAsBinary {
             get {
                 return ((bool)(this["SerializeRecordsAsBinary"]));
