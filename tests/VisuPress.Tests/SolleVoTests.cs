@@ -118,6 +118,17 @@ namespace VisuPress.Tests
         }
 
         [Fact]
+        public async Task Customers_ImageOfUnknownFormatIsRefusedAndNotStored()
+        {
+            var post = new StringContent("{\"AccountNumber\":\"K-3\"}", Encoding.UTF8, "application/json");
+            Assert.Equal(HttpStatusCode.Created, await Send(HttpMethod.Post, $"{Customers}/K-3/masterdata", post));
+
+            byte[] webp = Encoding.ASCII.GetBytes("RIFF\0\0\0\0WEBPVP8 ");
+            Assert.Equal(HttpStatusCode.InternalServerError, await Send(HttpMethod.Put, $"{Customers}/K-3/image", Form("imageFile", webp, "me.webp")));
+            Assert.Equal(HttpStatusCode.NotFound, await Send(HttpMethod.Get, $"{Customers}/K-3/image"));
+        }
+
+        [Fact]
         public async Task Customers_RecordsChildRecordsAndPdfReports()
         {
             var post = new StringContent("{\"AccountNumber\":\"K-2\",\"FamilyName\":\"Berg\"}", Encoding.UTF8, "application/json");

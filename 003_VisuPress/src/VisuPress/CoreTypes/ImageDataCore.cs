@@ -46,6 +46,7 @@ namespace VisuPress.CoreTypes
 
         /// <summary>
         /// Reads the whole stream from its start; the format is taken from the image's signature.
+        /// An image whose format it can't tell throws a FormatException.
         /// </summary>
         public ImageDataCore(Stream stream)
         {
@@ -54,7 +55,7 @@ namespace VisuPress.CoreTypes
             {
                 stream.CopyTo(copy);
                 byte[] bytes = copy.ToArray();
-                SetImageBytes(bytes, GetImageFormat(bytes));
+                SetImageBytes(bytes, GetImageFormat(bytes) ?? throw new FormatException("The image format is unknown."));
             }
         }
 
