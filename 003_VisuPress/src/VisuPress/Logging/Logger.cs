@@ -13,7 +13,7 @@ namespace VisuPress.Logging
     {
         #region Private fields
 
-        private static readonly Logger s_Instance = new Logger();
+        private static readonly Logger m_Instance = new Logger();
         private readonly object m_WriteLock = new object();
 
         #endregion
@@ -22,7 +22,7 @@ namespace VisuPress.Logging
 
         public static Logger GetInstance()
         {
-            return s_Instance;
+            return m_Instance;
         }
 
         public string OutputPath { get; set; } = AppDomain.CurrentDomain.BaseDirectory;
@@ -37,19 +37,19 @@ namespace VisuPress.Logging
 
         #region Static log methods
 
-        public static void LogException(string message, Exception exception = null) { s_Instance.Write(LogLevel.Exception, message, exception); }
-        public static void LogError(string message, Exception exception = null) { s_Instance.Write(LogLevel.Error, message, exception); }
-        public static void LogWarn(string message, Exception exception = null) { s_Instance.Write(LogLevel.Warning, message, exception); }
-        public static void LogInfo(string message, Exception exception = null) { s_Instance.Write(LogLevel.Information, message, exception); }
-        public static void Information(string message) { s_Instance.Write(LogLevel.Information, message, null); }
-        public static void LogBenchmark(string message) { s_Instance.Write(LogLevel.Benchmark, message, null); }
+        public static void LogException(string message, Exception exception = null) { m_Instance.Write(LogLevel.Exception, message, exception); }
+        public static void LogError(string message, Exception exception = null) { m_Instance.Write(LogLevel.Error, message, exception); }
+        public static void LogWarn(string message, Exception exception = null) { m_Instance.Write(LogLevel.Warning, message, exception); }
+        public static void LogInfo(string message, Exception exception = null) { m_Instance.Write(LogLevel.Information, message, exception); }
+        public static void Information(string message) { m_Instance.Write(LogLevel.Information, message, null); }
+        public static void LogBenchmark(string message) { m_Instance.Write(LogLevel.Benchmark, message, null); }
 
-        public static Task LogExceptionAsync(string message, Exception exception = null) { return s_Instance.Write(LogLevel.Exception, message, exception); }
-        public static Task LogErrorAsync(string message, Exception exception = null) { return s_Instance.Write(LogLevel.Error, message, exception); }
-        public static Task LogWarnAsync(string message, Exception exception = null) { return s_Instance.Write(LogLevel.Warning, message, exception); }
-        public static Task LogInfoAsync(string message, Exception exception = null) { return s_Instance.Write(LogLevel.Information, message, exception); }
-        public static Task LogDebugAsync(string message, Exception exception = null) { return s_Instance.Write(LogLevel.Debug, message, exception); }
-        public static Task LogHardwareAsync(string message) { return s_Instance.Write(LogLevel.Hardware, message, null); }
+        public static Task LogExceptionAsync(string message, Exception exception = null) { return m_Instance.Write(LogLevel.Exception, message, exception); }
+        public static Task LogErrorAsync(string message, Exception exception = null) { return m_Instance.Write(LogLevel.Error, message, exception); }
+        public static Task LogWarnAsync(string message, Exception exception = null) { return m_Instance.Write(LogLevel.Warning, message, exception); }
+        public static Task LogInfoAsync(string message, Exception exception = null) { return m_Instance.Write(LogLevel.Information, message, exception); }
+        public static Task LogDebugAsync(string message, Exception exception = null) { return m_Instance.Write(LogLevel.Debug, message, exception); }
+        public static Task LogHardwareAsync(string message) { return m_Instance.Write(LogLevel.Hardware, message, null); }
 
         /// <summary>
         /// Logs the message as information when the returned object is disposed at least
