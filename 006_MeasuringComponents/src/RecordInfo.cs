@@ -681,10 +681,9 @@ namespace MeasuringComponents
 			strDateTimeCandidate = strDateTimeCandidate.Insert(2, ".");
 			strDateTimeCandidate = strDateTimeCandidate.Insert(5, ".");
 			// The insert positions count the dots already added: after "yy.MM.dd HHmmss FFF" the
-			// first colon lands between hours and minutes at index 11 of the bare digits plus two
-			// inserted dots, giving e.g. "14.05.20 10:20:12 340".
-			strDateTimeCandidate = strDateTimeCandidate.Insert(13, ":");
-			strDateTimeCandidate = strDateTimeCandidate.Insert(16, ":");
+			// first colon lands between hours and minutes at index 11, giving e.g. "14.05.20 10:20:12 340".
+			strDateTimeCandidate = strDateTimeCandidate.Insert(11, ":");
+			strDateTimeCandidate = strDateTimeCandidate.Insert(14, ":");
 			return strDateTimeCandidate;
 		}
 

@@ -195,7 +195,7 @@ namespace VisuPress.Desktop.Tests
                 RecordInfo info = new RecordInfo(path);
 
                 Assert.True(info.IsInitialized);
-                Assert.Equal("Record: " + RecordInfo.CreateDateTimeStringFromRecordFileName(path), info.RecordDateTimeLabel);
+                Assert.Equal("Record: 24.03.14 10:30:05 123", info.RecordDateTimeLabel);
             }
         }
         #endregion
