@@ -56,9 +56,9 @@ namespace FtdiCommunication
         public int MASTERID { get { return (int)EInternalClientAddresses.HubDevAddrZero; } }
 
         /// <summary>Display key of a client slot on the connection screen.</summary>
-        public string CLIENTKEY(int index) { return "CLIENT" + index.ToString(); }
+        public string CLIENTKEY(int index) { return ConnectionManagerFtdiBase.CLIENT_KEY_PREFIX + index.ToString(); }
         /// <summary>Display key of a sensor slot on the connection screen.</summary>
-        public string SENSORKEY(int index) { return "SENSOR" + index.ToString(); }
+        public string SENSORKEY(int index) { return ConnectionManagerFtdiBase.SENSOR_KEY_PREFIX + index.ToString(); }
 
         private static int s_nMessageId = 0;
         /// <summary>

@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
+
+using FtdiCommunication.MatrixSensor.IMU;
 
 namespace FtdiCommunication
 {
@@ -25,11 +29,19 @@ namespace FtdiCommunication
 
     public delegate Task NotifyEndFirmwareUpdateTransferData(object sender, int nSensorConnectionIndex, bool finishedSuccessful);
 
-    /// <summary>Progress of a file transfer in bytes.</summary>
-    public delegate Task NotifyProgressFileTransferData(int nSensorConnectionIndex, long transferredBytes, long totalBytes);
+    /// <summary>Progress of a file transfer of a client in percent (the pages' OnProgressFileTransferData).</summary>
+    public delegate Task NotifyProgressFileTransferData(ConnectionManagerFtdiBase sender, int nSensorConnectionIndex, string filename, int percentDone);
 
-    /// <summary>Called once a record download of a device file has ended.</summary>
-    public delegate Task FinishedDownloadRecordData(DeviceFileInfo deviceFileInfo, bool finishedSuccessful);
+    /// <summary>
+    /// Called once per client when the record download has ended, with what was downloaded from it
+    /// (the pages' ConnectionManager_OnEndRecordTransferData).
+    /// </summary>
+    public delegate Task FinishedDownloadRecordData(int nSensorConnectionIndex, SortedDictionary<DateTime, float[]> newDownloadedRecordPressureData,
+        SortedDictionary<DateTime, MatrixIMUData> newDownloadedRecordIMUData, bool finishedSuccessful, Dictionary<ushort, byte[]> newDownloadedSensorInfo,
+        Dictionary<string, string> newDownloadedRecordInfo, float[] newDownloadedSensorTara);
+
+    /// <summary>Reports a local file of streamed record data that could not be written.</summary>
+    public delegate Task NotifyMeasureDataError(int nSensorConnectionIndex, string filePath);
 
     /// <summary>Looks up a localized page string by key; null or empty when there is none.</summary>
     public delegate string GetPageStringResourceDelegate(string resourceKey);

@@ -78,6 +78,10 @@ namespace FtdiCommunication
 
         public uint ConnectionCount { get { return R8NJq0s1Av; } }
 
+        /// <summary>Display keys of the client and sensor slots on the connection screen start with these.</summary>
+        public const string CLIENT_KEY_PREFIX = "CLIENT";
+        public const string SENSOR_KEY_PREFIX = "SENSOR";
+
         public bool IsValidConnectionIndex(int nSensorConnectionIndex)
         {
             return nSensorConnectionIndex >= 0 && nSensorConnectionIndex < R8NJq0s1Av;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace FtdiCommunication
@@ -25,10 +26,28 @@ namespace FtdiCommunication
         public string FileNameLocal { get; set; }
         public int FirstFoundOnClientIndex { get; protected set; }
         public long Size { get; set; } = -1;
-        public DateTime? TimestampUTC { get; set; }
+        public DateTime TimestampUTC { get; set; }
         public string MasterDataId { get; set; } = "";
-        public bool RecordExistLocally { get { return !string.IsNullOrEmpty(FileNameLocal) && File.Exists(FileNameLocal); } }
+        /// <summary>Set by the page once it looked for the record in its local store.</summary>
+        public bool RecordExistLocally { get; set; }
         public bool IsFromSupportedSensor { get; set; } = true;
         public bool IsInitialized { get; protected set; }
+
+        private readonly HashSet<int> m_clientsWithRecord = new HashSet<int>();
+
+        /// <summary>Marks that the record was listed on the client too (a record of a set is stored on each client).</summary>
+        public void SetRecordExistOnClient(int clientIdx, bool exists)
+        {
+            if (exists)
+                m_clientsWithRecord.Add(clientIdx);
+            else
+                m_clientsWithRecord.Remove(clientIdx);
+        }
+
+        /// <summary>True for the client the file was found on first and for those marked with SetRecordExistOnClient.</summary>
+        public bool RecordExistOnClient(int clientIdx)
+        {
+            return clientIdx == FirstFoundOnClientIndex || m_clientsWithRecord.Contains(clientIdx);
+        }
     }
 }

@@ -44,7 +44,7 @@ namespace FtdiCommunication.MatrixSensor
         /// </summary>
         Task<ushort[]> SubscribeEvents(ushort[] arrEventsToSubscribe);
         Task<ushort[]> UnubscribeEvents(ushort[] arrEventsToUnsubscribe);
-        Task<ushort[]> GetEvents(EGetEventsFilter requestedEvents);
+        Task<ushort[]> GetEvents(EGetEventsFilter requestedEvents = EGetEventsFilter.GET_SUBSCRIBED_EVENTS);
     }
 
     /// <summary>
@@ -85,7 +85,7 @@ namespace FtdiCommunication.MatrixSensor
         bool GetHandshakeOperationsPauseState(bool externalSetStateOnly = true);
         Task<ushort[]> SubscribeEvents(ushort devAddr, ushort[] arrEventsToSubscribe);
         Task<ushort[]> UnubscribeEvents(ushort devAddr, ushort[] arrEventsToUnsubscribe);
-        Task<ushort[]> GetEvents(ushort devAddr, EGetEventsFilter requestedEvents);
+        Task<ushort[]> GetEvents(ushort devAddr, EGetEventsFilter requestedEvents = EGetEventsFilter.GET_SUBSCRIBED_EVENTS);
         Task<bool> TryConnectCompatibleClient(ushort clientAdress, System.Threading.CancellationToken cancelToken);
     }
 

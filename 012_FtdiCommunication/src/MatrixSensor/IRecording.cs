@@ -11,7 +11,7 @@ namespace FtdiCommunication.MatrixSensor
         /// <summary>
         /// Finishing is signaled through the callback; the progress callback is optional.
         /// </summary>
-        Task<bool> DownloadRecordData(DeviceFileInfo deviceFileInfo, FinishedDownloadRecordData callBackFinishedDownload, NotifyProgressFileTransferData callbackDownloadProgessInfo = null);
+        Task<bool> DownloadRecordData(DeviceFileInfo deviceFileInfo, FinishedDownloadRecordData onDownloadRecordFinished, NotifyProgressFileTransferData onDownloadRecordProgress = null);
         Task<bool> SynchronizeTime();
         DateTime? CurrentRecordTimeStampUtc { get; set; }
         Task<FlashStorageStatus[]> CheckSDCardStatusCurrentDeviceSet();
@@ -34,5 +34,10 @@ namespace FtdiCommunication.MatrixSensor
         bool IsProcessDownloadDataCancellationRequested { get; }
         bool CancelProcessingDownloadData();
         bool IsListeningForStreamData { get; }
+        /// <summary>
+        /// Waits for the record stream the device sends (the download started before) and keeps
+        /// each client's data in a local file; a file that cannot be written is reported.
+        /// </summary>
+        Task<bool> ListeningForDataAsync(NotifyMeasureDataError onWriteError, NotifyMeasureDataError onPathTooLong, bool keepDataInFiles);
     }
 }

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
+using VisuPress.CoreTypes;
+using VisuPress.DataTransfer;
+
 namespace FtdiCommunication.MatrixSensor.IMU
 {
     /// <summary>
@@ -44,8 +47,8 @@ namespace FtdiCommunication.MatrixSensor.IMU
     }
 
     /// <summary>
-    /// One IMU frame of a client, decoded from the raw little-endian float values the client sends in
-    /// the order of the IMUDataRequest bits.
+    /// One IMU frame of a client, decoded from the raw float values the client sends in the link's
+    /// byte order and in the order of the IMUDataRequest bits.
     /// </summary>
     public class MatrixIMUData
     {
@@ -63,7 +66,7 @@ namespace FtdiCommunication.MatrixSensor.IMU
             int offset = 0;
             foreach (IMUVector vector in RequestedVectors())
                 offset = Read(rawData, offset, vector);
-            if (Request.Temperature) Data.Temperature = BitConverter.ToSingle(rawData, offset);
+            if (Request.Temperature) Data.Temperature = ReadFloat(rawData, offset);
         }
 
         /// <summary>
@@ -83,15 +86,25 @@ namespace FtdiCommunication.MatrixSensor.IMU
         private static int Read(byte[] rawData, int offset, IMUVector vector)
         {
             for (int i = 0; i < vector.Values.Length; i++, offset += 4)
-                vector.Values[i] = BitConverter.ToSingle(rawData, offset);
+                vector.Values[i] = ReadFloat(rawData, offset);
             return offset;
         }
 
         private static int Write(byte[] rawData, int offset, IMUVector vector)
         {
             for (int i = 0; i < vector.Values.Length; i++, offset += 4)
-                Buffer.BlockCopy(BitConverter.GetBytes(vector.Values[i]), 0, rawData, offset, 4);
+                Buffer.BlockCopy(FloatBytes(vector.Values[i]), 0, rawData, offset, 4);
             return offset;
+        }
+
+        private static float ReadFloat(byte[] rawData, int offset)
+        {
+            return TransferData.ConvertBytesTo<float>(new[] { rawData[offset], rawData[offset + 1], rawData[offset + 2], rawData[offset + 3] }, 0, BaseConstants.CommunicationIsBigEndian);
+        }
+
+        private static byte[] FloatBytes(float value)
+        {
+            return TransferData.ConvertToBytesFrom<float>(value, BaseConstants.CommunicationIsBigEndian);
         }
 
         /// <summary>
@@ -104,7 +117,7 @@ namespace FtdiCommunication.MatrixSensor.IMU
             int offset = 0;
             foreach (IMUVector vector in RequestedVectors())
                 offset = Write(rawData, offset, vector);
-            if (Request.Temperature) Buffer.BlockCopy(BitConverter.GetBytes(Data.Temperature), 0, rawData, offset, 4);
+            if (Request.Temperature) Buffer.BlockCopy(FloatBytes(Data.Temperature), 0, rawData, offset, 4);
             return rawData;
         }
 

@@ -105,6 +105,19 @@ namespace FtdiCommunication.MatrixSensor.Pressure
 
         [DataMember(Name = "SensorDataArray")]
         protected MatrixSensorData[] m_SensorDataArray = new MatrixSensorData[0];
+        [DataMember(Name = "Id")]
+        private string m_Id = Guid.NewGuid().ToString();
+        [DataMember(Name = "PnPDeviceId")]
+        private string m_PnPDeviceId;
+
+        /// <summary>Device parameters of the supported sensor variants, by VariantKey; filled by SetSupportedDeviceParameters.</summary>
+        private Dictionary<string, MatrixSensorDeviceParametersBase> m_dictDeviceParameterVariants;
+
+        /// <summary>Identifies this device set, e.g. as a patient's last used one.</summary>
+        public string Id { get { return m_Id; } set { m_Id = value; } }
+
+        /// <summary>The USB master the sensors of this set were connected through.</summary>
+        public string PnPDeviceId { get { return m_PnPDeviceId; } set { m_PnPDeviceId = value; } }
 
         public MatrixDeviceSetInfo()
         {
@@ -124,6 +137,11 @@ namespace FtdiCommunication.MatrixSensor.Pressure
         {
             if (other != null && other.m_SensorDataArray != null)
                 m_SensorDataArray = other.m_SensorDataArray.Select(s => s == null ? null : new MatrixSensorData(s)).ToArray();
+            if (other != null)
+            {
+                m_Id = other.m_Id;
+                m_PnPDeviceId = other.m_PnPDeviceId;
+            }
         }
 
         public virtual object Clone()
@@ -155,6 +173,8 @@ namespace FtdiCommunication.MatrixSensor.Pressure
                 return;
             MatrixSensorData initial = clientInitialSensorData ?? InitialSensorData;
             m_SensorDataArray[clientIndex] = new MatrixSensorData(initial) { SensorPositionId = clientIndex };
+            if (m_SensorDataArray[clientIndex].DeviceParameters == null)
+                m_SensorDataArray[clientIndex].DeviceParameters = GetDeviceParameterVariant(initial);
         }
 
         public bool IsSensorDataDefined(int clientIndex)
@@ -224,6 +244,10 @@ namespace FtdiCommunication.MatrixSensor.Pressure
                 data.ClientProperties = previous.ClientProperties;
                 data.DeviceSerialNumber = previous.DeviceSerialNumber;
             }
+            if (pnpDeviceId != null)
+                PnPDeviceId = pnpDeviceId;
+            data.DeviceParameters = HasGenericRenderParameterSupport(ref sensorProperties)
+                ? GetGenericDeviceParameter(clientIndex, ref sensorProperties) : GetDeviceParameterVariant(data);
             data.SensorProperties = new Dictionary<ushort, byte[]>(sensorProperties);
             byte[] value;
             if (sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_SERIALNUMBER, out value) && value != null)
@@ -335,6 +359,109 @@ namespace FtdiCommunication.MatrixSensor.Pressure
         }
 
         #endregion
+
+        #region Supported device parameters
+
+        /// <summary>
+        /// Registers the device parameters of a supported sensor variant; -1 and "Unknown" stand for
+        /// any value. The derived device sets register theirs in SetSupportedDeviceParameters.
+        /// </summary>
+        public void AddSensorRenderParameterVariant(object deviceParameters, int sensorTypeId, int sensorSubTypeId, int sensorVariantId, string sensorHWVersion)
+        {
+            if (m_dictDeviceParameterVariants == null)
+                m_dictDeviceParameterVariants = new Dictionary<string, MatrixSensorDeviceParametersBase>();
+            m_dictDeviceParameterVariants[VariantKey(sensorTypeId, sensorSubTypeId, sensorVariantId, sensorHWVersion)] = (MatrixSensorDeviceParametersBase)deviceParameters;
+        }
+
+        protected virtual void SetSupportedDeviceParameters()
+        {
+        }
+
+        /// <summary>Device parameters of a sensor that describes its own contour and cells.</summary>
+        public virtual MatrixSensorDeviceParametersBase GetGenericDeviceParameter(int clientIndex, ref Dictionary<ushort, byte[]> sensorProperties)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// A copy of the parameters registered for the sensor, the most specific entry first; null
+        /// when none fits.
+        /// </summary>
+        public MatrixSensorDeviceParametersBase GetDeviceParameterVariant(MatrixSensorData sensorData)
+        {
+            if (m_dictDeviceParameterVariants == null)
+            {
+                m_dictDeviceParameterVariants = new Dictionary<string, MatrixSensorDeviceParametersBase>();
+                SetSupportedDeviceParameters();
+            }
+            int type = sensorData.SensorTypeId, subType = sensorData.SensorSubTypeId, variant = sensorData.SensorVariantId;
+            string hw = sensorData.SensorHWVersion;
+            string[] keys =
+            {
+                VariantKey(type, subType, variant, hw), VariantKey(type, subType, variant, "Unknown"), VariantKey(type, subType, -1, hw),
+                VariantKey(type, subType, -1, "Unknown"), VariantKey(type, -1, -1, hw), VariantKey(type, -1, -1, "Unknown"), VariantKey(-1, -1, -1, "Unknown")
+            };
+            MatrixSensorDeviceParametersBase found;
+            foreach (string key in keys)
+            {
+                if (m_dictDeviceParameterVariants.TryGetValue(key, out found))
+                    return (MatrixSensorDeviceParametersBase)found.Clone();
+            }
+            return null;
+        }
+
+        private static string VariantKey(int sensorTypeId, int sensorSubTypeId, int sensorVariantId, string sensorHWVersion)
+        {
+            return string.Join("/", sensorTypeId, sensorSubTypeId, sensorVariantId, sensorHWVersion ?? "Unknown");
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Takes sensor data built elsewhere (e.g. from a record's header) into the slot.
+        /// </summary>
+        public void SetSensorDataByIndex(string pnpDeviceId, int clientIndex, MatrixSensorData sensorData)
+        {
+            if (clientIndex < 0 || clientIndex >= SensorConnectionCount || sensorData == null)
+                return;
+            if (pnpDeviceId != null)
+                PnPDeviceId = pnpDeviceId;
+            if (sensorData.DeviceParameters == null)
+                sensorData.DeviceParameters = GetDeviceParameterVariant(sensorData);
+            m_SensorDataArray[clientIndex] = sensorData;
+        }
+
+        /// <summary>
+        /// Left or right from the sensor's subtype (0 left, 1 right) in a set of several sensors;
+        /// the one sensor of a single-sensor set covers both sides.
+        /// </summary>
+        public virtual HorizontalPosition GetHorizontalPosition(int clientIndex)
+        {
+            MatrixSensorData data = GetSensorDataByIndex(clientIndex);
+            if (data == null)
+                return HorizontalPosition.None;
+            if (SensorConnectionCount == 1)
+                return HorizontalPosition.Both;
+            if (data.SensorSubTypeId == 0)
+                return HorizontalPosition.Left;
+            return data.SensorSubTypeId == 1 ? HorizontalPosition.Right : HorizontalPosition.None;
+        }
+
+        /// <summary>Where the sensor is shown: its position id.</summary>
+        public int GetVisualizationPos(int clientIndex)
+        {
+            MatrixSensorData data = GetSensorDataByIndex(clientIndex);
+            return data == null ? clientIndex : data.SensorPositionId;
+        }
+
+        /// <summary>True when the thresholds of every sensor of the set come from a calibration.</summary>
+        public bool SensorThresholdsAreCalibrated
+        {
+            get
+            {
+                return SensorConnectionCount > 0 && m_SensorDataArray.All(s => s != null && s.SensorThresholdParameters != null && s.SensorThresholdParameters.WasCalibrated);
+            }
+        }
 
         /// <summary>
         /// True when left and right sensors of the set are mirror images.
