@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using VisuPress.CoreTypes;
 
 namespace MasterDataComponents
 {
@@ -7,7 +6,7 @@ namespace MasterDataComponents
     /// Master data of a human patient (customer) as handed to the plug-ins.
     /// </summary>
     [DataContract]
-    public class HumanPatientData : HumanPatientDataCore
+    public class HumanPatientData : MasterDataBase
     {
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace VisuPress.Logging
@@ -32,6 +33,11 @@ namespace VisuPress.Logging
         public LogLevel UseLogLevel { get; set; } = LogLevel.Information;
 
         public event NotifyNewLogMessage NewLogMessage;
+
+        /// <summary>
+        /// The JSON options VisuPress reads and writes its own JSON files with.
+        /// </summary>
+        public static JsonSerializerOptions JsonSerializerOptions { get; } = new JsonSerializerOptions();
 
         #endregion
 

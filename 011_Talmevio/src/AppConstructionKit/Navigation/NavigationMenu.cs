@@ -39,11 +39,10 @@ namespace Talmevio.AppConstructionKit.Navigation {
 			// main menu
 			m_MainMenuHandler = new NavigationMenuItemHandler(this, boundMainMenuListBoxInGui, MenuType.MainMenu);		// MenuType.MainMenu
 			if (boundMainMenuListBoxInGui != null) {
-				// The binding source is the collection object returned at this moment, a new
-				// sorted copy, so later adds or removes are not seen by the list box through this
-				// binding.
-				System.Windows.Data.BindingOperations.SetBinding(boundMainMenuListBoxInGui, ListBox.ItemsSourceProperty, new System.Windows.Data.Binding() {
-					Source = m_MainMenuHandler.MenuItemsSource,
+				// The binding reads MenuItemsSource from the handler, which announces every add or
+				// remove, so the list box always shows a sorted copy of the current items.
+				System.Windows.Data.BindingOperations.SetBinding(boundMainMenuListBoxInGui, ListBox.ItemsSourceProperty, new System.Windows.Data.Binding(nameof(NavigationMenuItemHandler.MenuItemsSource)) {
+					Source = m_MainMenuHandler,
 					Mode = System.Windows.Data.BindingMode.OneWay,
 					UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged
 				});
@@ -55,8 +54,8 @@ namespace Talmevio.AppConstructionKit.Navigation {
 			// sub menu
 			m_SubMenuHandler = new NavigationMenuItemHandler(this, boundSubMenuListBoxInGui, MenuType.SubMenu);   // MenuType.SubMenu
 			if (boundSubMenuListBoxInGui != null) {
-				System.Windows.Data.BindingOperations.SetBinding(boundSubMenuListBoxInGui, ListBox.ItemsSourceProperty, new System.Windows.Data.Binding() {
-					Source = m_SubMenuHandler.MenuItemsSource,
+				System.Windows.Data.BindingOperations.SetBinding(boundSubMenuListBoxInGui, ListBox.ItemsSourceProperty, new System.Windows.Data.Binding(nameof(NavigationMenuItemHandler.MenuItemsSource)) {
+					Source = m_SubMenuHandler,
 					Mode = System.Windows.Data.BindingMode.OneWay,
 					UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged
 				});
