@@ -4,6 +4,7 @@ using Helpers;
 using Helpers.Extensions;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -94,7 +95,7 @@ namespace VisuPress
             // This initial value only matters if the read succeeds without setting it. A failed
             // read goes to the left-foot default.
             ushort  sensorSubType   = 0xFFFF;
-            if(TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_SUBTYPE, ref sensorSubType, false))
+            if(TransferData.GetDeviceProperty(sensorProperties, BaseConstants.PROP_SENSOR_SUBTYPE, out sensorSubType, false))
             {
                 // Only subtype 0 counts as left. Every other value that was read, 0xFFFF included,
                 // gives the right-foot parameters.
@@ -111,8 +112,8 @@ namespace VisuPress
         {
             // These enum casts and the DownwardCompatibility value are the sensor type keys used
             // in the lookup entries below.
-            int       normalShapeSensorType = (int)VisuPressSensorType.VisuPressSensorType_PlantaPressMX1Normal;        // normal PlantaPress - sensor type = 2
-            int       expressShapeSensorType = (int)VisuPressSensorType.VisuPressSensorType_PlantaPressMX1Express;      // normal Express - sensor type = 8
+            int       normalShapeSensorType = (int)VisuPressSensorType.PlantaPress;        // normal PlantaPress - sensor type = 2
+            int       expressShapeSensorType = (int)VisuPressSensorType.PlantaPressCC;      // normal Express - sensor type = 8
             int       bluetoothSensorType = DownwardCompatibility.VisuPressSensorType_PlantaPressBT;
 
             // Initial device parameters - remark: for bluetooth this parameters have to be the default for any supported BT sensor! ...
@@ -462,8 +463,8 @@ namespace VisuPress
             Byte[]  sensorModel     = new byte[0];
             Byte[]  sensorHW        = new byte[0];
             Byte[]  sensorHWVersion = new byte[0];
-            VisuPressSensorType        dfuVS_Normal  = (VisuPressSensorType)VisuPressSensorType.VisuPressSensorType_PlantaPressMX1Normal;
-            VisuPressSensorType        dfuVS_Express = (VisuPressSensorType)VisuPressSensorType.VisuPressSensorType_PlantaPressMX1Express;
+            VisuPressSensorType        dfuVS_Normal  = (VisuPressSensorType)VisuPressSensorType.PlantaPress;
+            VisuPressSensorType        dfuVS_Express = (VisuPressSensorType)VisuPressSensorType.PlantaPressCC;
 
             try
             {
@@ -545,5 +546,31 @@ namespace VisuPress
         /// reported as not horizontally symmetric.
         /// </summary>
         public override bool             IsHorizontalSymmetric        { get { return false; } }
+
+        /// <summary>
+        /// Newest microprocessor firmware major version of the clients checked so far; closed cell foam
+        /// insoles may report it as their product version.
+        /// </summary>
+        private int FWVersion
+        {
+            get { return m_arrClientFWMicroProcVersions.Where(v => v != null).Select(v => v.Major).DefaultIfEmpty(0).Max(); }
+        }
+    }
+
+    /// <summary>
+    /// Sensor type ids of older insoles that are no longer in VisuPressSensorType.
+    /// </summary>
+    public static class DownwardCompatibility
+    {
+        public const int VisuPressSensorType_PlantaPressBT = 9;
+    }
+
+    /// <summary>
+    /// Product versions an insole reports instead of a hardware version.
+    /// </summary>
+    public enum PlantaPressProductVersion
+    {
+        [Description("v21")]
+        Weich = 2
     }
 }

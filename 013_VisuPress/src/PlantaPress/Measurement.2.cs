@@ -162,7 +162,7 @@ namespace VisuPress.PlantaPress
                 // Loops over the record's connected sensors. Each sensor's data is then looked up
                 // through CurrentDeviceSetInfo.
                 int max = (int)CurrentDataRecord.DeviceSetInfo.SensorConnectionCount;
-                HorizontalPosition[] v_htzPosition = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.UNDEFINED);
+                HorizontalPosition[] v_htzPosition = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
                 for (int i = 0; i < max; i++)
                 {
                     if (CurrentDeviceSetInfo.IsSensorDataDefined(i))
@@ -218,7 +218,7 @@ namespace VisuPress.PlantaPress
             {
                 string[] retArray = ArrayHelper.CreateAndInitArray<string>(VizViewSingleton.VisualizationCount, "unknown");
                 int max = ((CurrentDataRecord != null) && (CurrentDataRecord.DeviceSetInfo != null)) ? (int)CurrentDataRecord.DeviceSetInfo.SensorConnectionCount : 0;
-                HorizontalPosition[] v_htzPosition = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.UNDEFINED);
+                HorizontalPosition[] v_htzPosition = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
                 for (int i = 0; i < max; i++)
                 {
                     if ((CurrentDataRecord != null) && (CurrentDataRecord.DeviceSetInfo != null) && CurrentDataRecord.DeviceSetInfo.IsSensorDataDefined(i))
@@ -240,7 +240,7 @@ namespace VisuPress.PlantaPress
             {
                 string[] retArray = ArrayHelper.CreateAndInitArray<string>(VizViewSingleton.VisualizationCount, "unknown");
                 int max = ((CurrentDataRecord != null) && (CurrentDataRecord.DeviceSetInfo != null)) ? (int)CurrentDataRecord.DeviceSetInfo.SensorConnectionCount : 0;
-                HorizontalPosition[] v_htzPosition = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.UNDEFINED);
+                HorizontalPosition[] v_htzPosition = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
                 for (int i = 0; i < max; i++)
                 {
                     if ((CurrentDataRecord != null) && (CurrentDataRecord.DeviceSetInfo != null) && CurrentDataRecord.DeviceSetInfo.IsSensorDataDefined(i))
@@ -265,7 +265,7 @@ namespace VisuPress.PlantaPress
             {
                 string[] retArray = ArrayHelper.CreateAndInitArray<string>(VizViewSingleton.VisualizationCount, "unknown");
                 int max = ((CurrentDataRecord != null) && (CurrentDataRecord.DeviceSetInfo != null)) ? (int)CurrentDataRecord.DeviceSetInfo.SensorConnectionCount : 0;
-                HorizontalPosition[] v_htzPosition = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.UNDEFINED);
+                HorizontalPosition[] v_htzPosition = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
                 for (int i = 0; i < max; i++)
                 {
                     if ((CurrentDataRecord != null) && (CurrentDataRecord.DeviceSetInfo != null) && CurrentDataRecord.DeviceSetInfo.IsSensorDataDefined(i))

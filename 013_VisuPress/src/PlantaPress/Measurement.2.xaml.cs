@@ -259,12 +259,12 @@ namespace VisuPress.PlantaPress
             // not by stream index, so the left stream always lands in slot 0 and the right in slot
             // 1.
             FrameStatistic[] sensorStatistic = ArrayHelper.CreateAndInitArray<FrameStatistic>(VizViewSingleton.VisualizationCount);
-            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray(VizViewSingleton.VisualizationCount, HorizontalPosition.Undefined);
+            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
             int streamVisIndex = 0;
 
             // Only the Selection type needs the current frame recomputed; Average and Max read
             // caches that are filled elsewhere.
-            if (statisticFrameType == StatisticFrameType.Selection)
+            if (statisticFrameType == StatisticFrameType.CurrentSelected)
             {
                 // The boolean result is ignored; a failed calculation leaves null entries, and
                 // those positions keep their default FrameStatistic.
@@ -294,7 +294,7 @@ namespace VisuPress.PlantaPress
                         // default statistic untouched.
                         switch (statisticFrameType)
                         {
-                            case StatisticFrameType.Selection:
+                            case StatisticFrameType.CurrentSelected:
 
                                 if (useTaredValues)
                                 {
@@ -319,7 +319,7 @@ namespace VisuPress.PlantaPress
                                     }
                                 }
                                 break;
-                            case StatisticFrameType.Average:
+                            case StatisticFrameType.AveragePressure:
                                 if (useTaredValues)
                                 {
                                     if (m_Analyse_AvgPressureFrameTared != null && m_Analyse_AvgPressureFrameTared.Length > 0 && streamIdx < m_Analyse_AvgPressureFrameTared.Length)
@@ -343,7 +343,7 @@ namespace VisuPress.PlantaPress
                                     }
                                 }
                                 break;
-                            case StatisticFrameType.Max:
+                            case StatisticFrameType.MaxPressure:
                                 if (useTaredValues)
                                 {
                                     if (m_Analyse_MaxPressureFrameTared != null && m_Analyse_MaxPressureFrameTared.Length > 0 && streamIdx < m_Analyse_MaxPressureFrameTared.Length)
@@ -403,7 +403,7 @@ namespace VisuPress.PlantaPress
 
                 // Only markers of type ContractionReference are returned; FindAll returns an empty
                 // list, not null, when nothing matches, giving an empty result array.
-                var arrMarkerReference = CurrentDataRecord.RemarkList.FindAll(it => it.IsMarker && it.MarkerType == MarkerType.ContractionReference);
+                var arrMarkerReference = CurrentDataRecord.RemarkList.FindAll(it => it.IsMarker && it.MarkerType == MarkerType.ReferenceMarker);
                 if (arrMarkerReference != null)
                 {
                     ReferenceMarkerItem[] result = new ReferenceMarkerItem[arrMarkerReference.Count];
@@ -437,14 +437,14 @@ namespace VisuPress.PlantaPress
                 if (referenceMarker.FrameIndex < 0) { return null; }
 
                 int streamCount = (int)CurrentDataRecord.DeviceSetInfo.SensorConnectionCount;
-                HorizontalPosition visPos = HorizontalPosition.Undefined;
+                HorizontalPosition visPos = HorizontalPosition.None;
 
                 // Ermittle den Sensorpositionzielort.
-                if (referenceMarker.ReferenceMarkerType == ReferenceMarkerType.Distal)
+                if (referenceMarker.ReferenceMarkerType == ReferenceMarkerType.Type0)
                 {
                     visPos = HorizontalPosition.Left;
                 }
-                else if (referenceMarker.ReferenceMarkerType == ReferenceMarkerType.Proximal)
+                else if (referenceMarker.ReferenceMarkerType == ReferenceMarkerType.Type1)
                 {
                     visPos = HorizontalPosition.Right;
                 }
@@ -547,7 +547,7 @@ namespace VisuPress.PlantaPress
             // below.
             int streamCount = sensorValues.Length;
             MatrixSensorsAnalyseFrame analyseFrame = new MatrixSensorsAnalyseFrame(sensorValues, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
-            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray(VizViewSingleton.VisualizationCount, HorizontalPosition.Undefined);
+            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
 
             BitmapSource[] img_sensor = ArrayHelper.CreateAndInitArray<BitmapSource>(streamCount);
             // This fixed array replaces the one built above, so stream 0 is always drawn left and
@@ -625,9 +625,9 @@ namespace VisuPress.PlantaPress
 
                 // Streams already in left-right order, or with an undefined position, are used as
                 // supplied.
-                if (sensorPos1 == HorizontalPosition.Left || sensorPos1 == HorizontalPosition.Undefined)
+                if (sensorPos1 == HorizontalPosition.Left || sensorPos1 == HorizontalPosition.None)
                 {
-                    if (sensorPos2 == HorizontalPosition.Right || sensorPos2 == HorizontalPosition.Undefined)
+                    if (sensorPos2 == HorizontalPosition.Right || sensorPos2 == HorizontalPosition.None)
                     {
                         swapVis = false;
                         analyseFrame = new MatrixSensorsAnalyseFrame(sensorValues, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
@@ -636,9 +636,9 @@ namespace VisuPress.PlantaPress
 
                 // When stream 0 sits right and stream 1 left, the values are copied into a new
                 // array in exchanged order; the caller's arrays are not modified.
-                if (analyseFrame == null && (sensorPos2 == HorizontalPosition.Left || sensorPos2 == HorizontalPosition.Undefined))
+                if (analyseFrame == null && (sensorPos2 == HorizontalPosition.Left || sensorPos2 == HorizontalPosition.None))
                 {
-                    if (sensorPos1 == HorizontalPosition.Right || sensorPos1 == HorizontalPosition.Undefined)
+                    if (sensorPos1 == HorizontalPosition.Right || sensorPos1 == HorizontalPosition.None)
                     {
                         swapVis = true;
                         float[][] tSensorValues = new float[sensorValues.Length][];

@@ -288,8 +288,8 @@ namespace VisuPress.PlantaPress
                                     case HorizontalPosition.Right:
                                         strSensorClientPos = GetPageStringResource( "FramePositionRightLabel_Text" );
                                         break;
-                                    case HorizontalPosition.OnlyOne:
-                                    case HorizontalPosition.Undefined:
+                                    case HorizontalPosition.Both:
+                                    case HorizontalPosition.None:
                                     default: // nothing to set
                                         break;
                                 }
@@ -459,8 +459,8 @@ namespace VisuPress.PlantaPress
                                         case HorizontalPosition.Right:
                                             strSensorClientPos = GetPageStringResource( "FramePositionRightLabel_Text" );
                                             break;
-                                        case HorizontalPosition.OnlyOne:
-                                        case HorizontalPosition.Undefined:
+                                        case HorizontalPosition.Both:
+                                        case HorizontalPosition.None:
                                         default: // nothing to set
                                             break;
                                     }
@@ -765,7 +765,7 @@ namespace VisuPress.PlantaPress
         object SetTaraPressureInit()
         {
             bool[] arrFrameFound = ConnectionManager.Connection.Clients.ResetArrayForAllConnections<bool>(false);
-            VisuPressMainWindow.TaraScreen.ShowTaredState(HorizontalPosition.OnlyOne, false);
+            VisuPressMainWindow.TaraScreen.ShowTaredState(HorizontalPosition.Both, false);
             for (int clientIdx = 0; clientIdx < ConnectionManager.Connection.Clients.ConnectionCount; clientIdx++)
             {
                 if( CurrentDeviceSetInfo.IsSensorDataDefined( clientIdx ) == true )
@@ -800,8 +800,8 @@ namespace VisuPress.PlantaPress
                                 }
                             }
                             break;
-                        case (int)HorizontalPosition.OnlyOne:
-                        case (int)HorizontalPosition.Undefined:
+                        case (int)HorizontalPosition.Both:
+                        case (int)HorizontalPosition.None:
                         default:
                             break;
                     }

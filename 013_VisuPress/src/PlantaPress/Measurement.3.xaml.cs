@@ -51,7 +51,7 @@ namespace VisuPress.PlantaPress {
 			if(ConnectionManager == null) return null;
 			if(!CurrentConnectionManager.Connection.Master.IsCurrentUSBMasterSet || CurrentConnectionManager.Connection.Master.CurrentUSBMasterInfo is null || CurrentConnectionManager.Connection.Master.CurrentUSBMasterInfo.PnPDeviceId is null || CurrentConnectionManager.Connection.Master.CurrentUSBMasterInfo.PnPDeviceId == "")
 				return new List<DeviceFileInfo>();
-			if(StartingPlayMode || StartingLiveMode || VisualizationMode.Stop == CurrentVisualizationMode || VisualizationMode.Play == CurrentVisualizationMode) {
+			if(StartingPlayMode || StartingLiveMode || VisualizationMode.None == CurrentVisualizationMode || VisualizationMode.Play == CurrentVisualizationMode) {
 				return new List<DeviceFileInfo>();
 			}
 
@@ -138,7 +138,7 @@ namespace VisuPress.PlantaPress {
 						if(selectionResult != null && selectionResult.GetType() == typeof(List<DeviceFileInfo>)) {
 							List<DeviceFileInfo> lstDeviceInfos = (List<DeviceFileInfo>)selectionResult;
 
-							bRes = await StartFileDowload(lstDeviceInfos);
+							bRes = await StartFileDownload(lstDeviceInfos);
 						}
 					} else if(resultType == FileSelectionResultType.Remove) { // LoadAndRemoveSelection
 						if(selectionResult != null && selectionResult.GetType() == typeof(List<DeviceFileInfo>)) {

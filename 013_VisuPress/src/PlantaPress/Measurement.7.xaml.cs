@@ -206,10 +206,10 @@ namespace VisuPress.PlantaPress
 											// sensor info.
 											ushort nPiezoBits = 2;
 											ushort nSensorType = 45;
-											byte nFirmwareVersion = 0;
+											ushort nFirmwareVersion = 0;
 											string strDeviceSerialName = "";
 
-											if (ConnectionManager.Connection.Sensors.GetSensorIdentifiersFromSensorProperties(ref newDownloadedSensorInfo, ref nProductId, ref nPiezoBits, ref nSensorType, ref nFirmwareVersion, ref strDeviceSerialName))
+											if (ConnectionManager.Connection.Sensors.GetSensorIdentifiersFromSensorProperties(ref newDownloadedSensorInfo, out nProductId, out nPiezoBits, out nSensorType, out nFirmwareVersion, out strDeviceSerialName))
 											{
 												// Create informations
 												//

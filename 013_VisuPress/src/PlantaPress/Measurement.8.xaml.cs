@@ -128,7 +128,7 @@ namespace VisuPress.PlantaPress
 					// Only the handle state of the last downloaded record counts. Discard returns
 					// success without saving; SaveCopy saves without overwriting; Overwrite saves
 					// over an existing file.
-					if (DownloadingRecordsHandleStates.Last() == DownloadHandleState.Discard)
+					if (DownloadingRecordsHandleStates.Last() == DownloadHandleState.Skip)
 					{
 						bIsOverwritingExistingRecordAllowed = false;
 						bSuccessfulSavingProcessExit = true;

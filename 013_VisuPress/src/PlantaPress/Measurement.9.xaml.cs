@@ -27,17 +27,17 @@ namespace VisuPress.PlantaPress
 			// the reconnect runs in the finally block after the stage fields are updated.
 			bool reconnectWithCachedDevices = false;
 
-			if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.Disconnected)
+			if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.NothingConnected)
 			{
 				// A repeated Disconnected is ignored so the record list is not cleared and a
 				// reconnect is not started twice.
-				if (CurrentConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.Disconnected)
+				if (CurrentConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.NothingConnected)
 					return;
 
 				if (VisuPressMainWindow.ReconnectWithCachedDevices)
 					reconnectWithCachedDevices = true;
 			}
-			else if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.UsbDeviceRefreshed)
+			else if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.ReconnectForReadDeviceRecords)
 			{
 				// Refresh events skip the busy lock and do not update the stored stage, counts or
 				// lock state.
@@ -46,23 +46,23 @@ namespace VisuPress.PlantaPress
 				RefreshDevRecordListButton.IsEnabled = true;
 				return;
 			}
-			else if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.MatrixSensorRefreshed)
+			else if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.ReconnectForLiveView)
 			{
 				StartLiveViewButton.IsEnabled = true;
 				LoadDevRecordList();
 				RefreshDevRecordListButton.IsEnabled = true;
 				return;
 			}
-			else if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.UsbDeviceConnected)
+			else if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.ConnectForReadDeviceRecords)
 			{
 				// Duplicate events with an unchanged client count are ignored; for
 				// MatrixSensorDetected the sensor count must match as well.
-				if (CurrentConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.UsbDeviceConnected && nConnectedClients == CurrentConnectedClients)
+				if (CurrentConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.ConnectForReadDeviceRecords && nConnectedClients == CurrentConnectedClients)
 					return;
 			}
-			else if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.MatrixSensorDetected)
+			else if (eConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.ConnectForLiveView)
 			{
-				if (CurrentConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.MatrixSensorDetected && nConnectedClients == CurrentConnectedClients && nConnectedSensors == CurrentConnectedSensors)
+				if (CurrentConnectionStage == FtdiCommunication.MatrixSensor.ConnectionStages.ConnectForLiveView && nConnectedClients == CurrentConnectedClients && nConnectedSensors == CurrentConnectedSensors)
 					return;
 			}
 
@@ -81,7 +81,7 @@ namespace VisuPress.PlantaPress
 			{
 				switch (eConnectionStage)
 				{
-					case FtdiCommunication.MatrixSensor.ConnectionStages.UsbDeviceConnected:
+					case FtdiCommunication.MatrixSensor.ConnectionStages.ConnectForReadDeviceRecords:
 						StartLiveViewButton.IsEnabled = false;
 
 						// The record list is reloaded only when the client count changed, so a
@@ -92,7 +92,7 @@ namespace VisuPress.PlantaPress
 							RefreshDevRecordListButton.IsEnabled = true;
 						}
 						break;
-					case FtdiCommunication.MatrixSensor.ConnectionStages.MatrixSensorDetected:
+					case FtdiCommunication.MatrixSensor.ConnectionStages.ConnectForLiveView:
 						StartLiveViewButton.IsEnabled = true;
 
 						if (CurrentConnectedClients != nConnectedClients)

@@ -50,7 +50,7 @@ namespace VisuPress.PlantaPress
                 await ShowWaitScreenAsync(VPResX.VisuPressMainWindow.WaitScreenMsg_HandleDownload, 0, FileDownloadAbortedByUser);
 
                 // Liste der zu downloadenden Dateien vorbereiten
-                DownloadFileList.Clear();
+                base.DownloadFileList.Clear();
                 DownloadingRecordsSuccessStates.Clear();
                 DownloadingRecordsHandleStates.Clear();
 
@@ -175,7 +175,7 @@ namespace VisuPress.PlantaPress
                                     // results, not by m_CurrentDownloadFileIndex. Both point at
                                     // the same file only while every earlier file has added
                                     // exactly one success state before the wait below returns.
-                                    DownloadFileList.Enqueue(m_lstDownloadFiles[DownloadingRecordsSuccessStates.Count]);
+                                    base.DownloadFileList.Enqueue(m_lstDownloadFiles[DownloadingRecordsSuccessStates.Count]);
 
                                     // The exact type is compared, so a subclass of
                                     // PlantaPressDeviceFile takes neither branch. No download
@@ -197,7 +197,7 @@ namespace VisuPress.PlantaPress
                                                 // directly. The returned task is discarded, so
                                                 // completion is only seen through
                                                 // SignalEvent_DownloadAndSaveRecordFinished.
-                                                _ = DownloadAndSaveRecordFileAsync(DownloadFileList.Dequeue());
+                                                _ = DownloadAndSaveRecordFileAsync(base.DownloadFileList.Dequeue());
                                                 break;
                                         }
                                     }

@@ -1022,11 +1022,11 @@ namespace VisuPress.PlantaPress
                 // id.
                 foreach (var item in DevRecordListView.SelectedItems)
                 {
-                    if (item is PlantaPress.PlantaPressDeviceFile)
+                    if (item is PlantaPressDeviceFile)
                     {
                         // A system file sets the flag back to false, which also drops a mismatch
                         // found in an earlier item.
-                        if (item is PlantaPress.PlantaPressSystemFile)
+                        if (item is PlantaPressSystemFile)
                         {
                             blnMasterdataIsDifferent = false;
                             continue;
@@ -1041,7 +1041,7 @@ namespace VisuPress.PlantaPress
                             }
                         }
                     }
-                    else if (item is PlantaPress.SeatMatDeviceFile)
+                    else if (item is SeatMatDeviceFile)
                     {
                         blnMasterdataIsDifferent = true;
                     }
