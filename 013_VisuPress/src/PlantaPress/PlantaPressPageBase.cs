@@ -1,0 +1,1118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using Direct2D;
+using Direct2D.Controls.Charts;
+using Direct2D.Controls.PressureVisualization;
+using FtdiCommunication;
+using FtdiCommunication.MatrixSensor;
+using FtdiCommunication.MatrixSensor.IMU;
+using FtdiCommunication.MatrixSensor.Pressure;
+using Helpers;
+using MasterDataComponents;
+using MeasuringComponents;
+using MeasuringComponents.Pressure.MatrixSensor;
+using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
+using Talmevio.AppConstructionKit.AppControls;
+using VisuPress.CoreTypes;
+using VisuPress.DataTransfer;
+using VisuPress.Logging;
+using VisuPress.Serializing;
+using VisuPressPlugins;
+
+namespace VisuPress.PlantaPress
+{
+    /// <summary>
+    /// Base of the PlantaPress measurement page: the application context it works in (master data,
+    /// settings, the PlantaPress connection manager, the main window's business logic), the state of
+    /// the page's jobs (connection, live view, recording, device records, download, play, analysis)
+    /// and the parts of those jobs that need no control of the page's view.
+    /// </summary>
+    public class PlantaPressPageBase : VisuPressPageBase
+    {
+        /// <summary>Name prefix of the records a PlantaPress insole writes to its flash storage.</summary>
+        public const string PLANTAPRESS_RECORDFILENAMEPREFIX = "PP_";
+
+        public PlantaPressPageBase()
+        {
+            VisuPressPageType = VisuPressPageType.PlantaPressMeasurement;
+            CurrentRecordTimer.Tick += async (s, e) => await UpdateCurrentRecordTime(false);
+        }
+
+        #region Application context
+
+        public VisuPressApp VisuPressApp => (VisuPressApp)Application.Current;
+
+        /// <summary>The business logic of the main window: overlay screens, connection selection, scan rate.</summary>
+        public VisuPressMainWindowBusinessLogic VisuPressMainWindow => VisuPressApp.MainWindowBusinessLogic;
+
+        public HumanPatientData CurrentMasterData
+        {
+            get { return VisuPressApp.CurrentMasterData; }
+            set { VisuPressApp.CurrentMasterData = value; }
+        }
+
+        public HumanPatientDataCollection CurrentMasterDataCollection
+        {
+            get { return VisuPressApp.CurrentMasterDataCollection; }
+            set { VisuPressApp.CurrentMasterDataCollection = value; }
+        }
+
+        public GeneralSettings GeneralSettings
+        {
+            get { return VisuPressApp.GeneralSettings; }
+            set { VisuPressApp.GeneralSettings = value; }
+        }
+
+        public MasterDataMode CurrentMasterDataMode { get; set; }
+
+        public VisualizationMode CurrentVisualizationMode
+        {
+            get { return m_CurrentVisualizationMode; }
+            set { m_CurrentVisualizationMode = value; NotifyPropertyChanged(); }
+        }
+        protected VisualizationMode m_CurrentVisualizationMode = VisualizationMode.None;
+
+        /// <summary>The connection manager of the PlantaPress insoles.</summary>
+        public IMatrixConnectionManager ConnectionManager => VisuPressApp.PlantaPress_ConnectionManager;
+
+        /// <summary>The connection manager the application works with at the moment.</summary>
+        public IMatrixConnectionManager CurrentConnectionManager => VisuPressApp.CurrentConnectionManager;
+
+        /// <summary>What this page is: its connection manager type and how its records are handled.</summary>
+        protected PlantaPressPageBase ThisPage => this;
+        public ConnectionManagerType ConnectionManagerType => ConnectionManagerType.PlantaPress;
+        public bool MultiFileRecordingAllowed => VisuPressApp.PlantaPress_MultiFileRecordingAllowed;
+        public bool FastSaveRecordAllowed => VPResX.Settings.Default.PlantaPress_FastSaveRecordAllowed;
+        public bool IgnoreDownloadRestrictions => VPResX.Settings.Default.PlantaPress_IgnoreDownloadRestrictions;
+        public string InternalRecordFileNamePrefix => PLANTAPRESS_RECORDFILENAMEPREFIX;
+        public ConnectionScreen MainWindowConnectionScreen => VisuPressMainWindow.PlantaPress_ConnectionScreen;
+
+        /// <summary>The CSV options the user chose for the export.</summary>
+        public CSVOptionsScreen CsvOptionsCtrl => ((ICSVOptionsSelection)VisuPressMainWindow).CSVOptionsCtrl;
+
+        /// <summary>
+        /// The device set of the record shown in play mode, else the one connected.
+        /// </summary>
+        public DeviceSetInfo_PlantaPress CurrentDeviceSetInfo
+        {
+            get
+            {
+                if ((IsPlayModeRunning || StartingPlayMode) && !StartingLiveMode && CurrentDataRecord != null)
+                    return CurrentDataRecord.DeviceSetInfo as DeviceSetInfo_PlantaPress;
+                if (ConnectionManager != null)
+                    return ConnectionManager.Connection.CurrentConnectedDeviceSet as DeviceSetInfo_PlantaPress;
+                return null;
+            }
+        }
+
+        #endregion
+
+        #region Locks and signals of the asynchronous button handlers
+
+        protected readonly object AsyncCmdBarBtnLock = new object();
+        protected bool IsAsyncCmdBarBtnClickFinished = true;
+        protected readonly object AsyncStartViewBtnLock = new object();
+        protected bool PlantaPress_IsAsyncStartViewBtnClickFinished = true;
+        protected readonly object AsyncDownloadQueueLock = new object();
+        protected readonly object AsyncLoadDeviceRecordListLock = new object();
+        protected bool IsAsyncLoadDeviceRecordListFinished = true;
+        protected readonly object AsyncOnConnectionStageChangedLock = new object();
+        protected bool IsAsyncOnConnectionStageChangedFinished = true;
+        protected readonly object m_HideElementWaitScreenLock = new object();
+        protected bool IsHideElementWaitScreenAlreadyInProcess = false;
+        /// <summary>Set while no element wait screen is within its minimum display time.</summary>
+        protected readonly ManualResetEvent WaitforFinishShowingElementWaitScreen = new ManualResetEvent(true);
+
+        protected bool IsChangingConnectionManager = false;
+        protected bool ReConnectDialogIsOpen = false;
+
+        protected readonly ManualResetEvent SignalEvent_ChooseRecordHandlingFinished = new ManualResetEvent(false);
+        protected readonly ManualResetEvent SignalEvent_DownloadAndSaveRecordFinished = new ManualResetEvent(false);
+        protected readonly ManualResetEvent SignalEvent_PageUnloadingFinished = new ManualResetEvent(false);
+
+        protected CancellationTokenSource PlayingDataCancellationTokenSource;
+        protected CancellationTokenSource VizualizationCancellationTokenSource;
+
+        #endregion
+
+        #region Wait screens
+
+        /// <summary>
+        /// Wait screen of the main window with a cancel button that calls onCancel.
+        /// </summary>
+        public Task ShowWaitScreenAsync(string message, int minimumDisplayTime, WaitScreenCancelCallback onCancel)
+        {
+            return TackMainWindow.ShowWaitScreenAsync(message, minimumDisplayTime, onCancel);
+        }
+
+        public Task ChangeWaitScreenMessageAsync(string message, int minimumDisplayTime, WaitScreenCancelCallback onCancel)
+        {
+            return TackMainWindow.ChangeWaitScreenMessageAsync(message, minimumDisplayTime, onCancel);
+        }
+
+        /// <summary>
+        /// Shows a wait screen placed on the page (e.g. over a list) instead of the main window's.
+        /// </summary>
+        public async Task ShowElementWaitScreen(WaitScreenCtrl waitScreenCtrl, string message)
+        {
+            if (waitScreenCtrl == null)
+                return;
+            WaitforFinishShowingElementWaitScreen.Reset();
+            await Dispatcher.InvokeAsync(() =>
+            {
+                waitScreenCtrl.Message = message;
+                waitScreenCtrl.IsActive = true;
+                waitScreenCtrl.Visibility = Visibility.Visible;
+            });
+            WaitforFinishShowingElementWaitScreen.Set();
+        }
+
+        public async Task ChangeElementWaitScreenMessage(WaitScreenCtrl waitScreenCtrl, string message)
+        {
+            if (waitScreenCtrl == null)
+                return;
+            await Dispatcher.InvokeAsync(() => waitScreenCtrl.Message = message);
+        }
+
+        #endregion
+
+        #region Overlay screens of the main window
+
+        protected Task<bool> ShowConnectionSelection(InitSelection onInitConnections, SelectionFinished onConnectionsFinished)
+        {
+            return ((IPlantaPressConnectionSelection)VisuPressMainWindow).ShowConnections(onInitConnections, onConnectionsFinished);
+        }
+
+        protected void CloseConnectionSelection()
+        {
+            ((IPlantaPressConnectionSelection)VisuPressMainWindow).CloseConnections();
+        }
+
+        protected Task<bool> ShowDownloadSelection(InitSelectionAsync onInitSelection, SelectionFinishedExtAsync onSelectionFinished)
+        {
+            return ((IPlantaPressDownloadSelection)VisuPressMainWindow).ShowSelection(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseDownloadSelection()
+        {
+            ((IPlantaPressDownloadSelection)VisuPressMainWindow).CloseSelection();
+        }
+
+        protected void ShowChooseRecordHandlingDialog(InitSelection onInitSelection, SelectionFinished onSelectionFinished)
+        {
+            ((IChooseRecordHandling)VisuPressMainWindow).ShowChooseRecordHandlingDialog(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseChooseRecordHandlingDialog()
+        {
+            ((IChooseRecordHandling)VisuPressMainWindow).CloseChooseRecordHandlingDialog();
+        }
+
+        protected void ShowRecordSelection(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
+        {
+            ((IRecordSelection)VisuPressMainWindow).ShowSelection(onInitSelection, onSelectionFinished);
+        }
+
+        protected void ShowSetTaraPressureDialog(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
+        {
+            ((ISetTaraPressure)VisuPressMainWindow).ShowTaraPressureDialog(onInitSelection, onSelectionFinished);
+        }
+
+        #endregion
+
+        #region Connection state
+
+        public ConnectionStages CurrentConnectionStage { get; protected set; } = ConnectionStages.NothingConnected;
+        public int CurrentConnectedClients { get; protected set; }
+        public int CurrentConnectedSensors { get; protected set; }
+
+        /// <summary>Battery state of charge of a client in percent.</summary>
+        protected byte GetSOCI(int clientIdx)
+        {
+            return ConnectionManager.Connection.Clients.GetSOCI(clientIdx);
+        }
+
+        /// <summary>Forgets what was known about the connected clients and their records.</summary>
+        protected void ResetClientsConnectionInfos()
+        {
+            CurrentConnectionStage = ConnectionStages.NothingConnected;
+            CurrentConnectedClients = 0;
+            CurrentConnectedSensors = 0;
+            DictDeviceRecordFiles.Clear();
+            RecordTimestampHexStringForLiveMarker = null;
+        }
+
+        /// <summary>
+        /// Raised by the connection manager while devices come and go. The page reacts to it.
+        /// </summary>
+        protected virtual void PlantaPress_OnConnectionStageChanged(ConnectionStages eConnectionStage, int nConnectedClients, int nConnectedSensors)
+        {
+        }
+
+        /// <summary>The pressure unit the connected insoles measure in, one entry per visualization.</summary>
+        public string[] PressureUnitTextDevice { get; protected set; } = new[] { "N/cm²", "N/cm²" };
+
+        /// <summary>Reads the unit of the tara values of each connected client.</summary>
+        protected async void UpdatePressureUnit()
+        {
+            if (ConnectionManager == null)
+                return;
+            string[] units = (string[])PressureUnitTextDevice.Clone();
+            for (int clientIdx = 0; clientIdx < ConnectionManager.Connection.Clients.ConnectionCount && clientIdx < units.Length; clientIdx++)
+            {
+                if (!ConnectionManager.Connection.IsCompatibleClientConnected(clientIdx))
+                    continue;
+                KeyValuePair<string, float[]>? taraInfo = await ConnectionManager.Measure.GetTaraInfoFromClient(clientIdx);
+                if (taraInfo.HasValue && !string.IsNullOrEmpty(taraInfo.Value.Key))
+                    units[clientIdx] = taraInfo.Value.Key;
+            }
+            PressureUnitTextDevice = units;
+            NotifyPropertyChanged(nameof(PressureUnitTextDevice));
+        }
+
+        #endregion
+
+        #region Device set configuration
+
+        public bool IsDeviceSetConfigFeature_Enabled { get; protected set; }
+        protected DeviceSetConfigContainer m_CurrentConnectedDeviceSetConfig;
+
+        /// <summary>Device set configurations are offered when the connected master stores them.</summary>
+        protected async Task CheckDeviceSetConfigFeature()
+        {
+            try
+            {
+                IsDeviceSetConfigFeature_Enabled = ConnectionManager != null && ConnectionManager.Connection.Master.IsCurrentUSBMasterSet
+                    && await ConnectionManager.Connection.ClientSets.GetListOfClientSetCfgs(ConnectionManager.Connection.CurrentConnectedDeviceSet.PnPDeviceId) != null;
+            }
+            catch (Exception ex)
+            {
+                IsDeviceSetConfigFeature_Enabled = false;
+                await Logger.LogExceptionAsync("CheckDeviceSetConfigFeature() failed!", ex);
+            }
+        }
+
+        /// <summary>Thresholds of the connected insoles, refreshed with RefreshIsDevicePairCalibrated.</summary>
+        public SensorThresholdParameters[] CurrentCalibratedThresholds { get; protected set; } = new SensorThresholdParameters[0];
+
+        /// <summary>
+        /// Takes the thresholds of the sensors of the current device set; a sensor whose tara was
+        /// set counts as calibrated.
+        /// </summary>
+        protected async Task RefreshIsDevicePairCalibrated()
+        {
+            DeviceSetInfo_PlantaPress deviceSet = CurrentDeviceSetInfo;
+            if (deviceSet == null)
+                return;
+            SensorThresholdParameters[] thresholds = new SensorThresholdParameters[deviceSet.SensorConnectionCount];
+            for (int i = 0; i < thresholds.Length; i++)
+            {
+                MatrixDeviceSetInfo.MatrixSensorData sensorData = deviceSet.GetSensorDataByIndex(i);
+                thresholds[i] = sensorData == null ? new SensorThresholdParameters(0) : sensorData.SensorThresholdParameters;
+            }
+            CurrentCalibratedThresholds = thresholds;
+            NotifyPropertyChanged(nameof(CurrentCalibratedThresholds));
+            NotifyPropertyChanged(nameof(IsTaraSet));
+            await Task.CompletedTask;
+        }
+
+        /// <summary>True when a tara is known for every sensor of the record or the connected set.</summary>
+        public bool IsTaraSet
+        {
+            get
+            {
+                SensorThresholdParameters[] thresholds = CurrentDataRecord != null ? CurrentDataRecord.SensorThresholdParameters : CurrentCalibratedThresholds;
+                return thresholds != null && thresholds.Length > 0 && thresholds.All(t => t != null && t.WasCalibrated);
+            }
+        }
+
+        #endregion
+
+        #region Scales and record time
+
+        public float MINSCALE { get; set; } = 0;
+        public float MINSCALE_DISPLAY { get; set; } = 0;
+        public float MAXSCALE { get; set; } = 100;
+        protected float m_MinNmScale = 0;
+        protected float m_MaxNmScale = 100;
+
+        public double RecordTimeInMinutes
+        {
+            get { return m_RecordTimeInMinutes; }
+            set { m_RecordTimeInMinutes = Math.Min(Math.Max(value, 0), MaxRecordTimeInMinutes); NotifyPropertyChanged(); }
+        }
+        private double m_RecordTimeInMinutes = 1;
+
+        public double MaxRecordTimeInMinutes { get; protected set; } = 60;
+
+        public TimeSpan CurrentRecordTime
+        {
+            get { return m_CurrentRecordTime; }
+            set { m_CurrentRecordTime = value; NotifyPropertyChanged(); }
+        }
+        private TimeSpan m_CurrentRecordTime;
+
+        /// <summary>Counts the running time of a device record.</summary>
+        protected readonly DispatcherTimer CurrentRecordTimer = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(1) };
+
+        /// <summary>Time since the start of the running record, taken from the device's record timestamp.</summary>
+        protected async Task UpdateCurrentRecordTime(bool bForce)
+        {
+            DateTime? recordStartUtc = RecordTimestampForLiveMarkerUtc ?? ConnectionManager?.Record.CurrentRecordTimeStampUtc;
+            if (recordStartUtc.HasValue && (bForce || CurrentRecordTimer.IsEnabled))
+                CurrentRecordTime = DateTime.UtcNow - DateTime.SpecifyKind(recordStartUtc.Value, DateTimeKind.Utc);
+            else if (bForce)
+                CurrentRecordTime = TimeSpan.Zero;
+            await Task.CompletedTask;
+        }
+
+        #endregion
+
+        #region Records
+
+        protected PlantaPressDataRecord m_CurrentDataRecord;
+
+        public PlantaPressDataRecord CurrentDataRecord
+        {
+            get { return m_CurrentDataRecord; }
+            set { m_CurrentDataRecord = value; NotifyPropertyChanged(); NotifyPropertyChanged(nameof(IsTaraSet)); }
+        }
+
+        /// <summary>The record built from the live stream while a device record runs (fast save).</summary>
+        public PlantaPressDataRecord CurrentFastDataRecord { get; protected set; }
+        public bool IsFastDataRecordInitialized => CurrentFastDataRecord != null && CurrentFastDataRecord.FrameCount > 0;
+        public string CurrentLoadedRecordDescription { get; set; } = "";
+        protected string m_strCurrentLoadedRecordFile;
+        protected bool m_IsRecordStopping = false;
+
+        /// <summary>The records of the current master data.</summary>
+        public List<RecordInfo> RecordList { get; protected set; } = new List<RecordInfo>();
+        protected List<RecordInfo> m_lstDBRecordSelection = new List<RecordInfo>();
+        protected List<RecordInfo> m_lstSelectedDBRecordItems = new List<RecordInfo>();
+        /// <summary>Wait screen of the record list being worked on.</summary>
+        protected WaitScreenCtrl RecordListWaitScreenCtrl { get; set; }
+
+        /// <summary>
+        /// Reads the record list of the current master data: from the database server, or from the
+        /// records in the master data's folder.
+        /// </summary>
+        protected async Task<bool> InitRecordList(bool showWaitScreen, WaitScreenCtrl waitScreenCtrl = null)
+        {
+            if (CurrentMasterData == null)
+                return false;
+            try
+            {
+                if (showWaitScreen)
+                    await ShowElementWaitScreen(waitScreenCtrl, GetPageStringResource("WaitScreenMsg_ReadRecordList"));
+                List<RecordInfo> records = new List<RecordInfo>();
+                if (VisuPressApp.UseDataBaseServer)
+                {
+                    foreach (RecordInfoCore core in await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfosAsync(CurrentMasterData.AccountNumber))
+                        records.Add(new RecordInfoPlantaPress(await RecordInfo.FromCore(core)));
+                }
+                else if (Directory.Exists(CurrentMasterData.DataFolderPath))
+                {
+                    string extension = GeneralSettings.GetVisuPressRecordDataFileExtension();
+                    foreach (string file in Directory.GetFiles(CurrentMasterData.DataFolderPath, "*" + extension, SearchOption.AllDirectories))
+                    {
+                        RecordInfoPlantaPress recordInfo = new RecordInfoPlantaPress(file, CurrentMasterData.MasterDataFullDisplayString, CurrentMasterData.RemarksShortString);
+                        if (recordInfo.IsInitialized)
+                            records.Add(recordInfo);
+                    }
+                }
+                RecordList = records;
+                NotifyPropertyChanged(nameof(RecordList));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("InitRecordList() failed!", ex);
+                return false;
+            }
+            finally
+            {
+                if (showWaitScreen && waitScreenCtrl != null)
+                    await Dispatcher.InvokeAsync(() => { waitScreenCtrl.Visibility = Visibility.Collapsed; waitScreenCtrl.IsActive = false; });
+            }
+        }
+
+        /// <summary>Tells the master data whether it has records now.</summary>
+        protected async Task RefreshHasRecordState()
+        {
+            await InitRecordList(false);
+            if (CurrentMasterData != null)
+                CurrentMasterData.HasRecords = RecordList.Count > 0;
+        }
+
+        /// <summary>
+        /// True when the record with the given id (database server) or file name (local folder) is
+        /// stored for the master data.
+        /// </summary>
+        protected async Task<bool> RecordAlreadyExist(Guid masterDataId, string recordId, string recordFileName = null)
+        {
+            try
+            {
+                HumanPatientData masterData = CurrentMasterDataCollection?.GetDataById(masterDataId) as HumanPatientData;
+                if (masterData == null)
+                    return false;
+                if (recordId != null && VisuPressApp.UseDataBaseServer)
+                    return await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfoAsync(masterData.AccountNumber, recordId) != null;
+                string fileName = recordFileName ?? recordId;
+                return fileName != null && File.Exists(Path.Combine(masterData.DataFolderPath, Path.GetFileName(fileName)));
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("RecordAlreadyExist() failed!", ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Saves a record: on the database server under filePath ("account/parent/record"), or as a
+        /// file of that name in the master data's folder.
+        /// </summary>
+        protected async Task<bool> SaveRecordFileAsync(PlantaPressDataRecord record, string filePath, bool toDataBaseServer, bool doOverwrite = true)
+        {
+            if (record == null || CurrentMasterData == null)
+                return false;
+            if (toDataBaseServer)
+                return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, record);
+            if (!Directory.Exists(CurrentMasterData.DataFolderPath))
+                Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
+            return await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, Path.Combine(CurrentMasterData.DataFolderPath, Path.GetFileName(filePath)), doOverwrite);
+        }
+
+        /// <summary>
+        /// Saves the current record under fileName in the master data's folder (the loaded record's
+        /// file when fileName is null).
+        /// </summary>
+        protected async Task<bool> SaveCurrentRecordDataAsync(string fileName, bool doOverwrite)
+        {
+            if (CurrentDataRecord == null)
+                return false;
+            string target = fileName ?? m_strCurrentLoadedRecordFile;
+            if (string.IsNullOrEmpty(target))
+                target = RecordInfo.CreateRecordFilename((CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp).AsLocalTime());
+            CurrentDataRecord.AccountNumber = CurrentMasterData.AccountNumber;
+            if (VisuPressApp.UseDataBaseServer)
+                return await SaveRecordFileAsync(CurrentDataRecord, CurrentMasterData.AccountNumber + "/" + CurrentDataRecord.RecordId, true, doOverwrite);
+            bool bRes = await SaveRecordFileAsync(CurrentDataRecord, target, false, doOverwrite);
+            if (bRes)
+                m_strCurrentLoadedRecordFile = Path.GetFileName(CurrentDataRecord.LastSavedAsPath);
+            return bRes;
+        }
+
+        /// <summary>
+        /// The frame of a marker: the frame whose time key is the marker's time offset in the record.
+        /// </summary>
+        protected int GetFrameIndexFromMarker(RemarkItemCore marker)
+        {
+            if (CurrentDataRecord == null || marker == null)
+                return -1;
+            if (marker.FrameIndex >= 0)
+                return marker.FrameIndex;
+            TimeSpan offset = marker is RemarkItem remark && remark.TimeOffset != TimeSpan.Zero
+                ? remark.TimeOffset
+                : marker.CreationDateTime.ToUniversalTime() - CurrentDataRecord.TimeStamp.ToUniversalTime();
+            return CurrentDataRecord.GetFrameIndexByTimeKey(0, offset);
+        }
+
+        /// <summary>Markers and remarks of the current record.</summary>
+        public List<RemarkItem> RemarkList => CurrentDataRecord == null ? new List<RemarkItem>() : CurrentDataRecord.RemarkList;
+
+        #endregion
+
+        #region Device records and download
+
+        public Dictionary<DateTime, DeviceFileInfo> DictDeviceRecordFiles { get; } = new Dictionary<DateTime, DeviceFileInfo>();
+        protected List<DeviceFileInfo> m_lstDevRecordsSelection = new List<DeviceFileInfo>();
+        protected List<DeviceFileInfo> m_lstSelectedDevRecordItems = new List<DeviceFileInfo>();
+        protected List<DeviceFileInfo> m_lstDownloadFiles = new List<DeviceFileInfo>();
+        protected int m_CurrentDownloadFileIndex = 0;
+        protected CancellationTokenSource m_ReadDeviceFileListCancellationTokenSource = new CancellationTokenSource();
+        protected TaskCompletionSource<(ushort, bool)> m_FileListInfoUpdatedWaiter;
+        protected ushort m_ExpectedMasterDevAddr;
+        protected ushort m_ExpectedClientDevAddr;
+
+        /// <summary>Files waiting to be downloaded one after the other.</summary>
+        protected Queue<DeviceFileInfo> DownloadFileList { get; } = new Queue<DeviceFileInfo>();
+        protected List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
+        protected List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
+        protected bool DownloadingRecord { get; set; }
+        protected bool FileDownloadIsAborted { get; set; }
+        protected bool UserChoiceOpenJustDownloadedFile { get; set; }
+        protected bool m_bRecordWasRunningWhileConnecting = false;
+
+        /// <summary>Measures how long the downloaded data takes to be processed.</summary>
+        protected Benchmark ProcessRecordData { get; } = new Benchmark("ProcessRecordData");
+        protected List<string> ProgressMessages { get; set; }
+        protected bool[] StreamRecordEnded = new bool[0];
+        protected bool[] StreamRecordFinishResult = new bool[0];
+        protected long[] m_arrReadCountRecordDataFramesSensor = new long[0];
+        protected string m_OnEndRecordTransferData_RecordDescriptionFromRecordHeader;
+        protected DateTime? m_OnEndRecordTransferData_OriginalTimeStamp;
+        protected Guid? m_OnEndRecordTransferData_RecordGuid;
+
+        /// <summary>The pressure and IMU frames of each client handed over by the last download.</summary>
+        private SortedDictionary<DateTime, float[]>[] m_DownloadedPressureData = new SortedDictionary<DateTime, float[]>[0];
+        private SortedDictionary<DateTime, MatrixIMUData>[] m_DownloadedIMUData = new SortedDictionary<DateTime, MatrixIMUData>[0];
+
+        /// <summary>
+        /// Called once per client when the download of a record ended: keeps the client's frames for
+        /// ReadNewPressureData/ReadNewIMUData and lets the page take the record over.
+        /// </summary>
+        protected async Task OnDownloadRecordFinished(int nSensorConnectionIndex, SortedDictionary<DateTime, float[]> newDownloadedRecordPressureData,
+            SortedDictionary<DateTime, MatrixIMUData> newDownloadedRecordIMUData, bool finishedSuccessful, Dictionary<ushort, byte[]> newDownloadedSensorInfo,
+            Dictionary<string, string> newDownloadedRecordInfo, float[] newDownloadedSensorTara)
+        {
+            int count = Math.Max(nSensorConnectionIndex + 1, (int)ConnectionManager.Connection.Clients.ConnectionCount);
+            if (m_DownloadedPressureData.Length < count)
+            {
+                Array.Resize(ref m_DownloadedPressureData, count);
+                Array.Resize(ref m_DownloadedIMUData, count);
+            }
+            m_DownloadedPressureData[nSensorConnectionIndex] = newDownloadedRecordPressureData;
+            m_DownloadedIMUData[nSensorConnectionIndex] = newDownloadedRecordIMUData;
+            await ConnectionManager_OnEndRecordTransferData(nSensorConnectionIndex, newDownloadedRecordPressureData, newDownloadedRecordIMUData,
+                finishedSuccessful, newDownloadedSensorInfo, newDownloadedRecordInfo, newDownloadedSensorTara);
+        }
+
+        /// <summary>The download of a record ended for one client (see OnDownloadRecordFinished).</summary>
+        public virtual Task ConnectionManager_OnEndRecordTransferData(int nSensorConnectionIndex, SortedDictionary<DateTime, float[]> newDownloadedRecordPressureData,
+            SortedDictionary<DateTime, MatrixIMUData> newDownloadedRecordIMUData, bool finishedSuccessful, Dictionary<ushort, byte[]> newDownloadedSensorInfo,
+            Dictionary<string, string> newDownloadedRecordInfo, float[] newDownloadedSensorTara)
+        {
+            return Task.CompletedTask;
+        }
+
+        protected async Task OnDownloadRecordProgress(ConnectionManagerFtdiBase sender, int nSensorConnectionIndex, string filename, int percentDone)
+        {
+            await ChangeWaitScreenMessageAsync(string.Format(GetPageStringResource("WaitScreenMsg_ReadRecordData"), percentDone));
+        }
+
+        /// <summary>
+        /// Adds the downloaded pressure frames of each client to the current record (once per
+        /// client); the count of frames read is kept per client.
+        /// </summary>
+        protected void ReadNewPressureData()
+        {
+            for (int idx = 0; idx < m_DownloadedPressureData.Length; idx++)
+            {
+                SortedDictionary<DateTime, float[]> frames = m_DownloadedPressureData[idx];
+                if (frames == null || CurrentDataRecord == null || idx >= CurrentDataRecord.StreamCount)
+                    continue;
+                foreach (KeyValuePair<DateTime, float[]> frame in frames)
+                    CurrentDataRecord.AddFrameValues(idx, frame.Value, frame.Key);
+                if (idx < m_arrReadCountRecordDataFramesSensor.Length)
+                    m_arrReadCountRecordDataFramesSensor[idx] = frames.Count;
+                m_DownloadedPressureData[idx] = null;
+            }
+        }
+
+        /// <summary>Adds the downloaded IMU frames of each client to the current record.</summary>
+        protected void ReadNewIMUData()
+        {
+            for (int idx = 0; idx < m_DownloadedIMUData.Length; idx++)
+            {
+                SortedDictionary<DateTime, MatrixIMUData> frames = m_DownloadedIMUData[idx];
+                if (frames == null || CurrentDataRecord == null || idx >= CurrentDataRecord.StreamCount)
+                    continue;
+                foreach (KeyValuePair<DateTime, MatrixIMUData> frame in frames)
+                    CurrentDataRecord.AddIMUFrameValues(idx, frame.Value, frame.Key);
+                m_DownloadedIMUData[idx] = null;
+            }
+        }
+
+        /// <summary>
+        /// The connection manager hands the downloaded data over in memory, so the data of the
+        /// temporary files is the same.
+        /// </summary>
+        protected void ReadOldPressureDataFromFile()
+        {
+            ReadNewPressureData();
+        }
+
+        protected void ReadOldIMUDataFromFile()
+        {
+            ReadNewIMUData();
+        }
+
+        protected async Task NotifyError_MeasureDataWriteError(int nSensorConnectionIndex, string filePath)
+        {
+            await Logger.LogErrorAsync(string.Format("Writing the measure data of client {0} to '{1}' failed!", nSensorConnectionIndex, filePath));
+        }
+
+        protected async Task NotifyError_MeasureDataWritePathTooLong(int nSensorConnectionIndex, string filePath)
+        {
+            await Logger.LogErrorAsync(string.Format("The path '{1}' for the measure data of client {0} is too long!", nSensorConnectionIndex, filePath));
+        }
+
+        /// <summary>
+        /// Reads the scan frequencies (desired and used) of a record from its record info.
+        /// </summary>
+        protected bool TryGetScanFrequenciesFromRecInfoDictionary(ref Dictionary<string, string> recordInfo, out int scanFrequency, out int scanFrequencyBase)
+        {
+            scanFrequency = -1;
+            scanFrequencyBase = -1;
+            string desired, used;
+            if (recordInfo == null || !recordInfo.TryGetValue("ScanFreq", out desired) || !int.TryParse(desired, out scanFrequency))
+                return false;
+            scanFrequencyBase = recordInfo.TryGetValue("ScanFreqBase", out used) && int.TryParse(used, out scanFrequencyBase) ? scanFrequencyBase : scanFrequency;
+            return true;
+        }
+
+        /// <summary>
+        /// Deletes the records (with their .info and .tara files) on every client that holds them.
+        /// </summary>
+        protected async Task<bool> RemoveFiles(List<DeviceFileInfo> filesToRemove, bool reloadList)
+        {
+            bool bRes = true;
+            try
+            {
+                await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_RemoveDeviceRecords"));
+                foreach (DeviceFileInfo file in filesToRemove)
+                {
+                    for (int clientIdx = 0; clientIdx < ConnectionManager.Connection.Clients.ConnectionCount; clientIdx++)
+                    {
+                        if (!file.RecordExistOnClient(clientIdx) || !ConnectionManager.Connection.IsCompatibleClientConnected(clientIdx))
+                            continue;
+                        ushort clientAddr = ConnectionManager.Connection.Clients.ClientAddressFromIndex(clientIdx);
+                        bRes &= await ConnectionManager.Files.DeleteFile(clientAddr, file.FilePathDevice);
+                        if (file is PlantaPressSystemFile)
+                            continue;
+                        await ConnectionManager.Files.DeleteFile(clientAddr, Path.ChangeExtension(file.FilePathDevice, ".info"));
+                        await ConnectionManager.Files.DeleteFile(clientAddr, Path.ChangeExtension(file.FilePathDevice, ".tara"));
+                    }
+                    DictDeviceRecordFiles.Remove(file.TimestampUTC);
+                }
+            }
+            catch (Exception ex)
+            {
+                bRes = false;
+                await Logger.LogExceptionAsync("RemoveFiles() failed!", ex);
+            }
+            finally
+            {
+                await HideWaitScreenAsync();
+            }
+            if (reloadList)
+                await ((IPlantaPressDownloadSelection)VisuPressMainWindow).ShowSelection(ReloadDownloadSelection, null);
+            return bRes;
+        }
+
+        /// <summary>The record list the download selection shows after records were removed.</summary>
+        private Task<object> ReloadDownloadSelection()
+        {
+            return Task.FromResult<object>(DictDeviceRecordFiles.Values.OrderByDescending(x => x.TimestampUTC).ToList());
+        }
+
+        #endregion
+
+        #region Live markers
+
+        protected List<LiveMarkerItem> m_LiveMarkerList = new List<LiveMarkerItem>();
+        public List<LiveMarkerItem> LiveMarkerList => m_LiveMarkerList;
+        /// <summary>Start (UTC) of the device record the live markers belong to.</summary>
+        public DateTime? RecordTimestampForLiveMarkerUtc { get; set; }
+        /// <summary>Start of the device record per client, as the device writes it (hex).</summary>
+        public string[] RecordTimestampHexStringForLiveMarker { get; set; }
+
+        /// <summary>
+        /// File of the live markers set during the record of a device: one folder per insole
+        /// (serial number), one file per record start.
+        /// </summary>
+        protected string GetLiveMarkerFilepath(string deviceSerialNumber, DateTime? recordTimestampUtc)
+        {
+            string folder = Path.Combine(CurrentMasterData.DataFolderPath, "LiveMarker", deviceSerialNumber);
+            string name = recordTimestampUtc.HasValue ? recordTimestampUtc.Value.ToUniversalTime().ToString(PlantaPressDeviceFile.TIMESTAMP_FORMAT) : "current";
+            return Path.Combine(folder, name + ".json");
+        }
+
+        /// <summary>Saves the live markers of the running record for every connected insole.</summary>
+        protected async Task SaveLiveMarkerList()
+        {
+            if (CurrentDeviceSetInfo == null || CurrentMasterData == null)
+                return;
+            for (int clientIdx = 0; clientIdx < CurrentDeviceSetInfo.SensorConnectionCount; clientIdx++)
+            {
+                MatrixDeviceSetInfo.MatrixSensorData sensorData = CurrentDeviceSetInfo.GetSensorDataByIndex(clientIdx);
+                if (sensorData == null || string.IsNullOrEmpty(sensorData.DeviceSerialNumber))
+                    continue;
+                string file = GetLiveMarkerFilepath(sensorData.DeviceSerialNumber, RecordTimestampForLiveMarkerUtc);
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                await CustomSerializer.SaveToFile(new LiveMarkerListContainer() { TimeStamp = RecordTimestampForLiveMarkerUtc, LiveMarkerList = m_LiveMarkerList }, file, false, false, true);
+            }
+        }
+
+        /// <summary>
+        /// Drops the live markers and their saved files for the connected insoles (a new record
+        /// overwrites the device's single record).
+        /// </summary>
+        protected void ClearLiveMarkerListAndRemoveLiveMarkerFoldersForCurrentDevices()
+        {
+            m_LiveMarkerList.Clear();
+            NotifyPropertyChanged(nameof(LiveMarkerList));
+            if (CurrentDeviceSetInfo == null || CurrentMasterData == null)
+                return;
+            for (int clientIdx = 0; clientIdx < CurrentDeviceSetInfo.SensorConnectionCount; clientIdx++)
+            {
+                MatrixDeviceSetInfo.MatrixSensorData sensorData = CurrentDeviceSetInfo.GetSensorDataByIndex(clientIdx);
+                if (sensorData == null || string.IsNullOrEmpty(sensorData.DeviceSerialNumber))
+                    continue;
+                string folder = Path.GetDirectoryName(GetLiveMarkerFilepath(sensorData.DeviceSerialNumber, null));
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// Hands the live markers set during the record to the current record: each one gets its
+        /// time offset from the record's start.
+        /// </summary>
+        protected async Task RestoreLiveMarker()
+        {
+            if (CurrentDataRecord == null)
+                return;
+            DateTime recordStartUtc = (CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp).ToUniversalTime();
+            foreach (LiveMarkerItem marker in m_LiveMarkerList)
+            {
+                if (CurrentDataRecord.RemarkList.Exists(it => it.Id == marker.Id))
+                    continue;
+                LiveMarkerItem recordMarker = new LiveMarkerItem(marker) { TimeOffset = marker.CreationDateTime.ToUniversalTime() - recordStartUtc };
+                CurrentDataRecord.RemarkList.Add(recordMarker);
+            }
+            CurrentDataRecord.LiveMarkerList = new List<LiveMarkerItem>(m_LiveMarkerList);
+            await Task.CompletedTask;
+        }
+
+        #endregion
+
+        #region Visualization and analysis state
+
+        /// <summary>The visualizers of the sensors (one per visualization).</summary>
+        protected MatrixVisualizationViewSingleton VizViewSingleton = MatrixVisualizationViewSingleton.GetInstance(2);
+
+        protected Direct2DControl[] m_arrVisCtrlsCanvas;
+        protected D2DVisualizationCtrlSensor[] m_arrVisCtrls;
+        protected Direct2DControl[] m_arrCopCtrlsCanvas;
+        protected D2DVisualizationCtrlCop2Sensors[] m_arrCopCtrls;
+        protected MatrixSensorPreviewChartControl m_ChartPreviewCtrl;
+        protected MatrixSensorChartControl m_GaitProfileChartCtrl;
+        public Direct2DControl[] VisCtrlsCanvas => m_arrVisCtrlsCanvas;
+        public D2DVisualizationCtrlSensor[] VisCtrls => m_arrVisCtrls;
+        public Direct2DControl[] CopCtrlsCanvas => m_arrCopCtrlsCanvas;
+        public D2DVisualizationCtrlCop2Sensors[] CopCtrls => m_arrCopCtrls;
+        public MatrixSensorChartControl GaitProfileChartCtrl => m_GaitProfileChartCtrl;
+        public MatrixSensorPreviewChartControl ChartPreviewCtrl => m_ChartPreviewCtrl;
+        public ChartUpdateMode UpdateMode { get; set; } = ChartUpdateMode.Complete;
+
+        protected Point2F[][] m_arrMassPointsOnVisCache;
+        protected List<DateTime>[] m_arrVisMasspointTimestamps;
+        protected List<DateTime>[] m_arrCopMasspointTimestamps;
+        protected Point2F[][] m_arrLiveCopCache;
+        protected bool m_bLiveCopWasActive;
+        protected bool m_bRenderingStoppedUnexpected;
+        protected bool m_PageResettedForLoad = false;
+        protected bool m_PageResettedForUnload = false;
+        /// <summary>Redraws the Direct2D controls while nothing else triggers a redraw.</summary>
+        protected readonly DispatcherTimer Direct2DCtrls_IdleRefreshTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(500) };
+
+        protected CalculateFPS m_FPSLeftRead = new CalculateFPS();
+        protected CalculateFPS m_FPSRightRead = new CalculateFPS();
+        protected CalculateFPS m_FPSLeftViz = new CalculateFPS();
+        protected CalculateFPS m_FPSRightViz = new CalculateFPS();
+        protected CalculateFPS m_FPSLeftData = new CalculateFPS();
+        protected CalculateFPS m_FPSRightData = new CalculateFPS();
+
+        /// <summary>Values of every frame of the record per client: [client][frame][cell].</summary>
+        protected float[][][] m_arrClientsFrameSensorValueLine = new float[0][][];
+        /// <summary>Time key of every frame of the record.</summary>
+        protected TimeSpan[] m_arrFramesTimeKeyLine = new TimeSpan[0];
+        /// <summary>Total force of every frame per client and visualization: [client][element][frame].</summary>
+        protected float[][][] m_arrClientFrameGaitProfileRawValuesLine;
+        protected float[][][] m_arrClientFrameGaitProfileTaredValuesLine;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameRaw;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameTared;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameRaw;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameTared;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameRaw;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameTared;
+        /// <summary>Centre of pressure of every frame: [client][visualization] and of both insoles together.</summary>
+        protected Point2F[][][] m_arrAnalyseSensorMassPointsRaw = new Point2F[0][][];
+        protected Point2F[][][] m_arrAnalyseSensorMassPointsTared = new Point2F[0][][];
+        protected Point2F[] m_arrAnalyseAllSensorsMassPointsRaw = new Point2F[0];
+        protected Point2F[] m_arrAnalyseAllSensorsMassPointsTared = new Point2F[0];
+        protected StatisticFrameType m_CurrentShownVisualization = StatisticFrameType.CurrentSelected;
+
+        /// <summary>
+        /// Takes the frames of the current record into the page: the values of every frame per
+        /// client, the gait profile (total force per frame) and the statistic frames (maximum and
+        /// average of every cell), raw and tared.
+        /// </summary>
+        protected void CalculateRecordAnalyseData()
+        {
+            PlantaPressDataRecord record = CurrentDataRecord;
+            int streamCount = (int)record.StreamCount;
+            int frameCount = record.FrameCount;
+            m_arrClientsFrameSensorValueLine = new float[streamCount][][];
+            m_arrClientFrameGaitProfileRawValuesLine = new float[streamCount][][];
+            m_arrClientFrameGaitProfileTaredValuesLine = new float[streamCount][][];
+            m_Analyse_AvgPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_AvgPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_MaxPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_MaxPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_CurrentlySelectedFrameRaw = null;
+            m_Analyse_CurrentlySelectedFrameTared = null;
+            m_arrFramesTimeKeyLine = Enumerable.Range(0, frameCount).Select(f => record.GetTimeKeyByFrameIndex(0, f)).ToArray();
+            for (int s = 0; s < streamCount; s++)
+            {
+                float[][] frames = Enumerable.Range(0, frameCount).Select(f => record.GetFrame(s, f) ?? new float[0]).ToArray();
+                m_arrClientsFrameSensorValueLine[s] = frames;
+                SensorThresholdParameters thresholds = record.SensorThresholdParameters != null && s < record.SensorThresholdParameters.Length ? record.SensorThresholdParameters[s] : null;
+                float[][] tared = frames.Select(f => thresholds == null ? f : thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(f))).ToArray();
+                m_arrClientFrameGaitProfileRawValuesLine[s] = new[] { frames.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
+                m_arrClientFrameGaitProfileTaredValuesLine[s] = new[] { tared.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
+                m_Analyse_MaxPressureFrameRaw[s] = AnalyseFrameOf(CellMaximum(frames), record);
+                m_Analyse_MaxPressureFrameTared[s] = AnalyseFrameOf(CellMaximum(tared), record);
+                m_Analyse_AvgPressureFrameRaw[s] = AnalyseFrameOf(CellAverage(frames), record);
+                m_Analyse_AvgPressureFrameTared[s] = AnalyseFrameOf(CellAverage(tared), record);
+            }
+        }
+
+        private MatrixSensorsAnalyseFrame AnalyseFrameOf(float[] values, PlantaPressDataRecord record)
+        {
+            int visCount = Math.Max(1, VizViewSingleton.VisualizationCount / Math.Max(1, (int)record.StreamCount));
+            float[][] perVisualization = ArrayHelper.CreateAndInitArray<float[]>(visCount, new float[0]);
+            perVisualization[0] = values;
+            return new MatrixSensorsAnalyseFrame(perVisualization, record.MinNmScale, record.MaxNmScale);
+        }
+
+        private static float[] CellMaximum(float[][] frames)
+        {
+            int cells = frames.Length == 0 ? 0 : frames.Max(f => f.Length);
+            return Enumerable.Range(0, cells).Select(c => frames.Max(f => c < f.Length ? f[c] : 0f)).ToArray();
+        }
+
+        private static float[] CellAverage(float[][] frames)
+        {
+            int cells = frames.Length == 0 ? 0 : frames.Max(f => f.Length);
+            return Enumerable.Range(0, cells).Select(c => frames.Average(f => c < f.Length ? f[c] : 0f)).ToArray();
+        }
+
+        #endregion
+
+        #region Play state
+
+        protected int m_CurrentFrame = 0;
+        protected int m_NewCurrentFrame = 0;
+        public int CurrentFrame => m_CurrentFrame;
+        public bool StartingPlayMode { get; protected set; }
+        public bool StartingLiveMode { get; protected set; }
+        public bool IsPlayModeRunning => CurrentVisualizationMode == VisualizationMode.Play;
+        public bool IsRecordModeRunning => CurrentVisualizationMode == VisualizationMode.Record;
+        /// <summary>True while the record is being played.</summary>
+        public bool ShallPlayingData { get; protected set; }
+        public long PlaySyncPlayedFrames { get; protected set; }
+        public long PlaySyncDroppedFrames { get; protected set; }
+        public TimeSpan RealPlayTime { get; protected set; }
+
+        protected int StartChartIndex = 0;
+        protected int m_ChartItemIndex = 0;
+        protected int m_ChartItemsSize = 0;
+        protected int m_ChartPage = 0;
+        protected int m_FramePositionSliderXValue = 0;
+        protected Thickness m_GaitProfileChartMargin = new Thickness(0);
+
+        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingChartMarkers = new Dictionary<string, MarkerPoint>();
+        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingPreviewChartMarkers = new Dictionary<string, MarkerPoint>();
+        protected readonly Dictionary<string, MarkerArea> m_dictCuttingChartMarkerAreas = new Dictionary<string, MarkerArea>();
+        protected readonly Dictionary<string, MarkerArea> m_dictCuttingPreviewChartMarkerAreas = new Dictionary<string, MarkerArea>();
+        protected int m_nCuttingStartFrame = -1;
+        protected int m_nCuttingEndFrame = -1;
+
+        #endregion
+
+        #region View state bound by the page
+
+        public Visibility StartViewPage_Visibility
+        {
+            get { return m_StartViewPage_Visibility; }
+            set { m_StartViewPage_Visibility = value; NotifyPropertyChanged(); NotifyPropertyChanged("CloseLiveViewButtonVisibility"); NotifyPropertyChanged("MoreButtonVisibility"); }
+        }
+        private Visibility m_StartViewPage_Visibility = Visibility.Collapsed;
+
+        public Visibility VisualizationPage_Visibility
+        {
+            get { return m_VisualizationPage_Visibility; }
+            set { m_VisualizationPage_Visibility = value; NotifyPropertyChanged(); }
+        }
+        private Visibility m_VisualizationPage_Visibility = Visibility.Collapsed;
+
+        public bool IsPlayControlVisible
+        {
+            get { return m_IsPlayControlVisible; }
+            set { m_IsPlayControlVisible = value; NotifyPropertyChanged(); NotifyPropertyChanged(nameof(PlayControlVisibility)); }
+        }
+        private bool m_IsPlayControlVisible;
+
+        public Visibility PlayControlVisibility => IsPlayControlVisible ? Visibility.Visible : Visibility.Collapsed;
+        public Visibility LiveControlVisibility => CurrentVisualizationMode == VisualizationMode.Live || CurrentVisualizationMode == VisualizationMode.Record ? Visibility.Visible : Visibility.Collapsed;
+
+        public bool ShowTara { get { return m_ShowTara; } set { m_ShowTara = value; NotifyPropertyChanged(); } }
+        private bool m_ShowTara;
+        public bool ShowMasspointsOnVisualizer { get { return m_ShowMasspointsOnVisualizer; } set { m_ShowMasspointsOnVisualizer = value; NotifyPropertyChanged(); } }
+        private bool m_ShowMasspointsOnVisualizer;
+        public bool ShowLiveCop { get { return m_ShowLiveCop; } set { m_ShowLiveCop = value; NotifyPropertyChanged(); } }
+        private bool m_ShowLiveCop;
+        public bool ShowRelativeTimeKey { get { return m_ShowRelativeTimeKey; } set { m_ShowRelativeTimeKey = value; NotifyPropertyChanged(); NotifyPropertyChanged("TimeKeyLabelText"); } }
+        private bool m_ShowRelativeTimeKey = true;
+        /// <summary>True while the command bar of the page is open.</summary>
+        public bool IsOpen { get { return m_IsOpen; } set { m_IsOpen = value; NotifyPropertyChanged(); } }
+        private bool m_IsOpen;
+        public bool IsSetFlagMode { get; set; }
+        public bool UseHighlightning { get; set; }
+        public bool ShowInterpolationSwitch { get; set; }
+        public bool ShowLeftValues => true;
+        public string PatientLabelText { get { return m_PatientLabelText; } set { m_PatientLabelText = value; NotifyPropertyChanged(); } }
+        private string m_PatientLabelText = "";
+        public int MaxMasspointsOnVisualizerDefinedByTime { get; set; }
+        public bool DoOutputBenchmarkResults { get; protected set; }
+        public SensorInterpolationVariant CurrentSensorInterpolationVariant { get; protected set; }
+        public bool CmdCloseLiveViewButton_IsEnabled { get { return m_CmdCloseLiveViewButton_IsEnabled; } set { m_CmdCloseLiveViewButton_IsEnabled = value; NotifyPropertyChanged(); } }
+        private bool m_CmdCloseLiveViewButton_IsEnabled;
+        public bool RecordDataButton_IsEnabled { get { return m_RecordDataButton_IsEnabled; } set { m_RecordDataButton_IsEnabled = value; NotifyPropertyChanged(); } }
+        private bool m_RecordDataButton_IsEnabled = true;
+        public bool RecordButtonOption_IsEnabled { get { return m_RecordButtonOption_IsEnabled; } set { m_RecordButtonOption_IsEnabled = value; NotifyPropertyChanged(); } }
+        private bool m_RecordButtonOption_IsEnabled = true;
+        /// <summary>Timer records are offered when the clients support them and no record of another session runs.</summary>
+        public bool TimerRecordingAllowed => !m_bRecordWasRunningWhileConnecting && VisuPressApp.PlantaPress_TimerRecordingAllowed;
+
+        /// <summary>Scan rate the user picks in the scan rate flyout.</summary>
+        public double ScanRateInHz { get { return m_ScanRateInHz; } set { m_ScanRateInHz = value; NotifyPropertyChanged(); } }
+        private double m_ScanRateInHz = VPResX.Settings.Default.DefinedScanFrequencyInHz;
+        public string ScanRateOptionTooltip_Text => string.Format(GetPageStringResource("ScanRateOptionTooltip_Text"), VPResX.Settings.Default.DefinedScanFrequencyInHz);
+
+        /// <summary>Columns of the exported CSV files are separated by this.</summary>
+        public string TxtDelimiter => ";";
+        /// <summary>True exports absolute time stamps instead of times relative to the record's start.</summary>
+        protected bool m_bUseAbsoluteTimeStamps = false;
+
+        protected readonly Storyboard OpenCmdBar = new Storyboard();
+        protected readonly Storyboard CloseCmdBar = new Storyboard();
+
+        #endregion
+
+        #region IMU
+
+        protected List<MatrixIMUData> m_lstCurrentIMUData = new List<MatrixIMUData>();
+        protected Visibility[] m_IMUVisibility = new Visibility[] { Visibility.Collapsed, Visibility.Collapsed };
+        /// <summary>Sign of the acceleration axes of the left insole as shown.</summary>
+        protected readonly (float X, float Y, float Z) LeftIMUAccelerationMultipliers = (1f, 1f, 1f);
+
+        private string IMUText(int position, Func<MatrixIMUData, string> text)
+        {
+            return m_lstCurrentIMUData != null && position < m_lstCurrentIMUData.Count && m_lstCurrentIMUData[position] != null ? text(m_lstCurrentIMUData[position]) : "-";
+        }
+
+        public string RightIMUAcceleration => IMUText(1, d => d.Data.Acceleration.ToString());
+        public string LeftIMUMagneticFieldStrength => IMUText(0, d => d.Data.MagneticFieldStrength.ToString());
+        public string RightIMUMagneticFieldStrength => IMUText(1, d => d.Data.MagneticFieldStrength.ToString());
+        public string LeftIMUAngularRate => IMUText(0, d => d.Data.AngularRate.ToString());
+        public string RightIMUAngularRate => IMUText(1, d => d.Data.AngularRate.ToString());
+        public string LeftIMUEulerAngles => IMUText(0, d => d.Data.EulerAngles.ToString());
+        public string RightIMUEulerAngles => IMUText(1, d => d.Data.EulerAngles.ToString());
+        public string LeftIMUQuaternion => IMUText(0, d => d.Data.Quaternion.ToString());
+        public string RightIMUQuaternion => IMUText(1, d => d.Data.Quaternion.ToString());
+        public string LeftIMULinearAcceleration => IMUText(0, d => d.Data.LinearAcceleration.ToString());
+        public string RightIMULinearAcceleration => IMUText(1, d => d.Data.LinearAcceleration.ToString());
+        public string LeftIMUGravityVector => IMUText(0, d => d.Data.GravityVector.ToString());
+        public string RightIMUGravityVector => IMUText(1, d => d.Data.GravityVector.ToString());
+        public string LeftIMUTemperature => IMUText(0, d => d.Data.Temperature.ToString());
+        public string RightIMUTemperature => IMUText(1, d => d.Data.Temperature.ToString());
+
+        #endregion
+
+        #region Export files
+
+        protected async Task<bool> SaveImageAsPngFile(string filePath, BitmapSource image, bool doOverwrite)
+        {
+            try
+            {
+                if (!doOverwrite && File.Exists(filePath))
+                    return false;
+                PngBitmapEncoder encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(image));
+                using (FileStream stream = new FileStream(filePath, FileMode.Create))
+                    encoder.Save(stream);
+                return await Task.FromResult(true);
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("SaveImageAsPngFile() failed!", ex);
+                return false;
+            }
+        }
+
+        /// <summary>Writes the positions (mm) of the cells of a visualization: "index;x;y" lines.</summary>
+        protected Task<bool> SaveSensorPositionFile(string filePath, int visIdx, string delimiter)
+        {
+            return SavePointFile(filePath, VizViewSingleton.GetVisualizer(visIdx).RealSensorCoordinatesList, delimiter);
+        }
+
+        /// <summary>Writes the contour points (mm) of a visualization's sensor.</summary>
+        protected Task<bool> SaveSensorContourFile(string filePath, int visIdx, string delimiter)
+        {
+            return SavePointFile(filePath, VizViewSingleton.GetVisualizer(visIdx).RealSensorContourPointList, delimiter);
+        }
+
+        private async Task<bool> SavePointFile(string filePath, List<Point2F> points, string delimiter)
+        {
+            try
+            {
+                IEnumerable<string> lines = new[] { "Index" + delimiter + "X" + delimiter + "Y" }
+                    .Concat((points ?? new List<Point2F>()).Select((p, i) => string.Join(delimiter, i, p.X.ToString(System.Globalization.CultureInfo.InvariantCulture), p.Y.ToString(System.Globalization.CultureInfo.InvariantCulture))));
+                File.WriteAllLines(filePath, lines);
+                return await Task.FromResult(true);
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("SavePointFile() failed!", ex);
+                return false;
+            }
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// What the record infos of the clients tell before a record is downloaded.
+    /// </summary>
+    public class RecordInfoCheckResult
+    {
+        public string PatientId { get; set; } = "";
+        public string RecordDate { get; set; } = "?";
+        public string PatientName { get; set; } = "";
+        public bool CanDownload { get; set; }
+    }
+
+    /// <summary>
+    /// The live markers set during a device record, saved per insole.
+    /// </summary>
+    [System.Runtime.Serialization.DataContract(Name = "LiveMarkerListContainer")]
+    [System.Runtime.Serialization.KnownType(typeof(LiveMarkerItem))]
+    public class LiveMarkerListContainer
+    {
+        [System.Runtime.Serialization.DataMember]
+        public DateTime? TimeStamp { get; set; }
+        [System.Runtime.Serialization.DataMember]
+        public List<LiveMarkerItem> LiveMarkerList { get; set; } = new List<LiveMarkerItem>();
+    }
+}
