@@ -10,7 +10,7 @@ namespace Helpers
         /// Returns true when the version starts with any listed major prefix, compared
         /// case-insensitively; an empty list gives false.
         /// </summary>
-        public static bool CheckMajorVersion(string strVersionToCheck, List<string> lstCompatibleMajorVersions)
+        public static bool CheckMajorVersion(this string strVersionToCheck, List<string> lstCompatibleMajorVersions)
         {
             for (int i = 0; i < lstCompatibleMajorVersions.Count; i++)
             {
@@ -33,7 +33,7 @@ namespace Helpers
         /// Returns false both when the version is older and when either string cannot be parsed as
         /// System.Version; a parse failure is logged.
         /// </summary>
-        public static bool IsNewerOrEqualVersion(string strVersionToCheck, string strReferenceVersion)
+        public static bool IsNewerOrEqualVersion(this string strVersionToCheck, string strReferenceVersion)
         {
             try
             {
