@@ -25,8 +25,7 @@ using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Extensions;
 using VisuPress.Logging;
-using VisuPress.Messages;
-using VisuPresse;
+using BuildVariants = Helpers.BuildVariants;
 using VPResX;
 
 namespace VPP_CamExport
@@ -324,8 +323,8 @@ namespace VPP_CamExport
           IntegratePluginInPage = new Dictionary<VisuPressPageType, PageIntegrationDefinition>()
           {
             {
-              VisuPressPageType.MEASUREMENT_PAGE,
-              new MeasurementPageIntegrationDefinition(MenuIntegrationType.ADD_MENU_BUTTON,
+              VisuPressPageType.Measurement,
+              new MeasurementPageIntegrationDefinition(MenuIntegrationType.PageCommandMenu,
                                                        false,
                                                        false,
                                                        false,
@@ -454,7 +453,7 @@ namespace VPP_CamExport
     private bool m_bIsScpSelected;
     private bool m_bIsCopSelected;
     private int m_CurrentFrameIndex = -1;
-    private StatisticFrameType m_CurrentShownVisualization = StatisticFrameType.CURRENT_SELECTED;
+    private StatisticFrameType m_CurrentShownVisualization = StatisticFrameType.CurrentSelected;
     private BuildVariants.BuildSpecificSettings m_BuildSettings;
 
     public void SetCurrentUICulture()
@@ -786,34 +785,34 @@ namespace VPP_CamExport
         bool bSoleData = false;
         string soleAreaStateText = "";
         MeasuringComponents.FrameStatistic[] currentFrameStatistics = null;
-        if (CurrentShownVisualization == StatisticFrameType.CURRENT_SELECTED)
+        if (CurrentShownVisualization == StatisticFrameType.CurrentSelected)
           {
             currentFrameStatistics = await GetStatisticFrames?.Invoke(this,
-                                                                      StatisticFrameType.CURRENT_SELECTED,
+                                                                      StatisticFrameType.CurrentSelected,
                                                                       IsTaraSelected);
             bSoleData = true;
             soleAreaStateText = GetPluginStringResource("CurrentSelectedText");
         }
-        else if (CurrentShownVisualization == StatisticFrameType.MAX_PRESSURE)
+        else if (CurrentShownVisualization == StatisticFrameType.MaxPressure)
         {
           currentFrameStatistics = await GetStatisticFrames?.Invoke(this,
-                                                                    StatisticFrameType.MAX_PRESSURE,
+                                                                    StatisticFrameType.MaxPressure,
                                                                     IsTaraSelected);
           bSoleData = false;
           soleAreaStateText = GetPluginStringResource("MaxPressureText");
         }
-        else if (CurrentShownVisualization == StatisticFrameType.AVERAGE_PRESSURE)
+        else if (CurrentShownVisualization == StatisticFrameType.AveragePressure)
         {
           currentFrameStatistics = await GetStatisticFrames?.Invoke(this,
-                                                                    StatisticFrameType.AVERAGE_PRESSURE,
+                                                                    StatisticFrameType.AveragePressure,
                                                                     IsTaraSelected);
           bSoleData = false;
           soleAreaStateText = GetPluginStringResource("AveragePressureText");
         }
-        else if (CurrentShownVisualization == StatisticFrameType.DIFFERENCE_PRESSURE)
+        else if (CurrentShownVisualization == StatisticFrameType.DifferencePressure)
         {
           currentFrameStatistics = await GetStatisticFrames?.Invoke(this,
-                                                                    StatisticFrameType.DIFFERENCE_PRESSURE,
+                                                                    StatisticFrameType.DifferencePressure,
                                                                     IsTaraSelected);
           bSoleData = false;
           soleAreaStateText = GetPluginStringResource("DifferencePressureText");
@@ -964,9 +963,9 @@ namespace VPP_CamExport
               FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition pos = CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(i);
               if (pos == FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Left)
               {
-                if (VisuPressSensorTypes[i] != VisuPressSensorType.ClavePress)
+                if (VisuPressSensorTypes[i] != VisuPressSensorType.SeatMat)
                 {
-                  // Only the first letter of the localized "left" text is appended. ClavePress
+                  // Only the first letter of the localized "left" text is appended. SeatMat
                   // sensors get no side suffix on the left.
                   frameTypeText = string.Concat(frameTypeText, " ", GetPluginStringResource("LeftText").Substring(0,1));
                 }
@@ -1175,7 +1174,7 @@ namespace VPP_CamExport
             (this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorProperties != null) &&
             (TransferData.GetDeviceProperty<float>(this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorProperties,
                                                    BaseConstants.PROP_SENSOR_WIDTH_IN_MM,
-                                                   ref fRange,
+                                                   out fRange,
                                                    false) == true))
         {
           // Returns 0 when the property is missing or unreadable, so the page gets "0"
@@ -1203,7 +1202,7 @@ namespace VPP_CamExport
             (this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorProperties != null) &&
             (TransferData.GetDeviceProperty<float>(this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorProperties,
                                                    BaseConstants.PROP_SENSOR_HEIGHT_IN_MM,
-                                                   ref fRange,
+                                                   out fRange,
                                                    false) == true))
         {
           // Same rule as the width: 0 when the property is missing or unreadable.
