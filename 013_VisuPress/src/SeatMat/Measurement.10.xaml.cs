@@ -56,11 +56,11 @@ namespace VisuPress.SeatMat
                 // in the finally block after the stage is recorded.
                 var bDoASeatMatReconnect = false;
 
-                if (eConnectionStage == ConnectionStages.Disconnected)
+                if (eConnectionStage == ConnectionStages.NothingConnected)
                 {
                     // Repeated Disconnected events return here, so the reconnect starts once per
                     // disconnect.
-                    if (CurrentConnectionStage == ConnectionStages.Disconnected)
+                    if (CurrentConnectionStage == ConnectionStages.NothingConnected)
                     {//If already disconnected -> do nothing
                         return;
                     }
@@ -70,34 +70,34 @@ namespace VisuPress.SeatMat
                         bDoASeatMatReconnect = true;
                     }
                 }
-                else if (ConnectionStages.DevicesFound == eConnectionStage)
+                else if (ConnectionStages.ReconnectForReadDeviceRecords == eConnectionStage)
                 {
                     StartLiveViewButton.IsEnabled = false;
                     LoadDevRecordList();
                     RefreshDevRecordListButton.IsEnabled = true;
                     return;
                 }
-                else if (ConnectionStages.DevicesReady == eConnectionStage)
+                else if (ConnectionStages.ReconnectForLiveView == eConnectionStage)
                 {
                     StartLiveViewButton.IsEnabled = true;
                     LoadDevRecordList();
                     RefreshDevRecordListButton.IsEnabled = true;
                     return;
                 }
-                else if (ConnectionStages.UsbReady == eConnectionStage)
+                else if (ConnectionStages.ConnectForReadDeviceRecords == eConnectionStage)
                 {
                     // UsbReady is skipped only when neither the stage nor the client count
                     // changed; the sensor count is not compared for USB.
-                    if (CurrentConnectionStage == ConnectionStages.UsbReady 
+                    if (CurrentConnectionStage == ConnectionStages.ConnectForReadDeviceRecords 
                         && nConnectedClients == CurrentConnectedClients)
                     {//If already in UsbReady stage and device didn't changed -> do nothing
                         return;
                     }
                 }
-                else if(ConnectionStages.WifiCommunicationReady == eConnectionStage)
+                else if(ConnectionStages.ConnectForLiveView == eConnectionStage)
                 {//If already in WifiCommunicationReady stage and device didn't changed -> do nothing
 
-                    if (CurrentConnectionStage == ConnectionStages.WifiCommunicationReady 
+                    if (CurrentConnectionStage == ConnectionStages.ConnectForLiveView 
                         && nConnectedClients == CurrentConnectedClients 
                         && nConnectedSensors == CurrentConnectedSensors)
                     {
@@ -121,7 +121,7 @@ namespace VisuPress.SeatMat
                 {
                     try
                     {
-                        if (eConnectionStage == ConnectionStages.UsbReady)
+                        if (eConnectionStage == ConnectionStages.ConnectForReadDeviceRecords)
                         {
                             StartLiveViewButton.IsEnabled = false;
                             
@@ -134,7 +134,7 @@ namespace VisuPress.SeatMat
                             }
 
                         }
-                        else if (eConnectionStage == ConnectionStages.WifiCommunicationReady)
+                        else if (eConnectionStage == ConnectionStages.ConnectForLiveView)
                         {
                             StartLiveViewButton.IsEnabled = true;
                             if (CurrentConnectedClients != nConnectedClients)
@@ -193,13 +193,13 @@ namespace VisuPress.SeatMat
             {
                 try
                 {
-                    DownloadFinishedState downloadFinished = await SaveJustDownloadedCurrentRecord();
+                    DownloadFinishedState downloadFinished = await OnRecordingFinishedAsync();
 
                     if (downloadFinished == DownloadFinishedState.Successful)
                     {//Save was successful: Load saved record
                         // The record is loaded back from the saved file, so the view uses the
                         // settings stored with that file.
-                        return await LoadJustDownloadedCurrentRecord();//loads just downloaded current (settings of just downloaded file).
+                        return await StartUserReadDataAsync();//loads just downloaded current (settings of just downloaded file).
                     }
 
                     //Something failed during saving

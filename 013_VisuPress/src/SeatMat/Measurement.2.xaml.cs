@@ -313,7 +313,7 @@ namespace VisuPress.SeatMat {
 						this.DownloadRecordDataButton.Focus();
 						DownloadRecordDataButton_Click(this.DownloadRecordDataButton, new RoutedEventArgs());
 					}
-					else if (this.CurrentMasterData.HasRecords == true) {
+					else if (this.CurrentMasterData.HasRecords() == true) {
 						this.HistoryViewButton.Focus();
 						if(this.CurrentMasterData.RecordFileToOpen == "*") {
 							HistoryViewButton_Click(this.HistoryViewButton, new RoutedEventArgs());
@@ -599,21 +599,21 @@ namespace VisuPress.SeatMat {
 
 		#region Observable Properties
 
-		public VisuPress.Helpers.CalculateFPS FPSDevice0Read { get { return m_FPSDevice0Read; } }
-		public VisuPress.Helpers.CalculateFPS FPSDevice1Read { get { return m_FPSDevice1Read; } }
+		public Helpers.CalculateFPS FPSDevice0Read { get { return m_FPSDevice0Read; } }
+		public Helpers.CalculateFPS FPSDevice1Read { get { return m_FPSDevice1Read; } }
 
 		public string FPSDevice0Viz { get { return FPSDevice0LeftViz.FPS + "/" + FPSDevice0RightViz.FPS; } }
 		public string FPSDevice1Viz { get { return FPSDevice1LeftViz.FPS + "/" + FPSDevice1RightViz.FPS; } }
-		public VisuPress.Helpers.CalculateFPS FPSDevice0LeftViz { get { return m_FPSDevice0LeftViz; } }
-		public VisuPress.Helpers.CalculateFPS FPSDevice0RightViz { get { return m_FPSDevice0RightViz; } }
-		public VisuPress.Helpers.CalculateFPS FPSDevice1LeftViz { get { return m_FPSDevice1LeftViz; } }
-		public VisuPress.Helpers.CalculateFPS FPSDevice1RightViz { get { return m_FPSDevice1RightViz; } }
+		public Helpers.CalculateFPS FPSDevice0LeftViz { get { return m_FPSDevice0LeftViz; } }
+		public Helpers.CalculateFPS FPSDevice0RightViz { get { return m_FPSDevice0RightViz; } }
+		public Helpers.CalculateFPS FPSDevice1LeftViz { get { return m_FPSDevice1LeftViz; } }
+		public Helpers.CalculateFPS FPSDevice1RightViz { get { return m_FPSDevice1RightViz; } }
 		public string FPSDevice0Data { get { return FPSDevice0LeftData.FPS + "/" + FPSDevice0RightData.FPS; } }
 		public string FPSDevice1Data { get { return FPSDevice1LeftData.FPS + "/" + FPSDevice1RightData.FPS; } }
-		public VisuPress.Helpers.CalculateFPS FPSDevice0LeftData { get { return m_FPSDevice0LeftData; } }
-		public VisuPress.Helpers.CalculateFPS FPSDevice0RightData { get { return m_FPSDevice0RightData; } }
-		public VisuPress.Helpers.CalculateFPS FPSDevice1LeftData { get { return m_FPSDevice1LeftData; } }
-		public VisuPress.Helpers.CalculateFPS FPSDevice1RightData { get { return m_FPSDevice1RightData; } }
+		public Helpers.CalculateFPS FPSDevice0LeftData { get { return m_FPSDevice0LeftData; } }
+		public Helpers.CalculateFPS FPSDevice0RightData { get { return m_FPSDevice0RightData; } }
+		public Helpers.CalculateFPS FPSDevice1LeftData { get { return m_FPSDevice1LeftData; } }
+		public Helpers.CalculateFPS FPSDevice1RightData { get { return m_FPSDevice1RightData; } }
 		/// <summary>
 		/// "-" is shown when the first control is missing, and an empty string when there are no
 		/// controls at all.

@@ -56,7 +56,7 @@ public partial class Measurement : SeatMatPageBase,
 
 #region DoWork
 
-    private async Task ConnectionManager_OnEndUpdateTransferData(
+    private async Task OnDownloadRecordFinished(
         int nSensorConnectionIndex,
         SortedDictionary<DateTime, float[]> newDownloadedRecordPressureData,
         SortedDictionary<DateTime, MatrixIMUData> newDownloadedRecordIMUData,
@@ -137,8 +137,8 @@ public partial class Measurement : SeatMatPageBase,
                         }
                     }
                     string strTmpPressureFile = null;
-                    // The temporary-file names are keyed per client index. When the entry is
-                    // missing, the data is written frame by frame from the dictionaries instead.
+                    // The temporary-file names are keyed per client index; the frames themselves
+                    // come with the download in the dictionaries.
                     newDownloadedRecordInfo?.TryGetValue($"TmpPressureFileClient{nSensorConnectionIndex}", out strTmpPressureFile);
                     string strTmpIMUFile = null;
                     newDownloadedRecordInfo?.TryGetValue($"TmpIMUFileClient{nSensorConnectionIndex}", out strTmpIMUFile);
@@ -151,104 +151,9 @@ public partial class Measurement : SeatMatPageBase,
                             {
                                 await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_InitializePressureValues"));
 
-                                // Temporary files are used only when both the downloaded entry and
-                                // the application setting are present. Otherwise the frames in
-                                // newDownloadedRecordPressureData are written directly.
-                                if (strTmpPressureFile != null &&
-                                    VPResX.Settings.Default.SeatMat_UseTmpFilesForRecord)
-                                {
-                                    // The copy runs on a separate long-running task so the UI
-                                    // thread is not held during file I/O. A failed copy is
-                                    // swallowed by the inner catch, and the device-set update
-                                    // below still runs for this sensor.
-                                    await Task.Factory.StartNew(async () =>
-                                    {
-                                        try
-                                        {
-                                            // The sensor index keeps each client's copy apart. For
-                                            // example, a PressureFileName of "C:\rec\abc.sdr" with
-                                            // index 1 gives "C:\rec\abc_1_tmp.zip". File.Copy does
-                                            // not overwrite, so an existing file with that name
-                                            // makes the copy throw, and the exception is dropped.
-                                            string strDestinationFolder =
-                                                Path.Combine(
-                                                    Path.GetDirectoryName(CurrentDataRecord.PressureFileName),
-                                                    Path.GetFileNameWithoutExtension(CurrentDataRecord.PressureFileName) + "_" + nSensorConnectionIndex.ToString() + "_tmp.zip");
-                                            File.Copy(strTmpPressureFile, strDestinationFolder);
-                                        }
-                                        catch (Exception)
-                                        {
-                                        }
-                                    }, TaskCreationOptions.LongRunning);
-                                }
-                                else
-                                {
-                                    await Task.Factory.StartNew(async () =>
-                                    {
-                                        try
-                                        {
-                                            // The first sensor to deliver data creates or
-                                            // truncates the pressure file. Later sensors append to
-                                            // the same file, because by then PressureRecords
-                                            // already holds entries from the earlier sensor.
-                                            bool bCreateNewFile =
-                                                CurrentDataRecord.PressureRecords == null ||
-                                                CurrentDataRecord.PressureRecords.Count() == 0;
-                                            // While appending, FileShare.None keeps other writers
-                                            // out of the file until this sensor's frames are
-                                            // written.
-                                            using (FileStream fs = File.Open(
-                                                    CurrentDataRecord.PressureFileName,
-                                                    bCreateNewFile ? FileMode.Create : FileMode.Append,
-                                                    bCreateNewFile ? FileAccess.Write : FileAccess.ReadWrite,
-                                                    bCreateNewFile ? FileShare.Read : FileShare.None))
-                                            {
-                                                foreach (KeyValuePair<DateTime, float[]> timeToPixelValues in newDownloadedRecordPressureData)
-                                                {
-                                                    VISUPRESS_DATA_EXPMETADATA_v3_3 ExpMetadata =
-                                                        new VISUPRESS_DATA_EXPMETADATA_v3_3()
-                                                        {
-                                                            LogStamp = timeToPixelValues.Key,
-                                                            AmplitudeExpo = 1.0
-                                                        };
-
-                                                    VisuPress.DataTransfer.Recorder.Recorders.SUPPRESS_TalmevioPressureSuitSensorFrame sTPSFrame =
-                                                        new VisuPress.DataTransfer.Recorder.Recorders.SUPPRESS_TalmevioPressureSuitSensorFrame(
-                                                            SensorThresholdParameters.Height, SensorThresholdParameters.Width, false)
-                                                        {
-                                                            m_ExpMetadata_v2_3 = ExpMetadata,
-                                                            m_UIntImagePixelData = timeToPixelValues.Value,
-                                                            m_bCreateDataHash = false
-                                                        };
-
-                                                    CurrentDataRecord.PressureRecords.Add(new PressureFileRecord()
-                                                    {
-                                                        TimeStamp = sTPSFrame.Metadata.LogStamp,
-                                                        Size = sTPSFrame.Height,
-                                                        Sensors = new pressure_sensor[1]
-                                                        {
-                                                            new pressure_sensor()
-                                                            {
-                                                                // The connection index is stored as the device id,
-                                                                // so frames from several sensors in one file can be
-                                                                // told apart.
-                                                                device_id = nSensorConnectionIndex,
-                                                                PressureXValues = sTPSFrame.UShortImagePixelData
-                                                            }
-                                                        }
-                                                    });
-                                                    // The in-memory record is added before the packet is
-                                                    // written. If the write throws, the record list can
-                                                    // hold a frame that never reached the file.
-                                                    await WriteRecordPacketToFile(fs, sTPSFrame, HighlandLib.ThorPowerDrive.FileType.Sdr);
-                                                }
-                                            }
-                                        }
-                                        catch (Exception)
-                                        {
-                                        }
-                                    }, TaskCreationOptions.LongRunning);
-                                }
+                                // The record keeps the pressure frames of the stream.
+                                foreach (KeyValuePair<DateTime, float[]> timeToPixelValues in newDownloadedRecordPressureData)
+                                    CurrentDataRecord.AddFrameValues(nSensorConnectionIndex, timeToPixelValues.Value, timeToPixelValues.Key);
                             }
                             catch (Exception)
                             {
@@ -317,11 +222,11 @@ public partial class Measurement : SeatMatPageBase,
                         Dictionary<ushort, byte[]> dicDownloadedSensorInfo = newDownloadedSensorInfo;
                         if (ConnectionManager.Connection.Sensors.GetSensorIdentifiersFromSensorProperties(
                             ref dicDownloadedSensorInfo,
-                            ref eSensorBaud,
-                            ref eSensorDataFormat,
-                            ref eSensorFPS,
-                            ref uDesiredSensorFPS,
-                            ref strSensorName))
+                            out eSensorBaud,
+                            out eSensorDataFormat,
+                            out eSensorFPS,
+                            out uDesiredSensorFPS,
+                            out strSensorName))
                         {
                             // Set Sensorinformation
                             MatrixDeviceSetInfo.MatrixSensorData newSensorData =
@@ -331,7 +236,7 @@ public partial class Measurement : SeatMatPageBase,
                                     eSensorFPS,
                                     (int)eSensorDataFormat,
                                     uDesiredSensorFPS,
-                                    strSensorName: strSensorName);
+                                    strSensorName);
 
                             CurrentDataRecord.DeviceSetInfo.SetSensorDataByIndex(
                                 null/*strLastCommunicationChannel*/,
@@ -369,73 +274,11 @@ public partial class Measurement : SeatMatPageBase,
                                 {
                                     await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_InitializeIMUValues"));
 
-                                    if (strTmpIMUFile != null &&
-                                        VPResX.Settings.Default.SeatMat_UseTmpFilesForRecord)
+                                    // The record keeps the IMU frames of the stream.
+                                    if (newDownloadedRecordIMUData != null)
                                     {
-                                        // This follows the same rules as the pressure copy, using
-                                        // the "_tmpIMU.zip" suffix next to the pressure file.
-                                        await Task.Factory.StartNew(async () =>
-                                        {
-                                            try
-                                            {
-                                                string strDestinationFolder =
-                                                    Path.Combine(
-                                                        Path.GetDirectoryName(CurrentDataRecord.PressureFileName),
-                                                        Path.GetFileNameWithoutExtension(CurrentDataRecord.PressureFileName) + "_" + nSensorConnectionIndex.ToString() + "_tmpIMU.zip");
-                                                File.Copy(strTmpIMUFile, strDestinationFolder);
-                                            }
-                                            catch (Exception)
-                                            {
-                                            }
-                                        }, TaskCreationOptions.LongRunning);
-                                    }
-                                    else
-                                    {
-                                        await Task.Factory.StartNew(async () =>
-                                        {
-                                            try
-                                            {
-                                                // This is the same create-or-append rule as for
-                                                // pressure, applied to the IMU file and its record
-                                                // list.
-                                                bool bCreateNewFile =
-                                                    CurrentDataRecord.IMURecords == null ||
-                                                    CurrentDataRecord.IMURecords.Count() == 0;
-                                                using (FileStream fs = File.Open(
-                                                        CurrentDataRecord.IMUFileName,
-                                                        bCreateNewFile ? FileMode.Create : FileMode.Append,
-                                                        bCreateNewFile ? FileAccess.Write : FileAccess.ReadWrite,
-                                                        bCreateNewFile ? FileShare.Read : FileShare.None))
-                                                {
-                                                    foreach (KeyValuePair<DateTime, MatrixIMUData> timestampToIMUData in newDownloadedRecordIMUData)
-                                                    {
-                                                        IMUFileRecord iMUFileRecord =
-                                                            new IMUFileRecord();
-                                                        iMUFileRecord.AddSUIMUControlStatistiscsInformationReport(
-                                                            new SUIMUControlData()
-                                                            {
-                                                                iTimeStamp = timestampToIMUData.Value.TimeStamp,
-                                                                sSensorId = timestampToIMUData.Value.SensorId,
-                                                                uiLinAccX = timestampToIMUData.Value.LinAccX,
-                                                                uiLinAccY = timestampToIMUData.Value.LinAccY,
-                                                                uiLinAccZ = timestampToIMUData.Value.LinAccZ,
-                                                                uiAngVelX = timestampToIMUData.Value.AngVelX,
-                                                                uiAngVelY = timestampToIMUData.Value.AngVelY,
-                                                                uiAngVelZ = timestampToIMUData.Value.AngVelZ,
-                                                                uiTempData = timestampToIMUData.Value.TempData,
-                                                                bGForceData = (uint)timestampToIMUData.Value.GForceData
-                                                            },
-                                                            timestampToIMUData.Key,
-                                                            CurrentDataRecord.IMURecords.Count() > 0 ? CurrentDataRecord.IMURecords.Last().Guid : (Guid?)null);
-                                                        CurrentDataRecord.IMURecords.Add(iMUFileRecord);
-                                                        await WriteRecordPacketToFileIMU(fs, iMUFileRecord.AsRecordPacket());
-                                                    }
-                                                }
-                                            }
-                                            catch (Exception)
-                                            {
-                                            }
-                                        }, TaskCreationOptions.LongRunning);
+                                        foreach (KeyValuePair<DateTime, MatrixIMUData> timestampToIMUData in newDownloadedRecordIMUData)
+                                            CurrentDataRecord.AddIMUFrameValues(nSensorConnectionIndex, timestampToIMUData.Value, timestampToIMUData.Key);
                                     }
                                 }
                                 catch (Exception)
@@ -527,7 +370,7 @@ public partial class Measurement : SeatMatPageBase,
                             }
                             else
                             {
-                                recordingState = await SaveJustDownloadedCurrentRecord();
+                                recordingState = await OnRecordingFinishedAsync();
                             }
                             // One state is added per finished download, in completion order.
                             DownloadingRecordsSuccessStates.Add(recordingState);

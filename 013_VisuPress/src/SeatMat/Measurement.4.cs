@@ -271,7 +271,7 @@ namespace VisuPress.SeatMat
 										// not advance until the signal is set after this call. The
 										// index goes into DownloadFileList, which is cleared at
 										// the start and not filled in this method.
-										DownloadFinishedState downloadResult = base.DownloadFileList[m_CurrentDownloadFileIndex].DownloadAndSaveRecord(out errMsg);
+										DownloadFinishedState downloadResult = DownloadAndSaveRecord(base.DownloadFileList[m_CurrentDownloadFileIndex], out errMsg);
 										// One success state is added per processed file, and
 										// Canceled stands for a skipped file. This keeps the
 										// states lined up by index with m_lstDownloadFiles for the
@@ -386,8 +386,8 @@ namespace VisuPress.SeatMat
 			finally
 			{
 				await HideWaitScreenAsync(false);
-				VisuPressMainWindow.PlantaPress_FileDownloadSelectionScreen.UpdateSelection();
-				VisuPressMainWindow.PlantaPress_FileDownloadSelectionScreen.UpdateButtonEnabledState();
+				VisuPressMainWindow.SeatMat_FileDownloadSelectionScreen.UpdateSelection();
+				VisuPressMainWindow.SeatMat_FileDownloadSelectionScreen.UpdateButtonEnabledState();
 			}
 			return bResAll;
 		}

@@ -22,12 +22,6 @@ using MeasuringComponents;
     /// </summary>
     public partial class Measurement : SeatMatPageBase , ISupportDataVisualization2Plugin
     {
-        public bool IsPlayModeRunning
-        {
-            get;
-            private set;
-        }
-
         #region Live Mode
 
         /// <summary>

@@ -56,7 +56,6 @@ namespace VisuPress.SeatMat
 
 			if ( StartingPlayMode ||
 				 StartingLiveMode ||
-				 this.CurrentVisualizationMode == VisualizationMode.Unknown ||
 				 VisualizationMode.Play == this.CurrentVisualizationMode )
 			{
 				return new List< DeviceFileInfo >();
@@ -123,7 +122,7 @@ namespace VisuPress.SeatMat
 			return lstResultFiles.OrderByDescending( x => x.TimestampUTC ).ToList();
 		}
 
-		private async Task OnProgressFileTransferData( ConnectionManagerFtdiBase sender,
+		private async Task OnDownloadRecordProgress( ConnectionManagerFtdiBase sender,
 			int nSensorConnectionIndex, string filename, int percentDone )
 		{
 			await this.TackMainWindow.ChangeWaitScreenMessageAsync( string.Format( VPResX.VisuPressMainWindow.WaitScreenMsg_ReadFileData,
@@ -358,41 +357,6 @@ namespace VisuPress.SeatMat
 			}
 		}
 
-		protected async Task< bool > StartFileDowload( List< DeviceFileInfo > lstDeviceFileInfos )
-		{
-			bool result = false;
-
-			try
-			{
-				await this.ShowWaitScreenAsync( this.GetPageStringResource( "WaitScreenMsg_ReadFileData" ), 0 );
-				Application.Current.Dispatcher.Invoke( DispatcherPriority.Send, new Action( delegate { } ) );
-
-				List< SeatMatDeviceFile > lstDevFileInfos = lstDeviceFileInfos.Where( x => x is SeatMatDeviceFile ).Cast< SeatMatDeviceFile >().ToList();
-
-				switch( VPResX.Settings.Default.RecordDownloadMode )
-				{
-					case RecordDownloadModeEnum.OneByOne:
-					default:
-						result = await this.RecordChangeHandler.DoDownLoadRecord( this.ConnectionManager, lstDevFileInfos, this.UpdateDeviceDownloadProgress, this.DownloadFileFinished );
-						break;
-
-					case RecordDownloadModeEnum.Advanced:
-						result = await this.RecordChangeHandler.DoDownLoadRecord2( this.ConnectionManager, lstDevFileInfos );
-						break;
-				}
-			}
-			catch ( Exception e )
-			{
-				VisuPress.Logging.Logger.LogException( $"{nameof( this.StartFileDowload )}() failed!", e );
-			}
-			finally
-			{
-				await this.HideWaitScreenAsync();
-			}
-
-			return result;
-		}
-
 		protected async Task< bool > RemoveFiles( List< DeviceFileInfo > filesToRemove, bool doReloadListAfterRemoved = true )
 		{
 			bool bResult = false;
@@ -400,14 +364,14 @@ namespace VisuPress.SeatMat
 			await this.ShowWaitScreenAsync( this.GetPageStringResource( "WaitScreenMsg_RemoveFiles" ), 0, null, true );
 			try
 			{
-				ConnectionManager cm = this.CurrentConnectionManager;
+				var cm = this.CurrentConnectionManager;
 
 				if ( cm != null )
 				{
 					foreach ( DeviceFileInfo file in filesToRemove )
 					{
-						ushort clientAddr = cm.Connection.Clients.ClientAddressFromIndex( file.ClientConnectionIndex );
-						await cm.Files.DeleteFile( clientAddr, file.Filename );
+						ushort clientAddr = cm.Connection.Clients.ClientAddressFromIndex( file.FirstFoundOnClientIndex );
+						await cm.Files.DeleteFile( clientAddr, file.FilePathDevice );
 					}
 				}
 				bResult = true;
@@ -447,7 +411,7 @@ namespace VisuPress.SeatMat
 							if ( selectionResult != null && selectionResult.GetType() == typeof( List< DeviceFileInfo > ) )
 							{
 								List< DeviceFileInfo > lstDevFiles = ( List< DeviceFileInfo > )selectionResult;
-								bRes = await this.StartFileDowload( lstDevFiles );
+								bRes = await this.StartFileDownload( lstDevFiles );
 							}
 							break;
 

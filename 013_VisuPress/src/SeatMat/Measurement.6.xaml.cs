@@ -514,11 +514,11 @@ namespace VisuPress.SeatMat
 						if (arrStorageStates[clientIdx] == FlashStorageStatus.NoOrNotSupportedSDCard ||
 							arrStorageStates[clientIdx] == FlashStorageStatus.NoSpaceLeft)
 						{
-							if (ConnectionManager.Connection.CurrentConnectedDeviceSet.GetHorizontalPosition(clientIdx) == Pressure.HorizontalPosition.Left)
+							if (ConnectionManager.Connection.CurrentConnectedDeviceSet.GetHorizontalPosition(clientIdx) == HorizontalPosition.Left)
 							{
 								strSensorClientPos = GetPageStringResource("FramePositionLeftLabel_Text");
 							}
-							else if (Pressure.HorizontalPosition.Right == ConnectionManager.Connection.CurrentConnectedDeviceSet.GetHorizontalPosition(clientIdx))
+							else if (HorizontalPosition.Right == ConnectionManager.Connection.CurrentConnectedDeviceSet.GetHorizontalPosition(clientIdx))
 							{
 								strSensorClientPos = GetPageStringResource("FramePositionRightLabel_Text");
 							}

@@ -31,7 +31,6 @@ using _SingletonResources = VisuPress.Resources.Translation.SingletonResources;
 
 namespace VisuPress.SeatMat
 {
-    [GuidAttribute("BD3BD9A5-E41D-4FCA-8D47-8A678B2A1F48")]
     public partial class Measurement :
         SeatMatPageBase,
         

@@ -191,13 +191,13 @@ namespace VisuPress.SeatMat
             // Results are indexed by visualization position, not by stream index. Positions
             // without defined sensor data stay null.
             FrameStatistic[] sensorStatistic = ArrayHelper.CreateAndInitArray<FrameStatistic>(VizViewSingleton.VisualizationCount, null);
-            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.Undefined);
+            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
 
             int streamVisIndex = 0;
 
             // Only the selected-frame statistic is computed on demand. The average and maximum
             // caches must already be filled elsewhere, or their entries stay null.
-            if (statisticFrameType == StatisticFrameType.SelectedFrame)
+            if (statisticFrameType == StatisticFrameType.CurrentSelected)
                 await CalculateCurrentSelectionStatistic();
 
 
@@ -217,7 +217,7 @@ namespace VisuPress.SeatMat
                         int visPosIdx = (int)posVis[streamIdx];
                         switch (statisticFrameType)
                         {
-                            case StatisticFrameType.SelectedFrame:
+                            case StatisticFrameType.CurrentSelected:
                                 if (useTaredValues)
                                 {
                                     // Each branch checks the cache for null, for empty and for the
@@ -316,7 +316,7 @@ namespace VisuPress.SeatMat
                 }
                 // Only remarks that are flagged as markers and have the Reference type are used.
                 // FindAll returns an empty list, not null, so no markers gives an empty array.
-                List<RemarkItem> markerlist = CurrentDataRecord.RemarkList.FindAll(it => it.IsMarker == true && it.MarkerType == MarkerType.Reference);
+                List<RemarkItem> markerlist = CurrentDataRecord.RemarkList.FindAll(it => it.IsMarker == true && it.MarkerType == MarkerType.ReferenceMarker);
                 if (markerlist != null)
                 {
                     ReferenceMarkerItem[] markerResult = new ReferenceMarkerItem[markerlist.Count];
@@ -367,14 +367,14 @@ namespace VisuPress.SeatMat
                 int streamCount = (int)CurrentDataRecord.DeviceSetInfo.SensorConnectionCount;
                 // A marker type other than Back or Front keeps Undefined. The stream is then found
                 // only if a stream itself reports Undefined as its position.
-                HorizontalPosition marker_pos = HorizontalPosition.Undefined;
-                if (referenceMarker.ReferenceMarkerType == ReferenceMarkerType.Back)
+                HorizontalPosition marker_pos = HorizontalPosition.None;
+                if (referenceMarker.ReferenceMarkerType == ReferenceMarkerType.Type0)
                 {
-                    marker_pos = HorizontalPosition.Back;
+                    marker_pos = HorizontalPosition.Left;
                 }
-                else if (referenceMarker.ReferenceMarkerType == ReferenceMarkerType.Front)
+                else if (referenceMarker.ReferenceMarkerType == ReferenceMarkerType.Type1)
                 {
-                    marker_pos = HorizontalPosition.Front;
+                    marker_pos = HorizontalPosition.Right;
                 }
                 int frameIndex = referenceMarker.FrameIndex;
                 int streamIndex = -1;
@@ -443,7 +443,7 @@ namespace VisuPress.SeatMat
             int streamCount = sensorValues.Length;
             int analyseFrameCount = (int)(VizViewSingleton.VisualizationCount / streamCount);
             MatrixSensorsAnalyseFrame analyseFrame = new MatrixSensorsAnalyseFrame(sensorValues, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
-            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.Undefined);
+            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
             BitmapSource[] img_sensor = ArrayHelper.CreateAndInitArray<BitmapSource>(streamCount, null);
             try
             {
@@ -543,7 +543,7 @@ namespace VisuPress.SeatMat
             int streamCount = sensorValues.Length;
             int analyseFrameCount = (int)(VizViewSingleton.VisualizationCount / streamCount);
             MatrixSensorsAnalyseFrame analyseFrame = new MatrixSensorsAnalyseFrame(sensorValues, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
-            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.Undefined);
+            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
             BitmapSource[] img_sensor = ArrayHelper.CreateAndInitArray<BitmapSource>(streamCount, null);
             try
             {
@@ -586,11 +586,11 @@ namespace VisuPress.SeatMat
             }
             int streamCount = sensorValues.Length;
             MatrixSensorsAnalyseFrame analyseFrame = new MatrixSensorsAnalyseFrame(sensorValues, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
-            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.Undefined);
+            HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
             BitmapSource[] img_sensor = ArrayHelper.CreateAndInitArray<BitmapSource>(streamCount, null);
             // Overwrites the computed position array. Stream 0 is always drawn to the Back slot
             // and stream 1 to the Front slot, so streamCount above 2 throws at the posVis lookup.
-            posVis = new HorizontalPosition[] { HorizontalPosition.Back, HorizontalPosition.Front };
+            posVis = new HorizontalPosition[] { HorizontalPosition.Left, HorizontalPosition.Right };
             try
             {
                 int streamVisIndex = 0;
@@ -603,7 +603,7 @@ namespace VisuPress.SeatMat
                         // The trace history is selected by the device position of the stream
                         // (Front uses 1, otherwise 0), which is independent of the fixed output
                         // slot above.
-                        if (HorizontalPosition.Front == CurrentDeviceSetInfo.GetHorizontalPosition(streamIdx))
+                        if (HorizontalPosition.Right == CurrentDeviceSetInfo.GetHorizontalPosition(streamIdx))
                         {
                             mPoints_Idx = 1;
                         }
@@ -788,7 +788,7 @@ namespace VisuPress.SeatMat
             try
             {
                 int streamCount = (int)CurrentDataRecord.DeviceSetInfo.SensorConnectionCount;
-                HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.Undefined);
+                HorizontalPosition[] posVis = ArrayHelper.CreateAndInitArray<HorizontalPosition>(VizViewSingleton.VisualizationCount, HorizontalPosition.None);
                 for (int streamIdx = 0; streamIdx < streamCount; streamIdx++)
                 {
                     if (CurrentDeviceSetInfo.IsSensorDataDefined(streamIdx))

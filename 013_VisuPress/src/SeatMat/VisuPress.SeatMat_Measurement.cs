@@ -430,7 +430,7 @@ namespace VisuPress.SeatMat {
 		}
 
 		private async void ExportCsvDataButton_Click(object sender, RoutedEventArgs e) {
-			if (await StartCsvExport() == false) {
+			if (await ExportCsvRecordData() == false) {
 				Logger.LogError("StartCsvExport() failed!");
 			}
 		}

@@ -1,0 +1,553 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using FtdiCommunication;
+using Helpers;
+using MasterDataComponents;
+using MeasuringComponents;
+using MeasuringComponents.Pressure.MatrixSensor;
+using Talmevio.AppConstructionKit.AppControls;
+using VisuPress.CoreTypes;
+using VisuPress.Logging;
+
+namespace VisuPress.SeatMat
+{
+    /// <summary>
+    /// Records of the page: the record lists, opening, playing, saving and deleting records, and
+    /// the record that runs on the mats.
+    /// </summary>
+    public partial class Measurement : SeatMatPageBase
+    {
+        #region Record lists
+        /// <summary>The seat-mat records of the current master data.</summary>
+        private List<RecordInfo> RecordList = new List<RecordInfo>();
+
+        private List<RecordInfo> m_lstDBRecordSelectionList = new List<RecordInfo>();
+        /// <summary>The records of the start view's record list.</summary>
+        public List<RecordInfo> DBRecordSelectionList
+        {
+            get { return m_lstDBRecordSelectionList; }
+            set { SetAndNotify(ref m_lstDBRecordSelectionList, value ?? new List<RecordInfo>()); }
+        }
+
+        /// <summary>
+        /// The records found on the connected mats, by their time stamp; a record of several mats
+        /// is one entry.
+        /// </summary>
+        public Dictionary<DateTime, DeviceFileInfo> DictDeviceRecordFiles { get; } = new Dictionary<DateTime, DeviceFileInfo>();
+
+        /// <summary>
+        /// Shows the start view: the mats are connected for their record list and the records of
+        /// the master data are listed.
+        /// </summary>
+        private async Task<bool> InitStartView(bool withReInit = false)
+        {
+            DisableStartViewButtons();
+            SeatMat_IsAsyncStartViewBtnClickFinished = true;
+            StartViewPage_Visibility = VisuPressApp.IsComparisionModeRunning && VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording
+                ? Visibility.Collapsed : Visibility.Visible;
+            DeviceRecordsLoaded = false;
+            await Helpers.CurrentAppDispatcher.InvokeAsync(async () => await StartConnectionView(withReInit));
+            return await LoadDBRecordList();
+        }
+
+        private async Task<bool> LoadDBRecordList()
+        {
+            bool bInitOk = await InitRecordList(true, null);
+            DBRecordSelectionList = (List<RecordInfo>)RecordSelectionInit();
+            return bInitOk;
+        }
+
+        /// <summary>
+        /// Reads the seat-mat records of the current master data into RecordList.
+        /// </summary>
+        private async Task<bool> InitRecordList(bool bForceFullReadMetaInfo = false, FrameworkElement waitScreenCtrl = null)
+        {
+            if (CurrentMasterData == null)
+                return false;
+            try
+            {
+                await CurrentMasterData.CreateRecordInfoList(bForceFullReadMetaInfo);
+                string seatMatTypeId = VisuPressSensorType.SeatMat.Stringified();
+                var lstRecords = new List<RecordInfo>();
+                foreach (var infoCore in CurrentMasterData.RecordInfoList.Where(r => r.RecordInfoTypeId == seatMatTypeId))
+                    lstRecords.Add(new RecordInfoSeatMat(await RecordInfo.FromCore(infoCore)));
+                RecordList = lstRecords;
+                CurrentMasterData.RecordFiles = CurrentMasterData.RecordInfoList.Select(r => r.RecordFile).ToList();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("InitRecordList(...) failed!", ex);
+            }
+            return false;
+        }
+
+        private Task<bool> HasRecords()
+        {
+            return Task.FromResult(CurrentMasterData != null && CurrentMasterData.HasRecords());
+        }
+
+        private async Task RefreshHasRecordState()
+        {
+            await InitRecordList();
+            HistoryViewButton_IsEnabled = await HasRecords();
+        }
+
+        /// <summary>
+        /// True when the record is stored already: in the database by its id, else in the master
+        /// data's folder by its file name.
+        /// </summary>
+        private async Task<bool> RecordAlreadyExist(Guid masterDataId, string recordId, string recordFileName = null)
+        {
+            var masterData = CurrentMasterDataCollection?.GetDataById(masterDataId) as HumanPatientData;
+            if (masterData == null)
+                return false;
+            if (VisuPressApp.UseDataBaseServer && recordId != null)
+                return await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfoAsync(masterData.AccountNumber, recordId) != null;
+            return recordFileName != null && File.Exists(Path.Combine(masterData.DataFolderPath, recordFileName));
+        }
+        #endregion
+
+        #region Record selection
+        private void StartRecordSelection()
+        {
+            ShowRecordSelection(new InitSelection(RecordSelectionInit), new SelectionFinishedExt(RecordSelectionFinished));
+        }
+
+        /// <summary>
+        /// The records of RecordList for the selection, newest first, each followed by its child
+        /// records.
+        /// </summary>
+        private object RecordSelectionInit()
+        {
+            return SeatMatRecordOrder.ParentsWithChildren(RecordList, r => r.Id, r => r.ParentRecordId, r => r.IsChildRecord, r => r.RecordStart);
+        }
+
+        /// <summary>
+        /// A record was chosen in a record list: it is opened, deleted or exported.
+        /// </summary>
+        private async Task<bool> RecordSelectionFinished(object selectionResult, object selectionParameter)
+        {
+            try
+            {
+                CloseRecordSelection();
+                var action = selectionParameter is RecordSelectionScreenAction ? (RecordSelectionScreenAction)selectionParameter : RecordSelectionScreenAction.Open;
+                var records = selectionResult is RecordInfo ? new List<RecordInfo> { (RecordInfo)selectionResult } : (selectionResult as IEnumerable<RecordInfo>)?.ToList();
+                if (records == null || records.Count == 0)
+                    return false;
+
+                switch (action)
+                {
+                    case RecordSelectionScreenAction.Open:
+                        return await OpenRecordAsync(records[0]);
+                    case RecordSelectionScreenAction.Delete:
+                        bool bDeleted = await OpenDeleteDialog(await Task.WhenAll(records.Select(r => RecordInfo.ToCore(r))).ContinueWith(t => t.Result.ToList()));
+                        if (bDeleted)
+                            await LoadDBRecordList();
+                        return bDeleted;
+                    case RecordSelectionScreenAction.Export:
+                        return await OpenRecordAsync(records[0]) && await ExportCsvRecordData();
+                }
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("RecordSelectionFinished(...) failed!", ex);
+            }
+            return false;
+        }
+
+        private async Task<bool> OpenRecordAsync(RecordInfo recordInfo)
+        {
+            string recordFile = recordInfo.RecordFile;
+            if (string.IsNullOrEmpty(recordFile) && CurrentMasterData != null && recordInfo.Id != null)
+                recordFile = CurrentMasterData.RecordInfoList.FirstOrDefault(r => r.Id == recordInfo.Id)?.RecordFile;
+            if (await LoadRecordFileAsync(recordFile))
+            {
+                StartViewPage_Visibility = Visibility.Collapsed;
+                return await SetCurrentMode(VisualizationMode.Play) == VisualizationMode.Play;
+            }
+            await new ErrorMessageDialog(GetPageStringResource("LoadRecordFailedDialogText"), GetPageStringResource("LoadRecordFailedDialogTitle")).ShowAsync();
+            return false;
+        }
+
+        /// <summary>
+        /// Asks before deleting the records and deletes their files with the files kept beside
+        /// them; true when all were deleted.
+        /// </summary>
+        private async Task<bool> OpenDeleteDialog(List<RecordInfoCore> lstRecords)
+        {
+            lstRecords = lstRecords.Where(r => r != null).ToList();
+            if (lstRecords.Count == 0)
+                return false;
+            var answer = await new MessageDialog(string.Format(GetPageStringResource("DeleteRecordDialogText"), lstRecords.Count), GetPageStringResource("DeleteRecordDialogTitle"),
+                MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No).ShowAsync();
+            if (answer != MessageBoxResult.Yes)
+                return false;
+
+            bool bAllDeleted = true;
+            foreach (var record in lstRecords)
+            {
+                string recordFile = record.RecordFile ?? CurrentMasterData?.RecordInfoList.FirstOrDefault(r => r.Id == record.Id)?.RecordFile;
+                if (recordFile == null)
+                {
+                    bAllDeleted = false;
+                    continue;
+                }
+                bAllDeleted &= await MatrixSensorDataRecordBase.DeleteRecordDataAsync(recordFile);
+                await RecordInfoCore.DeleteRecordInfoCoreFileAsync(Path.GetDirectoryName(recordFile), RecordInfoCore.GetTmpInfoFilenameForStorageFile(recordFile));
+            }
+            return bAllDeleted;
+        }
+        #endregion
+
+        #region Loading and saving records
+        /// <summary>
+        /// Loads a seat-mat record file and makes it the current record.
+        /// </summary>
+        private async Task<bool> LoadRecordFileAsync(string recordFilePath)
+        {
+            var record = await MatrixSensorDataRecordBase.LoadRecordDataAsync<SeatMatDataRecord>(recordFilePath);
+            if (record == null || record.StreamCount == 0)
+                return false;
+            if (record.FrameCount == 0)
+                record.CalculateComplementedRecordFramesets();
+            await FreeCurrentRecordAndPlaySyncAndAnalyseData();
+            CurrentDataRecord = record;
+            m_strCurrentLoadedRecordFile = Path.GetFileName(recordFilePath);
+            CurrentLoadedRecordDescription = record.RecordDescription;
+            return true;
+        }
+
+        /// <summary>
+        /// Saves a record in the current master data's folder under the file name; in the database
+        /// the records are stored by the database server.
+        /// </summary>
+        private async Task<bool> SaveRecordFileAsync(SeatMatDataRecord record, string fileNameOrId, bool toDatabase, bool overwrite = true)
+        {
+            if (record == null || CurrentMasterData == null || string.IsNullOrEmpty(fileNameOrId))
+                return false;
+            if (toDatabase)
+            {
+                await Logger.LogErrorAsync($"SaveRecordFileAsync(): records are stored by the database server, {fileNameOrId} is not saved here!");
+                return false;
+            }
+            if (!Directory.Exists(CurrentMasterData.DataFolderPath))
+                Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
+            string filePath = Path.Combine(CurrentMasterData.DataFolderPath,
+                Path.ChangeExtension(fileNameOrId, GeneralSettings.GetVisuPressRecordDataFileExtension()));
+            return await MatrixSensorDataRecordBase.SaveRecordDataAsync<SeatMatDataRecord>(record, filePath, overwrite);
+        }
+
+        /// <summary>
+        /// Saves the current record under the file name, or under the name it was loaded from.
+        /// </summary>
+        private async Task<bool> SaveCurrentRecordDataAsync(string recordFileName, bool overwrite)
+        {
+            string fileName = recordFileName ?? m_strCurrentLoadedRecordFile;
+            bool bSaved = await SaveRecordFileAsync(CurrentDataRecord, fileName, false, overwrite);
+            if (bSaved)
+            {
+                m_strCurrentLoadedRecordFile = Path.GetFileName(CurrentDataRecord.LastSavedAsPath);
+                await RefreshHasRecordState();
+            }
+            return bSaved;
+        }
+
+        private async Task FreeCurrentRecordAndPlaySyncAndAnalyseData()
+        {
+            await StopDataPlaying();
+            CurrentDataRecord = null;
+            m_arrClientsFrameSensorValueLine = new float[0][][];
+            m_arrFramesTimeKeyLine = new TimeSpan[0];
+            m_Analyse_CurrentlySelectedFrameRaw = null;
+            m_Analyse_CurrentlySelectedFrameTared = null;
+            m_Analyse_AvgPressureFrameRaw = null;
+            m_Analyse_AvgPressureFrameTared = null;
+            m_Analyse_MaxPressureFrameRaw = null;
+            m_Analyse_MaxPressureFrameTared = null;
+            CurrentFrame = 0;
+        }
+        #endregion
+
+        #region Modes
+        private Task<bool> InitializePlayView()
+        {
+            IsPlayControlVisible = false;
+            IsPlaying = false;
+            CurrentFrame = 0;
+            return Task.FromResult(true);
+        }
+
+        private void InitRecordTimeSettings()
+        {
+            RecordTimeInMinutes = MaxRecordTimeInMinutes;
+        }
+
+        /// <summary>
+        /// Shows the current record: its frames are laid out for playing from the first frame.
+        /// </summary>
+        private async Task<bool> StartPlayMode()
+        {
+            if (CurrentDataRecord == null)
+                return false;
+            await ConnectionManager.Measure.StopDataReading();
+            TimeSpan[] timeKeys;
+            m_arrClientsFrameSensorValueLine = SeatMatRecordFrames.FrameLines(CurrentDataRecord.SensorValuesFramesets, out timeKeys);
+            m_arrFramesTimeKeyLine = timeKeys;
+            if (m_arrFramesTimeKeyLine.Length == 0)
+                return false;
+            ComputeAnalyseFrames();
+            m_MinNmScale = CurrentDataRecord.MinNmScale;
+            m_MaxNmScale = CurrentDataRecord.MaxNmScale;
+            MINSCALE = CurrentDataRecord.MinNmScale;
+            MAXSCALE = CurrentDataRecord.MaxNmScale > CurrentDataRecord.MinNmScale ? CurrentDataRecord.MaxNmScale : MAXSCALE;
+            CurrentFrame = 0;
+            ResetCutting();
+            InitializeGaitProfileChart(0, m_arrFramesTimeKeyLine.Length);
+            IsPlayControlVisible = true;
+            IsVisualizationToolsVisible = true;
+            CmdDeleteRecordButton_IsEnabled = true;
+            CmdCloseRecordButton_IsEnabled = true;
+            CmdCloseLiveViewButton_IsEnabled = false;
+            ExportCsvDataButton_IsEnabled = true;
+            ExportRecDataButton_IsEnabled = true;
+            DeviceSetLabelText = CreateDeviceSetLabelText();
+            UpdatePressureUnit();
+            await SetCurrentCalibrationFlagAsync();
+            return true;
+        }
+
+        /// <summary>
+        /// The average and maximum frames of the record, raw and tared, for the statistic plug-ins.
+        /// </summary>
+        private void ComputeAnalyseFrames()
+        {
+            int streamCount = m_arrClientsFrameSensorValueLine.Length;
+            m_Analyse_AvgPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_MaxPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_AvgPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_MaxPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
+            for (int s = 0; s < streamCount; s++)
+            {
+                var frames = m_arrClientsFrameSensorValueLine[s].Where(f => f != null).ToArray();
+                if (frames.Length == 0)
+                    continue;
+                var thresholds = CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(s)?.SensorThresholdParameters;
+                float[] avg = SeatMatRecordFrames.AverageFrame(frames);
+                float[] max = SeatMatRecordFrames.MaximumFrame(frames);
+                m_Analyse_AvgPressureFrameRaw[s] = new MatrixSensorsAnalyseFrame(new[] { avg }, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
+                m_Analyse_MaxPressureFrameRaw[s] = new MatrixSensorsAnalyseFrame(new[] { max }, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
+                m_Analyse_AvgPressureFrameTared[s] = new MatrixSensorsAnalyseFrame(new[] { thresholds == null ? avg : thresholds.TaraSensorValues(avg) }, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
+                m_Analyse_MaxPressureFrameTared[s] = new MatrixSensorsAnalyseFrame(new[] { thresholds == null ? max : thresholds.TaraSensorValues(max) }, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
+            }
+        }
+
+        /// <summary>
+        /// A record runs on the mats: the live frames are kept in a record too, so that the record
+        /// can be kept without downloading it.
+        /// </summary>
+        private Task<bool> StartRecordMode()
+        {
+            var deviceSet = ConnectionManager.Connection.CurrentConnectedDeviceSet as DeviceSetInfo_SeatMat;
+            if (deviceSet == null || CurrentMasterData == null)
+                return Task.FromResult(false);
+            CurrentFastDataRecord = new SeatMatDataRecord(deviceSet.SensorConnectionCount, CurrentMasterData.Id, CurrentMasterData.AccountNumber,
+                m_MinNmScale, m_MaxNmScale, (DeviceSetInfo_SeatMat)deviceSet.Clone());
+            CurrentRecordTime = TimeSpan.Zero;
+            if (!ConnectionManager.Measure.IsListeningForStreamData)
+                StartDataReading();
+            return Task.FromResult(true);
+        }
+
+        private async Task<bool> StartNoneMode()
+        {
+            await StopDataPlaying();
+            CurrentRecordTimer.Stop();
+            if (ConnectionManager != null && ConnectionManager.Measure.IsListeningForStreamData)
+            {
+                ConnectionManager.Measure.CancelListeningData();
+                await ConnectionManager.Measure.StopDataReading();
+            }
+            VisualizationPage_Visibility = Visibility.Collapsed;
+            IsPlayControlVisible = false;
+            IsVisualizationToolsVisible = false;
+            CmdDeleteRecordButton_IsEnabled = false;
+            CmdCloseRecordButton_IsEnabled = false;
+            CmdCloseLiveViewButton_IsEnabled = false;
+            ExportCsvDataButton_IsEnabled = false;
+            ExportRecDataButton_IsEnabled = false;
+            HideCmdBarStatusFlags();
+            return true;
+        }
+
+        private async Task UpdateCurrentRecordTime(bool recordStopped)
+        {
+            DateTime? recordStart = ConnectionManager.Record.CurrentRecordTimeStampUtc ?? CurrentFastDataRecord?.TimeStamp;
+            if (recordStart.HasValue && !recordStopped)
+                CurrentRecordTime = DateTime.UtcNow - recordStart.Value;
+            NotifyPropertyChanged(nameof(CurrentRecordTime));
+            if (recordStopped)
+                CurrentRecordTimer.Stop();
+            await Task.CompletedTask;
+        }
+        #endregion
+
+        #region Stopped record
+        /// <summary>
+        /// Asks how to keep the stopped record: from the live stream (fast save) or downloaded
+        /// from the mats.
+        /// </summary>
+        private void StartChooseRecordHandlingDialog(bool canDownloadOnly)
+        {
+            ShowChooseRecordHandlingDialog(new InitSelection(() => canDownloadOnly), new SelectionFinished(ChooseRecordHandlingFinishedAsync));
+        }
+
+        private async Task<bool> ChooseRecordHandlingFinishedAsync(object selectionResult)
+        {
+            try
+            {
+                CloseChooseRecordHandlingDialog();
+                var handling = selectionResult is ChooseRecordHandlingResult ? (ChooseRecordHandlingResult)selectionResult : ChooseRecordHandlingResult.Cancel;
+                if (handling == ChooseRecordHandlingResult.FastSave && IsFastDataRecordInitialized)
+                {
+                    CurrentDataRecord = CurrentFastDataRecord;
+                    CurrentDataRecord.RecordDescription = CurrentLoadedRecordDescription;
+                    if (!CurrentDataRecord.OriginalTimeStamp.HasValue)
+                        CurrentDataRecord.OriginalTimeStamp = CurrentFastDataRecord.TimeStamp;
+                    await SetCurrentMode(VisualizationMode.Play);
+                }
+                else if (handling == ChooseRecordHandlingResult.DownloadAndSave)
+                {
+                    await DownloadRecordData(ConnectionManager.Record.CurrentRecordDeviceFile);
+                }
+                else
+                {
+                    await SetCurrentMode(VisualizationMode.Live);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("ChooseRecordHandlingFinishedAsync(...) failed!", ex);
+            }
+            finally
+            {
+                SignalEvent_ChooseRecordHandlingFinished.Set();
+                await HideWaitScreenAsync();
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The one-file step of StartFileDownload: downloads the file (a record is saved as a
+        /// record of its master data, a system file where the user chooses), waits until that has
+        /// ended and hands back how it ended.
+        /// </summary>
+        private DownloadFinishedState DownloadAndSaveRecord(DeviceFileInfo deviceFileInfo, out string errMsg)
+        {
+            errMsg = null;
+            int nStatesBefore = DownloadingRecordsSuccessStates.Count;
+            bool bStarted = Dispatcher.Invoke(() => deviceFileInfo is SeatMatSystemFile ? DownloadSystemFile(deviceFileInfo) : DownloadRecordData(deviceFileInfo)).GetAwaiter().GetResult();
+            if (bStarted && DownloadingRecordsSuccessStates.Count == nStatesBefore)
+                VisuPressMainWindow.WaitForEvent(SignalEvent_DownloadAndSaveRecordFinished, TimeSpan.FromMilliseconds(Timeout.Infinite));
+
+            DownloadFinishedState result = DownloadFinishedState.Failed;
+            if (DownloadingRecordsSuccessStates.Count > nStatesBefore)
+            {
+                result = DownloadingRecordsSuccessStates[nStatesBefore];
+                DownloadingRecordsSuccessStates.RemoveAt(nStatesBefore);
+            }
+            if (result == DownloadFinishedState.Failed)
+                errMsg = deviceFileInfo.FileNameLocal;
+            SignalEvent_DownloadAndSaveRecordFinished.Reset();
+            return result;
+        }
+        #endregion
+
+        #region Playing
+        private void Continue_PlayView()
+        {
+            if (m_arrFramesTimeKeyLine.Length == 0)
+                return;
+            if (SignalEvent_ShallPlayingData == null)
+                SignalEvent_ShallPlayingData = new ManualResetEvent(false);
+            if (PlayingDataCancellationTokenSource.IsCancellationRequested)
+                PlayingDataCancellationTokenSource = new CancellationTokenSource();
+            if (!IsPlaying)
+            {
+                IsPlaying = true;
+                SignalEvent_ShallPlayingData.Set();
+                var token = PlayingDataCancellationTokenSource.Token;
+                Task.Run(() => PlayFramesAsync(token));
+            }
+        }
+
+        private void Pause_PlayView()
+        {
+            IsPlaying = false;
+            SignalEvent_ShallPlayingData?.Reset();
+        }
+
+        /// <summary>
+        /// Plays the record in its own time from the current frame to the end.
+        /// </summary>
+        private async Task PlayFramesAsync(CancellationToken token)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            TimeSpan startKey = m_arrFramesTimeKeyLine[Math.Min(CurrentFrame, m_arrFramesTimeKeyLine.Length - 1)];
+            while (IsPlaying && !token.IsCancellationRequested)
+            {
+                int frame = SeatMatRecordFrames.FrameIndexAt(m_arrFramesTimeKeyLine, startKey + clock.Elapsed);
+                await Dispatcher.InvokeAsync(() => SetPlayerToFrameCore(frame));
+                RealPlayTime = clock.Elapsed;
+                PlaySyncPlayedFrames++;
+                if (frame >= m_arrFramesTimeKeyLine.Length - 1)
+                    break;
+                await Task.Delay(20);
+            }
+            IsPlaying = false;
+            await Dispatcher.InvokeAsync(() => { CurrentPlayMode = IsPlayModeRunning ? PlayMode.Pause : PlayMode.None; });
+        }
+
+        /// <summary>
+        /// Ends playing the record.
+        /// </summary>
+        public async Task StopDataPlaying()
+        {
+            IsPlaying = false;
+            SignalEvent_ShallPlayingData?.Reset();
+            PlayingDataCancellationTokenSource?.Cancel();
+            await Task.Delay(30);
+        }
+
+        private Task SetPlayerToFrame(int frameIndex)
+        {
+            return Dispatcher.InvokeAsync(() => SetPlayerToFrameCore(frameIndex)).Task;
+        }
+
+        private async Task ResetPlayerToStart(bool pause)
+        {
+            if (pause)
+                Pause_PlayView();
+            await SetPlayerToFrame(0);
+        }
+
+        private void SetPlayerToFrameCore(int frameIndex)
+        {
+            if (m_arrFramesTimeKeyLine.Length == 0)
+                return;
+            CurrentFrame = Math.Max(0, Math.Min(frameIndex, m_arrFramesTimeKeyLine.Length - 1));
+            m_Analyse_CurrentlySelectedFrameRaw = null;
+            m_Analyse_CurrentlySelectedFrameTared = null;
+            ChartPreviewCtrl?.SetCurrentDataIndex(CurrentFrame, 0, m_arrFramesTimeKeyLine.Length - 1);
+            RefreshCompleteVisDev();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media.Animation;
+using Direct2D;
+using Direct2D.Controls.Charts;
+using Direct2D.Controls.PressureVisualization;
+using FtdiCommunication;
+using FtdiCommunication.MatrixSensor;
+using FtdiCommunication.MatrixSensor.IMU;
+using Helpers;
+using MeasuringComponents;
+using MeasuringComponents.Pressure.MatrixSensor;
+using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
+using Talmevio.AppConstructionKit.AppControls;
+using VisuPressPlugins;
+
+namespace VisuPress.SeatMat
+{
+    /// <summary>
+    /// The page's state: what it shows, the current record and its play position, the live data
+    /// and the download in progress.
+    /// </summary>
+    public partial class Measurement : SeatMatPageBase
+    {
+        #region CTOR
+        public Measurement()
+        {
+            InitializeComponent();
+            VisuPressPageType = VisuPressPageType.Measurement;
+            CurrentRecordTimer.Elapsed += async (s, e) => await Dispatcher.InvokeAsync(async () => await UpdateCurrentRecordTime(false));
+            Direct2DCtrls_IdleRefreshTimer.Elapsed += (s, e) => Dispatcher.InvokeAsync(RefreshCompleteVisDev);
+            InitializeCmdBarAnimation();
+            Loaded += Page_Loaded;
+            Unloaded += Page_Unloaded;
+        }
+
+        protected override System.Resources.ResourceManager PageResourceManager => VPResX.SeatMatMeasurementPage.ResourceManager;
+        #endregion
+
+        #region Fields
+        private bool m_PageResettedForLoad = false;
+        private bool m_PageResettedForUnload = true;
+        private bool m_bRenderingStoppedUnexpected = false;
+        private bool m_bRecordWasRunningWhileConnecting = false;
+        private bool m_IsRecordStopping = false;
+        private bool m_bShowTara = false;
+        private bool m_bLiveCopWasActive = false;
+        private bool m_bShowInterpolationSwitch = false;
+        private bool m_bShowSensorPositions = false;
+        private bool m_bMixedHorizontalPosition = false;
+        private bool m_bSwitchedHorizontalPosition = false;
+        private int m_nSupport = -1;
+        private int m_nCuttingStartFrame = -1;
+        private int m_nCuttingEndFrame = -1;
+        private float m_MAXSCALE = 100;
+        private float m_MINSCALE = 0;
+        private float m_MINSCALE_DISPLAY = 0;
+        private float m_MaxNmScale = 100;
+        private float m_MinNmScale = 0;
+        private float m_OldYLegendWidth = 0;
+        private int m_ChartItemsSize = 0;
+        private double m_CmdBarButtonLabelsOpacity = 1.0;
+        private string m_strLiveViewButtonToolTipText = "";
+        private string m_strHistoryViewButtonToolTipText = "";
+        private string m_strCurrentLoadedRecordFile = null;
+        /// <summary>
+        /// Absolute time stamps are on by default.
+        /// </summary>
+        public bool m_bUseAbsoluteTimeStamps = true;
+        private PlayMode currentPlayMode = PlayMode.None;
+        private CalibrationFlag currentCalibrationFlag = CalibrationFlag.None;
+        private DeviceSetConfigContainer m_CurrentConnectedDeviceSetConfig = new DeviceSetConfigContainer();
+        private SensorInterpolationVariant m_CurrentSensorInterpolationVariant;
+        private CancellationTokenSource m_ReadDeviceFileListCancellationTokenSource = new CancellationTokenSource();
+
+        // record download of the connected mats
+        private string m_OnEndRecordTransferData_RecordDescriptionFromRecordHeader = "";
+        private DateTime? m_OnEndRecordTransferData_OriginalTimeStamp = null;
+        private Guid? m_OnEndRecordTransferData_RecordGuid = null;
+        private long[] m_arrReadCountRecordDataFramesSensor = new long[0];
+        private List<DeviceFileInfo> m_lstDevRecordsSelection = new List<DeviceFileInfo>();
+        private List<DeviceFileInfo> m_lstSelectedDevRecordItems = new List<DeviceFileInfo>();
+        private TaskCompletionSource<(ushort, bool)> m_FileListInfoUpdatedWaiter = null;
+        private int m_ExpectedMasterDevAddr = 0;
+        private int m_ExpectedClientDevAddr = 0;
+
+        // record data of the current record prepared for playing and analysing
+        private SeatMatDataRecord m_CurrentDataRecord = null;
+        private SeatMatDataRecord m_CurrentFastDataRecord = null;
+        private float[][][] m_arrClientsFrameSensorValueLine = new float[0][][];
+        private TimeSpan[] m_arrFramesTimeKeyLine = new TimeSpan[0];
+        private MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameRaw = null;
+        private MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameTared = null;
+        private MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameRaw = null;
+        private MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameTared = null;
+        private MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameRaw = null;
+        private MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameTared = null;
+        private List<Point2F>[][] m_arrAnalyseSensorMassPointsRaw = new List<Point2F>[0][];
+        private List<Point2F>[][] m_arrAnalyseSensorMassPointsTared = new List<Point2F>[0][];
+        private SensorFramePresenter[] framePresenters = new SensorFramePresenter[0];
+
+        // live data of the connected mats
+        private float[][] m_arrLiveFrames = new float[0][];
+        private string[] m_arrTaraUnits = new string[0];
+        private List<MatrixIMUData> m_lstCurrentIMUData = new List<MatrixIMUData>();
+        private Visibility[] m_IMUVisibility = new Visibility[] { Visibility.Collapsed };
+
+        // visualisation and charts
+        private Direct2DControl[] m_arrVisCtrlsCanvas = null;
+        private D2DVisualizationCtrlSensor[] m_arrVisCtrls = null;
+        private Direct2DControl[] m_arrCopCtrlsCanvas = null;
+        private D2DVisualizationCtrlCop2Sensors[] m_arrCopCtrls = null;
+        private Point2F[][] m_arrMassPointsOnVisCache = null;
+        private List<DateTime>[] m_arrVisMasspointTimestamps = null;
+        private MatrixSensorChartControl m_GaitProfileChartCtrl = null;
+        private MatrixSensorPreviewChartControl m_ChartPreviewCtrl = null;
+        private Dictionary<string, MarkerPoint> m_dictCuttingChartMarkers = new Dictionary<string, MarkerPoint>();
+        private Dictionary<string, MarkerPoint> m_dictCuttingPreviewChartMarkers = new Dictionary<string, MarkerPoint>();
+        private Dictionary<string, MarkerArea> m_dictCuttingChartMarkerAreas = new Dictionary<string, MarkerArea>();
+        private Dictionary<string, MarkerArea> m_dictCuttingPreviewChartMarkerAreas = new Dictionary<string, MarkerArea>();
+        private List<LiveMarkerItem> m_LiveMarkerList = new List<LiveMarkerItem>();
+
+        private Helpers.CalculateFPS m_FPSDevice0Read = new Helpers.CalculateFPS();
+        private Helpers.CalculateFPS m_FPSDevice1Read = new Helpers.CalculateFPS();
+        private Helpers.CalculateFPS m_FPSDevice0LeftViz = new Helpers.CalculateFPS();
+        private Helpers.CalculateFPS m_FPSDevice0RightViz = new Helpers.CalculateFPS();
+        private Helpers.CalculateFPS m_FPSDevice1LeftViz = new Helpers.CalculateFPS();
+        private Helpers.CalculateFPS m_FPSDevice1RightViz = new Helpers.CalculateFPS();
+        private Helpers.CalculateFPS m_FPSDevice0LeftData = new Helpers.CalculateFPS();
+        private Helpers.CalculateFPS m_FPSDevice0RightData = new Helpers.CalculateFPS();
+        private Helpers.CalculateFPS m_FPSDevice1LeftData = new Helpers.CalculateFPS();
+        private Helpers.CalculateFPS m_FPSDevice1RightData = new Helpers.CalculateFPS();
+        #endregion
+
+        #region Locks, signals and timers
+        public object AsyncCmdBarBtnLock { get; } = new object();
+        public bool IsAsyncCmdBarBtnClickFinished { get; set; } = true;
+        public object AsyncOnConnectionStageChangedLock { get; } = new object();
+        public bool IsAsyncOnConnectionStageChangedFinished { get; set; } = true;
+        public object AsyncLoadDeviceRecordListLock { get; } = new object();
+        public bool IsAsyncLoadDeviceRecordListFinished { get; set; } = true;
+        public object AsyncLockMasspointHandling { get; } = new object();
+
+        public ManualResetEvent SignalEvent_ChooseRecordHandlingFinished { get; } = new ManualResetEvent(false);
+        public ManualResetEvent SignalEvent_PageUnloadingFinished { get; } = new ManualResetEvent(false);
+        /// <summary>
+        /// Set while a record is played, reset while it is paused; null until a record was played.
+        /// </summary>
+        public ManualResetEvent SignalEvent_ShallPlayingData { get; private set; } = null;
+
+        public CancellationTokenSource PlayingDataCancellationTokenSource { get; set; } = new CancellationTokenSource();
+        public CancellationTokenSource VizualizationCancellationTokenSource { get; set; } = new CancellationTokenSource();
+
+        /// <summary>Ticks every second while a record runs on the mats.</summary>
+        public System.Timers.Timer CurrentRecordTimer { get; } = new System.Timers.Timer(1000);
+        /// <summary>Redraws the views while the page shows data.</summary>
+        public System.Timers.Timer Direct2DCtrls_IdleRefreshTimer { get; } = new System.Timers.Timer(500);
+        /// <summary>Measures the processing of a downloaded record.</summary>
+        protected Benchmark ProcessRecordData { get; } = new Benchmark("ProcessRecordData");
+        public ParallelOptions ParallelOptionsLive { get; set; } = null;
+
+        private Storyboard OpenCmdBar = new Storyboard();
+        private Storyboard CloseCmdBar = new Storyboard();
+
+        public static readonly DependencyProperty CmdBarBtnLabelsOpacityProperty =
+            DependencyProperty.Register(nameof(CmdBarBtnLabelsOpacity), typeof(double), typeof(Measurement), new PropertyMetadata(1.0));
+        #endregion
+    }
+}

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using FtdiCommunication;
+using FtdiCommunication.MatrixSensor;
+using MasterDataComponents;
+using VisuPressPlugins;
+
+namespace VisuPress
+{
+    /// <summary>
+    /// Base of the seat-mat measurement page: what the page takes from the running application
+    /// (master data, settings, the seat-mat connection manager, the main window's business logic)
+    /// and the state of a record download that the page's pieces share.
+    /// </summary>
+    public class SeatMatPageBase : VisuPressPageBase
+    {
+        #region PRIVATE FIELDS
+        private VisualizationMode m_CurrentVisualizationMode = VisualizationMode.None;
+        private MasterDataMode m_CurrentMasterDataMode;
+        private bool m_bDownloadingRecord = false;
+        private DownloadFileBusyStatus m_DownloadFileState = DownloadFileBusyStatus.Free;
+        #endregion
+
+        #region PROTECTED FIELDS
+        /// <summary>The files of the current download, in the order they are downloaded.</summary>
+        protected List<DeviceFileInfo> m_lstDownloadFiles = new List<DeviceFileInfo>();
+        protected int m_CurrentDownloadFileIndex = 0;
+        #endregion
+
+        #region Application
+        public VisuPressApp VisuPressApp => (VisuPressApp)Application.Current;
+
+        /// <summary>
+        /// The business logic of the main window: connection and selection screens, scan rate.
+        /// </summary>
+        public VisuPressMainWindowBusinessLogic VisuPressMainWindow => VisuPressApp.MainWindowBusinessLogic;
+
+        public HumanPatientDataCollection CurrentMasterDataCollection
+        {
+            get { return (HumanPatientDataCollection)VisuPressApp.CurrentMasterDataCollection; }
+            set { VisuPressApp.CurrentMasterDataCollection = value; NotifyPropertyChanged(); }
+        }
+
+        /// <summary>
+        /// The active master data of the application, the person the page measures.
+        /// </summary>
+        public HumanPatientData CurrentMasterData
+        {
+            get { return (HumanPatientData)VisuPressApp.CurrentMasterData; }
+            set { VisuPressApp.CurrentMasterData = value; NotifyPropertyChanged(); }
+        }
+
+        public GeneralSettings GeneralSettings
+        {
+            get { return VisuPressApp.GeneralSettings; }
+            set { VisuPressApp.GeneralSettings = value; NotifyPropertyChanged(); }
+        }
+
+        public MasterDataMode CurrentMasterDataMode
+        {
+            get { return m_CurrentMasterDataMode; }
+            set { m_CurrentMasterDataMode = value; NotifyPropertyChanged(); }
+        }
+
+        public VisualizationMode CurrentVisualizationMode
+        {
+            get { return m_CurrentVisualizationMode; }
+            set { m_CurrentVisualizationMode = value; NotifyPropertyChanged(); }
+        }
+        #endregion
+
+        #region This page
+        /// <summary>
+        /// The page's own settings, read as ThisPage.X by the pieces.
+        /// </summary>
+        public SeatMatPageBase ThisPage => this;
+
+        public ConnectionManagerType ConnectionManagerType => ConnectionManagerType.SeatMat;
+
+        /// <summary>
+        /// True when the connected mats keep several records (firmware 2.8.0 or newer, see
+        /// DeviceSetInfo_SeatMat.CompareForClientCompatibility).
+        /// </summary>
+        public bool MultiFileRecordingAllowed => VisuPressApp.SeatMat_MultiFileRecordingAllowed;
+
+        public bool TimerRecordingAllowed => VisuPressApp.SeatMat_TimerRecordingAllowed;
+
+        /// <summary>
+        /// A stopped record may be kept from the live stream instead of being downloaded.
+        /// </summary>
+        public bool FastSaveRecordAllowed => VPResX.Settings.Default.SeatMat_FastSaveRecordAllowed;
+
+        /// <summary>
+        /// Records are downloaded even when their header does not match the current master data.
+        /// </summary>
+        public bool IgnoreDownloadRestrictions => VPResX.Settings.Default.SeatMat_IgnoreDownloadRestrictions;
+
+        /// <summary>
+        /// File names of the records the mats write begin with this prefix.
+        /// </summary>
+        public string InternalRecordFileNamePrefix => VPResX.Settings.Default.SeatMat_InternalRecordFileNamePrefix;
+
+        public SeatMat.ConnectionScreen MainWindowConnectionScreen => VisuPressMainWindow.SeatMat_ConnectionScreen;
+        #endregion
+
+        #region Connection
+        /// <summary>
+        /// The connection manager of the seat mats.
+        /// </summary>
+        public MatrixConnectionManager<DeviceSetInfo_SeatMat> ConnectionManager => VisuPressApp.SeatMat_ConnectionManager;
+
+        public IMatrixConnectionManager CurrentConnectionManager => ConnectionManager;
+
+        /// <summary>
+        /// True while the application switches to this page's connection manager.
+        /// </summary>
+        public bool IsChangingConnectionManager { get; set; } = false;
+        #endregion
+
+        #region Screens of the main window
+        protected Task<bool> ShowConnectionSelection(InitSelection onInitSelection, SelectionFinished onSelectionFinished)
+        {
+            return ((ISeatMatConnectionSelection)VisuPressMainWindow).ShowConnections(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseConnectionSelection()
+        {
+            ((ISeatMatConnectionSelection)VisuPressMainWindow).CloseConnections();
+        }
+
+        protected Task<bool> ShowDownloadSelection(InitSelectionAsync onInitSelection, SelectionFinishedExtAsync onSelectionFinished)
+        {
+            return ((ISeatMatDownloadSelection)VisuPressMainWindow).ShowSelection(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseDownloadSelection()
+        {
+            ((ISeatMatDownloadSelection)VisuPressMainWindow).CloseSelection();
+        }
+
+        protected void ShowRecordSelection(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
+        {
+            ((IRecordSelection)VisuPressMainWindow).ShowSelection(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseRecordSelection()
+        {
+            ((IRecordSelection)VisuPressMainWindow).CloseSelection();
+        }
+
+        protected void ShowChooseRecordHandlingDialog(InitSelection onInitSelection, SelectionFinished onSelectionFinished)
+        {
+            ((IChooseRecordHandling)VisuPressMainWindow).ShowChooseRecordHandlingDialog(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseChooseRecordHandlingDialog()
+        {
+            ((IChooseRecordHandling)VisuPressMainWindow).CloseChooseRecordHandlingDialog();
+        }
+
+        protected void ShowTaraPressureDialog(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
+        {
+            ((ISetTaraPressure)VisuPressMainWindow).ShowTaraPressureDialog(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseTaraPressureDialog()
+        {
+            ((ISetTaraPressure)VisuPressMainWindow).CloseTaraPressureDialog();
+        }
+
+        /// <summary>
+        /// The CSV options the user chose in the main window's CSV options screen.
+        /// </summary>
+        public CSVOptionsScreen CsvOptionsCtrl => ((ICSVOptionsSelection)VisuPressMainWindow).CSVOptionsCtrl;
+        #endregion
+
+        #region Wait screens on page elements
+        public async Task ShowElementWaitScreen(FrameworkElement waitScreenCtrl, string message, int minimumDisplayTime = 0)
+        {
+            await Dispatcher.InvokeAsync(() =>
+            {
+                if (waitScreenCtrl is WaitScreenCtrl ctrl)
+                    ctrl.Message = message;
+                waitScreenCtrl.Visibility = Visibility.Visible;
+            });
+        }
+
+        public async Task ChangeElementWaitScreenMessage(FrameworkElement waitScreenCtrl, string message, int minimumDisplayTime = 0)
+        {
+            await Dispatcher.InvokeAsync(() =>
+            {
+                if (waitScreenCtrl is WaitScreenCtrl ctrl)
+                    ctrl.Message = message;
+            });
+        }
+
+        public void HideElementWaitScreen(FrameworkElement waitScreenCtrl, bool ignoreMinimumDisplayTime = false)
+        {
+            Dispatcher.Invoke(() => waitScreenCtrl.Visibility = Visibility.Collapsed);
+        }
+        #endregion
+
+        #region Record download
+        /// <summary>
+        /// The result of each file of the current download, in download order.
+        /// </summary>
+        internal List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
+
+        /// <summary>
+        /// What the user chose to do with each file of the current download that exists already.
+        /// </summary>
+        internal List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
+
+        /// <summary>
+        /// The files of the current download.
+        /// </summary>
+        public List<DeviceFileInfo> DownloadFileList => m_lstDownloadFiles;
+
+        public bool DownloadingRecord
+        {
+            get { return m_bDownloadingRecord; }
+            set { m_bDownloadingRecord = value; NotifyPropertyChanged(); }
+        }
+
+        public DownloadFileBusyStatus DownloadFileState
+        {
+            get { return m_DownloadFileState; }
+            set { m_DownloadFileState = value; NotifyPropertyChanged(); }
+        }
+
+        /// <summary>
+        /// Set when a download and the saving of its record has ended, however it ended.
+        /// </summary>
+        public ManualResetEvent SignalEvent_DownloadAndSaveRecordFinished { get; } = new ManualResetEvent(false);
+
+        public bool FileDownloadIsAborted { get; set; } = false;
+
+        /// <summary>
+        /// Keeps one file of a download at a time in progress.
+        /// </summary>
+        public object AsyncDownloadQueueLock { get; } = new object();
+        #endregion
+    }
+
+    /// <summary>
+    /// Whether a file download is being prepared.
+    /// </summary>
+    public enum DownloadFileBusyStatus
+    {
+        Free = 0,
+        Busy
+    }
+}

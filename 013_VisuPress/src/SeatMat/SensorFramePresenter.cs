@@ -1,0 +1,52 @@
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using MeasuringComponents;
+using MeasuringComponents.Pressure.MatrixSensor;
+using Talmevio.AppConstructionKit.AppControls;
+
+namespace VisuPress.SeatMat
+{
+    /// <summary>
+    /// Draws one frame of a mat of a record as the plug-ins ask for it: the heat map in the record's
+    /// scale, with the maximum marked or with the reference markers of the record set on it.
+    /// </summary>
+    public class SensorFramePresenter
+    {
+        public BitmapSource CreateFrame(int streamIdx, int visIdx, MatrixVisualizationViewSingleton vizView, MatrixSensorDataRecordBase record,
+            float[] sensorValues, bool showMaxPressureMarker = false)
+        {
+            var analyseFrame = new MatrixSensorsAnalyseFrame(new float[][] { sensorValues }, record.MinNmScale, record.MaxNmScale);
+            BitmapSource image = showMaxPressureMarker
+                ? analyseFrame.GetSensorBitmapImageWithMaxPressureMarkerPoint(0, visIdx, ref vizView, 6f, 2f, Colors.Black, record.MinNmScale, record.MaxNmScale)
+                : analyseFrame.GetSensorBitmapImage(0, visIdx, ref vizView, record.MinNmScale, record.MaxNmScale);
+            return Rotated(image, vizView.GetVisualizer(visIdx).RotationAngle);
+        }
+
+        /// <summary>
+        /// The frame with a flag at the maximum of each reference marker frame of this mat.
+        /// </summary>
+        public Task<BitmapSource> CreateFrameWithReferenceMarker(int streamIdx, int visIdx, MatrixVisualizationViewSingleton vizView, MatrixSensorDataRecordBase record,
+            float[] sensorValues, ReferenceMarkerItem[] referenceMarkers)
+        {
+            var analyseFrame = new MatrixSensorsAnalyseFrame(new float[][] { sensorValues }, record.MinNmScale, record.MaxNmScale);
+            var visualizer = vizView.GetVisualizer(visIdx);
+            BitmapSource image = analyseFrame.GetSensorBitmapImage(0, visIdx, ref vizView, record.MinNmScale, record.MaxNmScale);
+            var border = visualizer.ReturnBorderBitmapSource(visualizer.BorderColor, visualizer.BorderImageEffect, ZoneDraw.AllZones);
+            foreach (var marker in (referenceMarkers ?? new ReferenceMarkerItem[0]).Where(m => m != null && m.FrameIndex >= 0))
+            {
+                var flag = analyseFrame.GetFlagMarkerImage(new FlagMarker());
+                var position = new Point(visualizer.MaxInterpolatedValuePixelPosition.X, visualizer.MaxInterpolatedValuePixelPosition.Y);
+                image = analyseFrame.GetSensorBitmapImageWithReferenceMarkerFlag(0, visIdx, ref vizView, border, flag, position, record.MinNmScale, record.MaxNmScale) ?? image;
+            }
+            return Task.FromResult(Rotated(image, visualizer.RotationAngle));
+        }
+
+        private static BitmapSource Rotated(BitmapSource image, double angle)
+        {
+            return image == null || angle == 0 ? image : new TransformedBitmap(image, new RotateTransform(angle));
+        }
+    }
+}
