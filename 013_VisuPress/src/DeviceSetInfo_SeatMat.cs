@@ -11,7 +11,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
-using VisuPress.VPResX;
+using VPResX;
 using static FtdiCommunication.MatrixSensor.Pressure.MatrixDeviceSetInfo;
 
 namespace VisuPress

@@ -26,7 +26,6 @@ namespace VisuPress.SeatMat {
 	using TT_FTD2XX_NET;
 
 	using WebAPIClientCommunication;
-	using VPResX = VPResXSeatMat;
 	#endregion
 	///<summary>
 	///

@@ -27,10 +27,11 @@ using VisuPress.DataTransfer;
 using VisuPress.InteropContracts;
 using VisuPress.InteropContracts.VisuPressHuman;
 using VisuPress.Logging;
-using VPResX = VisuPress.SeatMat.Resources.Resources;
 
 namespace VisuPress.SeatMat
 {
+    using VPResX = global::VPResX.SeatMatMeasurementPage;
+
     /// <summary>
     /// Interaktionslogik für eine Measurement
     /// </summary>
@@ -393,7 +394,7 @@ namespace VisuPress.SeatMat
                                                             ).ShowAsync();
                         if (msgResult != MessageBoxResult.Yes) return false;
                     }
-                    else if (!VisuPress.SeatMat.Resources.Resources.Settings.Default.DontShowAgain_DownloadRecord)
+                    else if (!global::VPResX.Settings.Default.DontShowAgain_DownloadRecord)
                     {
                         MessageDialogEx DownloadRecord_InfoDialog = new MessageDialogEx(String.Format(GetPageStringResource(nameof(VPResX.DownloadRecord_InfoDialogText)),
                                                                                                       crrResult.RecordDate, crrResult.PatientName),
@@ -402,7 +403,7 @@ namespace VisuPress.SeatMat
                                                                                                       MessageBoxResult.Yes, GetPageStringResource(nameof(VPResX.DontShowAgain_DownloadRecordText)));
                         MessageBoxResult result = await DownloadRecord_InfoDialog.ShowAsync();
                         if (result != MessageBoxResult.Yes) return false;
-                        VisuPress.SeatMat.Resources.Resources.Settings.Default.DontShowAgain_DownloadRecord = DownloadRecord_InfoDialog.CheckboxChecked;
+                        global::VPResX.Settings.Default.DontShowAgain_DownloadRecord = DownloadRecord_InfoDialog.CheckboxChecked;
                     }
 
                     this.CurrentDataRecord = new SeatMatDataRecord(ConnectionManager.Connection.CurrentConnectedDeviceSet.SensorConnectionCount,
@@ -745,7 +746,7 @@ namespace VisuPress.SeatMat
                 bool doClose = true;
                 // The confirmation is skipped once suppressed. A "don't show again" tick is stored
                 // only together with a Yes.
-                if (!VPResX.Settings.Default.DontShowAgain_CloseRecord)
+                if (!global::VPResX.Settings.Default.DontShowAgain_CloseRecord)
                 {
                     MessageDialogEx CloseRecord_InfoDialog = new MessageDialogEx(GetPageStringResource(nameof(VPResX.CloseRecord_InfoDialogText)),
                                                                                       GetPageStringResource(nameof(VPResX.CloseRecord_InfoDialogTitle)),
@@ -761,7 +762,7 @@ namespace VisuPress.SeatMat
                     }
                     else
                     {
-                        VPResX.Settings.Default.DontShowAgain_CloseRecord = CloseRecord_InfoDialog.CheckboxChecked;
+                        global::VPResX.Settings.Default.DontShowAgain_CloseRecord = CloseRecord_InfoDialog.CheckboxChecked;
                     }
                 }
 
@@ -805,7 +806,7 @@ namespace VisuPress.SeatMat
                 bool doClose = true;
                 // When no visualization mode is active, there is nothing running to lose, so the
                 // view closes without asking.
-                if (CurrentVisualizationMode != VisualizationMode.None && !VPResX.Settings.Default.DontShowAgain_CloseLiveView)
+                if (CurrentVisualizationMode != VisualizationMode.None && !global::VPResX.Settings.Default.DontShowAgain_CloseLiveView)
                 {
                     // Logging is paused while the dialog is open. It is resumed afterwards
                     // whatever the answer, but only if it is still paused at that point.
@@ -833,7 +834,7 @@ namespace VisuPress.SeatMat
                     }
                     else
                     {
-                        VPResX.Settings.Default.DontShowAgain_CloseLiveView = CloseLiveView_InfoDialog.CheckboxChecked;
+                        global::VPResX.Settings.Default.DontShowAgain_CloseLiveView = CloseLiveView_InfoDialog.CheckboxChecked;
                     }
                 }
 

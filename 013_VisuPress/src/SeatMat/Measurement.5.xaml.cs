@@ -24,7 +24,6 @@ using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.Extensions;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using ResourceHelper = Helpers.ResourceHelper;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
 
 namespace VisuPress.SeatMat

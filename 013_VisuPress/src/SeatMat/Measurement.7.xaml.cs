@@ -27,7 +27,6 @@ using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPressPlugins;
 using static VPResX.VisuPressMainWindow;
-using _SingletonResources = VisuPress.Resources.Translation.SingletonResources;
 
 namespace VisuPress.SeatMat
 {

@@ -36,8 +36,6 @@ namespace VisuPress.SeatMat
             Loaded += Page_Loaded;
             Unloaded += Page_Unloaded;
         }
-
-        protected override System.Resources.ResourceManager PageResourceManager => VPResX.SeatMatMeasurementPage.ResourceManager;
         #endregion
 
         #region Fields

@@ -11,15 +11,13 @@ using VisuPressPlugins;
 namespace VisuPress
 {
     /// <summary>
-    /// Base of the seat-mat measurement page: what the page takes from the running application
-    /// (master data, settings, the seat-mat connection manager, the main window's business logic)
-    /// and the state of a record download that the page's pieces share.
+    /// Base of the seat-mat measurement page: the seat-mat connection manager, the page's own
+    /// settings, the main window's screens it opens and the state of a record download that the
+    /// page's pieces share.
     /// </summary>
-    public class SeatMatPageBase : VisuPressPageBase
+    public class SeatMatPageBase : VisuPressAppPage
     {
         #region PRIVATE FIELDS
-        private VisualizationMode m_CurrentVisualizationMode = VisualizationMode.None;
-        private MasterDataMode m_CurrentMasterDataMode;
         private bool m_bDownloadingRecord = false;
         private DownloadFileBusyStatus m_DownloadFileState = DownloadFileBusyStatus.Free;
         #endregion
@@ -28,48 +26,6 @@ namespace VisuPress
         /// <summary>The files of the current download, in the order they are downloaded.</summary>
         protected List<DeviceFileInfo> m_lstDownloadFiles = new List<DeviceFileInfo>();
         protected int m_CurrentDownloadFileIndex = 0;
-        #endregion
-
-        #region Application
-        public VisuPressApp VisuPressApp => (VisuPressApp)Application.Current;
-
-        /// <summary>
-        /// The business logic of the main window: connection and selection screens, scan rate.
-        /// </summary>
-        public VisuPressMainWindowBusinessLogic VisuPressMainWindow => VisuPressApp.MainWindowBusinessLogic;
-
-        public HumanPatientDataCollection CurrentMasterDataCollection
-        {
-            get { return (HumanPatientDataCollection)VisuPressApp.CurrentMasterDataCollection; }
-            set { VisuPressApp.CurrentMasterDataCollection = value; NotifyPropertyChanged(); }
-        }
-
-        /// <summary>
-        /// The active master data of the application, the person the page measures.
-        /// </summary>
-        public HumanPatientData CurrentMasterData
-        {
-            get { return (HumanPatientData)VisuPressApp.CurrentMasterData; }
-            set { VisuPressApp.CurrentMasterData = value; NotifyPropertyChanged(); }
-        }
-
-        public GeneralSettings GeneralSettings
-        {
-            get { return VisuPressApp.GeneralSettings; }
-            set { VisuPressApp.GeneralSettings = value; NotifyPropertyChanged(); }
-        }
-
-        public MasterDataMode CurrentMasterDataMode
-        {
-            get { return m_CurrentMasterDataMode; }
-            set { m_CurrentMasterDataMode = value; NotifyPropertyChanged(); }
-        }
-
-        public VisualizationMode CurrentVisualizationMode
-        {
-            get { return m_CurrentVisualizationMode; }
-            set { m_CurrentVisualizationMode = value; NotifyPropertyChanged(); }
-        }
         #endregion
 
         #region This page
@@ -110,14 +66,7 @@ namespace VisuPress
         /// <summary>
         /// The connection manager of the seat mats.
         /// </summary>
-        public MatrixConnectionManager<DeviceSetInfo_SeatMat> ConnectionManager => VisuPressApp.SeatMat_ConnectionManager;
-
-        public IMatrixConnectionManager CurrentConnectionManager => ConnectionManager;
-
-        /// <summary>
-        /// True while the application switches to this page's connection manager.
-        /// </summary>
-        public bool IsChangingConnectionManager { get; set; } = false;
+        public override IMatrixConnectionManager ConnectionManager => VisuPressApp.SeatMat_ConnectionManager;
         #endregion
 
         #region Screens of the main window
@@ -175,32 +124,6 @@ namespace VisuPress
         /// The CSV options the user chose in the main window's CSV options screen.
         /// </summary>
         public CSVOptionsScreen CsvOptionsCtrl => ((ICSVOptionsSelection)VisuPressMainWindow).CSVOptionsCtrl;
-        #endregion
-
-        #region Wait screens on page elements
-        public async Task ShowElementWaitScreen(FrameworkElement waitScreenCtrl, string message, int minimumDisplayTime = 0)
-        {
-            await Dispatcher.InvokeAsync(() =>
-            {
-                if (waitScreenCtrl is WaitScreenCtrl ctrl)
-                    ctrl.Message = message;
-                waitScreenCtrl.Visibility = Visibility.Visible;
-            });
-        }
-
-        public async Task ChangeElementWaitScreenMessage(FrameworkElement waitScreenCtrl, string message, int minimumDisplayTime = 0)
-        {
-            await Dispatcher.InvokeAsync(() =>
-            {
-                if (waitScreenCtrl is WaitScreenCtrl ctrl)
-                    ctrl.Message = message;
-            });
-        }
-
-        public void HideElementWaitScreen(FrameworkElement waitScreenCtrl, bool ignoreMinimumDisplayTime = false)
-        {
-            Dispatcher.Invoke(() => waitScreenCtrl.Visibility = Visibility.Collapsed);
-        }
         #endregion
 
         #region Record download
