@@ -88,13 +88,12 @@ namespace FtdiCommunication
 
         protected byte[] BuildPropertyRecord(ushort propId, byte propType, byte[] propValue)
         {
-            propValue = propValue ?? new byte[0];
             return Concat(ConvertToBytesFrom<ushort>(propId), new byte[] { propType }, ConvertToBytesFrom<ushort>((ushort)propValue.Length), propValue);
         }
 
         protected byte[] EventsToBytes(ushort[] events)
         {
-            return Concat((events ?? new ushort[0]).Select(e => ConvertToBytesFrom<ushort>(e)).ToArray());
+            return Concat(events.Select(e => ConvertToBytesFrom<ushort>(e)).ToArray());
         }
 
         /// <summary>A reply that lists 2-byte values (events, client addresses); null stays null.</summary>
@@ -115,11 +114,8 @@ namespace FtdiCommunication
         private async Task<PropertyResult> GetPropertyBase(string pnpDeviceId, ushort devAddr, ushort cmd, ushort propId)
         {
             byte[] reply = await TransactAsync(pnpDeviceId, devAddr, cmd, ConvertToBytesFrom<ushort>(propId));
-            // The reply is the property record; it must name the requested id and hold the value length it states.
-            bool bOk = reply != null && reply.Length >= 5
-                && ReadValue<ushort>(reply, 0, 2) == propId
-                && reply.Length >= 5 + ReadValue<ushort>(reply, 3, 2);
-            return new PropertyResult { Successful = bOk, PropVal = bOk ? reply : null };
+            // The reply is the property record.
+            return new PropertyResult { Successful = reply != null, PropVal = reply };
         }
 
         protected async Task<PropertyResult> GetDevicePropertyBase(string pnpDeviceId, ushort devAddr, ushort propId)
@@ -134,12 +130,20 @@ namespace FtdiCommunication
 
         protected async Task<bool> SetDevicePropertyBase(string pnpDeviceId, ushort devAddr, ushort propId, byte[] propValue)
         {
-            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_SETDEVICEPROPERTY, BuildPropertyRecord(propId, 0, propValue));
+            return await SetPropertyBase(pnpDeviceId, devAddr, CMD_GETDEVICEPROPERTY, CMD_SETDEVICEPROPERTY, propId, propValue);
         }
 
         protected async Task<bool> SetSensorPropertyBase(string pnpDeviceId, ushort devAddr, ushort propId, byte[] propValue)
         {
-            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_SETSENSORPROPERTY, BuildPropertyRecord(propId, 0, propValue));
+            return await SetPropertyBase(pnpDeviceId, devAddr, CMD_GETSENSORPROPERTY, CMD_SETSENSORPROPERTY, propId, propValue);
+        }
+
+        /// <summary>The record carries the property's own type, as the device reports it (0 for a new property).</summary>
+        private async Task<bool> SetPropertyBase(string pnpDeviceId, ushort devAddr, ushort getCmd, ushort setCmd, ushort propId, byte[] propValue)
+        {
+            PropertyResult current = await GetPropertyBase(pnpDeviceId, devAddr, getCmd, propId);
+            byte propType = current.Successful && current.PropVal.Length >= 3 ? current.PropVal[2] : (byte)0;
+            return await TransactStatusAsync(pnpDeviceId, devAddr, setCmd, BuildPropertyRecord(propId, propType, propValue));
         }
 
         protected async Task<bool> SaveConfigBase(string pnpDeviceId, ushort devAddr)
@@ -237,15 +241,13 @@ namespace FtdiCommunication
         protected async Task<GainMode> GetGainModeBase(string pnpDeviceId, ushort clientAdress)
         {
             byte[] reply = await TransactAsync(pnpDeviceId, clientAdress, CMD_GETGAINMODE, null);
-            if (reply == null || reply.Length < 1 || !Enum.IsDefined(typeof(GainMode), reply[0]))
+            if (reply == null || reply.Length < 1)
                 return GainMode.InvalidValue;
             return (GainMode)reply[0];
         }
 
         protected async Task<bool> SetGainModeBase(string pnpDeviceId, ushort devAddr, GainMode eGainMode)
         {
-            if (eGainMode == GainMode.InvalidValue)
-                return false;
             return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_SETGAINMODE, new byte[] { (byte)eGainMode });
         }
 
@@ -268,7 +270,7 @@ namespace FtdiCommunication
         /// <summary>The reply is the number of heads with tara (4 bytes), negative on failure.</summary>
         protected async Task<int> SetTaraInfoBase(string pnpDeviceId, ushort devAddr, float[] taraValues)
         {
-            byte[] payload = Concat((taraValues ?? new float[0]).Select(v => ConvertToBytesFrom<float>(v)).ToArray());
+            byte[] payload = Concat(taraValues.Select(v => ConvertToBytesFrom<float>(v)).ToArray());
             byte[] reply = await TransactAsync(pnpDeviceId, devAddr, CMD_SETTARAINFO, payload);
             if (reply == null || reply.Length < 4)
                 return -1;
@@ -284,17 +286,12 @@ namespace FtdiCommunication
         /// </summary>
         protected FlashStorageStatus GetFlashstorageStatusBase(byte[] flashStorageFileHeader)
         {
-            if (flashStorageFileHeader == null || flashStorageFileHeader.Length < 1)
-                return FlashStorageStatus.Unknown;
-            FlashStorageStatus status = (FlashStorageStatus)flashStorageFileHeader[0];
-            if (!Enum.IsDefined(typeof(FlashStorageStatus), status))
-                return FlashStorageStatus.Unknown;
-            return status;
+            return (FlashStorageStatus)flashStorageFileHeader[0];
         }
 
         protected async Task<bool> StartRecord2FlashstorageBase(string pnpDeviceId, ushort devAddr, string recFileheader)
         {
-            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_STARTRECORDDATA, StringToByteArray(recFileheader ?? ""));
+            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_STARTRECORDDATA, StringToByteArray(recFileheader));
         }
 
         protected async Task<bool> StopRecord2FlashstorageBase(string pnpDeviceId, ushort devAddr)
@@ -305,7 +302,7 @@ namespace FtdiCommunication
         /// <summary>The reply holds "key;value;key;value..." (file size, gain mode, tag...).</summary>
         protected async Task<Dictionary<string, string>> GetRecordInfoBase(string pnpDeviceId, ushort devAddr, string recFilename)
         {
-            byte[] reply = await TransactAsync(pnpDeviceId, devAddr, CMD_GETRECORDINFO, StringToByteArray(recFilename ?? ""));
+            byte[] reply = await TransactAsync(pnpDeviceId, devAddr, CMD_GETRECORDINFO, StringToByteArray(recFilename));
             if (reply == null)
                 return null;
             return TransferData.GetStringDictionaryFromBytes(reply, CommunicationIsBigEndian);
@@ -314,7 +311,7 @@ namespace FtdiCommunication
         /// <summary>The record data follows as record stream frames.</summary>
         protected async Task<bool> GetRecordFromFlashstorageBase(string pnpDeviceId, ushort devAddr, string recFilename)
         {
-            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_GETRECORDDATA, StringToByteArray(recFilename ?? ""));
+            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_GETRECORDDATA, StringToByteArray(recFilename));
         }
 
         protected async Task<bool> StopGetRecordFromFlashstorageBase(string pnpDeviceId, ushort devAddr, bool fireAndForget)
@@ -324,7 +321,7 @@ namespace FtdiCommunication
 
         protected async Task<bool> DeleteRecordFromFlashstorageBase(string pnpDeviceId, ushort devAddr, string recFilename)
         {
-            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_DELETERECORDDATA, StringToByteArray(recFilename ?? ""));
+            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_DELETERECORDDATA, StringToByteArray(recFilename));
         }
 
         #endregion
@@ -333,25 +330,29 @@ namespace FtdiCommunication
 
         protected async Task<bool> StartUpdateTransferBase(string pnpDeviceId, ushort devAddr, string operationalInfos)
         {
-            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_BEGINUPDATETRANSFER, StringToByteArray(operationalInfos ?? ""));
+            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_BEGINUPDATETRANSFER, StringToByteArray(operationalInfos));
         }
 
         /// <summary>
-        /// Sends the image in chunks, each with its byte offset (4 bytes) first, and ends the transfer.
+        /// Sends the image in chunks, each with its byte offset (4 bytes) first, and ends the transfer;
+        /// the end of the transfer is reported through OnEndFirmwareUpdateTransferData.
         /// </summary>
         protected async Task<bool> HandleUpdateTransferBase(string pnpDeviceId, ushort devAddr, byte[] firmwareImageBinary)
         {
-            if (firmwareImageBinary == null || firmwareImageBinary.Length == 0)
-                return false;
             for (int offset = 0; offset < firmwareImageBinary.Length; offset += FILETRANSFER_MAXCHUNKSIZE)
             {
                 int len = Math.Min(FILETRANSFER_MAXCHUNKSIZE, firmwareImageBinary.Length - offset);
                 byte[] chunk = new byte[len];
                 Buffer.BlockCopy(firmwareImageBinary, offset, chunk, 0, len);
                 if (!await TransactStatusAsync(pnpDeviceId, devAddr, CMD_GETUPDATETRANSFERDATA, Concat(ConvertToBytesFrom<uint>((uint)offset), chunk)))
+                {
+                    await ConnectionManager.NotifyForEndFirmwareUpdateTransferData(ConnectionManager.ClientIndexFromAddress(devAddr), false);
                     return false;
+                }
             }
-            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_ENDUPDATETRANSFER, null);
+            bool bFinished = await TransactStatusAsync(pnpDeviceId, devAddr, CMD_ENDUPDATETRANSFER, null);
+            await ConnectionManager.NotifyForEndFirmwareUpdateTransferData(ConnectionManager.ClientIndexFromAddress(devAddr), bFinished);
+            return bFinished;
         }
 
         #endregion
@@ -361,7 +362,7 @@ namespace FtdiCommunication
         /// <summary>The reply is the file size (4 bytes); 0 when the file could not be opened.</summary>
         protected async Task<uint> BeginFileDownloadBase(string pnpDeviceId, ushort devAddr, string filename)
         {
-            byte[] reply = await TransactAsync(pnpDeviceId, devAddr, CMD_BEGINFILEDOWNLOAD, StringToByteArray(filename ?? ""));
+            byte[] reply = await TransactAsync(pnpDeviceId, devAddr, CMD_BEGINFILEDOWNLOAD, StringToByteArray(filename));
             if (reply == null || reply.Length < 4)
                 return 0;
             return ReadValue<uint>(reply, 0, 4);
@@ -382,12 +383,12 @@ namespace FtdiCommunication
 
         protected async Task<bool> DeleteFileBase(string pnpDeviceId, ushort devAddr, string filePath)
         {
-            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_DELETEFILE, StringToByteArray(filePath ?? ""));
+            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_DELETEFILE, StringToByteArray(filePath));
         }
 
         private async Task<int> GetCountBase(string pnpDeviceId, ushort devAddr, ushort cmd, string path)
         {
-            byte[] reply = await TransactAsync(pnpDeviceId, devAddr, cmd, StringToByteArray(path ?? ""));
+            byte[] reply = await TransactAsync(pnpDeviceId, devAddr, cmd, StringToByteArray(path));
             if (reply == null || reply.Length < 2)
                 return -1;
             return ReadValue<ushort>(reply, 0, 2);
@@ -395,7 +396,7 @@ namespace FtdiCommunication
 
         private async Task<string> GetNameByIndexBase(string pnpDeviceId, ushort devAddr, ushort cmd, string path, int index)
         {
-            byte[] reply = await TransactAsync(pnpDeviceId, devAddr, cmd, Concat(ConvertToBytesFrom<ushort>((ushort)index), StringToByteArray(path ?? "")));
+            byte[] reply = await TransactAsync(pnpDeviceId, devAddr, cmd, Concat(ConvertToBytesFrom<ushort>((ushort)index), StringToByteArray(path)));
             if (reply == null || reply.Length < 2)
                 return null;
             return ByteArrayToString(reply, true);

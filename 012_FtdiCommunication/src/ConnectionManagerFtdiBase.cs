@@ -223,8 +223,7 @@ namespace FtdiCommunication
                     return;
             }
 
-            await Task.Delay(0);
-            return;
+            await RaiseNotifyFileListInfoUpdated(this, masterDevAddr, clientDevAddr, updatedFileListInfoDilePath, isError);
         }
         #endregion
 
@@ -1345,6 +1344,41 @@ namespace FtdiCommunication
                 value3 = (NotifyEndFirmwareUpdateTransferData)Delegate.Combine(value2, value);
             }
             while (Interlocked.CompareExchange(ref WKyMeVIRri, value3, value2) != value2);
+        }
+
+        public event NotifyEndFirmwareUpdateTransferData OnEndFirmwareUpdateTransferData
+        {
+            add { AddEndFirmwareUpdateTransferDataHandler(value); }
+            remove
+            {
+                NotifyEndFirmwareUpdateTransferData value2;
+                do
+                {
+                    value2 = WKyMeVIRri;
+                }
+                while (Interlocked.CompareExchange(ref WKyMeVIRri, (NotifyEndFirmwareUpdateTransferData)Delegate.Remove(value2, value), value2) != value2);
+            }
+        }
+
+        /// <summary>Raised when a firmware image transfer to a device has ended (index -1: the hub).</summary>
+        internal virtual async Task NotifyForEndFirmwareUpdateTransferData(int nSensorConnectionIndex, bool finishedSuccessful)
+        {
+            NotifyEndFirmwareUpdateTransferData nEvent = WKyMeVIRri;
+            if (nEvent == null || CancelAllOperationToken == null)
+                return;
+            foreach (NotifyEndFirmwareUpdateTransferData nd in nEvent.GetInvocationList())
+            {
+                try
+                {
+                    if (CancelAllOperationToken.IsCancellationRequested)
+                        break;
+                    await Task.Run(() => nd.Invoke(this, nSensorConnectionIndex, finishedSuccessful), CancelAllOperationToken.Token);
+                }
+                catch (Exception exc)
+                {
+                    VisuPress.Logging.Logger.LogException("In the called delegate function was an exception thrown! Exception: ", exc);
+                }
+            }
         }
         #endregion
     }

@@ -1,8 +1,10 @@
 // Stand-in for the measuring hardware behind the FTDI adapter: a USB hub (address 0) holding the
 // wireless link to PlantaPress insole clients (addresses 1..n) with their pressure sensors. It parses
 // the request frames the host writes, answers each one from the state it holds (properties, event
-// subscriptions, tara, flash files), sends events when clients or sensors come and go, and streams
-// live frames - all in the frame format of the serial interface (20-byte header, payload, CRC32).
+// subscriptions, tara, gain mode, flash files and records, firmware images), sends events when
+// clients or sensors come and go, and streams live and record frames - all in the frame format of
+// the serial interface (20-byte header, payload, CRC32). The flash records and the firmware update
+// are in SensorHubDevice.Flash.cs.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -22,7 +24,9 @@ namespace FTD2XX_NET.Simulation
         public static readonly byte[] Token = { 0xA5, 0x5A };
         public const int HeaderLength = 20;
         public const byte FLAG_SENSORCONNECTED = 0x01, FLAG_SENSORVALIDATED = 0x02, FLAG_EVENT = 0x04,
-            FLAG_RESPONSE = 0x10, FLAG_LASTMESSAGE = 0x40, FLAG_LIVESTREAM = 0x80;
+            FLAG_RESPONSE = 0x10, FLAG_RECORDSTREAM = 0x20, FLAG_LASTMESSAGE = 0x40, FLAG_LIVESTREAM = 0x80;
+        /// <summary>Flags2: the stream ended with an error.</summary>
+        public const byte FLAG2_ERROR = 0x01;
 
         public ushort Address, Command, MessageId;
         public sbyte Rssi;
@@ -102,12 +106,34 @@ namespace FTD2XX_NET.Simulation
     {
         public const byte TYPE_BLOB = 0, TYPE_UINT16 = 2, TYPE_UINT32 = 3, TYPE_STRING = 5;
         private readonly Dictionary<ushort, KeyValuePair<byte, byte[]>> m_values = new Dictionary<ushort, KeyValuePair<byte, byte[]>>();
+        private Dictionary<ushort, KeyValuePair<byte, byte[]>> m_saved = new Dictionary<ushort, KeyValuePair<byte, byte[]>>();
+        private Dictionary<ushort, KeyValuePair<byte, byte[]>> m_factory = new Dictionary<ushort, KeyValuePair<byte, byte[]>>();
+
+        /// <summary>The values now become the factory and the saved configuration.</summary>
+        public void KeepAsFactorySettings() { lock (m_values) { m_factory = new Dictionary<ushort, KeyValuePair<byte, byte[]>>(m_values); m_saved = new Dictionary<ushort, KeyValuePair<byte, byte[]>>(m_values); } }
+        /// <summary>SAVECONFIG: the values survive a restart.</summary>
+        public void Save() { lock (m_values) { m_saved = new Dictionary<ushort, KeyValuePair<byte, byte[]>>(m_values); } }
+        /// <summary>A restart: the saved configuration is loaded.</summary>
+        public void LoadSaved() { Restore(m_saved); }
+        /// <summary>FACTORYRESET: factory values, also as the saved configuration.</summary>
+        public void FactoryReset() { Restore(m_factory); Save(); }
+        private void Restore(Dictionary<ushort, KeyValuePair<byte, byte[]>> values)
+        {
+            lock (m_values)
+            {
+                m_values.Clear();
+                foreach (KeyValuePair<ushort, KeyValuePair<byte, byte[]>> entry in values)
+                    m_values[entry.Key] = entry.Value;
+            }
+        }
 
         public void Set(ushort id, byte type, byte[] value) { lock (m_values) { m_values[id] = new KeyValuePair<byte, byte[]>(type, value); } }
         public void SetUInt16(ushort id, ushort value) { Set(id, TYPE_UINT16, BitConverter.GetBytes(value)); }
         public void SetUInt32(ushort id, uint value) { Set(id, TYPE_UINT32, BitConverter.GetBytes(value)); }
         /// <summary>Strings are stored zero-terminated.</summary>
         public void SetString(ushort id, string value) { Set(id, TYPE_STRING, Encoding.ASCII.GetBytes(value + "\0")); }
+        public string GetString(ushort id) { byte[] record = GetRecord(id); return record == null ? null : Encoding.ASCII.GetString(record, 5, record.Length - 5).TrimEnd('\0'); }
+        public ushort GetUInt16(ushort id) { byte[] record = GetRecord(id); return record == null || record.Length < 7 ? (ushort)0 : BitConverter.ToUInt16(record, 5); }
         public bool Remove(ushort id) { lock (m_values) { return m_values.Remove(id); } }
 
         /// <summary>Property record: id(2) type(1) length(2) value; null when unknown.</summary>
@@ -143,6 +169,8 @@ namespace FTD2XX_NET.Simulation
         public DeviceProperties Properties { get; } = new DeviceProperties();
         /// <summary>Raw value each cell measures now.</summary>
         public ushort[] CellValues { get; private set; }
+        /// <summary>Amplifier gain: 0 low, 1 high.</summary>
+        public byte GainMode { get; set; }
 
         public InsoleSensor(string serialNumber, ushort cellCount, ushort sensorSubType = 0)
         {
@@ -178,8 +206,15 @@ namespace FTD2XX_NET.Simulation
         public string TaraUnit { get; set; } = "N";
         public float[] Tara { get; } = new float[4];
         public int LiveFrameIntervalInMs { get; set; } = 10;
+        /// <summary>Values of the IMU in the order of the IMU request bits: acceleration(3), magnetic field(3), angular rate(3), Euler angles(3), quaternion(4), linear acceleration(3), gravity(3), temperature(1).</summary>
+        public float[] ImuValues { get; } = new float[23];
+        public bool SDLogEnabled { get; set; }
 
         internal readonly HashSet<ushort> SubscribedEvents = new HashSet<ushort>();
+        internal readonly HashSet<ushort> UnacknowledgedEvents = new HashSet<ushort>();
+        internal byte StreamImuMask;
+        internal FlashRecorder Recorder = new FlashRecorder();
+        internal FirmwareImage Update = new FirmwareImage();
         internal string OpenFile;
         internal string ListedPath;
         internal string[] ListedFiles = new string[0], ListedDirectories = new string[0];
@@ -196,6 +231,9 @@ namespace FTD2XX_NET.Simulation
             Properties.SetString(5, serialNumber);
             Properties.SetString(6, "2.1.0");         // firmware communication module
             Properties.SetString(13, "1.0");          // IMU version
+            Properties.SetUInt16(0xFEFC, 100);        // desired scan frequency in Hz
+            Properties.SetUInt16(0xFEFD, 100);        // used scan frequency in Hz
+            Properties.KeepAsFactorySettings();
         }
     }
 
@@ -203,12 +241,15 @@ namespace FTD2XX_NET.Simulation
     /// The USB hub with its FTDI bridge. Requests to the hub are answered after LinkDelayInMs,
     /// requests to a client after the radio round trip RadioDelayInMs more.
     /// </summary>
-    public class SensorHubDevice : UsbDevice, IDisposable
+    public partial class SensorHubDevice : UsbDevice, IDisposable
     {
         #region Protocol codes
 
         private const ushort CMD_ERROR = 0, CMD_GETDEVICEPROPERTY = 1, CMD_SETDEVICEPROPERTY = 2, CMD_POLLDATA = 3, CMD_STARTSTREAM = 4,
-            CMD_STOPSTREAM = 5, CMD_FACTORYRESET = 13, CMD_SAVECONFIG = 15, CMD_SETTARA = 18, CMD_GETTARA = 19,
+            CMD_STOPSTREAM = 5, CMD_STARTRECORD = 6, CMD_STOPRECORD = 7, CMD_GETRECORDINFO = 8, CMD_GETRECORDDATA = 9, CMD_STOPGETRECORDDATA = 10,
+            CMD_DELETERECORD = 11, CMD_POLLDATACALIBRATION = 12, CMD_FACTORYRESET = 13, CMD_STARTSTREAMCALIBRATION = 14, CMD_SAVECONFIG = 15,
+            CMD_SETGAINMODE = 16, CMD_GETGAINMODE = 17, CMD_SETTARA = 18, CMD_GETTARA = 19, CMD_GETSDLOGFLAG = 190, CMD_SETSDLOGFLAG = 191,
+            CMD_BEGINUPDATETRANSFER = 192, CMD_GETUPDATETRANSFERDATA = 193, CMD_ENDUPDATETRANSFER = 194,
             CMD_GETCONNECTEDCLIENTS = 164, CMD_GETSENSORPROPERTY = 183, CMD_SETSENSORPROPERTY = 184, CMD_BEGINFILEDOWNLOAD = 195,
             CMD_GETDOWNLOADDATA = 196, CMD_ENDFILEDOWNLOAD = 197, CMD_DELETEFILE = 198, CMD_GETNROFFILES = 199,
             CMD_GETFILENAMEBYINDEX = 200, CMD_GETNROFDIRS = 201, CMD_GETDIRNAMEBYINDEX = 202, CMD_UPDATEFILELISTINFO = 203,
@@ -216,7 +257,8 @@ namespace FTD2XX_NET.Simulation
         private const ushort EVT_CLIENTCONNECTED = 3584, EVT_CLIENTDISCONNECTED = 3585, EVT_SENSORCONNECTED = 3586,
             EVT_SENSORDISCONNECTED = 3587, EVT_HEARTBEAT = 3588, EVT_FILELISTUPDATED = 3590;
         public const byte ERR_NOCLIENTCONNECTED = 0, ERR_NOSENSORCONNECTED = 1, ERR_NOFILEOPEN = 0xFD, ERR_BADREQUEST = 0xFE, ERR_UNSUPPORTED = 0xFF;
-        private const ushort PROP_ALLSENSORPROPS = 0xFFFF, PROP_RECFILEHEADER = 0xFEF0;
+        private const ushort PROP_ALLSENSORPROPS = 0xFFFF, PROP_RECFILEHEADER = 0xFEF0, PROP_DESIREDSCANFREQ = 0xFEFC, PROP_USEDSCANFREQ = 0xFEFD;
+        private const int MAX_SCANFREQ = 200;
         private const int MAX_TRANSFER_CHUNK = 48;
 
         private static readonly ushort[] s_hubEvents = { EVT_CLIENTCONNECTED, EVT_CLIENTDISCONNECTED, EVT_HEARTBEAT };
@@ -228,6 +270,8 @@ namespace FTD2XX_NET.Simulation
         private readonly List<byte> m_fromHost = new List<byte>();
         private readonly List<InsoleClient> m_clients = new List<InsoleClient>();
         private readonly HashSet<ushort> m_hubEvents = new HashSet<ushort>();
+        private readonly HashSet<ushort> m_hubUnacknowledgedEvents = new HashSet<ushort>();
+        private readonly FirmwareImage m_hubUpdate = new FirmwareImage();
         private readonly Stopwatch m_clock = Stopwatch.StartNew();
         private readonly List<Tuple<long, long, Action>> m_jobs = new List<Tuple<long, long, Action>>();
         private readonly Thread m_worker;
@@ -254,6 +298,7 @@ namespace FTD2XX_NET.Simulation
             Properties.SetString(4, "1.4.0");
             Properties.SetString(5, serialNumber);
             Properties.SetString(6, "1.4.0");
+            Properties.KeepAsFactorySettings();
             m_worker = new Thread(WorkerLoop) { IsBackground = true, Name = "Sensor hub " + serialNumber };
             m_worker.Start();
         }
@@ -276,15 +321,36 @@ namespace FTD2XX_NET.Simulation
             {
                 if (!m_clients.Contains(client))
                     m_clients.Add(client);
+                else
+                    client.Properties.LoadSaved();
                 client.IsConnected = true;
             }
             SendHubEvent(EVT_CLIENTCONNECTED, BitConverter.GetBytes(client.Address));
+        }
+
+        /// <summary>The client switches off or leaves the radio range for good.</summary>
+        public void DisconnectClient(InsoleClient client)
+        {
+            lock (m_lock)
+            {
+                client.IsConnected = false;
+                client.IsStreaming = false;
+                client.SubscribedEvents.Clear();
+            }
+            SendHubEvent(EVT_CLIENTDISCONNECTED, BitConverter.GetBytes(client.Address));
         }
 
         public void PlugSensor(InsoleClient client, InsoleSensor sensor)
         {
             client.Sensor = sensor;
             SendClientEvent(client, EVT_SENSORCONNECTED);
+        }
+
+        public void UnplugSensor(InsoleClient client)
+        {
+            client.Sensor = null;
+            client.IsStreaming = false;
+            SendClientEvent(client, EVT_SENSORDISCONNECTED);
         }
 
         private InsoleClient FindConnectedClient(ushort address)
@@ -348,7 +414,7 @@ namespace FTD2XX_NET.Simulation
                 Address = request.Address,
                 Command = errorCode.HasValue ? CMD_ERROR : request.Command,
                 MessageId = request.MessageId,
-                Rssi = client == null ? (sbyte)0 : client.Rssi,
+                Rssi = client == null ? (sbyte)127 : client.Rssi,
                 Soci = client == null ? (byte)0xFF : client.Soci,
                 Flags1 = (byte)(DeviceFrame.FLAG_RESPONSE | SensorFlags(client)),
                 Payload = errorCode.HasValue ? new[] { errorCode.Value } : (payload ?? new byte[0])
@@ -362,10 +428,15 @@ namespace FTD2XX_NET.Simulation
             SendToHost(bytes);
         }
 
+        /// <summary>An event nobody subscribed stays unacknowledged until it is delivered.</summary>
         private void SendHubEvent(ushort evt, byte[] payload)
         {
             bool subscribed;
-            lock (m_lock) { subscribed = m_hubEvents.Contains(evt); }
+            lock (m_lock)
+            {
+                subscribed = m_hubEvents.Contains(evt) && IsOpen;
+                if (subscribed) m_hubUnacknowledgedEvents.Remove(evt); else m_hubUnacknowledgedEvents.Add(evt);
+            }
             if (subscribed)
                 Schedule(LinkDelayInMs, () => SendEvent(0, null, evt, payload, 0));
         }
@@ -373,7 +444,11 @@ namespace FTD2XX_NET.Simulation
         private void SendClientEvent(InsoleClient client, ushort evt, byte[] payload = null, byte flags2 = 0)
         {
             bool subscribed;
-            lock (m_lock) { subscribed = client.IsConnected && client.SubscribedEvents.Contains(evt); }
+            lock (m_lock)
+            {
+                subscribed = client.IsConnected && client.SubscribedEvents.Contains(evt) && IsOpen;
+                if (subscribed) client.UnacknowledgedEvents.Remove(evt); else client.UnacknowledgedEvents.Add(evt);
+            }
             if (subscribed)
                 Schedule(LinkDelayInMs + RadioDelayInMs, () => SendEvent(client.Address, client, evt, payload, flags2));
         }
@@ -385,7 +460,7 @@ namespace FTD2XX_NET.Simulation
                 Address = address,
                 Command = evt,
                 MessageId = m_eventMsgId++,
-                Rssi = client == null ? (sbyte)0 : client.Rssi,
+                Rssi = client == null ? (sbyte)127 : client.Rssi,
                 Soci = client == null ? (byte)0xFF : client.Soci,
                 Flags1 = (byte)(DeviceFrame.FLAG_EVENT | SensorFlags(client) | streamFlags),
                 Flags2 = flags2,
@@ -409,7 +484,7 @@ namespace FTD2XX_NET.Simulation
                 case CMD_SUBSCRIBEEVENTS:
                 case CMD_UNSUBSCRIBEEVENTS:
                 case CMD_GETEVENTS:
-                    HandleEvents(request, null, m_hubEvents, s_hubEvents);
+                    HandleEvents(request, null, m_hubEvents, s_hubEvents, m_hubUnacknowledgedEvents);
                     break;
                 case CMD_GETCONNECTEDCLIENTS:
                     ushort[] connected;
@@ -417,7 +492,17 @@ namespace FTD2XX_NET.Simulation
                     Reply(request, null, connected.SelectMany(BitConverter.GetBytes).ToArray());
                     break;
                 case CMD_SAVECONFIG:
+                    Properties.Save();
                     Reply(request, null, new byte[] { 0 });
+                    break;
+                case CMD_FACTORYRESET:
+                    Properties.FactoryReset();
+                    Reply(request, null, new byte[] { 0 });
+                    break;
+                case CMD_BEGINUPDATETRANSFER:
+                case CMD_GETUPDATETRANSFERDATA:
+                case CMD_ENDUPDATETRANSFER:
+                    HandleFirmwareUpdate(request, null, Properties, m_hubUpdate);
                     break;
                 default:
                     Reply(request, null, null, ERR_UNSUPPORTED);
@@ -453,6 +538,13 @@ namespace FTD2XX_NET.Simulation
                 return;
             }
             properties.Set(id, request.Payload[2], request.Payload.Skip(5).Take(BitConverter.ToUInt16(request.Payload, 3)).ToArray());
+            if (client != null && request.Command == CMD_SETDEVICEPROPERTY && id == PROP_DESIREDSCANFREQ)
+            {
+                // The client scans at the asked rate, at most MAX_SCANFREQ.
+                ushort used = (ushort)Math.Max(1, Math.Min((int)properties.GetUInt16(id), MAX_SCANFREQ));
+                properties.SetUInt16(PROP_USEDSCANFREQ, used);
+                client.LiveFrameIntervalInMs = 1000 / used;
+            }
             Reply(request, client, new byte[] { 0 });
         }
 
@@ -469,7 +561,7 @@ namespace FTD2XX_NET.Simulation
             return header;
         }
 
-        private void HandleEvents(DeviceFrame request, InsoleClient client, HashSet<ushort> subscribed, ushort[] supported)
+        private void HandleEvents(DeviceFrame request, InsoleClient client, HashSet<ushort> subscribed, ushort[] supported, HashSet<ushort> unacknowledged)
         {
             ushort[] requested = Enumerable.Range(0, request.Payload.Length / 2).Select(i => BitConverter.ToUInt16(request.Payload, 2 * i)).ToArray();
             ushort[] result;
@@ -487,8 +579,8 @@ namespace FTD2XX_NET.Simulation
                 }
                 else
                 {
-                    // Filter 0: subscribed events; every event is acknowledged at once, so none is unacknowledged.
-                    result = request.Payload.Length > 0 && request.Payload[0] == 0 ? subscribed.ToArray() : new ushort[0];
+                    // Filter 0: subscribed events; 1: events that occurred and were not delivered yet.
+                    result = request.Payload.Length > 0 && request.Payload[0] == 0 ? subscribed.ToArray() : unacknowledged.ToArray();
                 }
             }
             Reply(request, client, result.SelectMany(BitConverter.GetBytes).ToArray());
@@ -519,20 +611,55 @@ namespace FTD2XX_NET.Simulation
                 case CMD_SUBSCRIBEEVENTS:
                 case CMD_UNSUBSCRIBEEVENTS:
                 case CMD_GETEVENTS:
-                    HandleEvents(request, client, client.SubscribedEvents, s_clientEvents);
+                    HandleEvents(request, client, client.SubscribedEvents, s_clientEvents, client.UnacknowledgedEvents);
                     break;
                 case CMD_POLLDATA:
+                case CMD_POLLDATACALIBRATION:
                     if (sensor == null)
                         Reply(request, client, null, ERR_NOSENSORCONNECTED);
-                    else
+                    else if (request.Command == CMD_POLLDATA)
                         Reply(request, client, CellBytes(sensor));
+                    else
+                        Reply(request, client, BitConverter.GetBytes((short)sensor.GainMode).Concat(CellBytes(sensor)).ToArray());
+                    break;
+                case CMD_GETGAINMODE:
+                case CMD_SETGAINMODE:
+                    if (sensor == null)
+                        Reply(request, client, null, ERR_NOSENSORCONNECTED);
+                    else if (request.Command == CMD_GETGAINMODE)
+                        Reply(request, client, new[] { sensor.GainMode });
+                    else if (request.Payload.Length < 1 || request.Payload[0] > 1)
+                        Reply(request, client, null, ERR_BADREQUEST);
+                    else
+                    {
+                        sensor.GainMode = request.Payload[0];
+                        Reply(request, client, new byte[] { 0 });
+                    }
+                    break;
+                case CMD_GETSDLOGFLAG:
+                    // Number of files not yet fetched while SD logging runs; -1 while it is off.
+                    short unsent;
+                    lock (client.Files) { unsent = client.SDLogEnabled ? (short)client.Files.Count : (short)-1; }
+                    Reply(request, client, BitConverter.GetBytes(unsent));
+                    break;
+                case CMD_SETSDLOGFLAG:
+                    if (request.Payload.Length < 1)
+                    {
+                        Reply(request, client, null, ERR_BADREQUEST);
+                        break;
+                    }
+                    client.SDLogEnabled = request.Payload[0] != 0;
+                    Reply(request, client, new byte[] { 0 });
                     break;
                 case CMD_STARTSTREAM:
+                case CMD_STARTSTREAMCALIBRATION:
                     if (sensor == null)
                     {
                         Reply(request, client, null, ERR_NOSENSORCONNECTED);
                         break;
                     }
+                    // An IMU request (bit mask) may follow: those IMU values come after the cells of each frame.
+                    client.StreamImuMask = request.Payload.Length > 0 ? request.Payload[0] : (byte)0;
                     Reply(request, client, new byte[] { 0 });
                     if (!client.IsStreaming)
                     {
@@ -562,8 +689,27 @@ namespace FTD2XX_NET.Simulation
                     Reply(request, client, BitConverter.GetBytes(client.Tara.Count(t => t != 0)));
                     break;
                 case CMD_SAVECONFIG:
-                case CMD_FACTORYRESET:
+                    client.Properties.Save();
                     Reply(request, client, new byte[] { 0 });
+                    break;
+                case CMD_FACTORYRESET:
+                    client.Properties.FactoryReset();
+                    for (int i = 0; i < client.Tara.Length; i++)
+                        client.Tara[i] = 0;
+                    Reply(request, client, new byte[] { 0 });
+                    break;
+                case CMD_STARTRECORD:
+                case CMD_STOPRECORD:
+                case CMD_GETRECORDINFO:
+                case CMD_GETRECORDDATA:
+                case CMD_STOPGETRECORDDATA:
+                case CMD_DELETERECORD:
+                    HandleRecord(client, request);
+                    break;
+                case CMD_BEGINUPDATETRANSFER:
+                case CMD_GETUPDATETRANSFERDATA:
+                case CMD_ENDUPDATETRANSFER:
+                    HandleFirmwareUpdate(request, client, client.Properties, client.Update);
                     break;
                 case CMD_BEGINFILEDOWNLOAD:
                 case CMD_GETDOWNLOADDATA:
@@ -589,13 +735,26 @@ namespace FTD2XX_NET.Simulation
             return sensor.CellValues.SelectMany(BitConverter.GetBytes).ToArray();
         }
 
+        /// <summary>The IMU values the mask asks for, in the order of its bits.</summary>
+        private static byte[] ImuBytes(InsoleClient client, byte mask)
+        {
+            int[] lengths = { 3, 3, 3, 3, 4, 3, 3, 1 };
+            List<byte> bytes = new List<byte>();
+            for (int bit = 0, offset = 0; bit < 8; offset += lengths[bit], bit++)
+            {
+                if ((mask & (1 << bit)) != 0)
+                    bytes.AddRange(client.ImuValues.Skip(offset).Take(lengths[bit]).SelectMany(BitConverter.GetBytes));
+            }
+            return bytes.ToArray();
+        }
+
         private void StreamLiveFrame(InsoleClient client)
         {
             InsoleSensor sensor = client.Sensor;
             if (!client.IsStreaming || !client.IsConnected || sensor == null || !IsOpen)
                 return;
             if (client.InRange)
-                SendEvent(client.Address, client, CMD_STARTSTREAM, CellBytes(sensor), 0, DeviceFrame.FLAG_LIVESTREAM);
+                SendEvent(client.Address, client, CMD_STARTSTREAM, CellBytes(sensor).Concat(ImuBytes(client, client.StreamImuMask)).ToArray(), 0, DeviceFrame.FLAG_LIVESTREAM);
             Schedule(client.LiveFrameIntervalInMs, () => StreamLiveFrame(client));
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -8,6 +10,8 @@ using System.Threading.Tasks;
 
 using FTD2XX_NET.Simulation;
 using FtdiCommunication;
+using FtdiCommunication.MatrixSensor;
+using FtdiCommunication.MatrixSensor.IMU;
 using FtdiCommunication.MatrixSensor.Pressure;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
@@ -16,35 +20,22 @@ using Xunit;
 namespace VisuPress.Desktop.Tests
 {
     /// <summary>
-    /// The FTDI link (012) against the simulated sensor hub of stubs/FTD2XX: hub at address 0,
-    /// insole client at address 1.
+    /// The device jobs through the connection manager (012) against the simulated sensor hub of
+    /// stubs/FTD2XX: hub at address 0, insole clients at addresses 1 and 2.
     /// </summary>
     public class FtdiCommunicationTests : IDisposable
     {
-        /// <summary>Nothing in the program derives from the abstract manager yet; this is the smallest one.</summary>
-        private sealed class HubConnectionManager : ConnectionManagerFtdiBase
+        /// <summary>The device set type the manager is made for, as VisuPress's insole pair.</summary>
+        public class InsolePair : MatrixDeviceSetInfo
         {
-            public HubConnectionManager(MatrixDeviceSetInfo deviceSet) : base(2, deviceSet)
-            {
-                Communication = new HubCommunication(this);
-            }
-
-            public event NotifyNewLiveData LiveData
-            {
-                add { OnNewLiveData += value; }
-                remove { OnNewLiveData -= value; }
-            }
-        }
-
-        private sealed class HubCommunication : CommunicationBase
-        {
-            public HubCommunication(ConnectionManagerFtdiBase manager) : base(manager) { }
+            public InsolePair() : base(2) { }
         }
 
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
         private readonly SensorHubDevice m_hub = new SensorHubDevice("TTH00042");
         private readonly InsoleClient m_client = new InsoleClient(1, "C-0001");
-        private readonly HubConnectionManager m_manager = new HubConnectionManager(new MatrixDeviceSetInfo(2));
+        private readonly InsoleClient m_client2 = new InsoleClient(2, "C-0002");
+        private readonly MatrixConnectionManager<InsolePair> m_manager = new MatrixConnectionManager<InsolePair>();
 
         public FtdiCommunicationTests()
         {
@@ -54,32 +45,31 @@ namespace VisuPress.Desktop.Tests
 
         public void Dispose()
         {
-            m_manager.DisposeCurrentUSBMaster();
+            m_manager.DisconnectSharedDevice();
             UsbBus.Unplug(m_hub);
             m_hub.Dispose();
         }
 
-        private string Pnp { get { return m_manager.CurrentUSBMasterInfo.PnPDeviceId; } }
+        private IMatrixConnectionManager Manager { get { return m_manager; } }
+        private string Pnp { get { return Manager.Connection.Master.CurrentUSBMasterInfo.PnPDeviceId; } }
 
-        private async Task OpenHubAsync()
+        private async Task<int> OpenHubAsync()
         {
-            FTDI_USBDeviceInfo hub = m_manager.GetFTDIUSBDevices("sensor hub").Single();
-            Assert.True(await m_manager.SetCurrentUSBMaster(hub));
-            Assert.Equal(0, await m_manager.HandleMasterHandshake(CancellationToken.None));
+            FTDI_USBDeviceInfo hub = Manager.Connection.Master.GetFTDIUSBDevices("sensor hub").Single();
+            Assert.True(await Manager.Connection.Master.SetCurrentUSBMaster(hub));
+            return await Manager.Connection.Master.HandleMasterHandshake(CancellationToken.None);
         }
 
-        /// <summary>Connects the client on the hub and waits until the host reports its handshake state.</summary>
-        private async Task<bool> ConnectClientAsync(DeviceType awaitedType, HandshakeState awaitedState = HandshakeState.FoundCompatibleDevice)
+        /// <summary>Switches the clients on (with a sensor each), opens the hub and runs the handshakes.</summary>
+        private async Task<bool> ConnectAsync(params InsoleClient[] clients)
         {
-            var done = new TaskCompletionSource<bool>();
-            m_manager.OnNewHandshakeState += (s, id, type, state) =>
+            foreach (InsoleClient client in clients)
             {
-                if (id == 0 && type == awaitedType && state == awaitedState)
-                    done.TrySetResult(true);
-                return Task.FromResult(true);
-            };
-            m_hub.ConnectClient(m_client);
-            return await Task.WhenAny(done.Task, Task.Delay(Wait)) == done.Task;
+                m_hub.PlugSensor(client, new InsoleSensor("S-" + client.Address, 4, (ushort)(client.Address - 1)));
+                m_hub.ConnectClient(client);
+            }
+            await OpenHubAsync();
+            return await Manager.Connection.Clients.HandleClientSensorHandshake(CancellationToken.None);
         }
 
         private static string Text(byte[] value)
@@ -87,161 +77,256 @@ namespace VisuPress.Desktop.Tests
             return TransferData.ByteArrayToString(value, true, false);
         }
 
-        [Fact]
-        public async Task FindsHubOpensItAndRunsMasterHandshake()
+        private static async Task<T> Within<T>(Task<T> task)
         {
-            var states = new List<HandshakeState>();
-            FTDI_USBDeviceInfo hub = m_manager.GetFTDIUSBDevices("Sensor Hub").Single();
+            Assert.True(await Task.WhenAny(task, Task.Delay(Wait)) == task, "timed out");
+            return task.Result;
+        }
+
+        /// <summary>Records on client 1 for a while and stops.</summary>
+        private async Task<DeviceFileInfo> RecordAsync()
+        {
+            Assert.True(await ConnectAsync(m_client));
+            Assert.Equal(0, await Manager.Record.StartRemoteRecord(Guid.NewGuid(), null, "walk"));
+            await Task.Delay(100);
+            Assert.True(await Manager.Record.StopRemoteRecord());
+            return Manager.Record.CurrentRecordDeviceFile;
+        }
+
+        [Fact]
+        public async Task FindsAndOpensTheHub()
+        {
+            FTDI_USBDeviceInfo hub = Manager.Connection.Master.GetFTDIUSBDevices("Sensor Hub").Single();
+            Assert.Empty(Manager.Connection.Master.GetFTDIUSBDevices("camera"));
+
+            Assert.True(await Manager.Connection.Master.SetCurrentUSBMaster(hub));
+            Assert.Equal(0, await Manager.Connection.Master.HandleMasterHandshake(CancellationToken.None));
+
+            Assert.True(Manager.Connection.Master.IsCurrentUSBMasterSet);
             Assert.Equal("COM7", hub.ComPort);
-            Assert.Empty(m_manager.GetFTDIUSBDevices("camera"));
-
-            Assert.True(await m_manager.SetCurrentUSBMaster(hub));
-            int nConnected = await m_manager.HandleMasterHandshake(CancellationToken.None,
-                (s, id, type, state) => { states.Add(state); return Task.FromResult(true); });
-
-            Assert.Equal(0, nConnected);
-            Assert.Equal(HandshakeState.FoundCompatibleDevice, Assert.Single(states));
-            Assert.Equal((ushort)16, m_manager.PnpDevInfo.HwDev.HwDevType);
-            Assert.Equal("TTH00042", Text(m_manager.MasterPropertyDictionary[BaseConstants.PROP_DEVICE_SERIALNUMBER]));
-            // The hub now reports client connections to the host.
             Assert.Equal(new ushort[] { CommunicationBase.EVT_CLIENTCONNECTED, CommunicationBase.EVT_CLIENTDISCONNECTED },
-                (await m_manager.Communication.GetEvents(Pnp, 0, EGetEventsFilter.GET_SUBSCRIBED_EVENTS)).OrderBy(e => e));
+                (await Manager.Connection.Master.GetEvents()).OrderBy(e => e));
         }
 
         [Fact]
-        public async Task ConnectingClientIsHandshakedWithItsSensor()
+        public async Task ConnectsTheDeviceSetWithClientAndSensorHandshakes()
         {
-            m_hub.PlugSensor(m_client, new InsoleSensor("S-L-0001", 240));
-            await OpenHubAsync();
+            m_hub.PlugSensor(m_client, new InsoleSensor("S-L-0001", 240, 0));
+            m_hub.PlugSensor(m_client2, new InsoleSensor("S-R-0002", 240, 1));
+            m_hub.ConnectClient(m_client);
+            m_hub.ConnectClient(m_client2);
+            var states = new List<string>();
+            NotifyNewHandshakeState record = (s, id, type, state) => { lock (states) { states.Add(type + "" + id + state); } return Task.FromResult(true); };
 
-            Assert.True(await ConnectClientAsync(DeviceType.Sensor));
+            Assert.Equal(2, await OpenHubAsync());
+            Assert.True(await Manager.Connection.Clients.HandleClientSensorHandshake(CancellationToken.None, record, record));
 
-            CommunicationBase com = m_manager.Communication;
-            Assert.True(com.ReadyClients[0] && com.CompatibleClients[0]);
-            Assert.True(com.ReadySensors[0] && com.CompatibleSensors[0]);
-            Assert.Equal("S-L-0001", com.FoundSensorSerials[0]);
-            Assert.Equal("4.2.0", Text(com.ClientPropertyDictionaries[0][BaseConstants.PROP_DEVICE_FWVERSION_MICROPROC]));
-            Assert.True(com.AreHandshakeEventsSubscribed(1));
-            MatrixDeviceSetInfo.MatrixSensorData sensorData = m_manager.CurrentConnectedDeviceSet.GetSensorDataByIndex(0);
-            Assert.Equal((ushort)240, sensorData.MatrixSize);
-            Assert.Equal("C-0001", sensorData.DeviceSerialNumber);
-            Assert.Equal((sbyte)-48, m_manager.GetRSSI(0));
+            Assert.Equal(new[] { "Client0FoundCompatibleDevice", "Sensor0FoundCompatibleDevice", "Client1FoundCompatibleDevice", "Sensor1FoundCompatibleDevice" }, states);
+            Assert.True(Manager.Connection.AreAllCompatibleClientsAndSensorsConnected);
+            Assert.Equal(HorizontalPosition.Right, Manager.Connection.CurrentConnectedDeviceSet.GetHorizontalPosition(1));
+            Assert.Equal("S-L-0001", Manager.Connection.CurrentConnectedDeviceSet.GetSensorDataByIndex(0).SensorSerialNumber);
+            Assert.Equal((sbyte)-48, Manager.Connection.Clients.GetRSSI(0));
         }
 
         [Fact]
-        public async Task ClientWithoutFirmwareVersionIsNotCompatible()
+        public async Task IncompatibleClientIsReportedByTheHandshake()
         {
             m_client.Properties.Remove(BaseConstants.PROP_DEVICE_FWVERSION_COMMMODULE);
-            var info = new TaskCompletionSource<bool>();
-            m_manager.OnHandshakeInfo += (s, type, master, clientKey, sensorKey, connected, compatible) =>
-            {
-                if (type == DeviceType.Client)
-                    info.TrySetResult(compatible);
-                return Task.FromResult(true);
-            };
-            await OpenHubAsync();
-
             m_hub.ConnectClient(m_client);
-
-            Assert.True(await Task.WhenAny(info.Task, Task.Delay(Wait)) == info.Task);
-            Assert.False(info.Task.Result);
-            Assert.True(m_manager.Communication.FoundClients[0]);
-            Assert.False(m_manager.Communication.ReadyClients[0]);
-        }
-
-        [Fact]
-        public async Task ReadsDevicePropertyOfClient()
-        {
+            var states = new List<HandshakeState>();
             await OpenHubAsync();
-            Assert.True(await ConnectClientAsync(DeviceType.Client));
 
-            byte[] value = await m_manager.Communication.GetDeviceProperty(Pnp, 1, BaseConstants.PROP_DEVICE_SERIALNUMBER);
+            Assert.False(await Manager.Connection.Clients.HandleClientSensorHandshake(CancellationToken.None,
+                (s, id, type, state) => { states.Add(state); return Task.FromResult(true); }));
 
-            Assert.Equal("C-0001", Text(value));
+            Assert.Equal(HandshakeState.FoundIncompatibleDevice, Assert.Single(states));
+            Assert.False(Manager.Connection.IsCompatibleClientConnected(0));
         }
 
         [Fact]
-        public async Task ListsFilesAndDirectoriesOfAPath()
+        public async Task ReadsDeviceAndSensorProperties()
+        {
+            Assert.True(await ConnectAsync(m_client));
+
+            Assert.Equal("v2", Text(await Manager.DeviceSetup.Master.GetMasterDeviceProperty(Pnp, BaseConstants.PROP_DEVICE_HWVERSION)));
+            Assert.Equal("C-0001", Text(await Manager.DeviceSetup.Clients.GetClientDeviceProperty(Pnp, 1, BaseConstants.PROP_DEVICE_SERIALNUMBER)));
+            Assert.Equal("S-1", Text(await Manager.DeviceSetup.Sensors.GetSensorDeviceProperty(Pnp, 1, BaseConstants.PROP_SENSOR_SERIALNUMBER)));
+        }
+
+        [Fact]
+        public async Task MeasuresLivePressureAndIMUFrames()
+        {
+            Assert.True(await ConnectAsync(m_client));
+            m_client.Sensor.CellValues[2] = 812;
+            m_client.ImuValues[1] = 9.81f;
+            var pressure = new TaskCompletionSource<float[]>();
+            var imu = new TaskCompletionSource<MatrixIMUData>();
+            Manager.Measure.OnNewPressureData += (idx, values, length, ts) => Task.FromResult(pressure.TrySetResult(values));
+            Manager.Measure.OnNewIMUData += (idx, values, ts) => Task.FromResult(imu.TrySetResult(values));
+
+            Assert.Equal(new[] { true, false }, await Manager.Measure.SetIMUDataRequest("1.0", new IMUDataRequest { Acceleration = true }));
+            Assert.True(Manager.Measure.StartDataReading());
+
+            Assert.Equal(new float[] { 0, 0, 812, 0 }, await Within(pressure.Task));
+            Assert.Equal(9.81f, (await Within(imu.Task)).Data.Acceleration.Values[1]);
+            Assert.True(await Manager.Measure.StopDataReading());
+            Assert.False(Manager.Measure.IsDataStreamingStarted(0));
+        }
+
+        [Fact]
+        public async Task StartsAndStopsARecordOnTheDevice()
+        {
+            Assert.True(await ConnectAsync(m_client));
+            Guid patient = Guid.NewGuid();
+
+            Assert.Equal(0, await Manager.Record.StartRemoteRecord(patient, null, "walk"));
+            Assert.Equal(FlashStorageStatus.Recording, (await Manager.Record.CheckSDCardStatusCurrentDeviceSet())[0]);
+            await Task.Delay(100);
+            Assert.True(await Manager.Record.StopRemoteRecord());
+
+            string path = Manager.Record.CurrentRecordDeviceFile.FilePathDevice;
+            Assert.StartsWith(Manager.Record.RecordsFolderOnDevice, path);
+            Assert.True(m_client.Files[path].Length > 0);
+            Dictionary<string, string> info = await Manager.Record.GetRecordInfo(0, path);
+            Assert.Equal(patient.ToString(), info["PatientId"]);
+            Assert.Equal(m_client.Files[path].Length.ToString(), info["RecordDataLength"]);
+            Assert.Equal(FlashStorageStatus.Ready, (await Manager.Record.CheckSDCardStatusCurrentDeviceSet())[0]);
+        }
+
+        [Fact]
+        public async Task RecordDoesNotStartOnAFullFlash()
+        {
+            Assert.True(await ConnectAsync(m_client));
+            m_client.FlashStatus = (byte)FlashStorageStatus.Volume_Full;
+
+            Assert.Equal((int)FlashStorageStatus.Volume_Full + 11, await Manager.Record.StartRemoteRecord(Guid.NewGuid()));
+        }
+
+        [Fact]
+        public async Task ListsTheDeviceFiles()
         {
             m_client.Files["/REC/R0001.rec"] = new byte[10];
             m_client.Files["/REC/R0002.rec"] = new byte[20];
             m_client.Files["/REC/2024/R0003.rec"] = new byte[30];
-            m_client.Files["/LOG/boot.txt"] = new byte[5];
-            await OpenHubAsync();
-            Assert.True(await ConnectClientAsync(DeviceType.Client));
-            CommunicationBase com = m_manager.Communication;
+            Assert.True(await ConnectAsync(m_client));
 
-            Assert.True(await com.UpdateFileListInfo(Pnp, 1, "/REC"));
+            Assert.True(await Manager.Files.UpdateFileListInfo(1, Manager.Record.RecordsFolderOnDevice));
 
-            Assert.Equal(2, await com.GetNumberOfFiles(Pnp, 1, "/REC"));
-            Assert.Equal("R0002.rec", await com.GetFilenameByIndex(Pnp, 1, "/REC", 1));
-            Assert.Equal(1, await com.GetNumberOfDirectories(Pnp, 1, "/REC"));
-            Assert.Equal("2024", await com.GetDirectoryNameByIndex(Pnp, 1, "/REC", 0));
-            // Only the listed path can be asked for.
-            Assert.Equal(-1, await com.GetNumberOfFiles(Pnp, 1, "/LOG"));
+            Assert.Equal(2, await Manager.Files.GetNumberOfFiles(1, Manager.Record.RecordsFolderOnDevice));
+            Assert.Equal("R0002.rec", await Manager.Files.GetFilenameByIndex(1, Manager.Record.RecordsFolderOnDevice, 1));
+            Assert.Equal("2024", await Manager.Files.GetDirectoryNameByIndex(1, Manager.Record.RecordsFolderOnDevice, 0));
+            Assert.Equal(-1, await Manager.Files.GetNumberOfFiles(1, "/LOG"));
         }
 
         [Fact]
-        public async Task DownloadsFileInChunksAndDeletesIt()
+        public async Task DownloadsARecordWithProgress()
+        {
+            DeviceFileInfo file = await RecordAsync();
+            var finished = new TaskCompletionSource<bool>();
+            SortedDictionary<DateTime, float[]> frames = null;
+            int lastPercent = -1;
+
+            Assert.True(await Manager.Record.DownloadRecordData(file, (idx, pressure, imu, ok, sensorInfo, info, tara) =>
+            {
+                frames = pressure;
+                return Task.FromResult(finished.TrySetResult(ok));
+            }, (s, idx, name, percent) => Task.FromResult(lastPercent = percent)));
+
+            Assert.True(await Within(finished.Task));
+            Assert.Equal(100, lastPercent);
+            Assert.Equal(m_client.Files[file.FilePathDevice].Length / (4 + 2 * 4), frames.Count);
+        }
+
+        [Fact]
+        public async Task DownloadThatTheDeviceBreaksOffEndsUnsuccessfully()
+        {
+            DeviceFileInfo file = await RecordAsync();
+            var finished = new TaskCompletionSource<bool>();
+
+            Assert.True(await Manager.Record.DownloadRecordData(file, (idx, pressure, imu, ok, sensorInfo, info, tara) => Task.FromResult(finished.TrySetResult(ok)),
+                (s, idx, name, percent) => { lock (m_client.Files) { m_client.Files.Remove(file.FilePathDevice); } return Task.FromResult(0); }));
+
+            Assert.False(await Within(finished.Task));
+        }
+
+        [Fact]
+        public async Task DownloadsAndDeletesAFile()
         {
             byte[] content = Enumerable.Range(0, 130).Select(i => (byte)(i * 7)).ToArray();
-            m_client.Files["/REC/R0001.rec"] = content;
-            await OpenHubAsync();
-            Assert.True(await ConnectClientAsync(DeviceType.Client));
-            CommunicationBase com = m_manager.Communication;
+            m_client.Files["/LOG/boot.txt"] = content;
+            Assert.True(await ConnectAsync(m_client));
 
-            uint size = await com.BeginFileDownload(Pnp, 1, "/REC/R0001.rec");
-            var received = new List<byte>();
-            while (received.Count < size)
-                received.AddRange(await com.GetFileTransferData(Pnp, 1, (uint)received.Count, 48));
-            Assert.True(await com.DeleteFile(Pnp, 1, "/REC/R0001.rec"));
-            Assert.True(await com.EndFileDownload(Pnp, 1));
+            Assert.Equal(content, await Manager.Files.DownloadFile(1, "/LOG/boot.txt"));
+            Assert.True(await Manager.Files.DeleteFile(1, "/LOG/boot.txt"));
 
-            Assert.Equal(130u, size);
-            Assert.Equal(content, received.ToArray());
-            Assert.False(m_client.Files.ContainsKey("/REC/R0001.rec"));
-            Assert.Equal(0u, await com.BeginFileDownload(Pnp, 1, "/REC/R0001.rec"));
+            Assert.False(m_client.Files.ContainsKey("/LOG/boot.txt"));
         }
 
         [Fact]
-        public async Task StreamsLiveFramesUntilStopped()
+        public async Task TaresAClient()
         {
-            var sensor = new InsoleSensor("S-L-0001", 4);
-            sensor.CellValues[2] = 812;
-            m_hub.PlugSensor(m_client, sensor);
-            var frames = new List<byte[]>();
+            Assert.True(await ConnectAsync(m_client));
+
+            Assert.True(await Manager.Measure.SaveTaraToClient(0, new[] { 1.5f, 2.5f }));
+
+            KeyValuePair<string, float[]>? tara = await Manager.Measure.GetTaraInfoFromClient(0);
+            Assert.Equal(new[] { 1.5f, 2.5f, 0f, 0f }, tara.Value.Value);
+        }
+
+        [Fact]
+        public async Task UpdatesTheClientFirmware()
+        {
+            Assert.True(await ConnectAsync(m_client));
+            string package = Path.Combine(Path.GetTempPath(), "fw-" + Guid.NewGuid() + ".zip");
+            using (ZipArchive zip = ZipFile.Open(package, ZipArchiveMode.Create))
+            {
+                using (StreamWriter list = new StreamWriter(zip.CreateEntry("UpdateOperations.csv").Open()))
+                    list.Write("0;0;client.bin;1;Comm;2.2.0;0;radio");
+                using (Stream image = zip.CreateEntry("client.bin").Open())
+                    image.Write(new byte[200], 0, 200);
+            }
             var ended = new TaskCompletionSource<bool>();
-            m_manager.LiveData += (s, idx, buffer) => { lock (frames) { frames.Add(buffer); } return Task.FromResult(true); };
-            m_manager.OnEndStreamLiveData += (s, idx, ok) => { ended.TrySetResult(ok); return Task.FromResult(true); };
-            await OpenHubAsync();
-            Assert.True(await ConnectClientAsync(DeviceType.Sensor));
+            m_manager.OnEndFirmwareUpdateTransferData += (s, idx, ok) => Task.FromResult(ended.TrySetResult(ok));
+            try
+            {
+                Assert.Equal(1, await Manager.DeviceSetup.Update.FirmwareUpdate(package, null, null, null));
+            }
+            finally
+            {
+                File.Delete(package);
+            }
 
-            Assert.True(await m_manager.Communication.StartStreamData(Pnp, 1));
-            SpinWait.SpinUntil(() => { lock (frames) { return frames.Count >= 3; } }, Wait);
-            Assert.True(m_manager.IsReading(0));
-            Assert.True(await m_manager.Communication.StopStreamData(Pnp, 1));
+            Assert.True(await Within(ended.Task));
+            Assert.Equal("2.2.0", Text(await Manager.DeviceSetup.Clients.GetClientDeviceProperty(Pnp, 1, BaseConstants.PROP_DEVICE_FWVERSION_COMMMODULE)));
+        }
 
-            Assert.True(await Task.WhenAny(ended.Task, Task.Delay(Wait)) == ended.Task);
-            Assert.False(m_manager.IsReading(0));
-            byte[] first;
-            lock (frames) { first = frames[0]; }
-            Assert.Equal(812, BitConverter.ToUInt16(first, 4));
+        [Fact]
+        public async Task ClientDroppingOutWhileStreamingDisturbsItsConnection()
+        {
+            Assert.True(await ConnectAsync(m_client));
+            var disturbed = new TaskCompletionSource<CommunicationInterruptionType>();
+            Manager.Connection.OnDisturbedCommunication += (s, idx, type) => Task.FromResult(disturbed.TrySetResult(type));
+            Assert.True(Manager.Measure.StartDataReading());
+            Assert.True(SpinWait.SpinUntil(() => Manager.Measure.IsDataStreamingStarted(0), Wait));
+
+            m_hub.DisconnectClient(m_client);
+
+            Assert.Equal(CommunicationInterruptionType.ClientDisconnected, await Within(disturbed.Task));
+            Assert.True(Manager.Connection.IsConnectionDisturbed(0));
         }
 
         [Fact]
         public async Task RequestToClientOutOfRangeTimesOut()
         {
-            await OpenHubAsync();
-            Assert.True(await ConnectClientAsync(DeviceType.Client));
+            Assert.True(await ConnectAsync(m_client));
             m_client.InRange = false;
             CommunicationBase.TIMEOUTS[CommunicationBase.CMD_GETDEVICEPROPERTY] = 300;
             try
             {
                 Stopwatch watch = Stopwatch.StartNew();
 
-                byte[] value = await m_manager.Communication.GetDeviceProperty(Pnp, 1, BaseConstants.PROP_DEVICE_SERIALNUMBER);
+                Assert.Null(await Manager.DeviceSetup.Clients.GetClientDeviceProperty(Pnp, 1, BaseConstants.PROP_DEVICE_SERIALNUMBER));
 
-                Assert.Null(value);
                 Assert.InRange(watch.ElapsedMilliseconds, 250, 5000);
             }
             finally
@@ -259,8 +344,8 @@ namespace VisuPress.Desktop.Tests
             {
                 m_hub.CorruptNextReply = true;
 
-                byte[] refused = await m_manager.Communication.GetDeviceProperty(Pnp, 0, BaseConstants.PROP_DEVICE_HWVERSION);
-                byte[] next = await m_manager.Communication.GetDeviceProperty(Pnp, 0, BaseConstants.PROP_DEVICE_HWVERSION);
+                byte[] refused = await Manager.DeviceSetup.Master.GetMasterDeviceProperty(Pnp, BaseConstants.PROP_DEVICE_HWVERSION);
+                byte[] next = await Manager.DeviceSetup.Master.GetMasterDeviceProperty(Pnp, BaseConstants.PROP_DEVICE_HWVERSION);
 
                 Assert.Null(refused);
                 Assert.Equal("v2", Text(next));
