@@ -1,9 +1,12 @@
 // Stand-in device, continued: the records an insole client writes to its flash storage (start, stop,
 // record info as "key;value" pairs, the record stream, delete) and the firmware update of the hub
 // and of a client (the image arrives in blocks; once complete, the device reports the new version).
+// A record is "/REC/PP_<yyyyMMddHHmmss>_<patient GUID, 32 digits>.bin" (start time UTC) with its
+// info ("key;value" lines) in ".info" and the client's tara values in ".tara" beside it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 
@@ -102,6 +105,11 @@ namespace FTD2XX_NET.Simulation
                         break;
                     default:
                         bool deleted = name != null && name != rec.File && client.Files.Remove(name);
+                        if (deleted)
+                        {
+                            client.Files.Remove(Path.ChangeExtension(name, ".info"));
+                            client.Files.Remove(Path.ChangeExtension(name, ".tara"));
+                        }
                         rec.Infos.Remove(name ?? "");
                         Reply(request, client, new byte[] { (byte)(deleted ? 0 : 1) });
                         break;
@@ -135,7 +143,10 @@ namespace FTD2XX_NET.Simulation
             string imu, duration;
             rec.ImuMask = header.TryGetValue("IMUDataRequest", out imu) ? byte.Parse(imu, CultureInfo.InvariantCulture) : (byte)0;
             rec.DurationMs = header.TryGetValue("RecordingTimeInMs", out duration) ? long.Parse(duration, CultureInfo.InvariantCulture) : 0;
-            rec.File = RECORDS_FOLDER + start.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture) + ".rec";
+            string patient;
+            Guid patientId;
+            rec.File = RECORDS_FOLDER + "PP_" + start.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + "_"
+                + (header.TryGetValue("PatientId", out patient) && Guid.TryParse(patient, out patientId) ? patientId : Guid.Empty).ToString("N") + ".bin";
             rec.FrameLength = 4 + CellBytes(sensor).Length + ImuBytes(client, rec.ImuMask).Length;
             header["FileName"] = rec.File;
             header["CellCount"] = sensor.CellValues.Length.ToString(CultureInfo.InvariantCulture);
@@ -144,6 +155,8 @@ namespace FTD2XX_NET.Simulation
             header["DesiredScanFrequency"] = client.Properties.GetUInt16(PROP_DESIREDSCANFREQ).ToString(CultureInfo.InvariantCulture);
             rec.Infos[rec.File] = header;
             client.Files[rec.File] = new byte[0];
+            client.Files[Path.ChangeExtension(rec.File, ".info")] = Encoding.ASCII.GetBytes(string.Join("\n", header.Select(p => p.Key + ";" + p.Value)));
+            client.Files[Path.ChangeExtension(rec.File, ".tara")] = client.Tara.SelectMany(BitConverter.GetBytes).ToArray();
             client.FlashStatus = 1;
             rec.StartMs = m_clock.ElapsedMilliseconds;
             Reply(request, client, new byte[] { 0 });

@@ -313,6 +313,9 @@ namespace VisuPress.Desktop.Tests
 
             Assert.Equal(CommunicationInterruptionType.ClientDisconnected, await Within(disturbed.Task));
             Assert.True(Manager.Connection.IsConnectionDisturbed(0));
+            // The hub answers for the absent client; its last signal strength stays.
+            Assert.Null(await Manager.DeviceSetup.Clients.GetClientDeviceProperty(Pnp, 1, BaseConstants.PROP_DEVICE_SERIALNUMBER));
+            Assert.Equal((sbyte)-48, Manager.Connection.Clients.GetRSSI(0));
         }
 
         [Fact]

@@ -20,6 +20,10 @@ namespace FtdiCommunication.MatrixSensor.IMU
             Values = new float[length];
         }
 
+        public float X { get { return Values[0]; } }
+        public float Y { get { return Values[1]; } }
+        public float Z { get { return Values[2]; } }
+
         public string ToString(string format, IFormatProvider formatProvider)
         {
             return string.Join(";", Values.Select(v => v.ToString(format, formatProvider)));

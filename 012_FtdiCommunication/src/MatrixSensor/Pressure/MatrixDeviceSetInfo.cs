@@ -187,6 +187,16 @@ namespace FtdiCommunication.MatrixSensor.Pressure
             return IsSensorDataDefined(clientIndex) ? m_SensorDataArray[clientIndex] : null;
         }
 
+        public MatrixSensorData GetSensorDataByIndex(uint clientIndex)
+        {
+            return GetSensorDataByIndex((int)clientIndex);
+        }
+
+        public bool IsSensorDataDefined(uint clientIndex)
+        {
+            return IsSensorDataDefined((int)clientIndex);
+        }
+
         public bool SwitchSensorDataIndex(int currentIndex, int newIndex)
         {
             if (currentIndex < 0 || newIndex < 0 || currentIndex >= SensorConnectionCount || newIndex >= SensorConnectionCount)
