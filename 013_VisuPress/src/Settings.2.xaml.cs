@@ -23,7 +23,7 @@ namespace VisuPress
     /// <summary>
     /// Interaktionslogik für Settings.xaml
     /// </summary>
-    public partial class Settings : VisuPressPageBase, IVisuPressPage, ITranslation
+    public partial class Settings : VisuPressAppPage, IVisuPressPage, ITranslation
     {
         #region Old Database Export/Import methods
 

@@ -22,7 +22,7 @@ namespace VisuPress
     /// <summary>
     /// Page Settings.
     /// </summary>
-    public partial class Settings : VisuPressPageBase, IVisuPressPage
+    public partial class Settings : VisuPressAppPage, IVisuPressPage
     {
         /// <summary>
         /// Handles one step of the combi-sensor update and decides whether the sequence may go on:

@@ -23,7 +23,7 @@ using MasterDataComponents;
 
 namespace VisuPress
 {
-    public partial class Settings : VisuPressPageBase
+    public partial class Settings : VisuPressAppPage
     {
         #region private methods
  

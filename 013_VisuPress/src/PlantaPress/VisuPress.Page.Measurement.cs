@@ -41,59 +41,6 @@ namespace VisuPress.PlantaPress
         ISupportRecordDataOperationPlugin,
         ISupportRecordDataComparisionPlugin
     {
-        #region Screens
-
-        /// <summary>
-        /// Collapses a wait screen. While one hide is running, further calls return at once instead
-        /// of queueing, so a second call in that window leaves the screen as it is.
-        /// </summary>
-        public void HideElementWaitScreen(WaitScreenCtrl waitScreenCtrl, bool ignoreMinimumDisplayTime = false)
-        {
-            // This flag is read outside the lock, so two callers can both pass this check before
-            // either one sets the flag.
-            if (IsHideElementWaitScreenAlreadyInProcess == true)
-                return;
-
-            lock (m_HideElementWaitScreenLock)
-            {
-                IsHideElementWaitScreenAlreadyInProcess = true;
-            }
-
-            try
-            {
-                // Blocks the calling thread until the show side signals that the minimum display
-                // time is over. Calling this on the UI thread with the default argument stalls the
-                // UI for that wait.
-                if (ignoreMinimumDisplayTime == false)
-                    WaitforFinishShowingElementWaitScreen.WaitOne();
-
-                // The control properties are changed on the dispatcher because this method can run
-                // on a worker thread. DataBind priority queues the change behind pending input and
-                // layout work.
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    if (waitScreenCtrl != null)
-                    {
-                        waitScreenCtrl.Visibility = Visibility.Collapsed;
-                        waitScreenCtrl.IsActive = false;
-                        waitScreenCtrl.Message = "";
-                    }
-                }, DispatcherPriority.DataBind);
-            }
-            catch (Exception ex)
-            {
-                Logger.LogException("HideWaitScreen() failed!", ex);
-            }
-            finally
-            {
-                // The flag is cleared in finally so that a failed hide does not block every later
-                // hide.
-                IsHideElementWaitScreenAlreadyInProcess = false;
-            }
-        }
-
-        #endregion Screens
-
         public bool UseMeasurementStartView => Languages.Resources.Settings.Default.UseMeasurementStartView;
 
         public Visibility CloseRecordButtonVisibility
