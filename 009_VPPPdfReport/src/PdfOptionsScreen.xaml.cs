@@ -197,7 +197,7 @@ namespace VPP_PdfReport
                     BitmapImage imageSrc = (BitmapImage)ImageUtil.GetImageSourceFromResource("logoA.png");
                     logoASize.Width = imageSrc.Width;
                     logoASize.Height = imageSrc.Height;
-                    imageBase64 = ImageUtil.GetBase64FromImage(imageSrc);
+                    imageBase64 = ImageUtil.GetBase64FromImage(imageSrc, ImageUtil.PngEncoderId);
 
                     ReportWebView.InvokeScript("eval", new string[] { "setFooterImage('" + imageBase64 + "'," + ((int)logoASize.Width).ToString() + "," + ((int)logoASize.Height).ToString() + ",'" + imageCompression + "')" });
                 }
@@ -254,8 +254,8 @@ namespace VPP_PdfReport
                         }
                         else
                         {
-                            MessageDialog ErrorMessageDialog = new ErrorMessageDialog(string.Format(GetPluginStringResource("LoadImageFailedDialog_Text"), fileName), GetPluginStringResource("LoadImageFailedDialog_Title"));
-                            ErrorMessageDialog.Show();
+                            MessageDialog errorMessageDialog = new ErrorMessageDialog(string.Format(GetPluginStringResource("LoadImageFailedDialog_Text"), fileName), GetPluginStringResource("LoadImageFailedDialog_Title"));
+                            errorMessageDialog.Show();
                         }
                     }
                 }
@@ -297,8 +297,8 @@ namespace VPP_PdfReport
                         }
                         else
                         {
-                            MessageDialog ErrorMessageDialog = new ErrorMessageDialog(string.Format(GetPluginStringResource("LoadImageFailedDialog_Text"), fileName), GetPluginStringResource("LoadImageFailedDialog_Title"));
-                            ErrorMessageDialog.Show();
+                            MessageDialog errorMessageDialog = new ErrorMessageDialog(string.Format(GetPluginStringResource("LoadImageFailedDialog_Text"), fileName), GetPluginStringResource("LoadImageFailedDialog_Title"));
+                            errorMessageDialog.Show();
                         }
                     }
                 }
@@ -326,10 +326,10 @@ namespace VPP_PdfReport
 
                             if (horizontalPosition == HorizontalPosition.Left)
                             {
-                                // A DATA20 sensor on the left gets no side letter in its header,
+                                // A SeatMat sensor on the left gets no side letter in its header,
                                 // while every other left sensor gets one. The right side always
                                 // gets its letter.
-                                if (VisuPressSensorTypes[i] == VisuPressSensorType.DATA20)
+                                if (VisuPressSensorTypes[i] == VisuPressSensorType.SeatMat)
                                 {
                                     TableHeaderLeft = TableHeaderLeftText + " " + System.Environment.NewLine + TableHeaderLeftSerialText;
 
@@ -359,7 +359,7 @@ namespace VPP_PdfReport
 
                 // The pressure scale image is rendered at 800x120 with a value of 4 and sent as
                 // the heatmap legend. It is not checked for null before encoding.
-                imageBase64 = ImageUtil.GetBase64FromImage(await GetVisualizationScaleImage?.Invoke(this, 800, 120, 4));
+                imageBase64 = ImageUtil.GetBase64FromImage(await GetVisualizationScaleImage?.Invoke(this, 800, 120, 4), ImageUtil.PngEncoderId);
 
                 ReportWebView.InvokeScript("eval", new string[] { "setHeatmapImage('" + imageBase64 + "')" });
 
@@ -381,7 +381,7 @@ namespace VPP_PdfReport
                 {
                     if (pressureVisualizerBorderImageSource[i] != null)
                     {
-                        borderImageBase64PngSensor[i] = ImageUtil.GetBase64FromImage(pressureVisualizerBorderImageSource[i]);
+                        borderImageBase64PngSensor[i] = ImageUtil.GetBase64FromImage(pressureVisualizerBorderImageSource[i], ImageUtil.PngEncoderId);
 
                         ReportWebView.InvokeScript("eval", new string[] { "setBorderImage('" + borderImageBase64PngSensor[i] + "','" + i.ToString() + "')" });
                     }
@@ -396,15 +396,15 @@ namespace VPP_PdfReport
                 // butterfly pages. The maximum frame feeds the top-values page and the max
                 // comparison.
                 MeasuringComponents.FrameStatistic[] frameAvgStatistics =
-                    await GetStatisticFrames?.Invoke(this, VisuPressPlugins.StatisticFrameType.AvgFrame,  IsTaraSelected);
+                    await GetStatisticFrames?.Invoke(this, VisuPressPlugins.StatisticFrameType.AveragePressure,  IsTaraSelected);
 
                 MeasuringComponents.FrameStatistic[] frameMaxStatistics =
-                    await GetStatisticFrames?.Invoke(this, VisuPressPlugins.StatisticFrameType.MaxFrame, IsTaraSelected);
+                    await GetStatisticFrames?.Invoke(this, VisuPressPlugins.StatisticFrameType.MaxPressure, IsTaraSelected);
 
                 if (PDFSettings.ActualFrameCheckBoxIsChecked)
                 {
                     MeasuringComponents.FrameStatistic[] frameStatistics =
-                        await GetStatisticFrames?.Invoke(this, VisuPressPlugins.StatisticFrameType.ActualFrame, IsTaraSelected);
+                        await GetStatisticFrames?.Invoke(this, VisuPressPlugins.StatisticFrameType.CurrentSelected, IsTaraSelected);
 
                     
                     BitmapSource[] imgSrcs
@@ -436,7 +436,7 @@ namespace VPP_PdfReport
 
                 if (PDFSettings.DiffFrameCheckBoxIsChecked)
                 {
-                    var frameStatistics = await GetStatisticFrames?.Invoke(this, VisuPressPlugins.StatisticFrameType.DiffFrame, IsTaraSelected);
+                    var frameStatistics = await GetStatisticFrames?.Invoke(this, VisuPressPlugins.StatisticFrameType.DifferencePressure, IsTaraSelected);
                     var imgSrcs = await GetVisualizationImages(this, GetValuesFromFrameStatistics(ref frameStatistics), false);
 
                     CreateAnalysePage(5, GetPluginStringResource("PDFReportHeadlineText_DiffImage"), ref frameStatistics, ref imgSrcs);
@@ -491,7 +491,7 @@ namespace VPP_PdfReport
                 // its own tara setting.
                 if (this.IsComparisionModeRunning)
                 {
-                    imageBase64 = ImageUtil.GetBase64FromImage(await GetVisualizationScaleImageFromReference?.Invoke(this, 800, 120, 4));
+                    imageBase64 = ImageUtil.GetBase64FromImage(await GetVisualizationScaleImageFromReference?.Invoke(this, 800, 120, 4), ImageUtil.PngEncoderId);
                     ReportWebView.InvokeScript("eval", new string[] { "setHeatmapImageReference('" + imageBase64 + "')" });
 
                     // The reference recording's tara setting is read once, so the max and average
@@ -511,7 +511,7 @@ namespace VPP_PdfReport
                         if (GetStatisticFramesFromReference != null)
                         {
                             frameStatistics
-                                = await GetStatisticFramesFromReference?.Invoke(this, StatisticFrameType.MaxFrame, 
+                                = await GetStatisticFramesFromReference?.Invoke(this, StatisticFrameType.MaxPressure, 
                                     isTaraSelectedInReferenceRecord);
 
                             if (GetVisualizationImagesFromReference != null && frameStatistics != null)
@@ -555,10 +555,10 @@ namespace VPP_PdfReport
                                 if (statistics != null && images != null && statistics.Length == 2 && images.Length == 2
                                     && statistics[0] != null && images[0] != null && statistics[1] != null && images[1] != null)
                                 {
-                                    // When the first sensor is a DATA20, a headline without a side
+                                    // When the first sensor is a SeatMat, a headline without a side
                                     // is used, because such a sensor carries no left or right mark
                                     // in its header.
-                                    if (VisuPressSensorTypes != null && VisuPressSensorTypes.Length != 0 && VisuPressSensorTypes[0] == VisuPressSensorType.DATA20)
+                                    if (VisuPressSensorTypes != null && VisuPressSensorTypes.Length != 0 && VisuPressSensorTypes[0] == VisuPressSensorType.SeatMat)
                                         CreateComparisionPage("ComparisionLeftMax", GetPluginStringResource("PDFReportHeadlineText_ComparisionMax"), ref statistics, ref images);
                                     else
                                         CreateComparisionPage("ComparisionLeftMax", GetPluginStringResource("PDFReportHeadlineText_ComparisionLeftMax"), ref statistics, ref images);
@@ -593,7 +593,7 @@ namespace VPP_PdfReport
                                 if (statistics != null && images != null && statistics.Length == 2 && images.Length == 2
                                     && statistics[0] != null && images[0] != null && statistics[1] != null && images[1] != null)
                                 {
-                                    if (VisuPressSensorTypes != null && VisuPressSensorTypes.Length > 1 && VisuPressSensorTypes[1] == VisuPressSensorType.DATA20)
+                                    if (VisuPressSensorTypes != null && VisuPressSensorTypes.Length > 1 && VisuPressSensorTypes[1] == VisuPressSensorType.SeatMat)
                                         CreateComparisionPage("ComparisionRightMax", GetPluginStringResource("PDFReportHeadlineText_ComparisionMax"), ref statistics, ref images);
                                     else
                                         CreateComparisionPage("ComparisionRightMax", GetPluginStringResource("PDFReportHeadlineText_ComparisionRightMax"), ref statistics, ref images);
@@ -619,7 +619,7 @@ namespace VPP_PdfReport
 
                         if (GetStatisticFramesFromReference != null)
                         {
-                            frameStatistics = await GetStatisticFramesFromReference?.Invoke(this, VisuPressPlugins.StatisticFrameType.AvgFrame, isTaraSelectedInReferenceRecord);
+                            frameStatistics = await GetStatisticFramesFromReference?.Invoke(this, VisuPressPlugins.StatisticFrameType.AveragePressure, isTaraSelectedInReferenceRecord);
 
                             if (GetVisualizationImagesFromReference != null && frameStatistics != null)
                             {
@@ -654,7 +654,7 @@ namespace VPP_PdfReport
                                 if (statistics != null && images != null && statistics.Length == 2 && images.Length == 2
                                     && statistics[0] != null && images[0] != null && statistics[1] != null && images[1] != null)
                                 {
-                                    if (VisuPressSensorTypes != null && VisuPressSensorTypes.Length != 0 && VisuPressSensorTypes[0] == VisuPressSensorType.DATA20)
+                                    if (VisuPressSensorTypes != null && VisuPressSensorTypes.Length != 0 && VisuPressSensorTypes[0] == VisuPressSensorType.SeatMat)
                                         CreateComparisionPage("ComparisionLeftAvg", GetPluginStringResource("PDFReportHeadlineText_ComparisionAvg"), ref statistics, ref images);
                                     else
                                         CreateComparisionPage("ComparisionLeftAvg", GetPluginStringResource("PDFReportHeadlineText_ComparisionLeftAvg"), ref statistics, ref images);
@@ -683,7 +683,7 @@ namespace VPP_PdfReport
                                 if (statistics != null && images != null && statistics.Length == 2 && images.Length == 2
                                     && statistics[0] != null && images[0] != null && statistics[1] != null && images[1] != null)
                                 {
-                                    if (VisuPressSensorTypes != null && VisuPressSensorTypes.Length > 1 && VisuPressSensorTypes[1] == VisuPressSensorType.DATA20)
+                                    if (VisuPressSensorTypes != null && VisuPressSensorTypes.Length > 1 && VisuPressSensorTypes[1] == VisuPressSensorType.SeatMat)
                                         CreateComparisionPage("ComparisionRightAvg", GetPluginStringResource("PDFReportHeadlineText_ComparisionAvg"), ref statistics, ref images);
                                     else
                                         CreateComparisionPage("ComparisionRightAvg", GetPluginStringResource("PDFReportHeadlineText_ComparisionRightAvg"), ref statistics, ref images);
@@ -735,10 +735,10 @@ namespace VPP_PdfReport
                                         var arrayOfRefMarkerItemsLeftRightTmp = new Talmevio.AppConstructionKit.AppControls.ReferenceMarkerItem[2];
 
                                         // The marker type decides which slot is filled: slot 0 for
-                                        // Left and slot 1 for Right. The other slot is set to
+                                        // Left (Type0) and slot 1 for Right (Type1). The other slot is set to
                                         // null, so only one side is drawn and its image is read
                                         // from the same index.
-                                        if (arrCompareModels[i].SelectedA.ReferenceMarkerType == ReferenceMarkerType.Left)
+                                        if (arrCompareModels[i].SelectedA.ReferenceMarkerType == ReferenceMarkerType.Type0)
                                         {
                                             arrayTableHeaderForComparision[i].Item1 = GetSensorTypeText(0, true) + " " + GetSensorSizeText(0, true) + " " + GetPluginStringResource("LeftText").Substring(0, 1) + System.Environment.NewLine + GetSensorSerialNumberText(0, true);
 
@@ -765,7 +765,7 @@ namespace VPP_PdfReport
                                             // missing, imgs stays null and this line throws.
                                             arrayCompareImageSrcs[i].Item1 = imgs[0].Clone();
                                         }
-                                        else if (arrCompareModels[i].SelectedA.ReferenceMarkerType == ReferenceMarkerType.Right)
+                                        else if (arrCompareModels[i].SelectedA.ReferenceMarkerType == ReferenceMarkerType.Type1)
                                         {
                                             arrayTableHeaderForComparision[i].Item1 = GetSensorTypeText(1, true) + " " + GetSensorSizeText(1, true) + " " + GetPluginStringResource("RightText").Substring(0, 1) + System.Environment.NewLine + GetSensorSerialNumberText(1, true);
 
@@ -798,7 +798,7 @@ namespace VPP_PdfReport
                                         var statistics = new MeasuringComponents.FrameStatistic[2];
                                         var arrayOfRefMarkerItemsLeftRightTmp = new Talmevio.AppConstructionKit.AppControls.ReferenceMarkerItem[2];
 
-                                        if (arrCompareModels[i].SelectedB.ReferenceMarkerType == ReferenceMarkerType.Left)
+                                        if (arrCompareModels[i].SelectedB.ReferenceMarkerType == ReferenceMarkerType.Type0)
                                         {
                                             arrayTableHeaderForComparision[i].Item2 = GetSensorTypeText(0, false) + " " + GetSensorSizeText(0, false) + " " + GetPluginStringResource("LeftText").Substring(0, 1) + System.Environment.NewLine + GetSensorSerialNumberText(0, false);
 
@@ -818,7 +818,7 @@ namespace VPP_PdfReport
                                             arrayCompareFrameStatistics[i].Item2 = new MeasuringComponents.FrameStatistic( statistics[0]);
                                             arrayCompareImageSrcs[i].Item2 = imgs[0].Clone();
                                         }
-                                        else if (arrCompareModels[i].SelectedB.ReferenceMarkerType == ReferenceMarkerType.Right)
+                                        else if (arrCompareModels[i].SelectedB.ReferenceMarkerType == ReferenceMarkerType.Type1)
                                         {
                                             arrayTableHeaderForComparision[i].Item2 = GetSensorTypeText(1, false) + " " + GetSensorSizeText(1, false) + " " + GetPluginStringResource("RightText").Substring(0, 1) + System.Environment.NewLine + GetSensorSerialNumberText(1, false);
 
@@ -919,7 +919,7 @@ namespace VPP_PdfReport
                                         var statistics = new MeasuringComponents.FrameStatistic[2];
                                         var arrayOfRefMarkerItemsLeftRightTmp = new Talmevio.AppConstructionKit.AppControls.ReferenceMarkerItem[2];
 
-                                        if (arrCompareModels[i].SelectedA.ReferenceMarkerType == ReferenceMarkerType.Left)
+                                        if (arrCompareModels[i].SelectedA.ReferenceMarkerType == ReferenceMarkerType.Type0)
                                         {
                                             // The header comes from whichever of sensors 0 or 1 is
                                             // defined and sits on the marker's side, with sensor 0
@@ -954,7 +954,7 @@ namespace VPP_PdfReport
                                             arrayCompareFrameStatistics[i].Item1 = new MeasuringComponents.FrameStatistic(statistics[0]);
                                             arrayCompareImageSrcs[i].Item1 = imgs[0].Clone();
                                         }
-                                        else if (arrCompareModels[i].SelectedA.ReferenceMarkerType == ReferenceMarkerType.Right)
+                                        else if (arrCompareModels[i].SelectedA.ReferenceMarkerType == ReferenceMarkerType.Type1)
                                         {
                                             if (CurrentRecordData != null && CurrentRecordData.DeviceSetInfo != null)
                                             {
@@ -998,7 +998,7 @@ namespace VPP_PdfReport
                                         var statistics = new MeasuringComponents.FrameStatistic[2];
                                         var arrayOfRefMarkerItemsLeftRightTmp = new Talmevio.AppConstructionKit.AppControls.ReferenceMarkerItem[2];
 
-                                        if (arrCompareModels[i].SelectedB.ReferenceMarkerType == ReferenceMarkerType.Left)
+                                        if (arrCompareModels[i].SelectedB.ReferenceMarkerType == ReferenceMarkerType.Type0)
                                         {
                                             if (CurrentRecordData != null && CurrentRecordData.DeviceSetInfo != null)
                                             {
@@ -1029,7 +1029,7 @@ namespace VPP_PdfReport
                                             arrayCompareFrameStatistics[i].Item2 = new MeasuringComponents.FrameStatistic(statistics[0]);
                                             arrayCompareImageSrcs[i].Item2 = imgs[0].Clone();
                                         }
-                                        else if (arrCompareModels[i].SelectedB.ReferenceMarkerType == ReferenceMarkerType.Right)
+                                        else if (arrCompareModels[i].SelectedB.ReferenceMarkerType == ReferenceMarkerType.Type1)
                                         {
                                             if (CurrentRecordData != null && CurrentRecordData.DeviceSetInfo != null)
                                             {
