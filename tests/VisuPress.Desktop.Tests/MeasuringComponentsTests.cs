@@ -10,6 +10,7 @@ using MeasuringComponents.Pressure.GaitAnalysis;
 using MeasuringComponents.Pressure.MatrixSensor;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
+using VisuPress.Tests;
 using Xunit;
 
 namespace VisuPress.Desktop.Tests
@@ -182,6 +183,23 @@ namespace VisuPress.Desktop.Tests
         }
         #endregion
 
+        #region Record info
+        [Fact]
+        public void RecordInfo_OfARecordFileIsInitializedWithItsDateTimeLabel()
+        {
+            using (TempFolder folder = new TempFolder())
+            {
+                string path = Path.Combine(folder.Path, "240314_103005_123.vprec");
+                File.WriteAllText(path, "record");
+
+                RecordInfo info = new RecordInfo(path);
+
+                Assert.True(info.IsInitialized);
+                Assert.Equal("Record: 24.03.14 10:30:05 123", info.RecordDateTimeLabel);
+            }
+        }
+        #endregion
+
         #region Binary record conversion
         /// <summary>
         /// A record as the converter sees it: frames, device and sensor properties per stream and
@@ -281,6 +299,26 @@ namespace VisuPress.Desktop.Tests
 
             Assert.Equal(2, read.RawFrames[0].Count);
             Assert.Null(read.RawFrames[1]);
+        }
+
+        [Fact]
+        public async Task Record_SavedWithTheDefaultSettingsIsReadByTheBinaryReader()
+        {
+            // SaveRecordDataAsync takes this branch; its record model needs WPF, which Mono lacks.
+            // The readers of 003 and SolleVo read binary records only.
+            using (TempFolder folder = new TempFolder())
+            {
+                string path = Path.Combine(folder.Path, "240314_103005_123.vprec");
+                if (MeasuringComponents.Properties.Settings.Default.SerializeRecordsAsBinary)
+                    await SensorDataRecordConverter.SaveRecordToBinaryFile(CreateBinaryRecord(), path, BaseConstants.CompressBinaryRecords);
+                else
+                    await VisuPress.Serializing.CustomSerializer.SaveToFile(CreateBinaryRecord(), path, false, false, true);
+
+                RecordDataMetaInfo read = await RecordDataMetaInfoReader.LoadRecordFromBinaryFile<RecordDataMetaInfo>(path);
+
+                Assert.NotNull(read);
+                Assert.Equal(BaseConstants.RECORDFORMATVERSION_USESFLOAT_SENSORVALUES, read.Version);
+            }
         }
         #endregion
     }
