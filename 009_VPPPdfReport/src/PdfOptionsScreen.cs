@@ -636,7 +636,7 @@ namespace VPP_PdfReport
                     if (await SetHtmlContent() == false)
                     {
                         new ErrorMessageDialog(GetPluginStringResource("PDFCreationFailedDialogText"),
-                                               GetPluginStringResource("PDFCreationFailedDialogTitle")).Show(false);
+                                               GetPluginStringResource("PDFCreationFailedDialogTitle")).Show();
                         return false;
                     }
                     result = new PluginFinishedResult(await GeneratePdfReport(dialogResult), "");
@@ -646,7 +646,7 @@ namespace VPP_PdfReport
             {
                 await Logger.LogExceptionAsync("Generating PDF report failed!", ex);
                 new ErrorMessageDialog(GetPluginStringResource("PDFCreationFailedDialogText"),
-                                       GetPluginStringResource("PDFCreationFailedDialogTitle")).Show(false);
+                                       GetPluginStringResource("PDFCreationFailedDialogTitle")).Show();
             }
             finally
             {
@@ -690,7 +690,7 @@ namespace VPP_PdfReport
                         {
                             new MessageDialog(string.Format(GetPluginStringResource("SavePdfReportWarningFileInUseDialogText"), Path.GetFileName(saveFileDialog.FileName)),
                                               GetPluginStringResource("SavePdfReportWarningFileInUseDialogTitle"),
-                                              MessageBoxButton.OK, MessageBoxImage.Warning).Show(false);
+                                              MessageBoxButton.OK, MessageBoxImage.Warning).Show();
                             continue;
                         }
                         bRes = CreateAndWritePdfReport(saveFileDialog.FileName);
@@ -738,7 +738,7 @@ namespace VPP_PdfReport
             if (string.IsNullOrEmpty(base64Pdf))
             {
                 new ErrorMessageDialog(GetPluginStringResource("PDFCreationFailedDialogText"),
-                                       GetPluginStringResource("PDFCreationFailedDialogTitle")).Show(false);
+                                       GetPluginStringResource("PDFCreationFailedDialogTitle")).Show();
                 return false;
             }
             File.WriteAllBytes(reportFilename, Convert.FromBase64String(base64Pdf.Replace("data:application/pdf;base64,", "")));

@@ -650,7 +650,7 @@ namespace VPP_CamExport
               if (bRes == false)
               {
                 new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                       GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                       GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
                 // The finally block still runs on this early return, so PluginFinished is raised
                 // with the unsuccessful result.
                 return false;
@@ -669,7 +669,7 @@ namespace VPP_CamExport
       {
         Logger.LogException("Generating PDF report failed!", ex);
         new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                               GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                               GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
       }
       finally
       {
@@ -1527,7 +1527,7 @@ namespace VPP_CamExport
                 new MessageDialog(string.Format(GetPluginStringResource("SaveCamExportWarningFileInUseDialogText"),
                                                 Path.GetFileName(reportFilenameToSave)),
                                  GetPluginStringResource("SaveCamReportWarningFileInUseDialogTitle"),
-                                 MessageBoxButton.OK, MessageBoxImage.Warning).Show(false);
+                                 MessageBoxButton.OK, MessageBoxImage.Warning).Show();
               }
               else
               {
@@ -1610,7 +1610,7 @@ namespace VPP_CamExport
         if (base64Pdf == null || base64Pdf == "")
         {
           new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
 
           return false;
         }
@@ -1625,7 +1625,7 @@ namespace VPP_CamExport
           await Logger.LogErrorAsync("GeneratePdfReport() failed! Result from pdf generation is corrupt!");
 
           new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
 
           return false;
         }
@@ -1645,7 +1645,7 @@ namespace VPP_CamExport
               .LogExceptionAsync("CreateAndWritePdfReport() failed! Could not create pdf file!", e);
 
          new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
 
         return false;
       }
@@ -1669,7 +1669,7 @@ namespace VPP_CamExport
         {
           await Logger.LogErrorAsync("OpenPdfReport() failed! Could not open file!");
           new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
           // A missing file is still reported as success after the error dialog is shown.
           bRes = true;
         }
@@ -2039,7 +2039,7 @@ namespace VPP_CamExport
           idx = 1;
         }
         else if (this.CurrentRecordData.StreamCount == 1 &&
-                 FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Center == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
+                 FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Both == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
         {
           // seat mat
           // for seatmat it is allowed to have 1 clip on the center (on top) AND NOT USE IT
@@ -2100,7 +2100,7 @@ namespace VPP_CamExport
           idx = 1;
         }
         else if (this.CurrentRecordData.StreamCount == 1 &&
-                 FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Center == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
+                 FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Both == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
         {
           // seat mat
           // for seatmat it is allowed to have 1 clip on the center (on top) AND NOT USE IT
