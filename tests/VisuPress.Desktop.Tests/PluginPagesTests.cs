@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Jint;
+using Xunit;
+
+namespace VisuPress.Desktop.Tests
+{
+    /// <summary>
+    /// The plug-ins' export pages (CamExportPDF.html, PdfReport.html with VPPdfWriter.js) run in
+    /// Jint instead of WPF's WebBrowser; they are called the way CamExportScreen and
+    /// PdfOptionsScreen call them through InvokeScript.
+    /// </summary>
+    public class PluginPagesTests
+    {
+        private static Engine LoadPage(string page)
+        {
+            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginPages");
+            Engine engine = new Engine();
+            engine.Execute("var window = this; var document = { el: {}, getElementById: function (id) { return this.el[id] || (this.el[id] = { innerHTML: '' }); } };");
+            engine.Execute(File.ReadAllText(Path.Combine(dir, "VPPdfWriter.js")));
+            foreach (Match script in Regex.Matches(File.ReadAllText(Path.Combine(dir, page)), "<script type=\"text/javascript\">(.*?)</script>", RegexOptions.Singleline))
+            {
+                engine.Execute(script.Groups[1].Value);
+            }
+            return engine;
+        }
+
+        private static string Call(Engine engine, string function, params object[] args)
+        {
+            return engine.Invoke(function, args).ToString();
+        }
+
+        private static string Pdf(string dataUrl)
+        {
+            Assert.StartsWith("data:application/pdf;base64,", dataUrl);
+            return Encoding.GetEncoding("ISO-8859-1").GetString(Convert.FromBase64String(dataUrl.Substring(28)));
+        }
+
+        /// <summary>
+        /// An RGBA PNG (8 bit, no interlace) whose rows use the filters None, Sub, Up, Average and
+        /// Paeth in turn; CRC and Adler fields are left zero (the page doesn't check them).
+        /// </summary>
+        private static string Png(byte[][] rgbaRows)
+        {
+            int width = rgbaRows[0].Length / 4, y = 0;
+            MemoryStream raw = new MemoryStream();
+            byte[] prev = new byte[rgbaRows[0].Length];
+            foreach (byte[] row in rgbaRows)
+            {
+                int filter = y++ % 5;
+                raw.WriteByte((byte)filter);
+                for (int x = 0; x < row.Length; x++)
+                {
+                    int a = x >= 4 ? row[x - 4] : 0, b = prev[x], c = x >= 4 ? prev[x - 4] : 0, p = a + b - c;
+                    int paeth = (Math.Abs(p - a) <= Math.Abs(p - b) && Math.Abs(p - a) <= Math.Abs(p - c)) ? a : (Math.Abs(p - b) <= Math.Abs(p - c) ? b : c);
+                    int[] predictor = { 0, a, b, (a + b) / 2, paeth };
+                    raw.WriteByte((byte)(row[x] - predictor[filter]));
+                }
+                prev = row;
+            }
+            MemoryStream z = new MemoryStream();
+            z.WriteByte(0x78); z.WriteByte(0x9C);
+            using (DeflateStream deflate = new DeflateStream(z, CompressionLevel.Optimal, true)) { raw.WriteTo(deflate); }
+            z.Write(new byte[4], 0, 4);
+
+            MemoryStream png = new MemoryStream();
+            png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
+            void Chunk(string type, byte[] data)
+            {
+                png.Write(new[] { (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length }, 0, 4);
+                png.Write(Encoding.ASCII.GetBytes(type), 0, 4);
+                png.Write(data, 0, data.Length);
+                png.Write(new byte[4], 0, 4);
+            }
+            Chunk("IHDR", new byte[] { 0, 0, 0, (byte)width, 0, 0, 0, (byte)rgbaRows.Length, 8, 6, 0, 0, 0 });
+            Chunk("IDAT", z.ToArray());
+            Chunk("IEND", new byte[0]);
+            return "data:image/png;base64," + Convert.ToBase64String(png.ToArray());
+        }
+
+        private static byte[][] Pixels(int width, int height, Func<int, int, byte[]> rgba)
+        {
+            return Enumerable.Range(0, height).Select(y => Enumerable.Range(0, width).SelectMany(x => rgba(x, y)).ToArray()).ToArray();
+        }
+
+        private static byte[] RunLengthDecode(string data)
+        {
+            List<byte> output = new List<byte>();
+            for (int i = 0; data[i] != 128;)
+            {
+                int length = data[i++];
+                if (length < 128) { output.AddRange(data.Substring(i, length + 1).Select(ch => (byte)ch)); i += length + 1; }
+                else { output.AddRange(Enumerable.Repeat((byte)data[i++], 257 - length)); }
+            }
+            return output.ToArray();
+        }
+
+        private static string Stream(string pdf, int objectNumber)
+        {
+            Match m = new Regex(objectNumber + @" 0 obj\n<<[^>]*/Length (\d+) >>\nstream\n").Match(pdf);
+            return pdf.Substring(m.Index + m.Length, int.Parse(m.Groups[1].Value));
+        }
+
+        [Fact]
+        public void CamExportPage_PrintsEachCheckedSensorAtItsSizeInMillimetres()
+        {
+            Engine page = LoadPage("CamExportPDF.html");
+            string image = Png(Pixels(4, 9, (x, y) => new byte[] { (byte)(x * 60), (byte)(y * 25), 200, 255 }));
+            page.Invoke("SetDynamicVariableFromExternal", "IsLeftSensorCheckboxChecked", true);
+            page.Invoke("SetDynamicVariableFromExternal", "IsRightSensorCheckboxChecked", false);
+            page.Invoke("SetDynamicVariableFromExternal", "PageSize", "'a3'");
+            foreach (string pageId in new[] { "1", "2" })
+            {
+                page.Invoke("SetPageInfos", pageId, "headline", "PlantaPress " + pageId, "img_vis_data", image, "img_px_width", "4", "img_px_height", "9",
+                            "img_mm_width", "100", "img_mm_height", "225");
+            }
+
+            string pdf = Pdf(Call(page, "buildAllNew"));
+
+            Assert.Single(Regex.Matches(pdf, "/Type /Page "));
+            Assert.Contains("/MediaBox [0 0 841.89 1190.55]", pdf);
+            // 100 x 225 mm in points (72 per inch).
+            Assert.Contains("q 283.46 0 0 637.8 ", pdf);
+            Assert.Contains("(PlantaPress 1) Tj", pdf);
+        }
+
+        [Fact]
+        public void CamExportPage_GivesNoPdfWhenNoSideIsChecked()
+        {
+            Engine page = LoadPage("CamExportPDF.html");
+            page.Invoke("SetPageInfos", "1", "headline", "PlantaPress 1");
+            page.Invoke("SetDynamicVariableFromExternal", "IsLeftSensorCheckboxChecked", false);
+
+            Assert.Equal("", Call(page, "buildAllNew"));
+        }
+
+        [Fact]
+        public void PdfWriter_StoresFilteredRgbaPngAsItsPixelsWithAlphaMask()
+        {
+            byte[][] rows = Pixels(7, 10, (x, y) => new byte[] { (byte)(x * 37 + y), (byte)(y * 23), (byte)(x * y * 5), (byte)(x < 3 ? 255 : y * 20) });
+            Engine page = LoadPage("CamExportPDF.html");
+            page.Execute("var doc = new VPPdf.Document(); var ok = doc.addPage('a4').image('" + Png(rows) + "', 10, 10, 20, 20); var url = doc.toDataUrl();");
+            string pdf = Pdf(page.GetValue("url").ToString());
+
+            Assert.True(page.GetValue("ok").AsBoolean());
+            Match image = Regex.Match(pdf, @"(\d+) 0 obj\n<< /Type /XObject /Subtype /Image /Width 7 /Height 10 /ColorSpace /DeviceRGB [^>]*/SMask (\d+) 0 R");
+            Assert.Equal(rows.SelectMany(r => r.Where((v, i) => i % 4 != 3)).ToArray(), RunLengthDecode(Stream(pdf, int.Parse(image.Groups[1].Value))));
+            Assert.Equal(rows.SelectMany(r => r.Where((v, i) => i % 4 == 3)).ToArray(), RunLengthDecode(Stream(pdf, int.Parse(image.Groups[2].Value))));
+        }
+
+        [Fact]
+        public void PdfReportPage_PrintsTheChosenPagesOfTheLastReportOnly()
+        {
+            Engine page = LoadPage("PdfReport.html");
+            page.Invoke("setPageCounterText", "Page {0} of {1}");
+            page.Invoke("SetPageInfos", "1", "headline", "Patient", "options", "Name", "label_Name", "Name", "value_Name", "Anna Muster");
+            page.Invoke("SetPageInfos", "3", "headline", "Maximum pressure", "count", "2");
+            page.Invoke("SetPageInfos", "4", "headline", "Average pressure", "count", "2");
+            page.Invoke("SetPDFOption", "NameIsChecked", true);
+            page.Invoke("SetPDFOption", "MaxFrameCheckBoxIsChecked", true);
+            page.Invoke("SetPDFOption", "AvgFrameCheckBoxIsChecked", false);
+            string first = Pdf(Call(page, "buildAllNew"));
+
+            page.Invoke("ResetReport");
+            page.Invoke("SetPageInfos", "1", "headline", "Patient");
+            page.Invoke("SetPDFOption", "MaxFrameCheckBoxIsChecked", true);
+            string second = Pdf(Call(page, "buildAllNew"));
+
+            Assert.Equal(2, Regex.Matches(first, "/Type /Page ").Count);
+            Assert.Contains("(Anna Muster) Tj", first);
+            Assert.Contains("(Maximum pressure) Tj", first);
+            Assert.DoesNotContain("(Average pressure) Tj", first);
+            Assert.Contains("(Page 2 of 2) Tj", first);
+            Assert.Single(Regex.Matches(second, "/Type /Page "));
+            Assert.DoesNotContain("(Maximum pressure) Tj", second);
+        }
+    }
+}
