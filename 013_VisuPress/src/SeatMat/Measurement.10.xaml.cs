@@ -1,10 +1,6 @@
-using DotNetProjects.Input.Toolkit;
 using FtdiCommunication;
-using FtdiCommunication.ESD;
 using FtdiCommunication.MatrixSensor;
 using Helpers;
-using Helpers.Enums;
-using Helpers.Interface;
 using Microsoft.Win32;
 using System;
 using System.Collections.Concurrent;
@@ -18,15 +14,10 @@ using System.Windows.Interop;
 using System.Xml.Serialization;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.AppPageTurning;
-using Talmevio.AppConstructionKit.Notifications;
-using Talmevio.AppConstructionKit.Security;
 using VisuPressPlugins;
 using VisuPress.SeatMat;
 using VisuPress.FileListInfo;
 using VisuPress.Logging;
-using VisuPress.SeatMat.Dialogs;
-using VisuPressPlugins.TranslationAttributes;
 
 namespace VisuPress.SeatMat
 {

@@ -14,20 +14,13 @@ namespace VisuPress.SeatMat {
     using FtdiCommunication;
     using Helpers;
     using MasterDataComponents;
-    using MasterDataComponents.MasterData.Patient;
-    using MasterDataComponents.MasterData.PatientCategory;
-    using MasterDataComponents.MasterData.PatientList;
-    using MasterDataComponents.MasterData.Pressure;
-    using MasterDataComponents.MasterData.User;
     using Microsoft.WindowsAPICodePack.DirectX;
     using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
     using Microsoft.WindowsAPICodePack.DirectX.DirectWrite;
     using MeasuringComponents;
-    using MeasuringComponents.MapPressureLib;
     using Talmevio.AppConstructionKit.AppPage;
     using VisuPress.FileListInfo;
     using VisuPress.Logging;
-    using WebApiClient;
     using Path = System.IO.Path;
 
     /// <summary>

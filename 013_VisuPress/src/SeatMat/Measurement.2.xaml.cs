@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.ToastMessages;
 using VisuPress.Logging;
 using VisuPressPlugins;
 

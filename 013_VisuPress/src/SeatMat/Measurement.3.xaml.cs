@@ -2,7 +2,6 @@ using FtdiCommunication;
 using Helpers;
 using Helpers.Extensions;
 using MasterDataComponents;
-using Microsoft.Web.WebView2.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -17,15 +16,10 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit;
-using Talmevio.AppConstructionKit.AppCommands;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.AppResources;
-using Talmevio.AppConstructionKit.AppStyle;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
-using VisuPress.InteropContracts;
-using VisuPress.InteropContracts.VisuPressHuman;
 using VisuPress.Logging;
 
 namespace VisuPress.SeatMat

@@ -13,7 +13,6 @@ namespace VisuPress.SeatMat
     using System.Windows.Threading;
     using System.Windows.Interop;
 
-using Talmevio.AppConstructionKit.Localize;
 using MeasuringComponents;
     using VisuPressPlugins;
 

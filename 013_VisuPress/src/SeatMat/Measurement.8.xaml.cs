@@ -4,8 +4,6 @@ using Helpers;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.Logging;
-using VisuPress.MasterData;
-using VisuPress.PluginBase;
 using VisuPressPlugins;
 
 namespace VisuPress.SeatMat

@@ -1,13 +1,9 @@
-using DotNetProjects.Input.Toolkit;
 using Helpers;
 using Helpers.Extensions;
 using MasterDataComponents;
-using Microsoft.Web.WebView2.Core;
 using MeasuringComponents;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
-using Microsoft.WindowsAPICodePack.DirectX.Direct3D11;
 using Microsoft.WindowsAPICodePack.DirectX.DirectWrite;
-using Microsoft.Xaml.Behaviors;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -29,9 +25,7 @@ using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
-using VisuPressBaseControls;
 using VisuPressPlugins;
-using WebAPIClientComponents;
 using HiddenMode = System.Windows.Controls.Primitives.PlacementMode;
 
 

@@ -1,10 +1,7 @@
 using Direct2D;
 using Direct2D.Controls.PressureVisualization;
 using Helpers;
-using MeasuringComponents.Sensors;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
-using MotionComponents;
-using SignalProcessing;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,14 +14,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using FtdiCommunication;
-using FtdiCommunication.Commands;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppPage;
 using Talmevio.AppConstructionKit.Navigation;
 using VisuPress;
-using VisuPress.Helpers.TextResources.GeneralTextResources;
 using VisuPress.Logging;
-using VisuPress.Logging.Tools;
 using VisuPressPlugins;
 
 namespace VisuPress.SeatMat

@@ -1,6 +1,5 @@
 using MasterDataComponents;
 using MeasuringComponents;
-using MeasuringComponents.Pressure.Translations;
 using MeasuringComponents.Pressure.MatrixSensor;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor.Pressure;
@@ -22,15 +21,9 @@ using System.ComponentModel.Composition;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using VisuPressProjectEditor;
-using VisuPress.SeatMat.Controls;
-using VisuPress.SeatMat.PageControl;
-using VisuPress.SeatMat.PageControl.Base;
-using VisuPressPlugins.SubWindows;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using System.Windows.Controls.Primitives;
-using VisuPress.SeatMat.Validation;
 using System.Windows.Threading;
 
 namespace VisuPress.SeatMat

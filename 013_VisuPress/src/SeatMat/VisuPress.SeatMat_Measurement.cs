@@ -9,18 +9,10 @@ using System.Windows.Controls.Primitives;
 using Direct2D;
 using FtdiCommunication;
 using MasterDataComponents;
-using Talmevio.Inventory;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.UserControls;
-using Talmevio.AppConstructionKit.UserControls.CommandBar;
-using Talmevio.AppConstructionKit.ViewModels.CommandBar;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using VisuPress.Legacy;
-using Talmevio.Inventory.LocalRepository;
-using Talmevio.Inventory.LocalRepository.Legacy;
-using Talmevio.Inventory.LocalRepository.Model;
 using System.Windows.Threading;
 
 #endregion
