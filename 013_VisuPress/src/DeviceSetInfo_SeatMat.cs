@@ -1,4 +1,4 @@
-using FtdiCommunication.MatrixSensor.Pressure;
+﻿using FtdiCommunication.MatrixSensor.Pressure;
 using FtdiCommunication.MatrixSensor.Pressure.PlantaPress;
 using FtdiCommunication.MatrixSensor.Pressure.SeatMat;
 using Helpers;
@@ -91,6 +91,16 @@ namespace VisuPress
         public override MatrixSensorDeviceParametersBase GetGenericDeviceParameter(int clientIndex, ref Dictionary<ushort, byte[]> sensorProperties)
         {
             return new DeviceParameter_SeatMat_Generic();
+        }
+        /// <summary>
+        /// The page shows a mat in the visualizer of its position (the one mat of the set: 0), so
+        /// its position is that index, not Both as for a single sensor of another set.
+        /// </summary>
+        public override HorizontalPosition GetHorizontalPosition(int clientIndex)
+        {
+            if (!IsSensorDataDefined(clientIndex))
+                return HorizontalPosition.None;
+            return (HorizontalPosition)GetVisualizationPos(clientIndex);
         }
         #endregion
         #region PROTECTED METHODS

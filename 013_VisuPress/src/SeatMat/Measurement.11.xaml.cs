@@ -1,4 +1,4 @@
-namespace VisuPress.SeatMat {
+﻿namespace VisuPress.SeatMat {
     using System;
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
@@ -18,6 +18,7 @@ namespace VisuPress.SeatMat {
     using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
     using Microsoft.WindowsAPICodePack.DirectX.DirectWrite;
     using MeasuringComponents;
+    using Talmevio.AppConstructionKit.AppControls;
     using Talmevio.AppConstructionKit.AppPage;
     using VisuPress.FileListInfo;
     using VisuPress.Logging;
@@ -40,7 +41,7 @@ namespace VisuPress.SeatMat {
         /// given, and always hides it again. It reports the outcome as a ReadFileListInfoResult
         /// instead of throwing.
         /// </summary>
-        private async Task<ReadFileListInfoResult> UpdateAndReadFileListInfoAsync(ushort clientIdx, string filePath, CancellationToken cancellationToken, FrameworkElement waitScreenCtrl = null)
+        private async Task<ReadFileListInfoResult> UpdateAndReadFileListInfoAsync(ushort clientIdx, string filePath, CancellationToken cancellationToken, WaitScreenCtrl waitScreenCtrl = null)
         {
             ReadFileListInfoResult readFileListInfoResult = ReadFileListInfoResult.Unknown;
 
@@ -66,7 +67,7 @@ namespace VisuPress.SeatMat {
 
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    int expectedClientDevAddr = this.ConnectionManager.Connection.Clients.ClientAddressFromIndex(clientIdx);
+                    ushort expectedClientDevAddr = this.ConnectionManager.Connection.Clients.ClientAddressFromIndex(clientIdx);
                     if (!this.ConnectionManager.Connection.IsCompatibleClientConnected(clientIdx)) {
                         readFileListInfoResult = ReadFileListInfoResult.IncompatibleOrNoDevice;
                     }
@@ -116,7 +117,7 @@ namespace VisuPress.SeatMat {
                             throw new InvalidOperationException($"FileListInfoNotFound: Filelist info file not found on device with address={expectedClientDevAddr}!");
                         }
 
-                        FileListHeader header = FileListCsvParser.ReadHeader(fileData);
+                        FileListCsvHeader header = FileListCsvParser.ReadHeader(fileData);
                         // The header version is checked before the full parse, so a file in an
                         // unknown layout is never interpreted as entries.
                         if (header.FormatVersion != FileListCsvParser.SupportedFormatVersion) {
@@ -133,13 +134,13 @@ namespace VisuPress.SeatMat {
                         // With no "fil" entries nothing is imported or deleted, and the result is
                         // still Success.
                         if (entryList.Count(x => x.Type.Equals("fil", StringComparison.OrdinalIgnoreCase)) > 0) {
-                            string[] remoteDataList = entryList.Where(x => x.Type.Equals("fil", StringComparison.OrdinalIgnoreCase)).Select(x => x.Path).ToArray();
+                            string[] remoteDataList = entryList.Where(x => x.Type.Equals("fil", StringComparison.OrdinalIgnoreCase)).Select(x => filePath + x.Name).ToArray();
                             bool delFileListInfo = !ArrayHelper.IfAny(remoteDataList, null); // Important clean up in filelist.info
 
                             // Analyse file list...
-                            var remoteRecordFileNames = entryList.Where(x => x.Type.Equals("fil", StringComparison.OrdinalIgnoreCase) && x.Path.ToLower().EndsWith(recordFileExt)).Select(x => x.Path).ToList();
-                            var remoteInfoFileNames = entryList.Where(x => x.Type.Equals("fil", StringComparison.OrdinalIgnoreCase) && x.Path.ToLower().EndsWith(infoFileExt)).Select(x => x.Path).ToList();
-                            var remoteTaraDataFileNames = entryList.Where(x => x.Type.Equals("fil", StringComparison.OrdinalIgnoreCase) && x.Path.ToLower().EndsWith(taraInfoFileExt)).Select(x => x.Path).ToList();
+                            var remoteRecordFileNames = entryList.Where(x => x.Type.Equals("fil", StringComparison.OrdinalIgnoreCase) && x.Name.ToLower().EndsWith(recordFileExt)).Select(x => filePath + x.Name).ToList();
+                            var remoteInfoFileNames = entryList.Where(x => x.Type.Equals("fil", StringComparison.OrdinalIgnoreCase) && x.Name.ToLower().EndsWith(infoFileExt)).Select(x => filePath + x.Name).ToList();
+                            var remoteTaraDataFileNames = entryList.Where(x => x.Type.Equals("fil", StringComparison.OrdinalIgnoreCase) && x.Name.ToLower().EndsWith(taraInfoFileExt)).Select(x => filePath + x.Name).ToList();
 
                             int oldProgress = 0;
                             // After this loop, each list holds null for the files that were
@@ -190,7 +191,7 @@ namespace VisuPress.SeatMat {
                                                 }
                                                 else
                                                 {
-                                                    var recordEntry = entryList.FirstOrDefault(x => x.Path == recInfoFileName);
+                                                    var recordEntry = entryList.FirstOrDefault(x => filePath + x.Name == recInfoFileName);
                                                     if (recordEntry != null)
                                                     {
                                                         var recordInfo = recordEntry.RecordInfo;

@@ -1,4 +1,4 @@
-using Microsoft.Win32;
+﻿using Microsoft.Win32;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.Logging;
@@ -340,7 +340,7 @@ namespace VisuPress.SeatMat {
 						// ran, so the history button can be toggled on without a record having
 						// been opened.
 						if (bRes)
-							await this.ToggleAppBarButton(this.HistoryViewButton, ToggleStatus.On);
+							await this.ToggleAppBarButton(this.HistoryViewButton, AppPageBase.ToggleStatus.On);
 					}
 					else {
 						var dlg = new ErrorMessageDialog(VPResX.VisuPressMainWindow.ErrorRecordListEmptyDialogText, VPResX.VisuPressMainWindow.ErrorRecordListEmptyDialogTitle);
@@ -412,8 +412,8 @@ namespace VisuPress.SeatMat {
 
 				DisableStartViewButtons();
 
-				if(this.VisuPressMainWindow.UsedPlantaPress_ConnectionScreen != null && this.ConnectionManager != null) {
-					this.ConnectionManager.Connection.ConnectionControl.InitConnectionProcessControl(this.VisuPressMainWindow.UsedPlantaPress_ConnectionScreen.ConnectionScreenCtrl);
+				if(this.VisuPressMainWindow.UsedSeatMat_ConnectionScreen != null && this.ConnectionManager != null) {
+					this.ConnectionManager.Connection.ConnectionControl.InitConnectionProcessControl(this.VisuPressMainWindow.UsedSeatMat_ConnectionScreen.ConnectionScreenCtrl);
 					this.ConnectionManager.Connection.ConnectionControl.InitDeviceConnectionTopology(true);
 
 					ResetClientsConnectionInfos();
@@ -562,7 +562,7 @@ namespace VisuPress.SeatMat {
 			m_GaitProfileChartCtrl = new Direct2D.Controls.Charts.MatrixSensorChartControl(this.GaitProfileCanvas, VizViewSingleton.VisualizationCount);
 			this.GaitProfileCanvas.InvalidateVisual();
 
-			this.UpdateMode = Direct2D.Controls.Charts.ChartUpdateMode.Update;
+			this.UpdateMode = Direct2D.Controls.Charts.ChartUpdateMode.BrushBuffered;
 
 			this.Direct2DCtrls_IdleRefreshTimer.Start();
 		}
@@ -573,7 +573,7 @@ namespace VisuPress.SeatMat {
 			// chart controls are assumed to have been created by StartD2DControls.
 			if(this.m_arrVisCtrls != null) {
 				for(int i = 0; i < this.m_arrVisCtrls.Length; i++) {
-					if(this.m_arrVisCtrls[i].IsDisposed == false)
+					if(this.m_arrVisCtrls[i]?.IsDisposed == false)
 						this.m_arrVisCtrls[i].Dispose();
 				}
 			}

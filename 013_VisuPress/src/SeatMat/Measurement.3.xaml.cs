@@ -1,4 +1,4 @@
-using FtdiCommunication;
+﻿using FtdiCommunication;
 using Helpers;
 using Helpers.Extensions;
 using MasterDataComponents;
@@ -25,6 +25,7 @@ using VisuPress.Logging;
 namespace VisuPress.SeatMat
 {
     using VPResX = global::VPResX.SeatMatMeasurementPage;
+    using RecordInfoCheckResult = VisuPress.PlantaPress.RecordInfoCheckResult;
 
     /// <summary>
     /// Interaktionslogik für eine Measurement

@@ -19,7 +19,6 @@ using VisuPress.Logging;
 using VisuPressPlugins;
 using VPResX;
 using CheckBox = System.Windows.Controls.CheckBox;
-using ListView = MasterDataComponents.ListView;
 using TextBox = System.Windows.Controls.TextBox;
 
 namespace VisuPress.SeatMat

@@ -1,4 +1,4 @@
-using FtdiCommunication;
+﻿using FtdiCommunication;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using VisuPress.Logging;
 using VPResX;
 using Talmevio.AppConstructionKit.AppControls;
+using Talmevio.AppConstructionKit.AppPage;
 
 namespace VisuPress.SeatMat
 {
@@ -64,7 +65,7 @@ using MeasuringComponents;
 
                     await ResetCalibration();
 
-                    await ToggleAppBarButton(LiveViewButton, ToggleStatus.Play);
+                    await ToggleAppBarButton(LiveViewButton, AppPageBase.ToggleStatus.Play);
 
                     DeviceSetLabelText = CreateDeviceSetLabelText();
                     NotifyPropertyChanged(nameof(PlayPauseButtonText));
@@ -89,8 +90,8 @@ using MeasuringComponents;
                     MaxScaleValueEdit.IsEnabled = true;
                     MinScaleValueEdit.IsEnabled = true;
 
-                    MAXSCALE = Settings.Default.VisuPressMaxInitScale;
-                    MINSCALE = Settings.Default.VisuPressMinScale;
+                    MAXSCALE = VPResX.Settings.Default.VisuPressMaxInitScale;
+                    MINSCALE = VPResX.Settings.Default.VisuPressMinScale;
 
 
                     // Each sensor connection of the device set gets its own tare data and
@@ -141,7 +142,7 @@ using MeasuringComponents;
                     ShowLiveCop = GeneralSettings.IsShowLiveCopSelected;
                     ToggleLiveCopButton();
 
-                    await ToggleAppBarButton(LiveViewButton, ToggleStatus.Stop);
+                    await ToggleAppBarButton(LiveViewButton, AppPageBase.ToggleStatus.Stop);
 
                 }
             }

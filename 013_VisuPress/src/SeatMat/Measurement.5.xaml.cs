@@ -358,7 +358,7 @@ namespace VisuPress.SeatMat
 		{
 			bool bResult = false;
 
-			await this.ShowWaitScreenAsync( this.GetPageStringResource( "WaitScreenMsg_RemoveFiles" ), 0, null, true );
+			await this.ShowWaitScreenAsync( this.GetPageStringResource( "WaitScreenMsg_RemoveFiles" ) );
 			try
 			{
 				var cm = this.CurrentConnectionManager;
@@ -428,7 +428,7 @@ namespace VisuPress.SeatMat
 							}
 							break;
 
-						case FileSelectionResultType.SelectionDone:
+						case FileSelectionResultType.Cancel:
 							await this.CurrentMasterDataCollection.ReloadOriginalData( this.CurrentMasterData.Id );
 							await this.RefreshHasRecordState();
 							this.CloseDownloadSelection();

@@ -9,6 +9,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
+using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using Microsoft.Xaml.Behaviors;
 using Talmevio.AppConstructionKit.AppControls;
@@ -362,7 +363,7 @@ namespace VisuPress.SeatMat
 
 					// The restore reuses the live view completion path, so a restored session
 					// always ends in live view, whatever bForDownloadRecord says.
-					bIsRestoredSession = await ConnectionSelectionFinishedForLiveViewAsync(ConnectionManager.GetSession(this.VisuPressApp.ActiveConnectionSessionId).DeviceSetInfo);
+					bIsRestoredSession = await ConnectionSelectionFinishedForLiveViewAsync(VisuPressApp.SeatMat_ConnectionManager.Sessions.GetSession(this.VisuPressApp.ActiveConnectionSessionId).DeviceSetInfo);
 
 					// Once connected, the start-view buttons and both hint popups are cleared,
 					// since they only guide the user before a connection exists.

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Threading.Tasks;
 using Helpers;
 using Talmevio.AppConstructionKit.AppControls;
@@ -45,7 +45,7 @@ namespace VisuPress.SeatMat
                 }
 
                 // activate record data button
-                await this.ToggleAppBarButton(RecordDataButton, AppPageBase.ToggleStatus.Active);
+                await this.ToggleAppBarButton(RecordDataButton, AppPageBase.ToggleStatus.On);
                 return initSuccesful;
             }
             catch (Exception loadException)

@@ -152,7 +152,7 @@ namespace VisuPress.SeatMat
 						// check on which last MessageDialog button user interaction is needed, before save/open just downloaded data file...?
 						switch (DownloadingRecordsHandleStates.Last())
 						{
-							case DownloadHandleState.EditAndSaveAsFile:
+							case DownloadHandleState.Skip:
 								{
 									bOverwriteRecord = false;
 									// With EditAndSaveAsFile nothing is saved here and Successful
@@ -280,7 +280,7 @@ namespace VisuPress.SeatMat
 								// add shape of contour as image...
 								string imageNameShape = Path.GetFileNameWithoutExtension(fileName) + sensorTypeAndHWVersion + "_CellIndices.png";
 								string imageShapePath = Path.Combine(Path.GetDirectoryName(fileName), imageNameShape);
-								var bmShape = new WriteableBitmap(visualizer.ReturnBorderBitmapSourceForCsvExport(true, ZoneDraw.Any));
+								var bmShape = new WriteableBitmap(visualizer.ReturnBorderBitmapSourceForCsvExport(true, ZoneDraw.All));
 								await this.SaveImageAsPngFile(imageShapePath, bmShape, true);
 
 								// add info file about placement
@@ -296,7 +296,7 @@ namespace VisuPress.SeatMat
 								// add shape of contour as image...
 								string imageNameShape = Path.GetFileNameWithoutExtension(fileName) + sensorTypeAndHWVersion + "_Shape.png";
 								string imageShapePath = Path.Combine(Path.GetDirectoryName(fileName), imageNameShape);
-								var bmShape = new WriteableBitmap(visualizer.ReturnBorderBitmapSourceForCsvExport(false, ZoneDraw.Any));
+								var bmShape = new WriteableBitmap(visualizer.ReturnBorderBitmapSourceForCsvExport(false, ZoneDraw.All));
 								await this.SaveImageAsPngFile(imageShapePath, bmShape, true);
 
 								// add info file about contour points

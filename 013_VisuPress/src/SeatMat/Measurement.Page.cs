@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -9,11 +9,13 @@ using System.Windows.Media;
 using Direct2D.Controls.Charts;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
+using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using MasterDataComponents;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
+using SolidColorBrush = System.Windows.Media.SolidColorBrush;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.Logging;
 using VisuPressPlugins;
@@ -93,12 +95,12 @@ namespace VisuPress.SeatMat
         /// <summary>
         /// Shows on a command bar button what its mode does now.
         /// </summary>
-        private Task ToggleAppBarButton(Button button, ToggleStatus status)
+        private Task ToggleAppBarButton(Button button, Talmevio.AppConstructionKit.AppPage.AppPageBase.ToggleStatus status)
         {
             return Dispatcher.InvokeAsync(() =>
             {
                 button.Tag = status;
-                if (status == ToggleStatus.Stop || status == ToggleStatus.Off)
+                if (status == Talmevio.AppConstructionKit.AppPage.AppPageBase.ToggleStatus.Stop || status == Talmevio.AppConstructionKit.AppPage.AppPageBase.ToggleStatus.Off)
                     DehighlightingButton(button);
                 else
                     button.Background = FindResource("CmdBarBtnDownBackground") as Brush;
@@ -358,7 +360,8 @@ namespace VisuPress.SeatMat
             float[][] maxLine = new float[m_arrClientsFrameSensorValueLine.Length][];
             for (int s = 0; s < maxLine.Length; s++)
                 maxLine[s] = m_arrClientsFrameSensorValueLine[s]?.Skip(startFrame).Take(frameCount).Select(f => f == null || f.Length == 0 ? 0 : f.Max()).ToArray() ?? new float[0];
-            GaitProfileChartCtrl.SetData(maxLine, m_arrFramesTimeKeyLine.Skip(startFrame).Take(frameCount).ToArray());
+            // the seat mat is one stream: its maximum line is the chart's first (left) line
+            GaitProfileChartCtrl.CurrentChartData_LeftValues = maxLine.Length > 0 ? maxLine[0] : new float[0];
             m_ChartItemsSize = frameCount;
             UpdateGeneralMarkerInCharts();
             UpdateGeneralMarkerAreasInCharts();

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -168,7 +168,7 @@ namespace VisuPress.SeatMat
         /// <summary>True while a click on the visualisation sets a reference marker.</summary>
         public bool IsSetFlagMode { get { return m_bIsSetFlagMode; } set { SetAndNotify(ref m_bIsSetFlagMode, value); } }
         public int MaxMasspointsOnVisualizerDefinedByTime { get; set; } = 0;
-        public ChartUpdateMode UpdateMode { get; set; } = ChartUpdateMode.Update;
+        public ChartUpdateMode UpdateMode { get; set; } = ChartUpdateMode.Complete;
         #endregion
 
         #region Tara and calibration
@@ -249,7 +249,7 @@ namespace VisuPress.SeatMat
         public double Device0OverallAvgPressureAreaCM2 { get { return m_Device0OverallAvgPressureAreaCM2; } set { SetAndNotify(ref m_Device0OverallAvgPressureAreaCM2, value); } }
         public bool ShowDevice0Values => m_lstCurrentIMUData != null && m_lstCurrentIMUData.Count > 0;
         /// <summary>Signs that turn the IMU axes of the first mat into the axes of the view.</summary>
-        public Vector3 Device0IMUAccelerationMultipliers { get; } = new Vector3(1, 1, 1);
+        public System.Windows.Media.Media3D.Vector3D Device0IMUAccelerationMultipliers { get; } = new System.Windows.Media.Media3D.Vector3D(1, 1, 1);
         #endregion
     }
 }

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using FtdiCommunication;
 using Helpers;
+using Helpers.Extensions;
 using MasterDataComponents;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
@@ -126,7 +127,8 @@ namespace VisuPress.SeatMat
         /// </summary>
         private object RecordSelectionInit()
         {
-            return SeatMatRecordOrder.ParentsWithChildren(RecordList, r => r.Id, r => r.ParentRecordId, r => r.IsChildRecord, r => r.RecordStart);
+            return SeatMatRecordOrder.ParentsWithChildren(RecordList, r => r.Id, r => r.ParentRecordId, r => r.IsChildRecord,
+                r => DateTime.TryParse(r.RecordStart, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out DateTime start) ? start : DateTime.MinValue);
         }
 
         /// <summary>

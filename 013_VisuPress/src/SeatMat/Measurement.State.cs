@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -73,6 +73,7 @@ namespace VisuPress.SeatMat
         private DeviceSetConfigContainer m_CurrentConnectedDeviceSetConfig = new DeviceSetConfigContainer();
         private SensorInterpolationVariant m_CurrentSensorInterpolationVariant;
         private CancellationTokenSource m_ReadDeviceFileListCancellationTokenSource = new CancellationTokenSource();
+        private DebuggerWindow m_loggerWindow = null;
 
         // record download of the connected mats
         private string m_OnEndRecordTransferData_RecordDescriptionFromRecordHeader = "";

@@ -2,6 +2,7 @@ using Direct2D;
 using Direct2D.Controls.PressureVisualization;
 using Helpers;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
+using SolidColorBrush = System.Windows.Media.SolidColorBrush;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -54,11 +55,11 @@ namespace VisuPress.SeatMat
 			{
 				if (ConnectionManager.Files.IsFileListInfoSupported)
 				{
-					DevRecordSelectionList = await InitDownloadRecordDataSelection2();
+					DevRecordSelectionList = (List<DeviceFileInfo>)await InitDownloadRecordDataSelection2();
 				}
 
 				else
-					DevRecordSelectionList = await InitDownloadRecordDataSelection();
+					DevRecordSelectionList = (List<DeviceFileInfo>)await InitDownloadRecordDataSelection();
 			}
 			catch(Exception e)
 			{

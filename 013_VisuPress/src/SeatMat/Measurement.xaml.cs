@@ -789,7 +789,7 @@ namespace VisuPress.SeatMat
                         posVis[streamIdx] = CurrentDeviceSetInfo.GetHorizontalPosition(streamIdx);
                         // Border images are stored by position index and rotated by the same
                         // visualizer angle as the heatmaps, so that they overlay correctly.
-                        img_border[(int)posVis[streamIdx]] = VizViewSingleton.GetVisualizer((int)posVis[streamIdx]).ReturnBorderBitmapSource(VizViewSingleton.GetVisualizer((int)posVis[streamIdx]).BorderColor, VizViewSingleton.GetVisualizer((int)posVis[streamIdx]).BorderImageEffect, ZoneDraw.AllZones);
+                        img_border[(int)posVis[streamIdx]] = VizViewSingleton.GetVisualizer((int)posVis[streamIdx]).ReturnBorderBitmapSource(VizViewSingleton.GetVisualizer((int)posVis[streamIdx]).BorderColor, VizViewSingleton.GetVisualizer((int)posVis[streamIdx]).BorderImageEffect, ZoneDraw.All);
                         if (CurrentDataRecord.DeviceSetInfo != null)
                         {
                             var translation = new RotateTransform(VizViewSingleton.GetVisualizer((int)posVis[streamIdx]).RotationAngle);

@@ -28,6 +28,7 @@ using VisuPressPlugins;
 using VPResX;
 using Newtonsoft.Json.Linq;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
+using SolidColorBrush = System.Windows.Media.SolidColorBrush;
 using System.Windows.Input.StylusPlugIns;
 using System.Windows.Resources;
 using System.Runtime.InteropServices.ComTypes;
@@ -500,8 +501,8 @@ namespace VisuPress.SeatMat
                     MarkerArea markerArea = new MarkerArea()
                     {
                         DoRender = true,
-                        Label = VPResX.PlantaPressMeasurementPage.ChartCuttingAreaLabel,
-                        ToolTip = VPResX.PlantaPressMeasurementPage.ChartCuttingAreaTooltip,
+                        Label = VPResX.SeatMatMeasurementPage.ChartCuttingAreaLabel,
+                        ToolTip = VPResX.SeatMatMeasurementPage.ChartCuttingAreaTooltip,
                         StartIndex = m_nCuttingStartFrame,
                         EndIndex = m_nCuttingEndFrame,
                         Color = ((SolidColorBrush)FindResource("GaitProfileChart.CuttingAreaColor")).Color,

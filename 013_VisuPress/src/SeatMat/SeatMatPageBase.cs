@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -6,6 +6,7 @@ using System.Windows;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
 using MasterDataComponents;
+using MeasuringComponents.Pressure.MatrixSensor;
 using VisuPressPlugins;
 
 namespace VisuPress
@@ -165,6 +166,30 @@ namespace VisuPress
         /// Keeps one file of a download at a time in progress.
         /// </summary>
         public object AsyncDownloadQueueLock { get; } = new object();
+
+        /// <summary>
+        /// Set when the user chose to open the record just downloaded instead of saving it.
+        /// </summary>
+        protected bool UserChoiceOpenJustDownloadedFile { get; set; }
+
+        /// <summary>
+        /// Per sensor connection: the download of its stream ended successfully / has ended.
+        /// </summary>
+        protected bool[] StreamRecordEnded = new bool[0];
+        protected bool[] StreamRecordFinishResult = new bool[0];
+
+        /// <summary>
+        /// The progress messages of the current download, null until the first one.
+        /// </summary>
+        protected List<string> ProgressMessages { get; set; }
+        #endregion
+
+        #region Visualization
+        /// <summary>
+        /// The visualizers of the app; both measurement pages share them (the first page decides
+        /// the count, so both ask for the same).
+        /// </summary>
+        protected MatrixVisualizationViewSingleton VizViewSingleton = MatrixVisualizationViewSingleton.GetInstance(2);
         #endregion
     }
 

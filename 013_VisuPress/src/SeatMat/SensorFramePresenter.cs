@@ -34,7 +34,7 @@ namespace VisuPress.SeatMat
             var analyseFrame = new MatrixSensorsAnalyseFrame(new float[][] { sensorValues }, record.MinNmScale, record.MaxNmScale);
             var visualizer = vizView.GetVisualizer(visIdx);
             BitmapSource image = analyseFrame.GetSensorBitmapImage(0, visIdx, ref vizView, record.MinNmScale, record.MaxNmScale);
-            var border = visualizer.ReturnBorderBitmapSource(visualizer.BorderColor, visualizer.BorderImageEffect, ZoneDraw.AllZones);
+            var border = visualizer.ReturnBorderBitmapSource(visualizer.BorderColor, visualizer.BorderImageEffect, ZoneDraw.All);
             foreach (var marker in (referenceMarkers ?? new ReferenceMarkerItem[0]).Where(m => m != null && m.FrameIndex >= 0))
             {
                 var flag = analyseFrame.GetFlagMarkerImage(new FlagMarker());

@@ -1,4 +1,4 @@
-namespace VPResX
+﻿namespace VPResX
 {
     /// <summary>
     /// Texts of the seat-mat measurement page.
@@ -21,6 +21,8 @@ namespace VPResX
 
         public static string ChartCutMarkerEndLabel => ResourceManager.GetString("ChartCutMarkerEndLabel", Culture);
         public static string ChartCutMarkerStartLabel => ResourceManager.GetString("ChartCutMarkerStartLabel", Culture);
+        public static string ChartCuttingAreaLabel => ResourceManager.GetString("ChartCuttingAreaLabel", Culture);
+        public static string ChartCuttingAreaTooltip => ResourceManager.GetString("ChartCuttingAreaTooltip", Culture);
         public static string ClientIsCompatible_Text => ResourceManager.GetString("ClientIsCompatible_Text", Culture);
         public static string ClientIsNotCompatible_Text => ResourceManager.GetString("ClientIsNotCompatible_Text", Culture);
         public static string ClientIsUnknown_Text => ResourceManager.GetString("ClientIsUnknown_Text", Culture);
@@ -84,6 +86,8 @@ namespace VPResX
         public static string RemoveRecordButtonToolTip_Content => ResourceManager.GetString("RemoveRecordButtonToolTip_Content", Culture);
         public static string RemoveRecordsButtonLabel_Text => ResourceManager.GetString("RemoveRecordsButtonLabel_Text", Culture);
         public static string RemoveRecordsButtonToolTip_Content => ResourceManager.GetString("RemoveRecordsButtonToolTip_Content", Culture);
+        public static string SaveExportRecDialogFilter => ResourceManager.GetString("SaveExportRecDialogFilter", Culture);
+        public static string SaveExportRecDialogTitle => ResourceManager.GetString("SaveExportRecDialogTitle", Culture);
         public static string SDCardInvalidDialogText => ResourceManager.GetString("SDCardInvalidDialogText", Culture);
         public static string SDCardInvalidDialogTitle => ResourceManager.GetString("SDCardInvalidDialogTitle", Culture);
         public static string SaveExportCsvDialogFilter => ResourceManager.GetString("SaveExportCsvDialogFilter", Culture);

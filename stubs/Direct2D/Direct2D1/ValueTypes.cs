@@ -1,4 +1,4 @@
-// Stand-in for the Direct2D value types of Microsoft.WindowsAPICodePack.DirectX.Direct2D1
+﻿// Stand-in for the Direct2D value types of Microsoft.WindowsAPICodePack.DirectX.Direct2D1
 // (points, sizes, rectangles, colours, matrix, bitmap properties). They only hold their values.
 using System;
 
@@ -16,6 +16,11 @@ namespace Microsoft.WindowsAPICodePack.DirectX.Direct2D1
 
         public float X { get; set; }
         public float Y { get; set; }
+
+        public static bool operator ==(Point2F a, Point2F b) => a.X == b.X && a.Y == b.Y;
+        public static bool operator !=(Point2F a, Point2F b) => !(a == b);
+        public override bool Equals(object obj) => obj is Point2F p && p == this;
+        public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() << 1);
     }
 
     /// <summary>Point with unsigned integer coordinates (pixels).</summary>
