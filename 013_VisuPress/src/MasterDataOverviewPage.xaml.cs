@@ -39,7 +39,7 @@ namespace VisuPress
 
         public string TranslationResourceName => "MasterDataOverviewPage";
 
-        public override VisuPressPlugins.VisuPressPageType VisuPressPageType { get; protected set; } = VisuPressPlugins.VisuPressPageType.DisplayPage;
+        public override VisuPressPlugins.VisuPressPageType VisuPressPageType { get; protected set; } = VisuPressPlugins.VisuPressPageType.MasterDataOverview;
 
         #region LeftMenue Button Click Events
 

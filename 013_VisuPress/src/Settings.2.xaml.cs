@@ -12,9 +12,7 @@ using System.Windows.Threading;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.Theming;
 using VisuPress.Logging;
-using static GeneralDefinitions;
 using static VisuPress.GeneralSettings;
 using static VisuPress.VisuPressPageBase;
 
@@ -35,7 +33,7 @@ namespace VisuPress
                 {
                     // The database is reloaded only after a successful import, so the page shows
                     // the migrated data.
-                    if (await ImportOldPatientData("OldFileDatabase.vpzip", new PercentProgressCallback(ShowExportDatabasePercent), new PercentProgressCallback(ShowImportDatabasePercent), new PercentProgressCallbackExt(ShowImportDatabasePercentExtended)))
+                    if (await ImportOldPatientData("OldFileDatabase.vpzip", new PercentProgressCallback(ShowExportDatabasePercent), new PercentProgressCallback(ShowImportDatabasePercent), new PercentProgressCallbackEx(ShowImportDatabasePercentExtended)))
                     {
                         await new MessageDialog(GetPageStringResource("RecordImportSucceededDialogText"), GetPageStringResource("RecordImportSucceededDialogTitle"), MessageBoxButton.OK, MessageBoxImage.Information).ShowAsync();
 
@@ -59,7 +57,7 @@ namespace VisuPress
         /// and records from it. It returns true only when both imports succeed. On every other path
         /// it returns false and the temporary folder is removed.
         /// </summary>
-        private async Task<bool> ImportOldPatientData(string exportFileName, PercentProgressCallback percentProgressedExpCallback, PercentProgressCallback percentProgressedImpCallback, PercentProgressCallbackExt percentProgressedImpExtCallback)
+        private async Task<bool> ImportOldPatientData(string exportFileName, PercentProgressCallback percentProgressedExpCallback, PercentProgressCallback percentProgressedImpCallback, PercentProgressCallbackEx percentProgressedImpExtCallback)
         {
             bool success = false;
             string exportTempFolder, exportFile;
@@ -233,14 +231,14 @@ namespace VisuPress
 
             try
             {
-                importDone = await ImportOldPatientData("OldFileDatabase.vpzip", new PercentProgressCallback(ShowExportDatabasePercent), new PercentProgressCallback(ShowImportDatabasePercent), new PercentProgressCallbackExt(ShowImportDatabasePercentExtended));
+                importDone = await ImportOldPatientData("OldFileDatabase.vpzip", new PercentProgressCallback(ShowExportDatabasePercent), new PercentProgressCallback(ShowImportDatabasePercent), new PercentProgressCallbackEx(ShowImportDatabasePercentExtended));
                 if (importDone)
                 {
                     await new MessageDialog(GetPageStringResource("RecordImportSucceededDialogText"), GetPageStringResource("RecordImportSucceededDialogTitle"), MessageBoxButton.OK, MessageBoxImage.Information).ShowAsync();
 
                     try
                     {
-                        await ShowWaitScreenAsync(VisuPressMainWindow.WaitScreenMsg_LoadingDatabase, 0);
+                        await ShowWaitScreenAsync(VPResX.VisuPressMainWindow.WaitScreenMsg_LoadingDatabase, 0);
 
                         await VisuPressApp.CurrentMasterDataCollection.LoadCollectionAsync(VisuPressMainWindow.ShowLoadedDatabasePercent);
                     }

@@ -9,12 +9,6 @@ using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
 using System.Windows.Media.Animation;
 
-using LibPrimoli.MasterData;
-using GuiElements;
-using GuiElement;
-using Dialog;
-using FtdiEepromApi;
-using LibPrimoli.NetworkCommunication;
 using VisuPress;
 
 namespace VisuPress
@@ -34,13 +28,13 @@ namespace VisuPress
             this.m_CurrentUpdateState = eUpdateState;
             switch (this.m_CurrentUpdateState)
             {
-                case FtdiCommunication.UpdateState.StateCombiSensorExtractFileWaitForExtract:
+                case FtdiCommunication.UpdateState.StartExtractUpdatePackage:
                     // The 0 fills the message's progress placeholder, so every new wait screen
                     // starts at zero.
                     await this.ShowWaitScreenAsync(string.Format(GetPageStringResource("WaitScreenMessageExtractUpdateFile"), 0));
                     break;
 
-                case FtdiCommunication.UpdateState.StateCombiSensorExtractFileFullExtracted:
+                case FtdiCommunication.UpdateState.FinishExtractUpdatePackage:
                     // The wait screen is hidden before any dialog so the dialog is not shown under
                     // it.
                     await this.HideWaitScreenAsync();
@@ -51,11 +45,11 @@ namespace VisuPress
                     }
                     break;
 
-                case FtdiCommunication.UpdateState.StateCombiSensorReadFileWaitForCopy:
+                case FtdiCommunication.UpdateState.StartProcessUpdatePackage:
                     await this.ShowWaitScreenAsync(string.Format(GetPageStringResource("WaitScreenMessageReadUpdateFile"), 0));
                     break;
 
-                case FtdiCommunication.UpdateState.StateCombiSensorReadFileFullCopied:
+                case FtdiCommunication.UpdateState.FinishProcessUpdatePackage:
                     await this.HideWaitScreenAsync();
                     if (!successState)
                     {
@@ -65,23 +59,23 @@ namespace VisuPress
                     // Only an explicit Yes continues the update; No, or closing the dialog, aborts
                     // it. The default button is No, so pressing Enter cancels. A null result shows
                     // "???" in place of the text from the update file.
-                    if (!await new MessageDialog(string.Format(GetPageStringResource("QueryFirmwareUpdateStartDialogText"), this.m_strUpdateFilepathName, result ?? "???"),
+                    if (await new MessageDialog(string.Format(GetPageStringResource("QueryFirmwareUpdateStartDialogText"), this.m_strUpdateFilepathName, result ?? "???"),
                                                  GetPageStringResource("QueryFirmwareUpdateStartDialogTitle"), MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.None)
                     {
                         DialogButtons = MessageBoxButton.YesNo,
                         DialogIcon = MessageBoxImage.Question,
                         DefaultButton = MessageBoxResult.No
-                    }.ShowAsync(false) == MessageBoxResult.Yes)
+                    }.ShowAsync(false) != MessageBoxResult.Yes)
                     {
                         return false;
                     }
                     break;
 
-                case FtdiCommunication.UpdateState.StateCombiSensorUpdateSearchClientDevices:
+                case FtdiCommunication.UpdateState.StartMasterDeviceCheck:
                     await this.ShowWaitScreenAsync(GetPageStringResource("WaitScreenMessageUpdateSearchDevices_Clients"));                    
                     break;
 
-                case FtdiCommunication.UpdateState.StateCombiSensorUpdateSearchClientDevicesSucceded:
+                case FtdiCommunication.UpdateState.FinishMasterDeviceCheck:
                     // The wait screen stays up on success, and also when the user presses OK, so
                     // the next step can reuse it.
                     if (!successState)
@@ -104,11 +98,11 @@ namespace VisuPress
 
                 // This reuses the client-search message for the battery check, so both steps look
                 // the same to the user.
-                case FtdiCommunication.UpdateState.StateCombiSensorUpdateReadBatteryState:                    
+                case FtdiCommunication.UpdateState.StartClientDeviceCheck:                    
                     await this.ShowWaitScreenAsync(GetPageStringResource("WaitScreenMessageUpdateSearchDevices_Clients"));
                     break;
 
-                case FtdiCommunication.UpdateState.StateCombiSensorUpdateReadBatteryStateFinished:                    
+                case FtdiCommunication.UpdateState.FinishClientDeviceCheck:                    
                     // On success there is nothing to show and the update goes on.
                     if (successState)
                     {
@@ -202,7 +196,7 @@ namespace VisuPress
                     // with OK. Every other failure branch returns before this point.
                     break;
 
-                case FtdiCommunication.UpdateState.StateCombiSensorUpdateRunning:
+                case FtdiCommunication.UpdateState.RunningUpdateOperation:
                     // The result, when it parses, is the index into the list of update operations.
                     // A null or non-numeric result leaves the index at 0, so the first operation's
                     // info is shown. An index outside the list throws.
@@ -217,7 +211,7 @@ namespace VisuPress
                     await this.ShowWaitScreenAsync(string.Format(GetPageStringResource("WaitScreenMessageUpdateRunning"),
                                                                  this.ConnectionManager.DeviceSetup.Update.UpdateOperations[nSensorsToUpdate].GetInfoString(GetPageStringResource), 0));                    
                     break;
-                case FtdiCommunication.UpdateState.StateCombiSensorUpdateRunningWaitForRestart:
+                case FtdiCommunication.UpdateState.FinishUpdateOperation:
                     Int32 nSensorToUpdate = 0;
                     if (null != result)
                     {

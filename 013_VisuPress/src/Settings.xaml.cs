@@ -9,16 +9,10 @@ using System.Threading.Tasks;
 using VisuPress.Logging;
 
 using FtdiCommunication;
-using FtdiCommunication.Enums;
 using Helpers;
 using System.ServiceModel;
 using VisuPress.Models;
-using FtdiCommunication.TouchScreen;
-using FtdiCommunication.StateInfo;
-using FtdiCommunication.Rec;
-using Constants;
 using System.IO;
-using VisuPress.Enums;
 using MasterDataComponents;
 
 namespace VisuPress
@@ -115,7 +109,7 @@ namespace VisuPress
                     {
                         // Record data is exported only after the CSV export returned a path, since
                         // that file path is passed on.
-                        await ExportRecordDataFromWebAPIAsync(lFilePath, new PercentProgressCallbackExt(ShowImportDatabasePercentExtended));
+                        await ExportRecordDataFromWebAPIAsync(lFilePath, new PercentProgressCallbackEx(ShowImportDatabasePercentExtended));
                     }
 
                     //End WaitScreen
@@ -277,15 +271,15 @@ namespace VisuPress
             // unchanged.
             switch (m_CurrentUpdateState)
             {
-                case UpdateState.Download:
+                case UpdateState.StartExtractUpdatePackage:
                     await ChangeWaitScreenMessageAsync(string.Format(GetPageStringResource("WaitScreenMessageExtractUpdateFile"), percentDone));
                     break;
 
-                case UpdateState.UploadDLL:
+                case UpdateState.StartProcessUpdatePackage:
                     await ChangeWaitScreenMessageAsync(string.Format(GetPageStringResource("WaitScreenMessageReadUpdateFile"), percentDone));
                     break;
 
-                case UpdateState.UpdateRunning:
+                case UpdateState.RunningUpdateOperation:
                     // The current update operation is looked up by its index, so that index must
                     // be valid for the UpdateOperations list.
                     string lUpdateOperationString = ConnectionManager.DeviceSetup.Update.UpdateOperations[ConnectionManager.DeviceSetup.Update.CurrentUpdateOperationIndex].GetInfoString(GetPageStringResource);

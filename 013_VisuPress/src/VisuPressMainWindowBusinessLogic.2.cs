@@ -246,14 +246,11 @@ namespace VisuPress
         }
 
         /// <summary>
-        /// Always returns false, without touching the file path.
+        /// Opens a file VisuPress was started with or that was dropped on its window.
         /// </summary>
         private async System.Threading.Tasks.Task<bool> TackMainWindow_OnTryOpenWithFile(string filepath)
         {
-
-
-            return false;
-
+            return await OpenRecordFile(filepath);
         }
 
         #region Forwarding properties and functions of the MainWindow

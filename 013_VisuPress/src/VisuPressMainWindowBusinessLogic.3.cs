@@ -3,7 +3,6 @@ using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.IMU;
 using Helpers;
 using MasterDataComponents;
-using MeasuringComponents.DataDocuments;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -327,17 +326,17 @@ namespace VisuPress
 
         // The file passed on the command line is opened only when a database server was found. The
         // setting is then cleared so the same file is not opened again on the next start.
-        string openedWithFile = Settings.Default.OpenedWithFileArgument;
+        string openedWithFile = Talmevio.AppConstructionKit.Properties.Settings.Default.OpenedWithFileArgument;
         if (openedWithFile != null
           && openedWithFile != ""
           && VisuPressApp.IsDataBaseServerFound)
         {
           await TackMainWindow_OnTryOpenWithFile(openedWithFile);
-          Settings.Default.OpenedWithFileArgument = "";
+          Talmevio.AppConstructionKit.Properties.Settings.Default.OpenedWithFileArgument = "";
         }
-        else if (Settings.Default.AppRestartIndication == 2)
+        else if (VPResX.Settings.Default.AppRestartIndication == 2)
         {
-          NavigationMenu.MainMenu.Activate(Settings.Default.OpenPageAfterRestartApplication);
+          NavigationMenu.MainMenu.Activate(VPResX.Settings.Default.OpenPageAfterRestartApplication);
         }
         else if (IsNewsPageUpdated)
         {
@@ -376,7 +375,7 @@ namespace VisuPress
       {
         if (this.VisuPressApp.FunctionsWebAPIClient != null)
         {
-          await this.VisuPressApp.FunctionsWebAPIClient.UnsubscribeFunctionsAPI(Settings.Default.VisuPressInstanceId).ConfigureAwait(false);
+          await this.VisuPressApp.FunctionsWebAPIClient.UnsubscribeFunctionsAPI(VPResX.Settings.Default.VisuPressInstanceId).ConfigureAwait(false);
         }
       }
 
@@ -612,7 +611,7 @@ namespace VisuPress
       bool[] arrResults = ArrayHelper.CreateAndInitArray<bool>((int)CurrentConnectionManager.Connection.Clients.ConnectionCount, false);
       try
       {
-        arrResults = await CurrentConnectionManager.Measure.SetIMUDataRequest(Settings.Default.UsedSupportedIMUVersion, imuDataRequest);
+        arrResults = await CurrentConnectionManager.Measure.SetIMUDataRequest(VPResX.Settings.Default.UsedSupportedIMUVersion, imuDataRequest);
       }
       catch (Exception exp)
       {
@@ -635,7 +634,7 @@ namespace VisuPress
       bool[] arrResults = ArrayHelper.CreateAndInitArray<bool>((int)CurrentConnectionManager.Connection.Clients.ConnectionCount, false);
       try
       {
-        arrResults = await CurrentConnectionManager.Measure.SetScanRate(Settings.Default.DefinedScanFrequencyInHz);
+        arrResults = await CurrentConnectionManager.Measure.SetScanRate(VPResX.Settings.Default.DefinedScanFrequencyInHz);
         if (ArrayHelper.IfAny(arrResults, false))
         {
           for (int clientIdx = 0; clientIdx < arrResults.Length; clientIdx++)

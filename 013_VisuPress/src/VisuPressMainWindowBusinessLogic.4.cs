@@ -9,7 +9,6 @@ using System.Windows;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.Navigation;
 using VisuPress.CoreTypes;
-using VisuPress.Finder.FileSystem;
 using VisuPress.Logging;
 
 namespace VisuPress

@@ -2,7 +2,6 @@ using VisuPress.Logging;
 using VisuPress.CoreTypes;
 using MasterDataComponents;
 using VPResX;
-using Helpers.DataValidation;
 using Helpers.Extensions;
 using System;
 using System.Windows;
@@ -18,25 +17,16 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Net.NetworkInformation;
 using System.Diagnostics.Eventing.Reader;
-using System.ServiceProcess;
 using System.Net.Mail;
 using System.Runtime.Serialization.Json;
 using System.IO.Compression;
 using System.ServiceModel;
 
 using Talmevio.AppConstructionKit;
-using Talmevio.AppConstructionKit.ApplicationExtensions;
 using Talmevio.AppConstructionKit.Navigation;
-using Talmevio.AppConstructionKit.LayoutExtensions;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.CoreTypes;
-using Talmevio.AppConstructionKit.PluginBase;
-using Talmevio.AppConstructionKit.WPFExtensions;
-using Talmevio.AppConstructionKit.XpsPrinting;
-using Talmevio.AppConstructionKit.Validation;
 using Microsoft.Win32;
 
-using HelperClasses;
 using Newtonsoft.Json;
 
 namespace VisuPress
@@ -49,7 +39,7 @@ namespace VisuPress
 		/// the timeout one ends by hiding the wait screen, even when nothing was shown or an
 		/// exception was swallowed.
 		/// </summary>
-		public async Task RaisePlantaPressFunctionCallAsync(VisuPressFunctionCall functionCall)
+		public async Task RaisePlantaPressFunctionCallAsync(FunctionCallInfo functionCall)
 		{
 			if (functionCall == null) return;
 
@@ -84,7 +74,7 @@ namespace VisuPress
 			if (functionCall.RequestParameter.TryGetValue("ChildRecordId", out strChildRecordId)) Logger.LogInfo("ChildRecordId: " + strChildRecordId);
 
 			// check if another top-most screen is open (modality check) and show error dialog
-			if ((TackMainWindow.GetVisibleTopMostScreens().Count > 0) && (functionCall.RequestType != VisuPressFunctionType.FunctionErrorTimeout))
+			if ((TackMainWindow.GetVisibleTopMostScreens().Count > 0) && (functionCall.RequestType != VisuPressFunctionType.ErrorResponse))
 			{
 				// Every request except a timeout is rejected while a top-most screen is visible.
 				// Timeouts still get through so the subscription is renewed even when a dialog is
@@ -93,12 +83,12 @@ namespace VisuPress
 				return;
 			}
 
-			if(functionCall.RequestType == VisuPressFunctionType.FunctionErrorTimeout)
+			if(functionCall.RequestType == VisuPressFunctionType.ErrorResponse)
 			{
 				// Indexes the dictionary directly, so a timeout call without OriginalRequestType
 				// throws here. The checked TryGetValue above only logged the value. Timeouts for
 				// any other original request type are not acted on.
-				if (functionCall.RequestParameter["OriginalRequestType"] == VisuPressFunctionType.SubscribeFunctions.ToString())
+				if (functionCall.RequestParameter["OriginalRequestType"] == VisuPressFunctionType.SubscriptionResponse.ToString())
 				{
                     Logger.LogInfo(functionCall.RequestParameter["ErrorMessage"]);
                     // Waits 3 seconds before resubscribing, so a service that keeps timing out is
@@ -108,7 +98,7 @@ namespace VisuPress
                     await VisuPressApp.FunctionsWebAPIClient.SubscribeFunctionsAPI(VPResX.Settings.Default.VisuPressInstanceId);
                 }
 			}
-			else if(functionCall.RequestType == VisuPressFunctionType.MasterDataOverview)
+			else if(functionCall.RequestType == VisuPressFunctionType.OpenCustomerList)
 			{
 				try
 				{
@@ -146,7 +136,7 @@ namespace VisuPress
 					await TackMainWindow.HideWaitScreenAsync();
 				}
 			}
-			else if(functionCall.RequestType == VisuPressFunctionType.ShowMasterData_SearchByCustomerID)
+			else if(functionCall.RequestType == VisuPressFunctionType.OpenCustomersMasterDataView)
 			{
 				try
 				{
@@ -191,7 +181,7 @@ namespace VisuPress
 					await TackMainWindow.HideWaitScreenAsync();
 				}
 			}
-            else if(functionCall.RequestType == VisuPressFunctionType.ShowMasterData_LastOpenedRecord)
+            else if(functionCall.RequestType == VisuPressFunctionType.OpenCustomersMeasuringView)
             {
 				try
 				{
@@ -253,7 +243,7 @@ namespace VisuPress
 					await TackMainWindow.HideWaitScreenAsync();
 				}
 			}
-			else if(functionCall.RequestType == VisuPressFunctionType.ShowMasterData_AdjustedLastOpenedRecord)
+			else if(functionCall.RequestType == VisuPressFunctionType.OpenCustomersRecordList)
             {
 				try
 				{
@@ -310,7 +300,7 @@ namespace VisuPress
 					await TackMainWindow.HideWaitScreenAsync();
 				}
 			}
-			else if(functionCall.RequestType == VisuPressFunctionType.ShowMasterData_DownloadedRecords)
+			else if(functionCall.RequestType == VisuPressFunctionType.OpenCustomersDownloadView)
             {
                 try
                 {
@@ -352,7 +342,7 @@ namespace VisuPress
                     await TackMainWindow.HideWaitScreenAsync();
                 }
             }
-			else if(functionCall.RequestType == VisuPressFunctionType.ShowMasterData_SelectRecord)
+			else if(functionCall.RequestType == VisuPressFunctionType.OpenCustomersRecordDataView)
             {
 				try
 				{

@@ -5,22 +5,17 @@ using System.Windows;
 using VisuPress.Logging;
 using System.Collections.Generic;
 using System.Windows.Media;
-using Talmevio.AppConstructionKit.Data;
 using Talmevio.AppConstructionKit;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.Pages;
 using VisuPress.CoreTypes;
 using System.Security.Principal;
 using FtdiCommunication.MatrixSensor.Pressure;
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.Wifi;
 using System.Threading;
 using FtdiCommunication;
-using FtdiCommunication.Lmi320;
 using WebAPIClientCommunication;
 using System.Runtime.CompilerServices;
 using VisuPress.SeatMat;
-using VisuPress.BedMat;
 using Microsoft.WindowsAPICodePack.DirectX.DirectWrite;
 
 namespace VisuPress
@@ -46,9 +41,9 @@ namespace VisuPress
 			{
 				// The master has no client index or serial number here; its readiness depends only
 				// on subscribed handshake events and MasterReady.
-				if (devAddr == WifiCommunicationBase.ADDR_MASTER)
+				if (devAddr == (ushort)EInternalClientAddresses.HubDevAddrZero)
 				{
-					if (CurrentConnectionManager.Connection.AreHandshakeEventsSubscribed(WifiCommunicationBase.ADDR_MASTER))
+					if (CurrentConnectionManager.Connection.AreHandshakeEventsSubscribed((ushort)EInternalClientAddresses.HubDevAddrZero))
 					{
 						return MasterReady;
 					}
@@ -249,7 +244,7 @@ namespace VisuPress
 				{
 					await TackMainWindow.ShowWaitScreenAsync(VPResX.VisuPressMainWindow.WaitScreenMsg_ConnectingDevices);
 					await SetScanRate();
-					await SetIMUDataRequest();
+					await SetIMUDataRequest(new FtdiCommunication.MatrixSensor.IMU.IMUDataRequest());
 				}
 				catch (Exception ex)
 				{
@@ -558,20 +553,20 @@ namespace VisuPress
 			{
 				// Returns null when there is no current application or it is not a VisuPressApp.
 				// The other properties below do not check this.
-				if ((VisuPressApp)App.Current == null)
+				if ((VisuPressApp)Application.Current == null)
 					return null;
 				
-				return ((VisuPressApp)App.Current).ArrayConnectionManager; 
+				return ((VisuPressApp)Application.Current).ArrayConnectionManager; 
 			} 
 		}
 
-		public int CurrentConnectionManagerIdx { get { return (int)((VisuPressApp)App.Current).CurrentConnectionManagerType; } }
-		public ConnectionManagerType CurrentConnectionManagertype { get { return ((VisuPressApp)App.Current).CurrentConnectionManagerType; } }
-		public IMatrixConnectionManager CurrentConnectionManager { get { return ((VisuPressApp)App.Current).CurrentConnectionManager; } }
+		public int CurrentConnectionManagerIdx { get { return (int)((VisuPressApp)Application.Current).CurrentConnectionManagerType; } }
+		public ConnectionManagerType CurrentConnectionManagertype { get { return ((VisuPressApp)Application.Current).CurrentConnectionManagerType; } }
+		public IMatrixConnectionManager CurrentConnectionManager { get { return ((VisuPressApp)Application.Current).CurrentConnectionManager; } }
 
 		public async Task<bool> SetCurrentConnectionManagerIndex(ConnectionManagerType connectionManagerType)
 		{
-			return await ((VisuPressApp)App.Current).SetCurrentConnectionManagerIndex(connectionManagerType);
+			return await ((VisuPressApp)Application.Current).SetCurrentConnectionManagerIndex(connectionManagerType);
 		}
 
 		#endregion

@@ -41,6 +41,7 @@ namespace VisuPress
             ComposePlugins();
 
             MainWindowBusinessLogic = new VisuPressMainWindowBusinessLogic();
+            AddScreenPluginsToMainWindow();
             MainWindowBusinessLogic.Show();
         }
 

@@ -84,6 +84,23 @@ namespace VPResX
         }
 
         /// <summary>
+        /// Address of the news page, empty for none.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string NewsPageAddress
+        {
+            get
+            {
+                return ((string)(this["NewsPageAddress"]));
+            }
+            set
+            {
+                this["NewsPageAddress"] = value;
+            }
+        }
+
+        /// <summary>
         /// Name of the UI culture, empty for the system's.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]

@@ -25,11 +25,14 @@ namespace VPResX
         public static string CalibrationWizardHeadline_Text_TaraOnly => ResourceManager.GetString("CalibrationWizardHeadline_Text_TaraOnly", Culture);
         public static string CalibrationWizardPreparationText_TaraOnly => ResourceManager.GetString("CalibrationWizardPreparationText_TaraOnly", Culture);
         public static string ChooseRecordHandlingHeadlineText => ResourceManager.GetString("ChooseRecordHandlingHeadlineText", Culture);
+        public static string ConnectionScreenHeaderLiveView_Text => ResourceManager.GetString("ConnectionScreenHeaderLiveView_Text", Culture);
         public static string ConnectionScreenHeaderMultiRecordDownload_Text => ResourceManager.GetString("ConnectionScreenHeaderMultiRecordDownload_Text", Culture);
         public static string ConnectionScreenHeaderRecordDownload_Text => ResourceManager.GetString("ConnectionScreenHeaderRecordDownload_Text", Culture);
         public static string ConnectionScreenMsg_NoMasterSelected => ResourceManager.GetString("ConnectionScreenMsg_NoMasterSelected", Culture);
         public static string DeviceConnectionCloseButton_Content => ResourceManager.GetString("DeviceConnectionCloseButton_Content", Culture);
         public static string DeviceConnectionMultiRecordDownloadOkayButton_Content => ResourceManager.GetString("DeviceConnectionMultiRecordDownloadOkayButton_Content", Culture);
+        public static string DeviceConnectionOkayButtonToolTip_Content => ResourceManager.GetString("DeviceConnectionOkayButtonToolTip_Content", Culture);
+        public static string DeviceConnectionOkayButton_Content => ResourceManager.GetString("DeviceConnectionOkayButton_Content", Culture);
         public static string DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content => ResourceManager.GetString("DeviceConnectionOkayMultiRecordDownloadButtonToolTip_Content", Culture);
         public static string DeviceConnectionOkayRecordDownloadButtonToolTip_Content => ResourceManager.GetString("DeviceConnectionOkayRecordDownloadButtonToolTip_Content", Culture);
         public static string DeviceConnectionRecordDownloadOkayButton_Content => ResourceManager.GetString("DeviceConnectionRecordDownloadOkayButton_Content", Culture);

@@ -29,6 +29,11 @@ namespace VisuPress.CoreTypes
         public static float TaraValuesOffset { get; set; } = VisuPressBaseComponents.Properties.Settings.Default.TaraValuesOffset;
 
 
+        /// <summary>
+        /// Label of a pressure matrix sensor whose model is not known.
+        /// </summary>
+        public const string MATRIXSENSOR_PRESSURE_UNKNOWN = "Unknown";
+
         // ###################################################################################################
         // ##################     VISUPRESS DEVICE INFO PROPERTY CODES      ##################################
         public static ushort PROP_DEVICE_TYPE { get; set; } = 0;

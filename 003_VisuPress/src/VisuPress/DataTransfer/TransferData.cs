@@ -105,7 +105,7 @@ namespace VisuPress.DataTransfer
             }
             return arrByteString;
         }
-        public static string ByteArrayToString(byte[] bytesInput, bool bStringWasNullTerminated = false, Endianess communicationEndianess = Endianess.LittleEndian)
+        public static string ByteArrayToString(byte[] bytesInput, bool bStringWasNullTerminated, Endianess communicationEndianess)
         {
             return ByteArrayToString(bytesInput, bStringWasNullTerminated, communicationEndianess == Endianess.BigEndian);
         }
