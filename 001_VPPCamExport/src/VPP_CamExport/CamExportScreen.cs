@@ -25,8 +25,7 @@ using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Extensions;
 using VisuPress.Logging;
-using VisuPress.Messages;
-using VisuPresse;
+using BuildVariants = Helpers.BuildVariants;
 using VPResX;
 
 namespace VPP_CamExport
@@ -324,8 +323,8 @@ namespace VPP_CamExport
           IntegratePluginInPage = new Dictionary<VisuPressPageType, PageIntegrationDefinition>()
           {
             {
-              VisuPressPageType.MEASUREMENT_PAGE,
-              new MeasurementPageIntegrationDefinition(MenuIntegrationType.ADD_MENU_BUTTON,
+              VisuPressPageType.Measurement,
+              new MeasurementPageIntegrationDefinition(MenuIntegrationType.PageCommandMenu,
                                                        false,
                                                        false,
                                                        false,
@@ -454,7 +453,7 @@ namespace VPP_CamExport
     private bool m_bIsScpSelected;
     private bool m_bIsCopSelected;
     private int m_CurrentFrameIndex = -1;
-    private StatisticFrameType m_CurrentShownVisualization = StatisticFrameType.CURRENT_SELECTED;
+    private StatisticFrameType m_CurrentShownVisualization = StatisticFrameType.CurrentSelected;
     private BuildVariants.BuildSpecificSettings m_BuildSettings;
 
     public void SetCurrentUICulture()
@@ -651,7 +650,7 @@ namespace VPP_CamExport
               if (bRes == false)
               {
                 new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                       GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                       GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
                 // The finally block still runs on this early return, so PluginFinished is raised
                 // with the unsuccessful result.
                 return false;
@@ -670,7 +669,7 @@ namespace VPP_CamExport
       {
         Logger.LogException("Generating PDF report failed!", ex);
         new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                               GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                               GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
       }
       finally
       {
@@ -786,34 +785,34 @@ namespace VPP_CamExport
         bool bSoleData = false;
         string soleAreaStateText = "";
         MeasuringComponents.FrameStatistic[] currentFrameStatistics = null;
-        if (CurrentShownVisualization == StatisticFrameType.CURRENT_SELECTED)
+        if (CurrentShownVisualization == StatisticFrameType.CurrentSelected)
           {
             currentFrameStatistics = await GetStatisticFrames?.Invoke(this,
-                                                                      StatisticFrameType.CURRENT_SELECTED,
+                                                                      StatisticFrameType.CurrentSelected,
                                                                       IsTaraSelected);
             bSoleData = true;
             soleAreaStateText = GetPluginStringResource("CurrentSelectedText");
         }
-        else if (CurrentShownVisualization == StatisticFrameType.MAX_PRESSURE)
+        else if (CurrentShownVisualization == StatisticFrameType.MaxPressure)
         {
           currentFrameStatistics = await GetStatisticFrames?.Invoke(this,
-                                                                    StatisticFrameType.MAX_PRESSURE,
+                                                                    StatisticFrameType.MaxPressure,
                                                                     IsTaraSelected);
           bSoleData = false;
           soleAreaStateText = GetPluginStringResource("MaxPressureText");
         }
-        else if (CurrentShownVisualization == StatisticFrameType.AVERAGE_PRESSURE)
+        else if (CurrentShownVisualization == StatisticFrameType.AveragePressure)
         {
           currentFrameStatistics = await GetStatisticFrames?.Invoke(this,
-                                                                    StatisticFrameType.AVERAGE_PRESSURE,
+                                                                    StatisticFrameType.AveragePressure,
                                                                     IsTaraSelected);
           bSoleData = false;
           soleAreaStateText = GetPluginStringResource("AveragePressureText");
         }
-        else if (CurrentShownVisualization == StatisticFrameType.DIFFERENCE_PRESSURE)
+        else if (CurrentShownVisualization == StatisticFrameType.DifferencePressure)
         {
           currentFrameStatistics = await GetStatisticFrames?.Invoke(this,
-                                                                    StatisticFrameType.DIFFERENCE_PRESSURE,
+                                                                    StatisticFrameType.DifferencePressure,
                                                                     IsTaraSelected);
           bSoleData = false;
           soleAreaStateText = GetPluginStringResource("DifferencePressureText");
@@ -964,9 +963,9 @@ namespace VPP_CamExport
               FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition pos = CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(i);
               if (pos == FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Left)
               {
-                if (VisuPressSensorTypes[i] != VisuPressSensorType.ClavePress)
+                if (VisuPressSensorTypes[i] != VisuPressSensorType.SeatMat)
                 {
-                  // Only the first letter of the localized "left" text is appended. ClavePress
+                  // Only the first letter of the localized "left" text is appended. SeatMat
                   // sensors get no side suffix on the left.
                   frameTypeText = string.Concat(frameTypeText, " ", GetPluginStringResource("LeftText").Substring(0,1));
                 }
@@ -1175,7 +1174,7 @@ namespace VPP_CamExport
             (this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorProperties != null) &&
             (TransferData.GetDeviceProperty<float>(this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorProperties,
                                                    BaseConstants.PROP_SENSOR_WIDTH_IN_MM,
-                                                   ref fRange,
+                                                   out fRange,
                                                    false) == true))
         {
           // Returns 0 when the property is missing or unreadable, so the page gets "0"
@@ -1203,7 +1202,7 @@ namespace VPP_CamExport
             (this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorProperties != null) &&
             (TransferData.GetDeviceProperty<float>(this.CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorProperties,
                                                    BaseConstants.PROP_SENSOR_HEIGHT_IN_MM,
-                                                   ref fRange,
+                                                   out fRange,
                                                    false) == true))
         {
           // Same rule as the width: 0 when the property is missing or unreadable.
@@ -1528,7 +1527,7 @@ namespace VPP_CamExport
                 new MessageDialog(string.Format(GetPluginStringResource("SaveCamExportWarningFileInUseDialogText"),
                                                 Path.GetFileName(reportFilenameToSave)),
                                  GetPluginStringResource("SaveCamReportWarningFileInUseDialogTitle"),
-                                 MessageBoxButton.OK, MessageBoxImage.Warning).Show(false);
+                                 MessageBoxButton.OK, MessageBoxImage.Warning).Show();
               }
               else
               {
@@ -1611,7 +1610,7 @@ namespace VPP_CamExport
         if (base64Pdf == null || base64Pdf == "")
         {
           new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
 
           return false;
         }
@@ -1626,7 +1625,7 @@ namespace VPP_CamExport
           await Logger.LogErrorAsync("GeneratePdfReport() failed! Result from pdf generation is corrupt!");
 
           new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
 
           return false;
         }
@@ -1646,7 +1645,7 @@ namespace VPP_CamExport
               .LogExceptionAsync("CreateAndWritePdfReport() failed! Could not create pdf file!", e);
 
          new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
 
         return false;
       }
@@ -1670,7 +1669,7 @@ namespace VPP_CamExport
         {
           await Logger.LogErrorAsync("OpenPdfReport() failed! Could not open file!");
           new ErrorMessageDialog(GetPluginStringResource("CAMCreationFailedDialogText"),
-                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show(false);
+                                 GetPluginStringResource("CAMCreationFailedDialogTitle")).Show();
           // A missing file is still reported as success after the error dialog is shown.
           bRes = true;
         }
@@ -2040,7 +2039,7 @@ namespace VPP_CamExport
           idx = 1;
         }
         else if (this.CurrentRecordData.StreamCount == 1 &&
-                 FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Center == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
+                 FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Both == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
         {
           // seat mat
           // for seatmat it is allowed to have 1 clip on the center (on top) AND NOT USE IT
@@ -2101,7 +2100,7 @@ namespace VPP_CamExport
           idx = 1;
         }
         else if (this.CurrentRecordData.StreamCount == 1 &&
-                 FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Center == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
+                 FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Both == this.CurrentRecordData.DeviceSetInfo.GetHorizontalPosition(0))
         {
           // seat mat
           // for seatmat it is allowed to have 1 clip on the center (on top) AND NOT USE IT
