@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using FtdiCommunication;
 using Newtonsoft.Json;
 using VisuPress.Logging;
 
@@ -24,6 +27,68 @@ namespace VisuPress
                     NotifyPropertyChanged(nameof(DefinedLogLevel));
                 }
             }
+        }
+
+        #region View options of the measurement pages
+        public bool IsShowMasspointsSelected
+        {
+            get { return VPResX.Settings.Default.IsShowMasspointsSelected; }
+            set { VPResX.Settings.Default.IsShowMasspointsSelected = value; NotifyPropertyChanged(nameof(IsShowMasspointsSelected)); }
+        }
+
+        public bool IsShowLiveCopSelected
+        {
+            get { return VPResX.Settings.Default.IsShowLiveCopSelected; }
+            set { VPResX.Settings.Default.IsShowLiveCopSelected = value; NotifyPropertyChanged(nameof(IsShowLiveCopSelected)); }
+        }
+
+        public bool IsShowRelativeTimeKeySelected
+        {
+            get { return VPResX.Settings.Default.IsShowRelativeTimeKeySelected; }
+            set { VPResX.Settings.Default.IsShowRelativeTimeKeySelected = value; NotifyPropertyChanged(nameof(IsShowRelativeTimeKeySelected)); }
+        }
+
+        public bool IsCmdBarOpen
+        {
+            get { return VPResX.Settings.Default.IsCmdBarOpen; }
+            set { VPResX.Settings.Default.IsCmdBarOpen = value; NotifyPropertyChanged(nameof(IsCmdBarOpen)); }
+        }
+
+        public bool IsReferenceMarkerEditSelected
+        {
+            get { return VPResX.Settings.Default.IsReferenceMarkerEditSelected; }
+            set { VPResX.Settings.Default.IsReferenceMarkerEditSelected = value; NotifyPropertyChanged(nameof(IsReferenceMarkerEditSelected)); }
+        }
+        #endregion
+
+        #region Devices
+        /// <summary>
+        /// The serial port settings of a UART USB receiver.
+        /// </summary>
+        public PortSettings GetPortsSettings()
+        {
+            return new PortSettings();
+        }
+
+        /// <summary>
+        /// The settings of an FT4222 USB receiver.
+        /// </summary>
+        public FT4222Settings GetFT4222Settings()
+        {
+            return new FT4222Settings();
+        }
+        #endregion
+
+        /// <summary>
+        /// The company logo in the document folder (the current mode's "CompanyLogoFile", default
+        /// "CompanyLogo.png"); null while there is none.
+        /// </summary>
+        public ImageSource CompanyLogo { get; private set; }
+
+        public void LoadCompanyLogo()
+        {
+            string logoFile = Path.Combine(GetVisuPressDocumentFolder(), GetVisuPressModeSpecificSetting("CompanyLogoFile", "CompanyLogo.png"));
+            CompanyLogo = File.Exists(logoFile) ? new BitmapImage(new Uri(logoFile)) : null;
         }
 
         protected override string GetVisuPressModeSpecificSetting(string key, string defaultValue = "")

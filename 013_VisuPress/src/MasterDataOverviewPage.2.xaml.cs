@@ -32,7 +32,7 @@ namespace VisuPress
         public GeneralSettings GeneralSettings
         {
             get { return VisuPressApp.GeneralSettings; }
-            set { }
+            set { VisuPressApp.GeneralSettings = value; }
         }
 
         public VisualizationMode CurrentVisualizationMode { get; set; } = VisualizationMode.None;

@@ -59,7 +59,7 @@ namespace VisuPress
         public GeneralSettings GeneralSettings
         {
             get { return VisuPressApp.GeneralSettings; }
-            set { }
+            set { VisuPressApp.GeneralSettings = value; }
         }
 
         public virtual VisualizationMode CurrentVisualizationMode
@@ -89,7 +89,11 @@ namespace VisuPress
 
         public IMatrixConnectionManager CurrentConnectionManager => VisuPressApp.CurrentConnectionManager;
 
-        public bool IsChangingConnectionManager => VisuPressApp.IsChangingConnectionManager;
+        public bool IsChangingConnectionManager
+        {
+            get { return VisuPressApp.IsChangingConnectionManager; }
+            set { VisuPressApp.IsChangingConnectionManager = value; }
+        }
         #endregion
 
         #region Wait screens

@@ -293,6 +293,9 @@ namespace VisuPress
 
     [Description("3v0")]
     v30 = 30,
+
+    [Description("3v1")]
+    v31 = 31,
   }
 
   /// <summary>

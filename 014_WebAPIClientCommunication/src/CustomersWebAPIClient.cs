@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -120,16 +119,6 @@ namespace WebAPIClientCommunication
                 await Logger.LogExceptionAsync($"Getting {customerPath} failed!", ex).ConfigureAwait(false);
             }
             return null;
-        }
-
-        /// <summary>
-        /// Stores a record file with the customer.
-        /// </summary>
-        public Task<bool> PutRecordFileAsync(string accountNumber, string recordFilePath)
-        {
-            var content = new MultipartFormDataContent();
-            content.Add(new ByteArrayContent(File.ReadAllBytes(recordFilePath)), "recordFile", Path.GetFileName(recordFilePath));
-            return SendAsync(HttpMethod.Put, Uri.EscapeDataString(accountNumber) + "/records", content);
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -51,6 +53,73 @@ namespace WebAPIClientCommunication
         {
             return GetRecordInfoAsync(Uri.EscapeDataString(customerId) + "/records/" + Uri.EscapeDataString(parentRecordId) +
                 "/childrecords/" + Uri.EscapeDataString(childRecordId) + "/info");
+        }
+
+        /// <summary>
+        /// The infos of all records of a customer, null when the list could not be read.
+        /// </summary>
+        public async Task<List<RecordInfoCore>> Http_GetCustomerRecordInfosAsync(string customerId)
+        {
+            List<RecordShortInfo> records = null;
+            try
+            {
+                using (HttpResponseMessage response = await m_HttpClient.GetAsync(m_strServerAddress + CustomersRoute + Uri.EscapeDataString(customerId) + "/records").ConfigureAwait(false))
+                {
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        await Logger.LogErrorAsync($"Getting the records of {customerId} failed with status {(int)response.StatusCode}!").ConfigureAwait(false);
+                        return null;
+                    }
+                    records = JsonConvert.DeserializeObject<List<RecordShortInfo>>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+                }
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync($"Getting the records of {customerId} failed!", ex).ConfigureAwait(false);
+                return null;
+            }
+
+            var recordInfos = new List<RecordInfoCore>();
+            foreach (RecordShortInfo record in records)
+            {
+                RecordInfoCore recordInfo = await Http_GetCustomerRecordInfoAsync(customerId, record.Id).ConfigureAwait(false);
+                if (recordInfo != null)
+                {
+                    recordInfos.Add(recordInfo);
+                }
+            }
+            return recordInfos;
+        }
+
+        /// <summary>
+        /// Stores a record file with a customer; recordPath is "customer/record" or, for a child
+        /// record, "customer/parent record/record".
+        /// </summary>
+        public async Task<bool> Http_PutCustomerRecordAsync(string recordPath, string recordFilePath)
+        {
+            string[] pathParts = recordPath.Split('/');
+            string customerPath = Uri.EscapeDataString(pathParts[0]) + "/records" +
+                (pathParts.Length > 2 ? "/" + Uri.EscapeDataString(pathParts[1]) + "/childrecords" : "");
+            try
+            {
+                using (var content = new MultipartFormDataContent())
+                {
+                    content.Add(new ByteArrayContent(File.ReadAllBytes(recordFilePath)), "recordFile", Path.GetFileName(recordFilePath));
+                    using (HttpResponseMessage response = await m_HttpClient.PutAsync(m_strServerAddress + CustomersRoute + customerPath, content).ConfigureAwait(false))
+                    {
+                        if (response.IsSuccessStatusCode)
+                        {
+                            return true;
+                        }
+                        await Logger.LogErrorAsync($"Storing the record {recordPath} failed with status {(int)response.StatusCode}!").ConfigureAwait(false);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync($"Storing the record {recordPath} failed!", ex).ConfigureAwait(false);
+            }
+            return false;
         }
 
         #endregion

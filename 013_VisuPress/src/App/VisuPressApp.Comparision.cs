@@ -39,6 +39,11 @@ namespace VisuPress
         public LocalIpcHub ComparisionHub => m_ComparisionHub;
 
         /// <summary>
+        /// The reference instance's data while comparing, null else.
+        /// </summary>
+        public IIpcVisuPressCompareDataOperations ComparisionReference => m_ComparisionHub?.Proxy;
+
+        /// <summary>
         /// Started as the reference instance: links to the instance that started it and takes the
         /// reference record and the customer from it.
         /// </summary>

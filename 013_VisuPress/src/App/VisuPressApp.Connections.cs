@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
@@ -16,7 +18,7 @@ namespace VisuPress
 
         public IMatrixConnectionManager CurrentConnectionManager => ArrayConnectionManager[(int)CurrentConnectionManagerType];
 
-        public bool IsChangingConnectionManager { get; private set; }
+        public bool IsChangingConnectionManager { get; set; }
 
         public MatrixConnectionManager<MatrixDeviceSetInfo> Setup_ConnectionManager => (MatrixConnectionManager<MatrixDeviceSetInfo>)ArrayConnectionManager[(int)ConnectionManagerType.Setup];
 
@@ -51,6 +53,30 @@ namespace VisuPress
             }
         }
 
+        #region Recording features of the connected devices
+        private readonly Dictionary<int, bool> m_PlantaPress_MultiFileRecordingSupported = new Dictionary<int, bool>();
+        private readonly Dictionary<int, bool> m_PlantaPress_TimerRecordingSupported = new Dictionary<int, bool>();
+        private readonly Dictionary<int, bool> m_SeatMat_MultiFileRecordingSupported = new Dictionary<int, bool>();
+        private readonly Dictionary<int, bool> m_SeatMat_TimerRecordingSupported = new Dictionary<int, bool>();
+
+        /// <summary>
+        /// Whether the client at clientIdx supports recording several files; set when its firmware
+        /// is checked.
+        /// </summary>
+        public void PlantaPress_SetMultiFileRecordingSupported(int clientIdx, bool isSupported) => m_PlantaPress_MultiFileRecordingSupported[clientIdx] = isSupported;
+        public void PlantaPress_SetTimerRecordingSupported(int clientIdx, bool isSupported) => m_PlantaPress_TimerRecordingSupported[clientIdx] = isSupported;
+        public void SeatMat_SetMultiFileRecordingSupported(int clientIdx, bool isSupported) => m_SeatMat_MultiFileRecordingSupported[clientIdx] = isSupported;
+        public void SeatMat_SetTimerRecordingSupported(int clientIdx, bool isSupported) => m_SeatMat_TimerRecordingSupported[clientIdx] = isSupported;
+
+        /// <summary>
+        /// True when every client checked supports it.
+        /// </summary>
+        public bool PlantaPress_MultiFileRecordingAllowed => m_PlantaPress_MultiFileRecordingSupported.Count > 0 && m_PlantaPress_MultiFileRecordingSupported.Values.All(isSupported => isSupported);
+        public bool PlantaPress_TimerRecordingAllowed => m_PlantaPress_TimerRecordingSupported.Count > 0 && m_PlantaPress_TimerRecordingSupported.Values.All(isSupported => isSupported);
+        public bool SeatMat_MultiFileRecordingAllowed => m_SeatMat_MultiFileRecordingSupported.Count > 0 && m_SeatMat_MultiFileRecordingSupported.Values.All(isSupported => isSupported);
+        public bool SeatMat_TimerRecordingAllowed => m_SeatMat_TimerRecordingSupported.Count > 0 && m_SeatMat_TimerRecordingSupported.Values.All(isSupported => isSupported);
+        #endregion
+
         #region Connection sessions
         /// <summary>
         /// Index of the current manager's active session, -1 for none.
@@ -61,9 +87,9 @@ namespace VisuPress
             {
                 switch (CurrentConnectionManagerType)
                 {
-                    case ConnectionManagerType.PlantaPress: return PlantaPress_ConnectionManager.CurrentActiveSessionIndex;
-                    case ConnectionManagerType.SeatMat: return SeatMat_ConnectionManager.CurrentActiveSessionIndex;
-                    default: return Setup_ConnectionManager.CurrentActiveSessionIndex;
+                    case ConnectionManagerType.PlantaPress: return PlantaPress_ConnectionManager.Sessions.CurrentActiveSessionIndex;
+                    case ConnectionManagerType.SeatMat: return SeatMat_ConnectionManager.Sessions.CurrentActiveSessionIndex;
+                    default: return Setup_ConnectionManager.Sessions.CurrentActiveSessionIndex;
                 }
             }
         }
@@ -74,16 +100,16 @@ namespace VisuPress
             {
                 switch (CurrentConnectionManagerType)
                 {
-                    case ConnectionManagerType.PlantaPress: return PlantaPress_ConnectionManager.CurrentActiveSessionId;
-                    case ConnectionManagerType.SeatMat: return SeatMat_ConnectionManager.CurrentActiveSessionId;
-                    default: return Setup_ConnectionManager.CurrentActiveSessionId;
+                    case ConnectionManagerType.PlantaPress: return PlantaPress_ConnectionManager.Sessions.CurrentActiveSessionId;
+                    case ConnectionManagerType.SeatMat: return SeatMat_ConnectionManager.Sessions.CurrentActiveSessionId;
+                    default: return Setup_ConnectionManager.Sessions.CurrentActiveSessionId;
                 }
             }
         }
 
         public Task<bool> RemoveSession<TMatrixDeviceSetInfo>(string sessionId) where TMatrixDeviceSetInfo : MatrixDeviceSetInfo, new()
         {
-            return ((IConnectionSession<TMatrixDeviceSetInfo>)CurrentConnectionManager).RemoveSession(sessionId);
+            return ((MatrixConnectionManager<TMatrixDeviceSetInfo>)CurrentConnectionManager).Sessions.RemoveSession(sessionId);
         }
 
         /// <summary>
@@ -96,7 +122,7 @@ namespace VisuPress
             {
                 return true;
             }
-            return await ((IConnectionSession<TMatrixDeviceSetInfo>)CurrentConnectionManager).SetSessionActive(CurrentMasterData.Id.ToString(), CurrentMasterData.MasterDataShortDisplayString);
+            return await ((MatrixConnectionManager<TMatrixDeviceSetInfo>)CurrentConnectionManager).Sessions.SetSessionActive(CurrentMasterData.Id.ToString(), CurrentMasterData.MasterDataShortDisplayString);
         }
         #endregion
     }

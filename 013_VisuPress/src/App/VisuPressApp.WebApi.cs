@@ -171,7 +171,7 @@ namespace VisuPress
                         {
                             continue;
                         }
-                        bResult &= await CustomersWebAPIClient.PutRecordFileAsync(customer.AccountNumber, recordFile);
+                        bResult &= await RecordDataWebAPIClient.Http_PutCustomerRecordAsync(customer.AccountNumber + "/" + Path.GetFileNameWithoutExtension(recordFile), recordFile);
                     }
                     if (percentProgressed != null)
                     {

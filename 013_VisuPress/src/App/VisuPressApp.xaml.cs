@@ -58,7 +58,7 @@ namespace VisuPress
 
         public string VisuPressAssemblyName { get; set; }
 
-        public GeneralSettings GeneralSettings { get; private set; }
+        public GeneralSettings GeneralSettings { get; set; }
 
         public VisuPressMainWindowBusinessLogic MainWindowBusinessLogic { get; private set; }
         #endregion
@@ -82,8 +82,6 @@ namespace VisuPress
         public bool IsUpdateAvailable { get; set; }
 
         public bool SeatMatMeasuring_Enabled => VPResX.Settings.Default.SeatMatMeasuring_Enabled;
-
-        public bool PlantaPress_MultiFileRecordingAllowed => VPResX.Settings.Default.PlantaPress_MultiFileRecordingAllowed;
 
         public SensorInterpolationVariant PlantaPress_CurrentSensorInterpolationVariant => (SensorInterpolationVariant)MeasuringComponents.Properties.Settings.Default.CurrentSensorInterpolationVariant;
 

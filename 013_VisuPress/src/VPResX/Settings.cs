@@ -197,20 +197,6 @@ namespace VPResX
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool PlantaPress_MultiFileRecordingAllowed
-        {
-            get
-            {
-                return ((bool)(this["PlantaPress_MultiFileRecordingAllowed"]));
-            }
-            set
-            {
-                this["PlantaPress_MultiFileRecordingAllowed"] = value;
-            }
-        }
-
-        [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool QuickStartMenueItemVisible
         {
@@ -315,7 +301,7 @@ namespace VPResX
         /// Battery state in percent at which streaming warns.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("10")]
+        [global::System.Configuration.DefaultSettingValueAttribute("20")]
         public int SOCIThresholdStreamingAlarm
         {
             get
@@ -346,7 +332,7 @@ namespace VPResX
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
         public bool ConnectionSessionEnabled
         {
             get
@@ -374,7 +360,7 @@ namespace VPResX
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("3")]
         public int CustomRecordFileNamePrefixLength
         {
             get
@@ -542,7 +528,7 @@ namespace VPResX
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("/log")]
+        [global::System.Configuration.DefaultSettingValueAttribute("/LOG/")]
         public string HardwareLogFilesFolder
         {
             get
@@ -570,7 +556,7 @@ namespace VPResX
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("5")]
+        [global::System.Configuration.DefaultSettingValueAttribute("100")]
         public int MaxMasspointsOnVisualizerDefinedByTime
         {
             get
@@ -612,7 +598,7 @@ namespace VPResX
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool PlantaPress_UseTmpFilesForRecord
         {
             get
@@ -755,7 +741,7 @@ namespace VPResX
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0.5")]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
         public float VisuPressMinScaleDisplay
         {
             get
@@ -799,6 +785,292 @@ namespace VPResX
             set
             {
                 this["VisuPressModeSpecificSettings"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool PlantaPress_FastSaveRecordAllowed
+        {
+            get
+            {
+                return ((bool)(this["PlantaPress_FastSaveRecordAllowed"]));
+            }
+            set
+            {
+                this["PlantaPress_FastSaveRecordAllowed"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool PlantaPress_IgnoreDownloadRestrictions
+        {
+            get
+            {
+                return ((bool)(this["PlantaPress_IgnoreDownloadRestrictions"]));
+            }
+            set
+            {
+                this["PlantaPress_IgnoreDownloadRestrictions"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool SeatMat_FastSaveRecordAllowed
+        {
+            get
+            {
+                return ((bool)(this["SeatMat_FastSaveRecordAllowed"]));
+            }
+            set
+            {
+                this["SeatMat_FastSaveRecordAllowed"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool SeatMat_IgnoreDownloadRestrictions
+        {
+            get
+            {
+                return ((bool)(this["SeatMat_IgnoreDownloadRestrictions"]));
+            }
+            set
+            {
+                this["SeatMat_IgnoreDownloadRestrictions"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool UseMeasurementStartView
+        {
+            get
+            {
+                return ((bool)(this["UseMeasurementStartView"]));
+            }
+            set
+            {
+                this["UseMeasurementStartView"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool IsDeviceSetConfigFeature_Enabled
+        {
+            get
+            {
+                return ((bool)(this["IsDeviceSetConfigFeature_Enabled"]));
+            }
+            set
+            {
+                this["IsDeviceSetConfigFeature_Enabled"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("60")]
+        public int MaxRecordTimeInMinutes
+        {
+            get
+            {
+                return ((int)(this["MaxRecordTimeInMinutes"]));
+            }
+            set
+            {
+                this["MaxRecordTimeInMinutes"] = value;
+            }
+        }
+
+        /// <summary>
+        /// View options of the measurement pages the user chose last.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool IsShowMasspointsSelected
+        {
+            get
+            {
+                return ((bool)(this["IsShowMasspointsSelected"]));
+            }
+            set
+            {
+                this["IsShowMasspointsSelected"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool IsShowLiveCopSelected
+        {
+            get
+            {
+                return ((bool)(this["IsShowLiveCopSelected"]));
+            }
+            set
+            {
+                this["IsShowLiveCopSelected"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool IsShowRelativeTimeKeySelected
+        {
+            get
+            {
+                return ((bool)(this["IsShowRelativeTimeKeySelected"]));
+            }
+            set
+            {
+                this["IsShowRelativeTimeKeySelected"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool IsCmdBarOpen
+        {
+            get
+            {
+                return ((bool)(this["IsCmdBarOpen"]));
+            }
+            set
+            {
+                this["IsCmdBarOpen"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool IsReferenceMarkerEditSelected
+        {
+            get
+            {
+                return ((bool)(this["IsReferenceMarkerEditSelected"]));
+            }
+            set
+            {
+                this["IsReferenceMarkerEditSelected"] = value;
+            }
+        }
+
+        /// <summary>
+        /// Firmware and hardware versions of the devices VisuPress works with, comma separated; the _MAJOR lists hold major versions that are accepted with any minor version.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("1.4.0")]
+        public string SupportedFW_Master_Comm
+        {
+            get
+            {
+                return ((string)(this["SupportedFW_Master_Comm"]));
+            }
+            set
+            {
+                this["SupportedFW_Master_Comm"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
+        public string SupportedFW_Master_Comm_MAJOR
+        {
+            get
+            {
+                return ((string)(this["SupportedFW_Master_Comm_MAJOR"]));
+            }
+            set
+            {
+                this["SupportedFW_Master_Comm_MAJOR"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("2.1.0")]
+        public string SupportedFW_Client_Comm
+        {
+            get
+            {
+                return ((string)(this["SupportedFW_Client_Comm"]));
+            }
+            set
+            {
+                this["SupportedFW_Client_Comm"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("2")]
+        public string SupportedFW_Client_Comm_MAJOR
+        {
+            get
+            {
+                return ((string)(this["SupportedFW_Client_Comm_MAJOR"]));
+            }
+            set
+            {
+                this["SupportedFW_Client_Comm_MAJOR"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("4.2.0")]
+        public string SupportedFW_Client_uC
+        {
+            get
+            {
+                return ((string)(this["SupportedFW_Client_uC"]));
+            }
+            set
+            {
+                this["SupportedFW_Client_uC"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("4")]
+        public string SupportedFW_Client_uC_MAJOR
+        {
+            get
+            {
+                return ((string)(this["SupportedFW_Client_uC_MAJOR"]));
+            }
+            set
+            {
+                this["SupportedFW_Client_uC_MAJOR"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("v4")]
+        public string SupportedHW_Client
+        {
+            get
+            {
+                return ((string)(this["SupportedHW_Client"]));
+            }
+            set
+            {
+                this["SupportedHW_Client"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("v4")]
+        public string SupportedHW_Client_MAJOR
+        {
+            get
+            {
+                return ((string)(this["SupportedHW_Client_MAJOR"]));
+            }
+            set
+            {
+                this["SupportedHW_Client_MAJOR"] = value;
             }
         }
     }

@@ -55,7 +55,7 @@ namespace VPResX
         public static string ImportDatabaseFailedTitle => ResourceManager.GetString("ImportDatabaseFailedTitle", Culture);
         public static string ImportExportDialogFilter => ResourceManager.GetString("ImportExportDialogFilter", Culture);
         public static string ImportOldDatabaseButton_Content => ResourceManager.GetString("ImportOldDatabaseButton_Content", Culture);
-        public static string MaximumRecordTimeInMinutes => ResourceManager.GetString("MaximumRecordTimeInMinutes", Culture);
+        public static double MaximumRecordTimeInMinutes => double.Parse(ResourceManager.GetString("MaximumRecordTimeInMinutes", Culture), global::System.Globalization.CultureInfo.InvariantCulture);
         public static string QueryFirmwareUpdateStartDialogText => ResourceManager.GetString("QueryFirmwareUpdateStartDialogText", Culture);
         public static string QueryFirmwareUpdateStartDialogTitle => ResourceManager.GetString("QueryFirmwareUpdateStartDialogTitle", Culture);
         public static string QueryImportDialogText => ResourceManager.GetString("QueryImportDialogText", Culture);

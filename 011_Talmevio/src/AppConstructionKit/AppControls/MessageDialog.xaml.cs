@@ -53,31 +53,45 @@ namespace Talmevio.AppConstructionKit.AppControls {
 		/// window while that is shown.
 		/// </summary>
 		public Task<MessageBoxResult> ShowAsync(bool isModal = true, Window owner = null) {
-			return Dispatcher.InvokeAsync(() => {
-				Window mainWindow = Application.Current?.MainWindow;
-				if (owner != null) {
-					Owner = owner;
-				}
-				else if (mainWindow != null && mainWindow != this && mainWindow.IsVisible && mainWindow.Dispatcher == Dispatcher) {
-					Owner = mainWindow;
-				}
+			if (Dispatcher.CheckAccess()) {
+				return ShowOnDispatcher(isModal, owner);
+			}
+			return Dispatcher.InvokeAsync(() => ShowOnDispatcher(isModal, owner)).Task.Unwrap();
+		}
 
-				Result = MessageBoxResult.None;
-				ApplyContent();
-				if (isModal) {
-					ShowDialog();
-					return Task.FromResult(Result);
-				}
+		/// <summary>
+		/// Shows the dialog and answers the button that closed it; a dialog that is not modal is
+		/// shown and answers None at once.
+		/// </summary>
+		public MessageBoxResult Show(bool isModal, Window owner = null) {
+			Task<MessageBoxResult> showing = Dispatcher.Invoke(() => ShowOnDispatcher(isModal, owner));
+			return isModal ? showing.Result : MessageBoxResult.None;
+		}
 
-				TaskCompletionSource<MessageBoxResult> closedSource = new TaskCompletionSource<MessageBoxResult>();
-				IsVisibleChanged += (s, e) => {
-					if (!IsVisible) {
-						closedSource.TrySetResult(Result);
-					}
-				};
-				Show();
-				return closedSource.Task;
-			}).Task.Unwrap();
+		private Task<MessageBoxResult> ShowOnDispatcher(bool isModal, Window owner) {
+			Window mainWindow = Application.Current?.MainWindow;
+			if (owner != null) {
+				Owner = owner;
+			}
+			else if (mainWindow != null && mainWindow != this && mainWindow.IsVisible && mainWindow.Dispatcher == Dispatcher) {
+				Owner = mainWindow;
+			}
+
+			Result = MessageBoxResult.None;
+			ApplyContent();
+			if (isModal) {
+				ShowDialog();
+				return Task.FromResult(Result);
+			}
+
+			TaskCompletionSource<MessageBoxResult> closedSource = new TaskCompletionSource<MessageBoxResult>();
+			IsVisibleChanged += (s, e) => {
+				if (!IsVisible) {
+					closedSource.TrySetResult(Result);
+				}
+			};
+			Show();
+			return closedSource.Task;
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e) {
