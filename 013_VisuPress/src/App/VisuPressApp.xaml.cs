@@ -108,7 +108,7 @@ namespace VisuPress
         /// <summary>
         /// Creates the master data collection, through the database server when the settings say
         /// so, else in the database folder of this machine, and loads it. False when the server is
-        /// not found or loading failed.
+        /// not found (the collection then stays empty) or loading failed.
         /// </summary>
         public async Task<bool> InitMasterDataCollection(PercentProgressCallback percentLoaded = null)
         {
@@ -116,12 +116,12 @@ namespace VisuPress
             if (UseDataBaseServer)
             {
                 await CheckDataBaseServer();
+                CurrentMasterDataCollection = new WebApiHumanPatientDataCollection(ref settings, CustomersWebAPIClient);
                 if (!IsDataBaseServerFound)
                 {
                     return false;
                 }
                 await FunctionsWebAPIClient.SubscribeFunctionsAPI(VPResX.Settings.Default.VisuPressInstanceId);
-                CurrentMasterDataCollection = new WebApiHumanPatientDataCollection(ref settings, CustomersWebAPIClient);
             }
             else
             {
