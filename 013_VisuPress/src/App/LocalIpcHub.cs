@@ -60,7 +60,7 @@ namespace VisuPress
             {
                 m_ProxyFactory = new DuplexChannelFactory<IIpcComparisionService>(new InstanceContext(this), new NetNamedPipeBinding(), new EndpointAddress(GetAddress(sessionId, otherRole)));
                 Proxy = m_ProxyFactory.CreateChannel();
-                return await Proxy.Ping();
+                return await Proxy.Ping().ConfigureAwait(false);
             }
             catch (Exception ex)
             {
