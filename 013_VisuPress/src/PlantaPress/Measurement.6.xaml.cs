@@ -74,7 +74,7 @@ namespace VisuPress.PlantaPress
                 {
                     // The record view is switched on only after the list has initialised. On
                     // failure the button keeps its previous state.
-                    await ToggleAppBarButton(this.RecordDataButton, AppPageBase.ToggleStatus.IsOn);
+                    await ToggleAppBarButton(this.RecordDataButton, AppPageBase.ToggleStatus.On);
                     result = true;
                 }
                 else

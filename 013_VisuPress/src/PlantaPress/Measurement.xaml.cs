@@ -410,7 +410,7 @@ namespace VisuPress.PlantaPress
                         // When no record was opened in this block, bRes still carries the result
                         // of InitVisualizationView.
                         if (bRes == true)
-                            await ToggleAppBarButton(HistoryViewButton, AppPageBase.ToggleStatus.Checked);
+                            await ToggleAppBarButton(HistoryViewButton, AppPageBase.ToggleStatus.On);
                     }
                     else
                     {

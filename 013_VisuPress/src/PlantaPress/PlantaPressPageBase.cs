@@ -35,56 +35,23 @@ namespace VisuPress.PlantaPress
     /// the page's jobs (connection, live view, recording, device records, download, play, analysis)
     /// and the parts of those jobs that need no control of the page's view.
     /// </summary>
-    public class PlantaPressPageBase : VisuPressPageBase
+    public class PlantaPressPageBase : VisuPressAppPage
     {
         /// <summary>Name prefix of the records a PlantaPress insole writes to its flash storage.</summary>
         public const string PLANTAPRESS_RECORDFILENAMEPREFIX = "PP_";
 
         public PlantaPressPageBase()
         {
-            VisuPressPageType = VisuPressPageType.PlantaPressMeasurement;
+            VisuPressPageType = VisuPressPageType.Measurement;
             CurrentRecordTimer.Tick += async (s, e) => await UpdateCurrentRecordTime(false);
         }
 
         #region Application context
 
-        public VisuPressApp VisuPressApp => (VisuPressApp)Application.Current;
-
-        /// <summary>The business logic of the main window: overlay screens, connection selection, scan rate.</summary>
-        public VisuPressMainWindowBusinessLogic VisuPressMainWindow => VisuPressApp.MainWindowBusinessLogic;
-
-        public HumanPatientData CurrentMasterData
-        {
-            get { return VisuPressApp.CurrentMasterData; }
-            set { VisuPressApp.CurrentMasterData = value; }
-        }
-
-        public HumanPatientDataCollection CurrentMasterDataCollection
-        {
-            get { return VisuPressApp.CurrentMasterDataCollection; }
-            set { VisuPressApp.CurrentMasterDataCollection = value; }
-        }
-
-        public GeneralSettings GeneralSettings
-        {
-            get { return VisuPressApp.GeneralSettings; }
-            set { VisuPressApp.GeneralSettings = value; }
-        }
-
-        public MasterDataMode CurrentMasterDataMode { get; set; }
-
-        public VisualizationMode CurrentVisualizationMode
-        {
-            get { return m_CurrentVisualizationMode; }
-            set { m_CurrentVisualizationMode = value; NotifyPropertyChanged(); }
-        }
-        protected VisualizationMode m_CurrentVisualizationMode = VisualizationMode.None;
+        public string TranslationResourceName => "PlantaPressMeasurementPage";
 
         /// <summary>The connection manager of the PlantaPress insoles.</summary>
-        public IMatrixConnectionManager ConnectionManager => VisuPressApp.PlantaPress_ConnectionManager;
-
-        /// <summary>The connection manager the application works with at the moment.</summary>
-        public IMatrixConnectionManager CurrentConnectionManager => VisuPressApp.CurrentConnectionManager;
+        public override IMatrixConnectionManager ConnectionManager => VisuPressApp.PlantaPress_ConnectionManager;
 
         /// <summary>What this page is: its connection manager type and how its records are handled.</summary>
         protected PlantaPressPageBase ThisPage => this;
@@ -126,12 +93,7 @@ namespace VisuPress.PlantaPress
         protected bool IsAsyncLoadDeviceRecordListFinished = true;
         protected readonly object AsyncOnConnectionStageChangedLock = new object();
         protected bool IsAsyncOnConnectionStageChangedFinished = true;
-        protected readonly object m_HideElementWaitScreenLock = new object();
-        protected bool IsHideElementWaitScreenAlreadyInProcess = false;
-        /// <summary>Set while no element wait screen is within its minimum display time.</summary>
-        protected readonly ManualResetEvent WaitforFinishShowingElementWaitScreen = new ManualResetEvent(true);
 
-        protected bool IsChangingConnectionManager = false;
         protected bool ReConnectDialogIsOpen = false;
 
         protected readonly ManualResetEvent SignalEvent_ChooseRecordHandlingFinished = new ManualResetEvent(false);
@@ -140,47 +102,6 @@ namespace VisuPress.PlantaPress
 
         protected CancellationTokenSource PlayingDataCancellationTokenSource;
         protected CancellationTokenSource VizualizationCancellationTokenSource;
-
-        #endregion
-
-        #region Wait screens
-
-        /// <summary>
-        /// Wait screen of the main window with a cancel button that calls onCancel.
-        /// </summary>
-        public Task ShowWaitScreenAsync(string message, int minimumDisplayTime, WaitScreenCancelCallback onCancel)
-        {
-            return TackMainWindow.ShowWaitScreenAsync(message, minimumDisplayTime, onCancel);
-        }
-
-        public Task ChangeWaitScreenMessageAsync(string message, int minimumDisplayTime, WaitScreenCancelCallback onCancel)
-        {
-            return TackMainWindow.ChangeWaitScreenMessageAsync(message, minimumDisplayTime, onCancel);
-        }
-
-        /// <summary>
-        /// Shows a wait screen placed on the page (e.g. over a list) instead of the main window's.
-        /// </summary>
-        public async Task ShowElementWaitScreen(WaitScreenCtrl waitScreenCtrl, string message)
-        {
-            if (waitScreenCtrl == null)
-                return;
-            WaitforFinishShowingElementWaitScreen.Reset();
-            await Dispatcher.InvokeAsync(() =>
-            {
-                waitScreenCtrl.Message = message;
-                waitScreenCtrl.IsActive = true;
-                waitScreenCtrl.Visibility = Visibility.Visible;
-            });
-            WaitforFinishShowingElementWaitScreen.Set();
-        }
-
-        public async Task ChangeElementWaitScreenMessage(WaitScreenCtrl waitScreenCtrl, string message)
-        {
-            if (waitScreenCtrl == null)
-                return;
-            await Dispatcher.InvokeAsync(() => waitScreenCtrl.Message = message);
-        }
 
         #endregion
 

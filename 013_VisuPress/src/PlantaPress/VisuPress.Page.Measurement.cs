@@ -94,7 +94,7 @@ namespace VisuPress.PlantaPress
 
         #endregion Screens
 
-        public bool UseMeasurementStartView => Languages.Resources.Settings.Default.UseMeasurementStartView;
+        public bool UseMeasurementStartView => VPResX.Settings.Default.UseMeasurementStartView;
 
         public Visibility CloseRecordButtonVisibility
         {
