@@ -1,5 +1,4 @@
 using FtdiCommunication.MatrixSensor.Pressure;
-using FtdiCommunication.MatrixSensor.Pressure.RenderParameter;
 using Helpers;
 using Helpers.Extensions;
 using System;
@@ -11,7 +10,6 @@ using System.Runtime.Serialization;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using VPResX = VisuPress.Properties.Resources;
 
 namespace VisuPress
 {

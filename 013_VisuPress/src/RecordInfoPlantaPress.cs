@@ -1,8 +1,5 @@
 using FtdiCommunication.MatrixSensor.Pressure.PlantaPress;
 using FtdiCommunication.MatrixSensor.Pressure.SeatMat;
-using FtdiCommunication.MatrixSensor.Pressure.SeatMat.KSD;
-using FtdiCommunication.MatrixSensor.Pressure.SeatMat.KSMD;
-using FtdiCommunication.MatrixSensor.Pressure.SeatMat.Kistler;
 using Helpers;
 using Helpers.Extensions;
 using MeasuringComponents;

@@ -1,8 +1,6 @@
 using Direct2D.Controls.Charts;
 using Helpers;
 using Helpers.Extensions;
-using Microsoft.Web.WebView2.Core;
-using Microsoft.Web.WebView2.Wpf;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
 using System;

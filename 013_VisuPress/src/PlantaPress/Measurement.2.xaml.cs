@@ -1,4 +1,3 @@
-using FtdiCommunication.BioSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using MasterDataComponents;
@@ -14,28 +13,14 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
-using VisuPress.CoreTypes.Extension;
 using VisuPress.Logging;
-using VisuPress.Measurements;
-using VisuPress.MeasurementsConnectionCommand;
-using VisuPress.TherapyModify;
-using VisuPress.Translation;
 using VisuPressBaseComponents;
 using VisuPressPlugins;
 using FtdiCommunication;
-using VisuPress.UI.Measurements.MeasurementsView;
-using VisuPress.PlantaPress.PlantaPressDevices;
 using System.Windows.Markup;
 using MeasuringComponents.Pressure.MatrixSensor;
 using FtdiCommunication.MatrixSensor;
-using VisuPress.PlantaPress.SeatMat;
-using VisuPress.PlantaPress.Serialization;
-using VisuPress.BackendWebClient.AzureBlobStorage;
-using VisuPress.PlantaPress.DataDownload;
-using VisuPress.Core;
-using DotNetProjects.Wpf.Toolkit.Input;
 using System.Windows.Controls.Primitives;
-using System.Windows.Controls.DataVisualization.Charting;
 using MeasuringComponents;
 
 namespace VisuPress.PlantaPress

@@ -7,8 +7,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.AppCore.MediaHelper;
-using Talmevio.AppConstructionKit.AppCore.SvgHelper;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using FtdiCommunication.MatrixSensor.Pressure;
@@ -24,19 +22,11 @@ using System.Windows.Media.Media3D;
 using Talmevio.AppConstructionKit.AppPage;
 using System.Windows.Controls;
 using VisuPress.Logging;
-using static VisuPress.DataTransfer.TransferConstants;
 using VisuPress.Serializing;
 using System.ComponentModel.Design.Serialization;
-using VisuPress.DataTransfer.Json;
-using VisuPress.PlantaPress.Favorites;
 using System.ComponentModel.Design;
-using static HelperInterop.IHelperInterop;
-using Talmevio.AppConstructionKit.AppCore;
 using System.IO;
-using Talmevio.AppConstructionKit.AppCore.MisHelper;
 using System.Dynamic;
-using VisuPress.PlantaPress.PlantaPressPages;
-using VisuPress.Version;
 
 namespace VisuPress.PlantaPress
 {

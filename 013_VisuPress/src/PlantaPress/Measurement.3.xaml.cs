@@ -25,16 +25,10 @@ using Helpers.Space3D;
 using MasterDataComponents;
 
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.AppSqliteDB;
 
-using VisuPress.Controls;
-using VisuPress.DataBaseSystem;
 using VisuPress.Extensions;
-using VisuPress.ViewModel;
 using VisuPress.Logging;
 using VisuPress.Models;
-using VisuPress.I18n;
-using VisuPress.Utility.DataExport;
 
 using System.Resources;
 using System.Windows.Threading;
@@ -78,7 +72,7 @@ namespace VisuPress.PlantaPress {
 						// silently. Any other failure shows a dialog, and the loop then continues
 						// with the next client.
 						if(result != ReadFileListInfoResult.IncompatibleOrNoDevice && result != ReadFileListInfoResult.PathNotFound) {
-							var errMsgDlg = new ErrorMessageDialog(string.Format(VisuPressMainWindow.UpdateAndReadFileListInfoDialogText, result.Stringified()), VisuPressMainWindow.UpdateAndReadFileListInfoDialogTitle);
+							var errMsgDlg = new ErrorMessageDialog(string.Format(VPResX.VisuPressMainWindow.UpdateAndReadFileListInfoDialogText, result.Stringified()), VPResX.VisuPressMainWindow.UpdateAndReadFileListInfoDialogTitle);
 							await errMsgDlg.ShowAsync();
 						}
 						break;
@@ -106,7 +100,7 @@ namespace VisuPress.PlantaPress {
 
 		#region Callback-Events
 		private async Task OnProgressFileTransferData(ConnectionManagerFtdiBase sender, int nSensorConnectionIndex, string filename, int percentDone) {
-			await TackMainWindow.ChangeWaitScreenMessageAsync(string.Format(VisuPressMainWindow.WaitScreenMsg_ReadFileData, percentDone));
+			await TackMainWindow.ChangeWaitScreenMessageAsync(string.Format(VPResX.VisuPressMainWindow.WaitScreenMsg_ReadFileData, percentDone));
 		}
 		#endregion //Callback-Events
 

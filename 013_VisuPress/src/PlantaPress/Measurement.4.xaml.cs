@@ -17,7 +17,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
-using VisuPress.CoreTypes.Client;
 using VisuPress.Logging;
 using VisuPressPlugins;
 

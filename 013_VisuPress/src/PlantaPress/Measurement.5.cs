@@ -3,7 +3,6 @@ namespace VisuPress.PlantaPress
     using FtdiCommunication;
     using Helpers;
     using MeasuringComponents;
-    using Microsoft.Xaml.Behaviors.Core;
     using Microsoft.Xaml.Behaviors;
     using System;
     using System.Collections.Generic;
@@ -21,23 +20,10 @@ namespace VisuPress.PlantaPress
     using System.Windows.Media.Animation;
     using System.Windows.Media.Effects;
     using Talmevio.AppConstructionKit.AppPage;
-    using VPComponents;
-    using VisuPress.Diagrams;
-    using VisuPress.Convert;
     using VisuPress.Logging;
     using VisuPressPlugins;
-    using VisuPressPlugins.Models.TreeNodes;
-    using VisuPressPlugins.ReportingService.Data.Spirometrie;
-    using VisuPressPlugins.ReportingService.Data.Basic;
-    using VisuPressPlugins.ReportingService.Images;
-    using VisuPressPlugins.ReportingService.Pages;
-    using VisuPressPlugins.Translation;
     using VisuPress.FileListInfo;
 
-    using Constant = VisuPress.Constants.Constants;
-    using VisuPress.Constants;
-    using VPResX = BaseComponents.Contents.VPResX;
-    using VPResX_PlantaPress = Contents.VPResX;
 
     // This class implements VisuPress-Page (for the main screen).
     public partial class Measurement : PlantaPressPageBase, IVisuPressPage, ITranslation, ILoadFiles, ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
@@ -48,7 +34,7 @@ namespace VisuPress.PlantaPress
         /// exception caught below, or Success. The finally block always restores the cursor and
         /// hides whichever wait screen was shown.
         /// </summary>
-        private async Task<ReadFileListInfoResult> UpdateAndReadFileListInfoAsync(int clientIdx, string filePath, CancellationToken cancellationToken, ElementWaitScreenControl waitScreenCtrl)
+        private async Task<ReadFileListInfoResult> UpdateAndReadFileListInfoAsync(int clientIdx, string filePath, CancellationToken cancellationToken, WaitScreenCtrl waitScreenCtrl)
         {
             string strRecordFileExt = ".bin";
             string strInfoFileExt = ".info";

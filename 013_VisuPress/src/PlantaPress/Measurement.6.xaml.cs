@@ -1,14 +1,8 @@
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
-using PlantaWpfMeasurementComponents.Utility;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.AppPage.ComboBoxGroup;
-using Talmevio.AppConstructionKit.AppPage.UsedAppButtons;
-using VisuPress.HelperUtilities;
 using VisuPress.Logging;
-using VisuPress.PlantaPress.Binding;
-using VisuPress.TemplateFileConfig;
 using VisuPressBaseComponents;
 using System;
 using System.IO.Compression;
@@ -17,19 +11,8 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Input;
-using Talmevio.AppConstructionKit.AppButtons.ToggleAppBarButton;
-using ThreadSynchronization;
-using ToggleButtons.BooleanSwitch;
-using React;
-using Talmevio.AppConstructionKit.AppControls.Buttons;
 using Cursors = System.Windows.Input.Cursors;
-using ListViewItem = Talmevio.AppConstructionKit.AppPage.ListViewWithCreateViewMenu.ListViewItem;
-using ListViewItemHelper = Talmevio.AppConstructionKit.AppPage.ListViewWithCreateViewMenu.ListViewItemHelper;
 using System.Windows.Controls;
-using Microsoft.Web.WebView2.Wpf;
-using Microsoft.Web.WebView2.Core;
-using VisuPress.Helpers.File;
-using VisuPress.PlantaPress.Utilities;
 
 namespace VisuPress.PlantaPress
 {

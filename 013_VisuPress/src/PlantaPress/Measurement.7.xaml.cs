@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
-using VPResX = VisuPress.VisuPressRes.MasterDataComponents.Properties;
 
 //----------------------------------------------------
 using BC = VisuPress.CoreTypes.BaseConstants;
@@ -13,9 +12,6 @@ using VisuPress;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using VisuPress.MasterData;
-using VisuPress.RecordData.Enums;
-using VisuPress.VirtualDevice;
 using VisuPressPlugins;
 using System.Collections.Generic;
 using Talmevio.AppConstructionKit.AppControls;

@@ -10,38 +10,24 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
 using Talmevio.AppConstructionKit;
-using Talmevio.AppConstructionKit.AppBase;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.SceneManagement;
 
-using EasyUsings.Hardware.Ftdi;
 
 using Helpers;
 using MeasuringComponents;
 using VisuPress.CoreTypes;
 using FtdiCommunication;
-using DotNetProjects.Clipboard;
 
 using MasterDataComponents;
-using VisuPress.WebAPIClient;
 using System.IO.Compression;
 using System.Windows.Media.Animation;
-using Microsoft.Web.WebView2.Wpf;
-using ERP.ERPCommunication;
 using VisuPressPlugins;
 using System.Windows.Controls.Primitives;
-using Helpers.Attributes;
-using Microsoft.WindowsAPICodePack.DirectX.Direct3D11;
 using System.ComponentModel.Composition;
-using MES.OPCUAClient;
-using Opc.Ua.Client;
-using Opc.Ua;
 using VisuPress.Logging;
 using Helpers.Extensions;
 
-using VisuPress.PlantaPress.Measuring.Converters;
-using VisuPress.PlantaPress.Measuring.Helpers;
 
 namespace VisuPress.PlantaPress
 {

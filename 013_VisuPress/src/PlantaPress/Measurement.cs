@@ -17,12 +17,7 @@ namespace VisuPress.PlantaPress
     using Talmevio.AppConstructionKit;
     using Talmevio.AppConstructionKit.AppControls;
     using VisuPress.CoreTypes;
-    using VisuPress.Data;
-    using VisuPress.DataConvert;
     using VisuPress.Logging;
-    using VisuPress.Shared;
-    using VisuPress.ViewModels;
-    using VisuPress.VisuPressDataSet;
     using VisuPressBaseComponents;
     using VisuPressPlugins;
 

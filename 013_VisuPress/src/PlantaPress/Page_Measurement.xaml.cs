@@ -12,16 +12,11 @@ using Direct2D;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
-using Helpers.ConversionHelpers;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using VisuPress.Frontend.Base;
-using VisuPress.Frontend.Control.Pressure_Matrix;
-using VisuPress.HumanLogger.Base;
 using VisuPress.Logging;
-using VisuPress.PlantaPress.Base;
 using VisuPressPlugins;
 
 namespace VisuPress.PlantaPress

@@ -1,9 +1,7 @@
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.MatrixTooling;
 using MasterDataComponents;
 using MeasuringComponents;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,16 +14,11 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit;
-using Talmevio.AppConstructionKit.ApplicationExtensions;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.AppPluginServer.PluginInterfaces;
-using Talmevio.AppConstructionKit.Helpers;
-using Talmevio.AppConstructionKit.Log;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using VPResX = VisuPress.Languages.Resources;
 
 namespace VisuPress.PlantaPress
 {
