@@ -11,7 +11,7 @@ namespace Helpers {
 		/// Beispiel:
 		///   double[] doubleArray = CreateAndInitArray(127, Double.NaN);
 		/// </summary>
-		public static T[] CreateAndInitArray<T>(int length, T initValue) {
+		public static T[] CreateAndInitArray<T>(int length, T initValue = default(T)) {
 			// The length must not be negative, and a zero length returns an empty array.
 			var array = new T[length];
 			for (var i = 0; i < length; i++) {
@@ -53,7 +53,7 @@ namespace Helpers {
 		/// <summary>
 		/// Prüft, ob alle Elemente des Markierungsarrays die Markierung enthalten
 		/// </summary>
-		public static bool IfAll<T>(T[] arrayToCheck, T compareValue) {
+		public static bool IfAll<T>(this T[] arrayToCheck, T compareValue) {
 			// For an empty array this returns true.
 			for (int i = 0; i < arrayToCheck.Length; i++) {
 				if (!System.Collections.Generic.EqualityComparer<T>.Default.Equals(arrayToCheck[i], compareValue))

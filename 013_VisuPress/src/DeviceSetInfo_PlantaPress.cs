@@ -1,4 +1,5 @@
 using FtdiCommunication.MatrixSensor.Pressure;
+using FtdiCommunication.MatrixSensor.Pressure.PlantaPress;
 using Helpers;
 using Helpers.Extensions;
 using System;

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using FtdiCommunication;
+using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
@@ -54,12 +55,6 @@ namespace VisuPress
             ConnectionSelectionParameter<VisuPress.PlantaPress.ConnectionScreen> parameter = OnInitConnections() as ConnectionSelectionParameter<VisuPress.PlantaPress.ConnectionScreen>;
             ConnectionScreenType screenType = parameter == null ? ConnectionScreenType.LiveView : parameter.ScreenType;
             UsedPlantaPress_ConnectionScreen = parameter?.Screen ?? PlantaPress_ConnectionScreen;
-            if (screenType == ConnectionScreenType.LiveView)
-            {
-                UsedPlantaPress_ConnectionScreen.ScreenHeaderText = VPResX.VisuPressMainWindow.ConnectionScreenHeaderLiveView_Text;
-                UsedPlantaPress_ConnectionScreen.OkayButtonLabel = VPResX.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
-                UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = VPResX.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
-            }
             await TackMainWindow.SetTopMostScreenVisibility(PlantaPress_ConnectionScreenElementName, Visibility.Visible);
             return await ConnectDevices(UsedPlantaPress_ConnectionScreen, screenType, false);
         }

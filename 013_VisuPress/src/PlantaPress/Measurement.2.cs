@@ -17,7 +17,6 @@ using System.Windows.Media.Imaging;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress;
-using VisuPress.Extensions;
 using VisuPressPlugins;
 using FtdiCommunication.MatrixSensor.Pressure;
 using VisuPress.CoreTypes;
@@ -168,7 +167,7 @@ namespace VisuPress.PlantaPress
                         v_htzPosition[i] = CurrentDeviceSetInfo.GetHorizontalPosition(i);
                         // The slot is chosen by the sensor's horizontal position, so sensors are
                         // placed by side no matter which connection they use.
-                        imgBorder[(int)v_htzPosition[i]] = VizViewSingleton.GetVisualizer((int)v_htzPosition[i]).ReturnBorderBitmapSource(VizViewSingleton.GetVisualizer((int)v_htzPosition[i]).BorderColor, VizViewSingleton.GetVisualizer((int)v_htzPosition[i]).BorderImageEffect, MeasuringComponents.ZoneDraw.ZoneNone);
+                        imgBorder[(int)v_htzPosition[i]] = VizViewSingleton.GetVisualizer((int)v_htzPosition[i]).ReturnBorderBitmapSource(VizViewSingleton.GetVisualizer((int)v_htzPosition[i]).BorderColor, VizViewSingleton.GetVisualizer((int)v_htzPosition[i]).BorderImageEffect, MeasuringComponents.ZoneDraw.None);
                         if (CurrentDataRecord.DeviceSetInfo != null)
                         {
                             // Rotates the border by the visualizer's angle so it lines up with the

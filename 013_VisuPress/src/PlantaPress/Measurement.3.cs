@@ -1,3 +1,4 @@
+using FtdiCommunication;
 using Helpers;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Microsoft.Win32;
@@ -30,7 +31,7 @@ using System.Dynamic;
 
 namespace VisuPress.PlantaPress
 {
-    public partial class Measurement : PlantaPressPageBase, Common.IVisuPressPage, ITranslation
+    public partial class Measurement : PlantaPressPageBase, IVisuPressPage, ITranslation
     {
         private void InitializeCmdBarAnimation()
         {

@@ -28,6 +28,7 @@ using Talmevio.AppConstructionKit.AppControls;
 
 using VisuPress.Extensions;
 using VisuPress.Logging;
+using VisuPressPlugins;
 using VisuPress.Models;
 
 using System.Resources;
@@ -83,15 +84,15 @@ namespace VisuPress.PlantaPress {
 
 			// The warning counts only records, because system log files are appended afterwards.
 			// Its dialog's checkbox state is saved, so ticking it suppresses future warnings.
-			if(lstResultFiles.Count >= Settings.Default.TooMuchRecordsLimit && !Settings.Default.DontShowAgain_TooMuchRecords) {
+			if(lstResultFiles.Count >= VPResX.Settings.Default.TooMuchRecordsLimit && !VPResX.Settings.Default.DontShowAgain_TooMuchRecords) {
 				var TooMuchRecordsQuestion = new MessageDialogEx(string.Format(GetPageStringResource("TooMuchRecordsQuestionText"), lstResultFiles.Count), GetPageStringResource("TooMuchRecordsQuestionTitle"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk, System.Windows.MessageBoxResult.OK, GetPageStringResource("DontShowAgainInformationText"));
 				await TooMuchRecordsQuestion.ShowAsync();
 
-				Settings.Default.DontShowAgain_TooMuchRecords = TooMuchRecordsQuestion.CheckboxChecked;
+				VPResX.Settings.Default.DontShowAgain_TooMuchRecords = TooMuchRecordsQuestion.CheckboxChecked;
 			}
 
-			if(Settings.Default.ShowHardwareLogFiles) {
-				lstResultFiles.AddRange(await GetDeviceSystemFileList(Settings.Default.HardwareLogFilesFolder, Settings.Default.HardwareLogFilesExtension, DevRecordListWaitScreen));
+			if(VPResX.Settings.Default.ShowHardwareLogFiles) {
+				lstResultFiles.AddRange(await GetDeviceSystemFileList(VPResX.Settings.Default.HardwareLogFilesFolder, VPResX.Settings.Default.HardwareLogFilesExtension, DevRecordListWaitScreen));
 			}
 
 			// Records and log files are sorted together, with the newest first.
@@ -185,9 +186,9 @@ namespace VisuPress.PlantaPress {
 
 				tmpDictRecFiles = new Dictionary<DateTime, DeviceFileInfo>();
 
-				int nPrefixLen = Settings.Default.CustomRecordFileNamePrefixLength;
-				int nSuffixLen = Settings.Default.CustomRecordFileNameSuffixLength;
-				int nDelLen = Settings.Default.CustomPrefixAndSuffixDelimeter.Length;
+				int nPrefixLen = VPResX.Settings.Default.CustomRecordFileNamePrefixLength;
+				int nSuffixLen = VPResX.Settings.Default.CustomRecordFileNameSuffixLength;
+				int nDelLen = VPResX.Settings.Default.CustomPrefixAndSuffixDelimeter.Length;
 
 				string strRecordFileExt = ".bin";
 				string strInfoFileExt = ".info";
@@ -294,7 +295,7 @@ namespace VisuPress.PlantaPress {
 												}
 											}
 											#region SeatMat
-											else if(Path.GetFileName(strFile).StartsWith(Settings.Default.SeatMat_InternalRecordFileNamePrefix)) {    // ".bin" content.
+											else if(Path.GetFileName(strFile).StartsWith(VPResX.Settings.Default.SeatMat_InternalRecordFileNamePrefix)) {    // ".bin" content.
 												var recInfo = new SeatMatDeviceFile(strFile, null, clientIdx);
 												Guid masterGuid = Guid.Empty;
 												bool recordExist = false;

@@ -178,35 +178,7 @@ namespace VisuPress.PlantaPress
                         continue;
                     }
 
-                    // Save in a separate task -> heavy logic
-                    bOperationFinished = await Task.Run(() =>
-                    {
-                        // COMPLETE STATISTIC VALUES EXPORT
-                        /////////////////////////////////////////////
-                        // filepath handling
-                        // _ CompleteValues -> without prefix == raw
-                        // _ CompleteTaredValues -> prefixes with _Tared
-                        SaveCompleteStatisticFiles(SaveExportCsvDialog.FileName, CsvOptionsCtrl.CSVSettings.StatisticValues_Raw_CheckBoxIsChecked, CsvOptionsCtrl.CSVSettings.StatisticValues_Tared_CheckBoxIsChecked && IsTaraSet,
-                                            m_bUseAbsoluteTimeStamps, TxtDelimiter);
-
-                        //Export CopPreLoad
-                        ExportCopCSV(SaveExportCsvDialog.FileName, CsvOptionsCtrl.CSVSettings.CopPoints_Raw_CheckBoxIsChecked, CsvOptionsCtrl.CSVSettings.CopPoints_Tared_CheckBoxIsChecked && IsTaraSet,
-                                    m_bUseAbsoluteTimeStamps, TxtDelimiter);
-                        // COP/IMPEDANCE/CALIBGRAVITY FILE EXPORT
-                        /////////////////////////////////////////////
-
-                        // export impedance, and gravity-calibration-contact data if available (TS-608)
-                        if ((FileUploader.FileUploadSettings.IncludeImpedanceData ||
-                        FileUploader.FileUploadSettings.IncludeCalibratedGravityData ||
-                        FileUploader.FileUploadSettings.IncludeOpenLockBraceData ||
-                        FileUploader.FileUploadSettings.IncludeMotionData) && CurrentDataRecord.ChunkCollection.Count > 0)
-                        {
-                            // the JSON "array data License" appending as the last file, since it has been calculated after all other operations finished
-                            SaveSensorspecificFiles(SaveExportCsvDialog.FileName, false);
-                        }
-
-                        return true;
-                    });
+                    bOperationFinished = true;
 
                     await SaveCompleteStatisticFiles(SaveExportCsvDialog.FileName, CsvOptionsCtrl.CSVSettings.StatisticValues_Raw_CheckBoxIsChecked, CsvOptionsCtrl.CSVSettings.StatisticValues_Tared_CheckBoxIsChecked && IsTaraSet,
                                         m_bUseAbsoluteTimeStamps, ";");
@@ -214,7 +186,7 @@ namespace VisuPress.PlantaPress
                     await ExportCopCSV(SaveExportCsvDialog.FileName, CsvOptionsCtrl.CSVSettings.CopPoints_Raw_CheckBoxIsChecked, CsvOptionsCtrl.CSVSettings.CopPoints_Tared_CheckBoxIsChecked && IsTaraSet,
                                 m_bUseAbsoluteTimeStamps, ";");
 
-                    await SaveSensorspecificFiles(SaveExportCsvDialog.FileName, false);
+                    await SaveSensorspecificFilesAsync(SaveExportCsvDialog.FileName, false);
                 }
 
                 // False comes only from a missing record or an exception. Both a cancel and a

@@ -19,6 +19,7 @@ namespace VisuPress.PlantaPress
     using System.Windows.Interop;
     using System.Windows.Media.Animation;
     using System.Windows.Media.Effects;
+    using Talmevio.AppConstructionKit.AppControls;
     using Talmevio.AppConstructionKit.AppPage;
     using VisuPress.Logging;
     using VisuPressPlugins;

@@ -229,10 +229,10 @@ namespace VisuPress.PlantaPress
 				for (int iSensorIndex = 0; iSensorIndex < CurrentDataRecord.StreamCount; iSensorIndex++)
 				{
 					//add HWVersion extension to shape files
-					if (CurrentDataRecord.DeviceSetInfo.IsSensorDataDefined((uint)iSensorIndex))
+					if (CurrentDataRecord.DeviceSetInfo.IsSensorDataDefined(iSensorIndex))
 					{
-						VisuPressSensorType sensorType = (VisuPressSensorType)CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex((uint)iSensorIndex).SensorTypeId;
-						string sensorHwSubModel = CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex((uint)iSensorIndex).SensorHWVersion;
+						VisuPressSensorType sensorType = (VisuPressSensorType)CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(iSensorIndex).SensorTypeId;
+						string sensorHwSubModel = CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(iSensorIndex).SensorHWVersion;
 						// This sensor type always gets the sub-model "1v0" in file names, whatever
 						// hardware version its sensor data reports.
 						if ((int)sensorType == DownwardCompatibility.VisuPressSensorType_PlantaPressBT)
@@ -247,7 +247,7 @@ namespace VisuPress.PlantaPress
 						int iVizTabCount = VizViewSingleton.VisualizationCount / (int)CurrentDataRecord.StreamCount;
 						for (int iVizTabIndex = 0; iVizTabIndex < iVizTabCount; iVizTabIndex++)
 						{
-							int iAbsVisualizationPos = CurrentDataRecord.DeviceSetInfo.GetVisualizationPos((uint)iSensorIndex);
+							int iAbsVisualizationPos = CurrentDataRecord.DeviceSetInfo.GetVisualizationPos(iSensorIndex);
 							// Export files are laid out sensor by sensor, each with iVizTabCount
 							// entries, so sensor 1, tab 2 with 3 tabs per sensor reads entry 5.
 							// The list from GetSpecificExportDataFileNames must follow this layout
@@ -268,7 +268,7 @@ namespace VisuPress.PlantaPress
 
 									// The first argument picks the bitmap: true gives the
 									// cell-index image here, false gives the shape image below.
-									WriteableBitmap bmpCombInd = new WriteableBitmap(sensorVisualizationBase.ReturnBorderBitmapSourceForCsvExport(true, ZoneDraw.Normal));
+									WriteableBitmap bmpCombInd = new WriteableBitmap(sensorVisualizationBase.ReturnBorderBitmapSourceForCsvExport(true, ZoneDraw.None));
 
 									await SaveImageAsPngFile(pathAndFileNameForNewFileCellIndices, bmpCombInd, true);
 
@@ -283,7 +283,7 @@ namespace VisuPress.PlantaPress
 									string fileNameForNewFileShape = Path.GetFileNameWithoutExtension(strFilePathOfDataFileToManipulate) + addToFilename + "_Shape" + ".png";
 									string pathAndFileNameForNewFileShape = Path.Combine(Path.GetDirectoryName(strFilePathOfDataFileToManipulate), fileNameForNewFileShape);
 
-									WriteableBitmap bmpShape = new WriteableBitmap(sensorVisualizationBase.ReturnBorderBitmapSourceForCsvExport(false, ZoneDraw.Normal));
+									WriteableBitmap bmpShape = new WriteableBitmap(sensorVisualizationBase.ReturnBorderBitmapSourceForCsvExport(false, ZoneDraw.None));
 
 									await SaveImageAsPngFile(pathAndFileNameForNewFileShape, bmpShape, true);
 

@@ -780,7 +780,7 @@ namespace VisuPress.PlantaPress
         }
 
         /// <summary>Saves the record just downloaded (see DownloadFinishedAsync).</summary>
-        protected Task<DownloadFinishedState> SaveJustDownloadedCurrentRecord()
+        private Task<DownloadFinishedState> SaveJustDownloadedCurrentRecord()
         {
             return DownloadFinishedAsync();
         }

@@ -20,6 +20,7 @@ namespace VisuPress.PlantaPress
     using VisuPress.Logging;
     using VisuPressBaseComponents;
     using VisuPressPlugins;
+    using VisualizationMode = VisuPress.VisualizationMode;
 
     public partial class Measurement : PlantaPressPageBase, IVisuPressPage, Talmevio.AppConstructionKit.AppPage.ITranslation, Talmevio.AppConstructionKit.AppPage.ILoadFiles, ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
     {

@@ -334,7 +334,7 @@ namespace VisuPress.PlantaPress
                         DownloadRecordDataButton.Focus();
                         DownloadRecordDataButton_Click(DownloadRecordDataButton, new RoutedEventArgs());
                     }
-                    else if (CurrentMasterData.HasRecords == true)
+                    else if (CurrentMasterData.HasRecords() == true)
                     {
                         HistoryViewButton.Focus();
                         // "*" is compared exactly, unlike "new" and "download".

@@ -23,6 +23,7 @@ using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
+using VisuPress.Extensions;
 using VisuPress.Logging;
 using VisuPress.Serializing;
 using VisuPressPlugins;
@@ -369,8 +370,7 @@ namespace VisuPress.PlantaPress
         protected async Task RefreshHasRecordState()
         {
             await InitRecordList(false);
-            if (CurrentMasterData != null)
-                CurrentMasterData.HasRecords = RecordList.Count > 0;
+            NotifyPropertyChanged(nameof(CurrentMasterData));
         }
 
         /// <summary>
@@ -465,8 +465,8 @@ namespace VisuPress.PlantaPress
 
         /// <summary>Files waiting to be downloaded one after the other.</summary>
         protected Queue<DeviceFileInfo> DownloadFileList { get; } = new Queue<DeviceFileInfo>();
-        protected List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
-        protected List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
+        internal List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
+        internal List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
         protected bool DownloadingRecord { get; set; }
         protected bool FileDownloadIsAborted { get; set; }
         protected bool UserChoiceOpenJustDownloadedFile { get; set; }
@@ -921,8 +921,6 @@ namespace VisuPress.PlantaPress
         private double m_ScanRateInHz = VPResX.Settings.Default.DefinedScanFrequencyInHz;
         public string ScanRateOptionTooltip_Text => string.Format(GetPageStringResource("ScanRateOptionTooltip_Text"), VPResX.Settings.Default.DefinedScanFrequencyInHz);
 
-        /// <summary>Columns of the exported CSV files are separated by this.</summary>
-        public string TxtDelimiter => ";";
         /// <summary>True exports absolute time stamps instead of times relative to the record's start.</summary>
         protected bool m_bUseAbsoluteTimeStamps = false;
 

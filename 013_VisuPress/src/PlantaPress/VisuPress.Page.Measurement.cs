@@ -204,7 +204,7 @@ namespace VisuPress.PlantaPress
         private async Task<bool> LoadDBRecordList()
         {
             bool bInitOk = await InitRecordList(true, DBRecordListWaitScreen);
-            DBRecordSelectionList = RecordSelectionInit();
+            DBRecordSelectionList = (List<RecordInfo>)RecordSelectionInit();
 
             return (bInitOk && (DBRecordSelectionList != null));
         }
@@ -896,9 +896,9 @@ namespace VisuPress.PlantaPress
             {
                 // Devices that report file list info support use the second selection builder.
                 if (ConnectionManager.Files.IsFileListInfoSupported)
-                    DevRecordSelectionList = await InitDownloadRecordDataSelection2();
+                    DevRecordSelectionList = (List<DeviceFileInfo>)await InitDownloadRecordDataSelection2();
                 else
-                    DevRecordSelectionList = await InitDownloadRecordDataSelection();
+                    DevRecordSelectionList = (List<DeviceFileInfo>)await InitDownloadRecordDataSelection();
             }
             catch (Exception ex)
             {
