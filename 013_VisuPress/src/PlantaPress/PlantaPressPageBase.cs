@@ -584,9 +584,9 @@ namespace VisuPress.PlantaPress
             scanFrequency = -1;
             scanFrequencyBase = -1;
             string desired, used;
-            if (recordInfo == null || !recordInfo.TryGetValue("ScanFreq", out desired) || !int.TryParse(desired, out scanFrequency))
+            if (recordInfo == null || !recordInfo.TryGetValue("DesiredScanFrequency", out desired) || !int.TryParse(desired, out scanFrequency))
                 return false;
-            scanFrequencyBase = recordInfo.TryGetValue("ScanFreqBase", out used) && int.TryParse(used, out scanFrequencyBase) ? scanFrequencyBase : scanFrequency;
+            scanFrequencyBase = recordInfo.TryGetValue("UsedScanFrequency", out used) && int.TryParse(used, out scanFrequencyBase) ? scanFrequencyBase : scanFrequency;
             return true;
         }
 
