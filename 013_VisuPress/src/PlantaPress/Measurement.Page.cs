@@ -22,6 +22,7 @@ using Microsoft.Win32;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.CoreTypes;
+using VisuPress.Extensions;
 using VisuPress.Logging;
 
 namespace VisuPress.PlantaPress
