@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using FtdiCommunication.MatrixSensor.Pressure;
+using Helpers;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Talmevio.AppConstructionKit.AppControls;
@@ -57,8 +58,109 @@ namespace VisuPress.PlantaPress
 
         #region ISupportRecordDataComparisionPlugin
 
-        /// <summary>The reference instance while records are compared, else null.</summary>
-        private IIpcVisuPressCompareDataOperations Reference => VisuPressApp.ComparisionReference;
+        /// <summary>
+        /// The reference instance while records are compared (the hub's channel to the other
+        /// VisuPress instance), else null.
+        /// </summary>
+        private IIpcVisuPressCompareDataOperations Reference
+            => VisuPressApp.IsComparisionModeRunning ? VisuPressApp.ComparisionHub?.Proxy : null;
+
+        private static BitmapSource[] ToBitmapSources(ImgDataContainer[] images)
+            => images?.Select(i => i?.AsBitmapSource()).ToArray();
+
+        private static ImgDataContainer ToImgDataContainer(BitmapSource image)
+            => image == null ? null : new ImgDataContainer(image);
+
+        private static ImgDataContainer[] ToImgDataContainers(BitmapSource[] images)
+            => images?.Select(ToImgDataContainer).ToArray();
+
+        /// <summary>
+        /// On the reference instance: the requests of the comparing instance are answered from
+        /// this page (its record, visualizers and statistics). Called when the page is loaded;
+        /// StopAnsweringComparisionRequests when it is unloaded.
+        /// </summary>
+        internal void AnswerComparisionRequests()
+        {
+            LocalIpcHub hub = VisuPressApp.ComparisionHub;
+            if (hub == null)
+                return;
+            StopAnsweringComparisionRequests();
+            hub.OnRecordDescriptionAndDateRequest += Hub_OnRecordDescriptionAndDateRequest;
+            hub.OnSensorCountRequest += Hub_OnSensorCountRequest;
+            hub.OnPressureUnitsTextRequest += Hub_OnPressureUnitsTextRequest;
+            hub.OnSerialNumberTextRequest += Hub_OnSerialNumberTextRequest;
+            hub.OnSensorTypeTextRequest += Hub_OnSensorTypeTextRequest;
+            hub.OnSensorSizeTextRequest += Hub_OnSensorSizeTextRequest;
+            hub.OnScaleMinimumRequest += Hub_OnScaleMinimumRequest;
+            hub.OnScaleMaximumRequest += Hub_OnScaleMaximumRequest;
+            hub.OnIsTaraSelectedRequest += Hub_OnIsTaraSelectedRequest;
+            hub.OnReferenceMarkerRequest += Hub_OnReferenceMarkerRequest;
+            hub.OnStatisticFramesRequest += Hub_OnStatisticFramesRequest;
+            hub.OnStatisticFramesForReferenceMarkerRequest += Hub_OnStatisticFramesForReferenceMarkerRequest;
+            hub.OnVisualizationImagesRequest += Hub_OnVisualizationImagesRequest;
+            hub.OnVisualizationImagesWithReferenceMarkerRequest += Hub_OnVisualizationImagesWithReferenceMarkerRequest;
+            hub.OnVisualizationImagesWithMasspointHistoryRequest += Hub_OnVisualizationImagesWithMasspointHistoryRequest;
+            hub.OnVisualizationCopImageRequest += Hub_OnVisualizationCopImageRequest;
+            hub.OnVisualizationScaleImageRequest += Hub_OnVisualizationScaleImageRequest;
+            hub.OnVisualizationBorderImageRequest += Hub_OnVisualizationBorderImageRequest;
+        }
+
+        internal void StopAnsweringComparisionRequests()
+        {
+            LocalIpcHub hub = VisuPressApp.ComparisionHub;
+            if (hub == null)
+                return;
+            hub.OnRecordDescriptionAndDateRequest -= Hub_OnRecordDescriptionAndDateRequest;
+            hub.OnSensorCountRequest -= Hub_OnSensorCountRequest;
+            hub.OnPressureUnitsTextRequest -= Hub_OnPressureUnitsTextRequest;
+            hub.OnSerialNumberTextRequest -= Hub_OnSerialNumberTextRequest;
+            hub.OnSensorTypeTextRequest -= Hub_OnSensorTypeTextRequest;
+            hub.OnSensorSizeTextRequest -= Hub_OnSensorSizeTextRequest;
+            hub.OnScaleMinimumRequest -= Hub_OnScaleMinimumRequest;
+            hub.OnScaleMaximumRequest -= Hub_OnScaleMaximumRequest;
+            hub.OnIsTaraSelectedRequest -= Hub_OnIsTaraSelectedRequest;
+            hub.OnReferenceMarkerRequest -= Hub_OnReferenceMarkerRequest;
+            hub.OnStatisticFramesRequest -= Hub_OnStatisticFramesRequest;
+            hub.OnStatisticFramesForReferenceMarkerRequest -= Hub_OnStatisticFramesForReferenceMarkerRequest;
+            hub.OnVisualizationImagesRequest -= Hub_OnVisualizationImagesRequest;
+            hub.OnVisualizationImagesWithReferenceMarkerRequest -= Hub_OnVisualizationImagesWithReferenceMarkerRequest;
+            hub.OnVisualizationImagesWithMasspointHistoryRequest -= Hub_OnVisualizationImagesWithMasspointHistoryRequest;
+            hub.OnVisualizationCopImageRequest -= Hub_OnVisualizationCopImageRequest;
+            hub.OnVisualizationScaleImageRequest -= Hub_OnVisualizationScaleImageRequest;
+            hub.OnVisualizationBorderImageRequest -= Hub_OnVisualizationBorderImageRequest;
+        }
+
+        // The hub calls in on a WCF thread; the page's state is read on its dispatcher.
+        private T OnPageThread<T>(Func<T> read) => Dispatcher.Invoke(read);
+        private Task<T> OnPageThreadAsync<T>(Func<Task<T>> read) => Dispatcher.Invoke(read);
+
+        private string Hub_OnRecordDescriptionAndDateRequest()
+            => OnPageThread(() => CurrentDataRecord == null ? null : CurrentDataRecord.RecordDescription + " (" + CurrentDataRecord.TimeStamp.ToLocalTime().ToString("g") + ")");
+        private int Hub_OnSensorCountRequest() => OnPageThread(() => CurrentDataRecord == null ? 0 : (int)CurrentDataRecord.StreamCount);
+        private string[] Hub_OnPressureUnitsTextRequest() => OnPageThread(() => PressureUnitsText);
+        private string[] Hub_OnSerialNumberTextRequest() => OnPageThread(() => SerialNumberText);
+        private string[] Hub_OnSensorTypeTextRequest() => OnPageThread(() => SensorTypeText);
+        private string[] Hub_OnSensorSizeTextRequest() => OnPageThread(() => SensorSizeText);
+        private float? Hub_OnScaleMinimumRequest() => OnPageThread<float?>(() => ScaleMinimum);
+        private float? Hub_OnScaleMaximumRequest() => OnPageThread<float?>(() => ScaleMaximum);
+        private bool? Hub_OnIsTaraSelectedRequest() => OnPageThread<bool?>(() => IsTaraSelected);
+        private Task<ReferenceMarkerItem[]> Hub_OnReferenceMarkerRequest() => OnPageThreadAsync(() => GetReferenceMarker(null));
+        private Task<FrameStatistic[]> Hub_OnStatisticFramesRequest(StatisticFrameType statisticFrameType, bool useTaredValues)
+            => OnPageThreadAsync(() => GetStatisticFrames(null, statisticFrameType, useTaredValues));
+        private Task<FrameStatistic> Hub_OnStatisticFramesForReferenceMarkerRequest(ReferenceMarkerItem referenceMarker, bool useTaredValues)
+            => OnPageThreadAsync(() => GetStatisticFramesForReferenceMarker(null, referenceMarker, useTaredValues));
+        private Task<ImgDataContainer[]> Hub_OnVisualizationImagesRequest(float[][] sensorValues, bool withMaxMarker)
+            => OnPageThreadAsync(async () => ToImgDataContainers(await GetVisualizationImages(null, sensorValues, withMaxMarker)));
+        private Task<ImgDataContainer[]> Hub_OnVisualizationImagesWithReferenceMarkerRequest(float[][] sensorValues, ReferenceMarkerItem[] referenceMarkers)
+            => OnPageThreadAsync(async () => ToImgDataContainers(await GetVisualizationImagesWithReferenceMarker(null, sensorValues, referenceMarkers)));
+        private Task<ImgDataContainer[]> Hub_OnVisualizationImagesWithMasspointHistoryRequest(float[][] sensorValues, bool useTaredValues)
+            => OnPageThreadAsync(async () => ToImgDataContainers(await GetVisualizationImagesWithMasspointHistory(null, sensorValues, useTaredValues)));
+        private Task<ImgDataContainer> Hub_OnVisualizationCopImageRequest(float[][] sensorValues, bool useTaredValues)
+            => OnPageThreadAsync(async () => ToImgDataContainer(await GetVisualizationCopImage(null, sensorValues, useTaredValues)));
+        private Task<ImgDataContainer> Hub_OnVisualizationScaleImageRequest(uint width, uint height, uint labelCount)
+            => OnPageThreadAsync(async () => ToImgDataContainer(await GetVisualizationScaleImage(null, width, height, labelCount)));
+        private Task<ImgDataContainer[]> Hub_OnVisualizationBorderImageRequest()
+            => OnPageThreadAsync(async () => ToImgDataContainers(await GetVisualizationBorderImage(null)));
 
         public bool IsComparisionModeRunning => VisuPressApp.IsComparisionModeRunning;
         public string RecordDescriptionAndDateFromReference => Reference?.GetRecordDescriptionAndDateFromReference();
@@ -99,32 +201,32 @@ namespace VisuPress.PlantaPress
 
         public async Task<BitmapSource[]> GetVisualizationImagesFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
         {
-            return Reference == null ? null : ImgDataContainer.ToBitmapSources(await Reference.GetVisualizationImagesFromReference(sensorValues, useTaredValues));
+            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesFromReference(sensorValues, useTaredValues));
         }
 
         public async Task<BitmapSource[]> GetVisualizationImagesWithReferenceMarkerFromReference(IVisuPressPlugin sender, float[][] sensorValues, ReferenceMarkerItem[] referenceMarkers)
         {
-            return Reference == null ? null : ImgDataContainer.ToBitmapSources(await Reference.GetVisualizationImagesWithReferenceMarkerFromReference(sensorValues, referenceMarkers));
+            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesWithReferenceMarkerFromReference(sensorValues, referenceMarkers));
         }
 
         public async Task<BitmapSource[]> GetVisualizationImagesWithMasspointHistoryFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
         {
-            return Reference == null ? null : ImgDataContainer.ToBitmapSources(await Reference.GetVisualizationImagesWithMasspointHistoryFromReference(sensorValues, useTaredValues));
+            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesWithMasspointHistoryFromReference(sensorValues, useTaredValues));
         }
 
         public async Task<BitmapSource> GetVisualizationCopImageFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
         {
-            return Reference == null ? null : (await Reference.GetVisualizationCopImageFromReference(sensorValues, useTaredValues))?.ToBitmapSource();
+            return Reference == null ? null : (await Reference.GetVisualizationCopImageFromReference(sensorValues, useTaredValues))?.AsBitmapSource();
         }
 
         public async Task<BitmapSource> GetVisualizationScaleImageFromReference(IVisuPressPlugin sender, uint width, uint height, uint labelCount = 4)
         {
-            return Reference == null ? null : (await Reference.GetVisualizationScaleImageFromReference(width, height, labelCount))?.ToBitmapSource();
+            return Reference == null ? null : (await Reference.GetVisualizationScaleImageFromReference(width, height, labelCount))?.AsBitmapSource();
         }
 
         public async Task<BitmapSource[]> GetVisualizationBorderImageFromReference(IVisuPressPlugin sender)
         {
-            return Reference == null ? null : ImgDataContainer.ToBitmapSources(await Reference.GetVisualizationBorderImageFromReference());
+            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationBorderImageFromReference());
         }
 
         #endregion

@@ -204,6 +204,7 @@ namespace VisuPress.PlantaPress
                     // once.
                     this.VisuPressApp.MainWindow.StateChanged -= MainWindow_StateChanged;
                     this.VisuPressApp.MainWindow.StateChanged += MainWindow_StateChanged;
+                    AnswerComparisionRequests();
 
                     await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_ChangingSensorType"));
 
@@ -446,6 +447,7 @@ namespace VisuPress.PlantaPress
                 await VisuPressApp.ProxySend_NotifyFinishComparision();
 
                 this.VisuPressApp.MainWindow.StateChanged -= MainWindow_StateChanged;
+                StopAnsweringComparisionRequests();
                 DBRecordSelectionList = null;
                 DevRecordSelectionList = null;
 
