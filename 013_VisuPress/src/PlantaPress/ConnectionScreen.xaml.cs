@@ -15,7 +15,7 @@ namespace VisuPress.PlantaPress
     /// Shows how far the PlantaPress insoles are connected (the connection manager writes the text
     /// into ConnectionScreenCtrl), the battery and signal state of both insoles, and Okay/Cancel.
     /// </summary>
-    public partial class ConnectionScreen : OverlayScreen
+    public partial class ConnectionScreen : OverlayScreen, IConnectionScreen
     {
         public event RoutedEventHandler OnOkayClick;
         public event ConnectionScreenStageChanged OnConnectionStageChanged;

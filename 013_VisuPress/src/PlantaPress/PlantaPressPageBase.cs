@@ -405,7 +405,20 @@ namespace VisuPress.PlantaPress
             if (record == null || CurrentMasterData == null)
                 return false;
             if (toDataBaseServer)
-                return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, record);
+            {
+                // The server takes the record file: it is written to a temporary file first.
+                string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(filePath));
+                try
+                {
+                    if (!await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, tmpFile, true))
+                        return false;
+                    return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, tmpFile);
+                }
+                finally
+                {
+                    try { if (File.Exists(tmpFile)) File.Delete(tmpFile); } catch (IOException) { }
+                }
+            }
             if (!Directory.Exists(CurrentMasterData.DataFolderPath))
                 Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
             return await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, Path.Combine(CurrentMasterData.DataFolderPath, Path.GetFileName(filePath)), doOverwrite);
