@@ -1,5 +1,5 @@
 using FtdiCommunication.MatrixSensor.Pressure;
-using FtdiCommunication.MatrixSensor.Pressure.RenderParameter;
+using FtdiCommunication.MatrixSensor.Pressure.PlantaPress;
 using Helpers;
 using Helpers.Extensions;
 using System;
@@ -11,7 +11,6 @@ using System.Runtime.Serialization;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Logging;
-using VPResX = VisuPress.Properties.Resources;
 
 namespace VisuPress
 {

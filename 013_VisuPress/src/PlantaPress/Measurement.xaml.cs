@@ -6,58 +6,26 @@ using System.Windows.Input;
 using System.Collections.Generic;
 using System.Windows.Threading;
 using MasterDataComponents;
-using MasterDataComponents.InstitutionsUserData;
 using VisuPress.Logging;
-using PlantaPressPlugins;
-using PlantaPressPlugins.DeviceDataHelper;
 using VisuPressBaseComponents;
 using VisuPressPlugins;
-using MeasuringComponents.DeviceInterface;
-using MeasuringComponents.DeviceInterface.PlantaPress.MatrixSensors;
-using MeasuringComponents.PlantaPressDataRecord.MatrixSensors;
-using MeasuringComponents.MasterDataBase.Misc;
-using MeasuringComponents.VisuPressConnectionManager;
-using MeasuringComponents.PlantaPressConnectionManager.Human;
-using MeasuringComponents.PlantaPressConnectionManager.Human.Interface;
 using WebAPIClientCommunication;
-using PlantaPressPlugins.AmbientRecognition;
-using WebAPIClientCommunication.MasterData.Data.Human;
-using WebAPIClientCommunication.ProxyClient.HumanPlantaPress;
 using Helpers;
-using PlantaPressPlugins.Data;
-using MeasuringComponents.Downsampling;
 using System.IO;
 using System.Windows.Controls;
 using System.Diagnostics;
 using Talmevio.AppConstructionKit.AppControls;
-using Talmevio.AppConstructionKit.Data;
-using Talmevio.AppConstructionKit.RecordInfo;
 using Talmevio.AppConstructionKit.AppPage;
 using MatrixSensorPreviewChartControl = Direct2D.Controls.Charts.MatrixSensorPreviewChartControl;
 using MatrixSensorChartControl = Direct2D.Controls.Charts.MatrixSensorChartControl;
 using Microsoft.Win32;
 using FtdiCommunication;
-using FtdiCommunication.Usb.Interface;
-using VisuPress.MasterdataCommunicationServer.Database.Models.PressureData.PlantaPress;
-using FtdiCommunication.Usb.Command;
 using Talmevio.AppConstructionKit;
-using Talmevio.AppConstructionKit.RecordInfo.Communication.Data;
-using VisuPress.MasterdataCommunicationServer.Database.Models.PressureData.PlantaPress.MatrixSensors;
-using MeasuringComponents.Benchmark;
-using MeasuringComponents.DeviceInterface.Communication;
-using MeasuringComponents.PlantaPressConnectionManager.Human.ConnectionHandling.Bluetooth32;
-using MeasuringComponents.FeetSight;
 using Direct2D;
-using Direct2D.Controls.ControlStyleBase;
-using Direct2D.Controls.Heatmap;
 using Direct2D.Controls.PressureVisualization;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 
 using System.Windows.Controls.Primitives;
-using VisuPress.MasterdataCommunicationServer.Database.Models.PressureData;
-using PlantaPressPlugins.Data.HumanData;
-using MeasuringComponents.PlantaPressDataRecord;
-using MeasuringComponents.VisuPressConnectionManager.Usb;
 
 namespace VisuPress.PlantaPress
 {
@@ -236,6 +204,7 @@ namespace VisuPress.PlantaPress
                     // once.
                     this.VisuPressApp.MainWindow.StateChanged -= MainWindow_StateChanged;
                     this.VisuPressApp.MainWindow.StateChanged += MainWindow_StateChanged;
+                    AnswerComparisionRequests();
 
                     await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_ChangingSensorType"));
 
@@ -366,7 +335,7 @@ namespace VisuPress.PlantaPress
                         DownloadRecordDataButton.Focus();
                         DownloadRecordDataButton_Click(DownloadRecordDataButton, new RoutedEventArgs());
                     }
-                    else if (CurrentMasterData.HasRecords == true)
+                    else if (CurrentMasterData.HasRecords() == true)
                     {
                         HistoryViewButton.Focus();
                         // "*" is compared exactly, unlike "new" and "download".
@@ -410,7 +379,7 @@ namespace VisuPress.PlantaPress
                         // When no record was opened in this block, bRes still carries the result
                         // of InitVisualizationView.
                         if (bRes == true)
-                            await ToggleAppBarButton(HistoryViewButton, AppPageBase.ToggleStatus.Checked);
+                            await ToggleAppBarButton(HistoryViewButton, AppPageBase.ToggleStatus.On);
                     }
                     else
                     {
@@ -478,6 +447,7 @@ namespace VisuPress.PlantaPress
                 await VisuPressApp.ProxySend_NotifyFinishComparision();
 
                 this.VisuPressApp.MainWindow.StateChanged -= MainWindow_StateChanged;
+                StopAnsweringComparisionRequests();
                 DBRecordSelectionList = null;
                 DevRecordSelectionList = null;
 

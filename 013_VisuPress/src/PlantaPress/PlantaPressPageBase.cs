@@ -23,6 +23,7 @@ using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
+using VisuPress.Extensions;
 using VisuPress.Logging;
 using VisuPress.Serializing;
 using VisuPressPlugins;
@@ -35,56 +36,23 @@ namespace VisuPress.PlantaPress
     /// the page's jobs (connection, live view, recording, device records, download, play, analysis)
     /// and the parts of those jobs that need no control of the page's view.
     /// </summary>
-    public class PlantaPressPageBase : VisuPressPageBase
+    public class PlantaPressPageBase : VisuPressAppPage
     {
         /// <summary>Name prefix of the records a PlantaPress insole writes to its flash storage.</summary>
         public const string PLANTAPRESS_RECORDFILENAMEPREFIX = "PP_";
 
         public PlantaPressPageBase()
         {
-            VisuPressPageType = VisuPressPageType.PlantaPressMeasurement;
+            VisuPressPageType = VisuPressPageType.Measurement;
             CurrentRecordTimer.Tick += async (s, e) => await UpdateCurrentRecordTime(false);
         }
 
         #region Application context
 
-        public VisuPressApp VisuPressApp => (VisuPressApp)Application.Current;
-
-        /// <summary>The business logic of the main window: overlay screens, connection selection, scan rate.</summary>
-        public VisuPressMainWindowBusinessLogic VisuPressMainWindow => VisuPressApp.MainWindowBusinessLogic;
-
-        public HumanPatientData CurrentMasterData
-        {
-            get { return VisuPressApp.CurrentMasterData; }
-            set { VisuPressApp.CurrentMasterData = value; }
-        }
-
-        public HumanPatientDataCollection CurrentMasterDataCollection
-        {
-            get { return VisuPressApp.CurrentMasterDataCollection; }
-            set { VisuPressApp.CurrentMasterDataCollection = value; }
-        }
-
-        public GeneralSettings GeneralSettings
-        {
-            get { return VisuPressApp.GeneralSettings; }
-            set { VisuPressApp.GeneralSettings = value; }
-        }
-
-        public MasterDataMode CurrentMasterDataMode { get; set; }
-
-        public VisualizationMode CurrentVisualizationMode
-        {
-            get { return m_CurrentVisualizationMode; }
-            set { m_CurrentVisualizationMode = value; NotifyPropertyChanged(); }
-        }
-        protected VisualizationMode m_CurrentVisualizationMode = VisualizationMode.None;
+        public string TranslationResourceName => "PlantaPressMeasurementPage";
 
         /// <summary>The connection manager of the PlantaPress insoles.</summary>
-        public IMatrixConnectionManager ConnectionManager => VisuPressApp.PlantaPress_ConnectionManager;
-
-        /// <summary>The connection manager the application works with at the moment.</summary>
-        public IMatrixConnectionManager CurrentConnectionManager => VisuPressApp.CurrentConnectionManager;
+        public override IMatrixConnectionManager ConnectionManager => VisuPressApp.PlantaPress_ConnectionManager;
 
         /// <summary>What this page is: its connection manager type and how its records are handled.</summary>
         protected PlantaPressPageBase ThisPage => this;
@@ -126,12 +94,7 @@ namespace VisuPress.PlantaPress
         protected bool IsAsyncLoadDeviceRecordListFinished = true;
         protected readonly object AsyncOnConnectionStageChangedLock = new object();
         protected bool IsAsyncOnConnectionStageChangedFinished = true;
-        protected readonly object m_HideElementWaitScreenLock = new object();
-        protected bool IsHideElementWaitScreenAlreadyInProcess = false;
-        /// <summary>Set while no element wait screen is within its minimum display time.</summary>
-        protected readonly ManualResetEvent WaitforFinishShowingElementWaitScreen = new ManualResetEvent(true);
 
-        protected bool IsChangingConnectionManager = false;
         protected bool ReConnectDialogIsOpen = false;
 
         protected readonly ManualResetEvent SignalEvent_ChooseRecordHandlingFinished = new ManualResetEvent(false);
@@ -140,47 +103,6 @@ namespace VisuPress.PlantaPress
 
         protected CancellationTokenSource PlayingDataCancellationTokenSource;
         protected CancellationTokenSource VizualizationCancellationTokenSource;
-
-        #endregion
-
-        #region Wait screens
-
-        /// <summary>
-        /// Wait screen of the main window with a cancel button that calls onCancel.
-        /// </summary>
-        public Task ShowWaitScreenAsync(string message, int minimumDisplayTime, WaitScreenCancelCallback onCancel)
-        {
-            return TackMainWindow.ShowWaitScreenAsync(message, minimumDisplayTime, onCancel);
-        }
-
-        public Task ChangeWaitScreenMessageAsync(string message, int minimumDisplayTime, WaitScreenCancelCallback onCancel)
-        {
-            return TackMainWindow.ChangeWaitScreenMessageAsync(message, minimumDisplayTime, onCancel);
-        }
-
-        /// <summary>
-        /// Shows a wait screen placed on the page (e.g. over a list) instead of the main window's.
-        /// </summary>
-        public async Task ShowElementWaitScreen(WaitScreenCtrl waitScreenCtrl, string message)
-        {
-            if (waitScreenCtrl == null)
-                return;
-            WaitforFinishShowingElementWaitScreen.Reset();
-            await Dispatcher.InvokeAsync(() =>
-            {
-                waitScreenCtrl.Message = message;
-                waitScreenCtrl.IsActive = true;
-                waitScreenCtrl.Visibility = Visibility.Visible;
-            });
-            WaitforFinishShowingElementWaitScreen.Set();
-        }
-
-        public async Task ChangeElementWaitScreenMessage(WaitScreenCtrl waitScreenCtrl, string message)
-        {
-            if (waitScreenCtrl == null)
-                return;
-            await Dispatcher.InvokeAsync(() => waitScreenCtrl.Message = message);
-        }
 
         #endregion
 
@@ -448,8 +370,7 @@ namespace VisuPress.PlantaPress
         protected async Task RefreshHasRecordState()
         {
             await InitRecordList(false);
-            if (CurrentMasterData != null)
-                CurrentMasterData.HasRecords = RecordList.Count > 0;
+            NotifyPropertyChanged(nameof(CurrentMasterData));
         }
 
         /// <summary>
@@ -484,7 +405,20 @@ namespace VisuPress.PlantaPress
             if (record == null || CurrentMasterData == null)
                 return false;
             if (toDataBaseServer)
-                return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, record);
+            {
+                // The server takes the record file: it is written to a temporary file first.
+                string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(filePath));
+                try
+                {
+                    if (!await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, tmpFile, true))
+                        return false;
+                    return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, tmpFile);
+                }
+                finally
+                {
+                    try { if (File.Exists(tmpFile)) File.Delete(tmpFile); } catch (IOException) { }
+                }
+            }
             if (!Directory.Exists(CurrentMasterData.DataFolderPath))
                 Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
             return await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, Path.Combine(CurrentMasterData.DataFolderPath, Path.GetFileName(filePath)), doOverwrite);
@@ -544,8 +478,8 @@ namespace VisuPress.PlantaPress
 
         /// <summary>Files waiting to be downloaded one after the other.</summary>
         protected Queue<DeviceFileInfo> DownloadFileList { get; } = new Queue<DeviceFileInfo>();
-        protected List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
-        protected List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
+        internal List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
+        internal List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
         protected bool DownloadingRecord { get; set; }
         protected bool FileDownloadIsAborted { get; set; }
         protected bool UserChoiceOpenJustDownloadedFile { get; set; }
@@ -663,9 +597,9 @@ namespace VisuPress.PlantaPress
             scanFrequency = -1;
             scanFrequencyBase = -1;
             string desired, used;
-            if (recordInfo == null || !recordInfo.TryGetValue("ScanFreq", out desired) || !int.TryParse(desired, out scanFrequency))
+            if (recordInfo == null || !recordInfo.TryGetValue("DesiredScanFrequency", out desired) || !int.TryParse(desired, out scanFrequency))
                 return false;
-            scanFrequencyBase = recordInfo.TryGetValue("ScanFreqBase", out used) && int.TryParse(used, out scanFrequencyBase) ? scanFrequencyBase : scanFrequency;
+            scanFrequencyBase = recordInfo.TryGetValue("UsedScanFrequency", out used) && int.TryParse(used, out scanFrequencyBase) ? scanFrequencyBase : scanFrequency;
             return true;
         }
 
@@ -1000,8 +934,6 @@ namespace VisuPress.PlantaPress
         private double m_ScanRateInHz = VPResX.Settings.Default.DefinedScanFrequencyInHz;
         public string ScanRateOptionTooltip_Text => string.Format(GetPageStringResource("ScanRateOptionTooltip_Text"), VPResX.Settings.Default.DefinedScanFrequencyInHz);
 
-        /// <summary>Columns of the exported CSV files are separated by this.</summary>
-        public string TxtDelimiter => ";";
         /// <summary>True exports absolute time stamps instead of times relative to the record's start.</summary>
         protected bool m_bUseAbsoluteTimeStamps = false;
 
