@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Input;
 using System.Windows.Threading;
 using FtdiCommunication;
@@ -16,7 +15,6 @@ using FtdiCommunication.MatrixSensor.IMU;
 using Helpers;
 using Helpers.Space3D;
 using MeasuringComponents;
-using Microsoft.Web.WebView2.Core;
 using Microsoft.Win32;
 using MasterDataComponents;
 using Talmevio.AppConstructionKit.AppControls;
@@ -24,7 +22,6 @@ using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.Extensions;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using ResourceHelper = Helpers.ResourceHelper;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
 
 namespace VisuPress.SeatMat
