@@ -41,6 +41,7 @@ namespace VisuPress
             ComposePlugins();
 
             MainWindowBusinessLogic = new VisuPressMainWindowBusinessLogic();
+            AddScreenPluginsToMainWindow();
             MainWindowBusinessLogic.Show();
         }
 
@@ -57,7 +58,7 @@ namespace VisuPress
 
         public string VisuPressAssemblyName { get; set; }
 
-        public GeneralSettings GeneralSettings { get; private set; }
+        public GeneralSettings GeneralSettings { get; set; }
 
         public VisuPressMainWindowBusinessLogic MainWindowBusinessLogic { get; private set; }
         #endregion
@@ -81,8 +82,6 @@ namespace VisuPress
         public bool IsUpdateAvailable { get; set; }
 
         public bool SeatMatMeasuring_Enabled => VPResX.Settings.Default.SeatMatMeasuring_Enabled;
-
-        public bool PlantaPress_MultiFileRecordingAllowed => VPResX.Settings.Default.PlantaPress_MultiFileRecordingAllowed;
 
         public SensorInterpolationVariant PlantaPress_CurrentSensorInterpolationVariant => (SensorInterpolationVariant)MeasuringComponents.Properties.Settings.Default.CurrentSensorInterpolationVariant;
 
@@ -109,7 +108,7 @@ namespace VisuPress
         /// <summary>
         /// Creates the master data collection, through the database server when the settings say
         /// so, else in the database folder of this machine, and loads it. False when the server is
-        /// not found or loading failed.
+        /// not found (the collection then stays empty) or loading failed.
         /// </summary>
         public async Task<bool> InitMasterDataCollection(PercentProgressCallback percentLoaded = null)
         {
@@ -117,12 +116,12 @@ namespace VisuPress
             if (UseDataBaseServer)
             {
                 await CheckDataBaseServer();
+                CurrentMasterDataCollection = new WebApiHumanPatientDataCollection(ref settings, CustomersWebAPIClient);
                 if (!IsDataBaseServerFound)
                 {
                     return false;
                 }
                 await FunctionsWebAPIClient.SubscribeFunctionsAPI(VPResX.Settings.Default.VisuPressInstanceId);
-                CurrentMasterDataCollection = new WebApiHumanPatientDataCollection(ref settings, CustomersWebAPIClient);
             }
             else
             {

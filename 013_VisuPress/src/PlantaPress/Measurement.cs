@@ -17,14 +17,10 @@ namespace VisuPress.PlantaPress
     using Talmevio.AppConstructionKit;
     using Talmevio.AppConstructionKit.AppControls;
     using VisuPress.CoreTypes;
-    using VisuPress.Data;
-    using VisuPress.DataConvert;
     using VisuPress.Logging;
-    using VisuPress.Shared;
-    using VisuPress.ViewModels;
-    using VisuPress.VisuPressDataSet;
     using VisuPressBaseComponents;
     using VisuPressPlugins;
+    using VisualizationMode = VisuPress.VisualizationMode;
 
     public partial class Measurement : PlantaPressPageBase, IVisuPressPage, Talmevio.AppConstructionKit.AppPage.ITranslation, Talmevio.AppConstructionKit.AppPage.ILoadFiles, ISupportDataVisualization2Plugin, ISupportDataVisualizationPlugin, ISupportGeneralStatisticData2Plugin, ISupportGeneralStatisticDataPlugin, ISupportPageMenuIntegrationPlugin, ISupportMasterDataOperationPlugin, ISupportRecordDataOperationPlugin, ISupportRecordDataComparisionPlugin
     {

@@ -1,9 +1,7 @@
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.MatrixTooling;
 using MasterDataComponents;
 using MeasuringComponents;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,16 +14,11 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Talmevio.AppConstructionKit;
-using Talmevio.AppConstructionKit.ApplicationExtensions;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.AppPluginServer.PluginInterfaces;
-using Talmevio.AppConstructionKit.Helpers;
-using Talmevio.AppConstructionKit.Log;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 using VisuPressPlugins;
-using VPResX = VisuPress.Languages.Resources;
 
 namespace VisuPress.PlantaPress
 {
@@ -41,7 +34,7 @@ namespace VisuPress.PlantaPress
         ISupportRecordDataOperationPlugin,
         ISupportRecordDataComparisionPlugin
     {
-        public bool UseMeasurementStartView => Languages.Resources.Settings.Default.UseMeasurementStartView;
+        public bool UseMeasurementStartView => VPResX.Settings.Default.UseMeasurementStartView;
 
         public Visibility CloseRecordButtonVisibility
         {
@@ -158,7 +151,7 @@ namespace VisuPress.PlantaPress
         private async Task<bool> LoadDBRecordList()
         {
             bool bInitOk = await InitRecordList(true, DBRecordListWaitScreen);
-            DBRecordSelectionList = RecordSelectionInit();
+            DBRecordSelectionList = (List<RecordInfo>)RecordSelectionInit();
 
             return (bInitOk && (DBRecordSelectionList != null));
         }
@@ -850,9 +843,9 @@ namespace VisuPress.PlantaPress
             {
                 // Devices that report file list info support use the second selection builder.
                 if (ConnectionManager.Files.IsFileListInfoSupported)
-                    DevRecordSelectionList = await InitDownloadRecordDataSelection2();
+                    DevRecordSelectionList = (List<DeviceFileInfo>)await InitDownloadRecordDataSelection2();
                 else
-                    DevRecordSelectionList = await InitDownloadRecordDataSelection();
+                    DevRecordSelectionList = (List<DeviceFileInfo>)await InitDownloadRecordDataSelection();
             }
             catch (Exception ex)
             {
