@@ -56,6 +56,9 @@ namespace VisuPress.SeatMat
         /// <summary>The reference instance while records are compared, else null.</summary>
         private IIpcVisuPressCompareDataOperations Reference => VisuPressApp.ComparisionReference;
 
+        private static BitmapSource[] ToBitmapSources(Helpers.ImgDataContainer[] images)
+            => images?.Select(i => i?.AsBitmapSource()).ToArray();
+
         public bool IsComparisionModeRunning => VisuPressApp.IsComparisionModeRunning;
         public string RecordDescriptionAndDateFromReference => Reference?.GetRecordDescriptionAndDateFromReference();
         public int SensorCountFromReference => Reference == null ? 0 : Reference.GetSensorCountFromReference();
@@ -95,32 +98,32 @@ namespace VisuPress.SeatMat
 
         public async Task<BitmapSource[]> GetVisualizationImagesFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
         {
-            return Reference == null ? null : ImgDataContainer.ToBitmapSources(await Reference.GetVisualizationImagesFromReference(sensorValues, useTaredValues));
+            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesFromReference(sensorValues, useTaredValues));
         }
 
         public async Task<BitmapSource[]> GetVisualizationImagesWithReferenceMarkerFromReference(IVisuPressPlugin sender, float[][] sensorValues, ReferenceMarkerItem[] referenceMarkers)
         {
-            return Reference == null ? null : ImgDataContainer.ToBitmapSources(await Reference.GetVisualizationImagesWithReferenceMarkerFromReference(sensorValues, referenceMarkers));
+            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesWithReferenceMarkerFromReference(sensorValues, referenceMarkers));
         }
 
         public async Task<BitmapSource[]> GetVisualizationImagesWithMasspointHistoryFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
         {
-            return Reference == null ? null : ImgDataContainer.ToBitmapSources(await Reference.GetVisualizationImagesWithMasspointHistoryFromReference(sensorValues, useTaredValues));
+            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesWithMasspointHistoryFromReference(sensorValues, useTaredValues));
         }
 
         public async Task<BitmapSource> GetVisualizationCopImageFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
         {
-            return Reference == null ? null : (await Reference.GetVisualizationCopImageFromReference(sensorValues, useTaredValues))?.ToBitmapSource();
+            return Reference == null ? null : (await Reference.GetVisualizationCopImageFromReference(sensorValues, useTaredValues))?.AsBitmapSource();
         }
 
         public async Task<BitmapSource> GetVisualizationScaleImageFromReference(IVisuPressPlugin sender, uint width, uint height, uint labelCount = 4)
         {
-            return Reference == null ? null : (await Reference.GetVisualizationScaleImageFromReference(width, height, labelCount))?.ToBitmapSource();
+            return Reference == null ? null : (await Reference.GetVisualizationScaleImageFromReference(width, height, labelCount))?.AsBitmapSource();
         }
 
         public async Task<BitmapSource[]> GetVisualizationBorderImageFromReference(IVisuPressPlugin sender)
         {
-            return Reference == null ? null : ImgDataContainer.ToBitmapSources(await Reference.GetVisualizationBorderImageFromReference());
+            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationBorderImageFromReference());
         }
 
         #endregion

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Globalization;
 using System.IO;
 using FtdiCommunication;
@@ -42,7 +42,7 @@ namespace VisuPress
                 return false;
 
             TimestampUTC = timestamp;
-            MasterDataId = masterDataId.ToString("N");
+            MasterDataId = masterDataId.ToString();
             return true;
         }
 
@@ -52,23 +52,14 @@ namespace VisuPress
         public string RecordLabel => TimestampUTC.AsLocalTime().ToString("g", CultureInfo.CurrentCulture);
 
         /// <summary>
-        /// Short display text of the master data the record belongs to, or its id when that master
-        /// data is not known here.
+        /// The master data the record belongs to: its id, or its display text once the page set it.
         /// </summary>
         public string MasterDataShortString
         {
-            get
-            {
-                Guid id;
-                var masterData = Guid.TryParse(MasterDataId, out id) ? FindMasterData(id) : null;
-                return masterData != null ? masterData.MasterDataShortDisplayString : MasterDataId;
-            }
+            get { return string.IsNullOrEmpty(m_MasterDataShortString) ? MasterDataId : m_MasterDataShortString; }
+            set { m_MasterDataShortString = value; }
         }
-
-        private static MasterDataComponents.HumanPatientData FindMasterData(Guid id)
-        {
-            return (((VisuPressApp)System.Windows.Application.Current)?.CurrentMasterDataCollection as MasterDataComponents.HumanPatientDataCollection)?.GetDataById(id) as MasterDataComponents.HumanPatientData;
-        }
+        private string m_MasterDataShortString;
     }
 
     /// <summary>
