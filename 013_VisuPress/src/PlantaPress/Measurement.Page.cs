@@ -56,6 +56,26 @@ namespace VisuPress.PlantaPress
         /// </summary>
         protected async Task<VisualizationMode> SetCurrentMode(VisualizationMode newMode)
         {
+            // A record that ends (recording stopped, or a record just downloaded) is saved first
+            // and then played from its file (StopRecordMode loads it, which comes back here with
+            // the guard set). When that fails, multi-file recording goes on live, else the page
+            // closes the view.
+            if (!m_bStoppingRecordMode && newMode == VisualizationMode.Play && (CurrentVisualizationMode == VisualizationMode.Record || DownloadingRecord))
+            {
+                m_bStoppingRecordMode = true;
+                try
+                {
+                    bool bLoaded = await StopRecordMode();
+                    DownloadingRecord = false;
+                    if (bLoaded)
+                        return CurrentVisualizationMode;
+                    newMode = ThisPage.MultiFileRecordingAllowed ? VisualizationMode.Live : VisualizationMode.None;
+                }
+                finally
+                {
+                    m_bStoppingRecordMode = false;
+                }
+            }
             try
             {
                 switch (newMode)
@@ -119,6 +139,9 @@ namespace VisuPress.PlantaPress
             NotifyPropertyChanged(nameof(CmdBarCuttingPanelVisibility));
             return CurrentVisualizationMode;
         }
+
+        /// <summary>Set while StopRecordMode saves and reloads the record that ended.</summary>
+        private bool m_bStoppingRecordMode = false;
 
         /// <summary>Starts the stream of the connected insoles.</summary>
         protected bool StartDataReading()
