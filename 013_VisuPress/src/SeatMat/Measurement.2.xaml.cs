@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
-using Talmevio.AppConstructionKit.ToastMessages;
 using VisuPress.Logging;
 using VisuPressPlugins;
 
@@ -26,7 +25,6 @@ namespace VisuPress.SeatMat {
 	using TT_FTD2XX_NET;
 
 	using WebAPIClientCommunication;
-	using VPResX = VPResXSeatMat;
 	#endregion
 	///<summary>
 	///
