@@ -59,7 +59,7 @@ namespace VisuPress.PlantaPress {
 
 			m_ReadDeviceFileListCancellationTokenSource = new CancellationTokenSource();
 			for(int clientIdx = 0; clientIdx < ConnectionManager.Connection.Clients.ConnectionCount; ++clientIdx) {
-				var result = await UpdateAndReadFileListInfoAsync(clientIdx, ConnectionManager.Record.RecordsFolderOnDevice, DevRecordListWaitScreen, m_ReadDeviceFileListCancellationTokenSource.Token);
+				var result = await UpdateAndReadFileListInfoAsync(clientIdx, ConnectionManager.Record.RecordsFolderOnDevice, m_ReadDeviceFileListCancellationTokenSource.Token, DevRecordListWaitScreen);
 
 				switch(result) {
 					case ReadFileListInfoResult.Success:

@@ -197,12 +197,12 @@ namespace VisuPress.PlantaPress
             }
         }
 
-        private async void CloseLiveViewButton_Click(object sender, RoutedEventArgs e)
+        internal async void CloseLiveViewButton_Click(object sender, RoutedEventArgs e)
         {
             await SetCurrentMode(VisualizationMode.None);
         }
 
-        private async void CloseRecordButton_Click(object sender, RoutedEventArgs e)
+        internal async void CloseRecordButton_Click(object sender, RoutedEventArgs e)
         {
             await SetCurrentMode(VisualizationMode.None);
             await FreeCurrentRecordAndPlaySyncAndAnalyseData();
@@ -549,7 +549,7 @@ namespace VisuPress.PlantaPress
             ShallPlayingData = false;
         }
 
-        protected async Task StopDataPlaying()
+        protected internal async Task StopDataPlaying()
         {
             ShallPlayingData = false;
             await Task.CompletedTask;

@@ -852,8 +852,23 @@ namespace VisuPress.PlantaPress
         public bool StartingLiveMode { get; protected set; }
         public bool IsPlayModeRunning => CurrentVisualizationMode == VisualizationMode.Play;
         public bool IsRecordModeRunning => CurrentVisualizationMode == VisualizationMode.Record;
-        /// <summary>True while the record is being played.</summary>
-        public bool ShallPlayingData { get; protected set; }
+        /// <summary>True while the record is being played (SignalEvent_ShallPlayingData follows it).</summary>
+        public bool ShallPlayingData
+        {
+            get { return m_bShallPlayingData; }
+            protected set
+            {
+                m_bShallPlayingData = value;
+                if (value)
+                    SignalEvent_ShallPlayingData.Set();
+                else
+                    SignalEvent_ShallPlayingData.Reset();
+            }
+        }
+        private bool m_bShallPlayingData;
+
+        /// <summary>Set while the record is being played; the business logic waits on it or stops the playing.</summary>
+        public ManualResetEvent SignalEvent_ShallPlayingData { get; } = new ManualResetEvent(false);
         public long PlaySyncPlayedFrames { get; protected set; }
         public long PlaySyncDroppedFrames { get; protected set; }
         public TimeSpan RealPlayTime { get; protected set; }
