@@ -63,7 +63,7 @@ namespace VisuPress.PlantaPress
         /// VisuPress instance), else null.
         /// </summary>
         private IIpcVisuPressCompareDataOperations Reference
-            => VisuPressApp.IsComparisionModeRunning ? VisuPressApp.ComparisionHub?.Proxy : null;
+            => VisuPressApp.IsComparisionModeRunning ? VisuPressApp.ComparisionReference : null;
 
         private static BitmapSource[] ToBitmapSources(ImgDataContainer[] images)
             => images?.Select(i => i?.AsBitmapSource()).ToArray();
