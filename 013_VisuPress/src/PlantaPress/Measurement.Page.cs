@@ -56,6 +56,26 @@ namespace VisuPress.PlantaPress
         /// </summary>
         protected async Task<VisualizationMode> SetCurrentMode(VisualizationMode newMode)
         {
+            // A record that ends (recording stopped, or a record just downloaded) is saved first
+            // and then played from its file (StopRecordMode loads it, which comes back here with
+            // the guard set). When that fails, multi-file recording goes on live, else the page
+            // closes the view.
+            if (!m_bStoppingRecordMode && newMode == VisualizationMode.Play && (CurrentVisualizationMode == VisualizationMode.Record || DownloadingRecord))
+            {
+                m_bStoppingRecordMode = true;
+                try
+                {
+                    bool bLoaded = await StopRecordMode();
+                    DownloadingRecord = false;
+                    if (bLoaded)
+                        return CurrentVisualizationMode;
+                    newMode = ThisPage.MultiFileRecordingAllowed ? VisualizationMode.Live : VisualizationMode.None;
+                }
+                finally
+                {
+                    m_bStoppingRecordMode = false;
+                }
+            }
             try
             {
                 switch (newMode)
@@ -120,6 +140,9 @@ namespace VisuPress.PlantaPress
             return CurrentVisualizationMode;
         }
 
+        /// <summary>Set while StopRecordMode saves and reloads the record that ended.</summary>
+        private bool m_bStoppingRecordMode = false;
+
         /// <summary>Starts the stream of the connected insoles.</summary>
         protected bool StartDataReading()
         {
@@ -174,12 +197,12 @@ namespace VisuPress.PlantaPress
             }
         }
 
-        private async void CloseLiveViewButton_Click(object sender, RoutedEventArgs e)
+        internal async void CloseLiveViewButton_Click(object sender, RoutedEventArgs e)
         {
             await SetCurrentMode(VisualizationMode.None);
         }
 
-        private async void CloseRecordButton_Click(object sender, RoutedEventArgs e)
+        internal async void CloseRecordButton_Click(object sender, RoutedEventArgs e)
         {
             await SetCurrentMode(VisualizationMode.None);
             await FreeCurrentRecordAndPlaySyncAndAnalyseData();
@@ -526,7 +549,7 @@ namespace VisuPress.PlantaPress
             ShallPlayingData = false;
         }
 
-        protected async Task StopDataPlaying()
+        protected internal async Task StopDataPlaying()
         {
             ShallPlayingData = false;
             await Task.CompletedTask;
