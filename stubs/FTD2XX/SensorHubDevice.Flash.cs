@@ -1,7 +1,8 @@
-// Stand-in device, continued: the records an insole client writes to its flash storage (start, stop,
+﻿// Stand-in device, continued: the records an insole client writes to its flash storage (start, stop,
 // record info as "key;value" pairs, the record stream, delete) and the firmware update of the hub
 // and of a client (the image arrives in blocks; once complete, the device reports the new version).
-// A record is "/REC/PP_<yyyyMMddHHmmss>_<patient GUID, 32 digits>.bin" (start time UTC) with its
+// A record is "/REC/<prefix><yyyyMMddHHmmss>_<patient GUID, 32 digits>.bin" (start time UTC; prefix
+// "PP_" of an insole, "SM_" of a seat mat) with its
 // info ("key;value" lines) in ".info" and the client's tara values in ".tara" beside it.
 using System;
 using System.Collections.Generic;
@@ -145,7 +146,7 @@ namespace FTD2XX_NET.Simulation
             rec.DurationMs = header.TryGetValue("RecordingTimeInMs", out duration) ? long.Parse(duration, CultureInfo.InvariantCulture) : 0;
             string patient;
             Guid patientId;
-            rec.File = RECORDS_FOLDER + "PP_" + start.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + "_"
+            rec.File = RECORDS_FOLDER + client.RecordFilePrefix + start.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + "_"
                 + (header.TryGetValue("PatientId", out patient) && Guid.TryParse(patient, out patientId) ? patientId : Guid.Empty).ToString("N") + ".bin";
             rec.FrameLength = 4 + CellBytes(sensor).Length + ImuBytes(client, rec.ImuMask).Length;
             header["FileName"] = rec.File;

@@ -1,5 +1,5 @@
-// Stand-in for the measuring hardware behind the FTDI adapter: a USB hub (address 0) holding the
-// wireless link to PlantaPress insole clients (addresses 1..n) with their pressure sensors. It parses
+﻿// Stand-in for the measuring hardware behind the FTDI adapter: a USB hub (address 0) holding the
+// wireless link to PlantaPress insole clients (addresses 1..n; seat mats in SeatMatDevice.cs) with their pressure sensors. It parses
 // the request frames the host writes, answers each one from the state it holds (properties, event
 // subscriptions, tara, gain mode, flash files and records, firmware images), sends events when
 // clients or sensors come and go, and streams live and record frames - all in the frame format of
@@ -209,6 +209,8 @@ namespace FTD2XX_NET.Simulation
         /// <summary>Values of the IMU in the order of the IMU request bits: acceleration(3), magnetic field(3), angular rate(3), Euler angles(3), quaternion(4), linear acceleration(3), gravity(3), temperature(1).</summary>
         public float[] ImuValues { get; } = new float[23];
         public bool SDLogEnabled { get; set; }
+        /// <summary>Begin of the names of the records the client writes.</summary>
+        public string RecordFilePrefix { get; protected set; } = "PP_";
 
         internal readonly HashSet<ushort> SubscribedEvents = new HashSet<ushort>();
         internal readonly HashSet<ushort> UnacknowledgedEvents = new HashSet<ushort>();
