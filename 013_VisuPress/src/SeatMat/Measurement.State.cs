@@ -29,6 +29,7 @@ namespace VisuPress.SeatMat
         public Measurement()
         {
             InitializeComponent();
+            DataContext = this;
             VisuPressPageType = VisuPressPageType.Measurement;
             CurrentRecordTimer.Elapsed += async (s, e) => await Dispatcher.InvokeAsync(async () => await UpdateCurrentRecordTime(false));
             Direct2DCtrls_IdleRefreshTimer.Elapsed += (s, e) => Dispatcher.InvokeAsync(RefreshCompleteVisDev);

@@ -186,10 +186,10 @@ namespace VisuPress
 
         #region Visualization
         /// <summary>
-        /// The visualizers of the app; both measurement pages share them (the first page decides
-        /// the count, so both ask for the same).
+        /// The visualizer of the page's one mat. The page keeps its own view: the app-wide
+        /// instance (GetInstance) holds the two insoles of the PlantaPress page.
         /// </summary>
-        protected MatrixVisualizationViewSingleton VizViewSingleton = MatrixVisualizationViewSingleton.GetInstance(2);
+        protected MatrixVisualizationViewSingleton VizViewSingleton = new MatrixVisualizationViewSingleton(1);
         #endregion
     }
 
