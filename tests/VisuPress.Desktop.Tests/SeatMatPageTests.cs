@@ -120,17 +120,6 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
-        public void FrameStatisticTakesTheLoadedCells()
-        {
-            SeatMatFrameStatistic statistic = SeatMatFrameStatistic.Calculate(new[] { 0f, 0.5f, 4f, 8f }, 1f);
-
-            Assert.Equal(8f, statistic.MaxPressure);
-            Assert.Equal(4f, statistic.MinPressure);
-            Assert.Equal(6f, statistic.AvgPressure);
-            Assert.Equal(50, statistic.LoadedAreaPercent);
-        }
-
-        [Fact]
         public void RecordIsPlayedOnTheCommonTimeKeys()
         {
             var mat = new SortedDictionary<TimeSpan, float[]>

@@ -206,9 +206,11 @@ namespace VisuPress.SeatMat
             if (m_arrTaraUnits.Length <= clientIdx)
                 Array.Resize(ref m_arrTaraUnits, clientIdx + 1);
             m_arrTaraUnits[clientIdx] = taraInfo.Value.Key;
-            sensorData.SensorThresholdParameters.SetTaraThresholds(taraInfo.Value.Value, false);
+            // a tara of zeros is no calibration
+            bool calibrated = !taraInfo.Value.Value.IfAll(0f);
+            sensorData.SensorThresholdParameters.SetTaraThresholds(taraInfo.Value.Value, calibrated);
             await RefreshIsDevicePairCalibrated();
-            return SeatMatTara.IsCalibrated(taraInfo.Value.Value);
+            return calibrated;
         }
 
         /// <summary>
@@ -224,7 +226,8 @@ namespace VisuPress.SeatMat
             if (sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_LASTCALIBRATED, out value) && value != null && value.Length > 0)
             {
                 DateTime? lastCalibration = TransferData.GetTimestampFromBytes(value, ConnectionManager.DeviceSetup.CommunicationEndianess);
-                if (lastCalibration.HasValue && SeatMatTara.IsCalibrationOutdated(lastCalibration.Value, DateTime.UtcNow))
+                // a calibration is valid for a year
+                if (lastCalibration.HasValue && DateTime.UtcNow - lastCalibration.Value > TimeSpan.FromDays(365))
                     await Logger.LogWarnAsync($"Calibration of client {clientIdx} is outdated ({lastCalibration.Value:d})!");
             }
             if (sensorProperties.TryGetValue(BaseConstants.PROP_SENSOR_LIFETIMEINFO, out value) && value != null && value.Length >= 4
@@ -235,11 +238,7 @@ namespace VisuPress.SeatMat
 
         private Task RefreshIsDevicePairCalibrated()
         {
-            var deviceSet = ConnectionManager.Connection.CurrentConnectedDeviceSet;
-            bool calibrated = deviceSet != null && deviceSet.SensorConnectionCount > 0;
-            for (int i = 0; deviceSet != null && i < deviceSet.SensorConnectionCount; i++)
-                calibrated &= SeatMatTara.IsCalibrated(deviceSet.GetSensorDataByIndex(i)?.SensorThresholdParameters?.TaraThresholds);
-            IsDevicePairCalibrated = calibrated;
+            IsDevicePairCalibrated = ConnectionManager.Connection.CurrentConnectedDeviceSet?.SensorThresholdsAreCalibrated ?? false;
             return Task.CompletedTask;
         }
 
@@ -292,11 +291,13 @@ namespace VisuPress.SeatMat
                 {
                     if (!ConnectionManager.Connection.IsCompatibleClientConnected(clientIdx))
                         continue;
-                    float[] taraValues = SeatMatTara.NewTara(result, m_arrLiveFrames[clientIdx]);
-                    if (taraValues == null)
+                    float[] frame = m_arrLiveFrames[clientIdx];
+                    if (frame == null)
                         continue;
+                    // the load the mat carries now (negative cells carry none), or zeros to reset it
+                    float[] taraValues = result == TaraAssistentResult.SetNew ? ArrayHelper.FilterNegativeValues(frame) : new float[frame.Length];
                     bOk &= await ConnectionManager.Measure.SaveTaraToClient(clientIdx, taraValues);
-                    ConnectionManager.Connection.CurrentConnectedDeviceSet.GetSensorDataByIndex(clientIdx)?.SensorThresholdParameters.SetTaraThresholds(taraValues, false);
+                    ConnectionManager.Connection.CurrentConnectedDeviceSet.GetSensorDataByIndex(clientIdx)?.SensorThresholdParameters.SetTaraThresholds(taraValues, result == TaraAssistentResult.SetNew);
                 }
                 await RefreshIsDevicePairCalibrated();
                 CurrentCalibrationFlag = IsDevicePairCalibrated ? CalibrationFlag.IsCalibrated : CalibrationFlag.IsNotCalibrated;

@@ -38,8 +38,9 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// The statistic of every frame of each mat (maximum, minimum and average of the loaded
-        /// cells, loaded area), raw and/or tared, in the file of the export name itself.
+        /// The statistic of every frame of each mat (006's FrameStatistic: maximum, minimum and
+        /// average of the loaded cells, loaded area), raw and/or tared, in the file of the export
+        /// name itself.
         /// </summary>
         private async Task<bool> SaveCompleteStatisticFiles(string fileName, bool raw, bool tared, bool absoluteTimeStamps, string separator)
         {
@@ -61,11 +62,11 @@ namespace VisuPress.SeatMat
                             continue;
                         var cells = new List<object>() { ExportTime(frame, absoluteTimeStamps), frame, sensorIdx };
                         if (raw)
-                            cells.AddRange(StatisticCells(SeatMatFrameStatistic.Calculate(values, MINSCALE)));
+                            cells.AddRange(StatisticCells(new FrameStatistic(values)));
                         if (tared)
                         {
                             float[] taredValues = thresholds == null ? values : thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(values));
-                            cells.AddRange(StatisticCells(SeatMatFrameStatistic.Calculate(taredValues, MINSCALE)));
+                            cells.AddRange(StatisticCells(new FrameStatistic(taredValues)));
                         }
                         lines.Add(string.Join(separator, cells));
                     }
@@ -80,9 +81,9 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private static IEnumerable<object> StatisticCells(SeatMatFrameStatistic statistic)
+        private static IEnumerable<object> StatisticCells(FrameStatistic statistic)
         {
-            return new object[] { statistic.MaxPressure, statistic.MinPressure, statistic.AvgPressure, statistic.LoadedAreaPercent };
+            return new object[] { statistic.MaxPressure, statistic.MinPressure, statistic.AvgPressure, statistic.PercPressureArea };
         }
 
         private string ExportTime(int frame, bool absoluteTimeStamps)

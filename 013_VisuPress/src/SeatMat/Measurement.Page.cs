@@ -203,13 +203,12 @@ namespace VisuPress.SeatMat
 
         private void UpdateDevice0Statistic(float[] values)
         {
-            var statistic = SeatMatFrameStatistic.Calculate(values, MINSCALE);
+            var statistic = new FrameStatistic(values, null, CurrentDeviceSetInfo?.GetSensorDataByIndex(0)?.SensorSurfaceAreaInMM2 ?? 0);
             Device0OverallMaxPressure = statistic.MaxPressure;
             Device0OverallMinPressure = statistic.MinPressure;
             Device0OverallAvgPressure = statistic.AvgPressure;
-            Device0OverallAvgPressureArea = statistic.LoadedAreaPercent;
-            uint surface = CurrentDeviceSetInfo?.GetSensorDataByIndex(0)?.SensorSurfaceAreaInMM2 ?? 0;
-            Device0OverallAvgPressureAreaCM2 = surface * statistic.LoadedAreaPercent / 100.0 / 100.0;
+            Device0OverallAvgPressureArea = statistic.PercPressureArea;
+            Device0OverallAvgPressureAreaCM2 = statistic.PressureAreaMM2 / 100.0;
         }
 
         private void SetCompleteVisDevVisible()

@@ -35,38 +35,6 @@ namespace VisuPress.SeatMat
     }
 
     /// <summary>
-    /// The statistic of one frame of a mat as the page shows it.
-    /// </summary>
-    public struct SeatMatFrameStatistic
-    {
-        public float MaxPressure;
-        public float MinPressure;
-        public float AvgPressure;
-        /// <summary>Loaded cells in percent of all cells.</summary>
-        public int LoadedAreaPercent;
-
-        /// <summary>
-        /// Cells above the threshold count as loaded; minimum and average are taken over the
-        /// loaded cells only.
-        /// </summary>
-        public static SeatMatFrameStatistic Calculate(float[] values, float threshold)
-        {
-            var result = new SeatMatFrameStatistic();
-            if (values == null || values.Length == 0)
-                return result;
-            var loaded = values.Where(v => v > threshold).ToArray();
-            result.MaxPressure = values.Max();
-            if (loaded.Length > 0)
-            {
-                result.MinPressure = loaded.Min();
-                result.AvgPressure = loaded.Average();
-            }
-            result.LoadedAreaPercent = (int)Math.Round(100.0 * loaded.Length / values.Length);
-            return result;
-        }
-    }
-
-    /// <summary>
     /// Frames of a record laid out for playing: one value line per stream over the common time
     /// keys of the record.
     /// </summary>
