@@ -120,28 +120,6 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
-        public void RecordIsPlayedOnTheCommonTimeKeys()
-        {
-            var mat = new SortedDictionary<TimeSpan, float[]>
-            {
-                { TimeSpan.FromMilliseconds(0), new[] { 1f } },
-                { TimeSpan.FromMilliseconds(20), new[] { 3f } }
-            };
-            var late = new SortedDictionary<TimeSpan, float[]> { { TimeSpan.FromMilliseconds(10), new[] { 7f } } };
-
-            TimeSpan[] keys;
-            float[][][] lines = SeatMatRecordFrames.FrameLines(new[] { mat, late }, out keys);
-
-            Assert.Equal(new[] { 0, 10, 20 }, keys.Select(k => (int)k.TotalMilliseconds));
-            Assert.Equal(new[] { 1f, 1f, 3f }, lines[0].Select(f => f[0]));
-            Assert.Null(lines[1][0]);
-            Assert.Equal(7f, lines[1][2][0]);
-            // The player shows the last frame not later than the time played.
-            Assert.Equal(1, SeatMatRecordFrames.FrameIndexAt(keys, TimeSpan.FromMilliseconds(15)));
-            Assert.Equal(-1, SeatMatRecordFrames.FrameIndexAt(keys, TimeSpan.FromMilliseconds(-1)));
-        }
-
-        [Fact]
         public void RecordListShowsParentsNewestFirstEachWithItsChildren()
         {
             var records = new[]

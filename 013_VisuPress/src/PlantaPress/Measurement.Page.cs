@@ -102,7 +102,7 @@ namespace VisuPress.PlantaPress
                             await ConnectionManager.Measure.StopDataReading();
                         if (CurrentDataRecord.FrameCount == 0)
                             CurrentDataRecord.CalculateComplementedRecordFramesets();
-                        CalculateRecordAnalyseData();
+                        CalculateRecordAnalyseData(CurrentDataRecord);
                         await InitializeVisualizers(CurrentDataRecord.DeviceSetInfo);
                         InitializeGaitProfileChart(0, CurrentDataRecord.FrameCount);
                         ResetCutting();
@@ -837,7 +837,7 @@ namespace VisuPress.PlantaPress
         {
             if (!(selectionResult is TaraAssistentResult result) || result == TaraAssistentResult.Cancel)
             {
-                ((ISetTaraPressure)VisuPressMainWindow).CloseTaraPressureDialog();
+                CloseTaraPressureDialog();
                 return false;
             }
             bool bRes = true;
@@ -870,7 +870,7 @@ namespace VisuPress.PlantaPress
             }
             finally
             {
-                ((ISetTaraPressure)VisuPressMainWindow).CloseTaraPressureDialog();
+                CloseTaraPressureDialog();
                 await HideWaitScreenAsync();
             }
             return bRes;
@@ -903,44 +903,6 @@ namespace VisuPress.PlantaPress
                 return false;
             CurrentDataRecord.SetVisSpecificParametersForExport(ref VizViewSingleton);
             return await CurrentDataRecord.ExportDataCSVExt(fileName, raw, tared, raw, tared, true, CsvOptionsCtrl.UseIMU, null, absoluteTimeStamps, delimiter);
-        }
-
-        /// <summary>
-        /// Writes the centre of pressure of every frame: one line per frame with the time key and
-        /// the x/y of each insole and of both together.
-        /// </summary>
-        private async Task<bool> ExportCopCSV(string fileName, bool raw, bool tared, bool absoluteTimeStamps, string delimiter = ";")
-        {
-            if (CurrentDataRecord == null || (!raw && !tared))
-                return false;
-            try
-            {
-                string copFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName) + "_COP.csv");
-                List<string> lines = new List<string>() { string.Join(delimiter, "Time", "Frame", "Sensor", "Raw_X", "Raw_Y", "Tared_X", "Tared_Y") };
-                for (int sensorIdx = 0; sensorIdx < m_arrClientsFrameSensorValueLine.Length; sensorIdx++)
-                {
-                    int visIdx = (int)CurrentDataRecord.DeviceSetInfo.GetHorizontalPosition(sensorIdx);
-                    if (visIdx < 0 || !VizViewSingleton.IsVisualizerInitialized(visIdx))
-                        continue;
-                    SensorVisualizationBase visualizer = VizViewSingleton.GetVisualizer(visIdx);
-                    SensorThresholdParameters thresholds = CurrentDataRecord.SensorThresholdParameters[sensorIdx];
-                    for (int frame = 0; frame < m_arrClientsFrameSensorValueLine[sensorIdx].Length; frame++)
-                    {
-                        float[] values = m_arrClientsFrameSensorValueLine[sensorIdx][frame];
-                        Point? rawCop = raw ? visualizer.FastCalculateCurrentMasspoint(values, thresholds, false) : null;
-                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(values)), thresholds, true) : null;
-                        string time = absoluteTimeStamps ? (CurrentDataRecord.TimeStamp + m_arrFramesTimeKeyLine[frame]).ToString("o") : m_arrFramesTimeKeyLine[frame].ToString();
-                        lines.Add(string.Join(delimiter, time, frame, sensorIdx, rawCop?.X, rawCop?.Y, taredCop?.X, taredCop?.Y));
-                    }
-                }
-                File.WriteAllLines(copFile, lines);
-                return await Task.FromResult(true);
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync("ExportCopCSV() failed!", ex);
-                return false;
-            }
         }
 
         #endregion

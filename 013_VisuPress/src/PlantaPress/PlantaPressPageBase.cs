@@ -36,12 +36,12 @@ namespace VisuPress.PlantaPress
     /// the page's jobs (connection, live view, recording, device records, download, play, analysis)
     /// and the parts of those jobs that need no control of the page's view.
     /// </summary>
-    public class PlantaPressPageBase : VisuPressAppPage
+    public class PlantaPressPageBase : MeasurementPageBase
     {
         /// <summary>Name prefix of the records a PlantaPress insole writes to its flash storage.</summary>
         public const string PLANTAPRESS_RECORDFILENAMEPREFIX = "PP_";
 
-        public PlantaPressPageBase()
+        public PlantaPressPageBase() : base(MatrixVisualizationViewSingleton.GetInstance(2))
         {
             VisuPressPageType = VisuPressPageType.Measurement;
             CurrentRecordTimer.Tick += async (s, e) => await UpdateCurrentRecordTime(false);
@@ -62,9 +62,6 @@ namespace VisuPress.PlantaPress
         public bool IgnoreDownloadRestrictions => VPResX.Settings.Default.PlantaPress_IgnoreDownloadRestrictions;
         public string InternalRecordFileNamePrefix => PLANTAPRESS_RECORDFILENAMEPREFIX;
         public ConnectionScreen MainWindowConnectionScreen => VisuPressMainWindow.PlantaPress_ConnectionScreen;
-
-        /// <summary>The CSV options the user chose for the export.</summary>
-        public CSVOptionsScreen CsvOptionsCtrl => ((ICSVOptionsSelection)VisuPressMainWindow).CSVOptionsCtrl;
 
         /// <summary>
         /// The device set of the record shown in play mode, else the one connected.
@@ -126,26 +123,6 @@ namespace VisuPress.PlantaPress
         protected void CloseDownloadSelection()
         {
             ((IPlantaPressDownloadSelection)VisuPressMainWindow).CloseSelection();
-        }
-
-        protected void ShowChooseRecordHandlingDialog(InitSelection onInitSelection, SelectionFinished onSelectionFinished)
-        {
-            ((IChooseRecordHandling)VisuPressMainWindow).ShowChooseRecordHandlingDialog(onInitSelection, onSelectionFinished);
-        }
-
-        protected void CloseChooseRecordHandlingDialog()
-        {
-            ((IChooseRecordHandling)VisuPressMainWindow).CloseChooseRecordHandlingDialog();
-        }
-
-        protected void ShowRecordSelection(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
-        {
-            ((IRecordSelection)VisuPressMainWindow).ShowSelection(onInitSelection, onSelectionFinished);
-        }
-
-        protected void ShowSetTaraPressureDialog(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
-        {
-            ((ISetTaraPressure)VisuPressMainWindow).ShowTaraPressureDialog(onInitSelection, onSelectionFinished);
         }
 
         #endregion
@@ -308,6 +285,8 @@ namespace VisuPress.PlantaPress
             set { m_CurrentDataRecord = value; NotifyPropertyChanged(); NotifyPropertyChanged(nameof(IsTaraSet)); }
         }
 
+        protected override MatrixSensorDataRecordBase ShownDataRecord => CurrentDataRecord;
+
         /// <summary>The record built from the live stream while a device record runs (fast save).</summary>
         public PlantaPressDataRecord CurrentFastDataRecord { get; protected set; }
         public bool IsFastDataRecordInitialized => CurrentFastDataRecord != null && CurrentFastDataRecord.FrameCount > 0;
@@ -374,29 +353,6 @@ namespace VisuPress.PlantaPress
         }
 
         /// <summary>
-        /// True when the record with the given id (database server) or file name (local folder) is
-        /// stored for the master data.
-        /// </summary>
-        protected async Task<bool> RecordAlreadyExist(Guid masterDataId, string recordId, string recordFileName = null)
-        {
-            try
-            {
-                HumanPatientData masterData = CurrentMasterDataCollection?.GetDataById(masterDataId) as HumanPatientData;
-                if (masterData == null)
-                    return false;
-                if (recordId != null && VisuPressApp.UseDataBaseServer)
-                    return await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfoAsync(masterData.AccountNumber, recordId) != null;
-                string fileName = recordFileName ?? recordId;
-                return fileName != null && File.Exists(Path.Combine(masterData.DataFolderPath, Path.GetFileName(fileName)));
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync("RecordAlreadyExist() failed!", ex);
-                return false;
-            }
-        }
-
-        /// <summary>
         /// Saves a record: on the database server under filePath ("account/parent/record"), or as a
         /// file of that name in the master data's folder.
         /// </summary>
@@ -442,21 +398,6 @@ namespace VisuPress.PlantaPress
             if (bRes)
                 m_strCurrentLoadedRecordFile = Path.GetFileName(CurrentDataRecord.LastSavedAsPath);
             return bRes;
-        }
-
-        /// <summary>
-        /// The frame of a marker: the frame whose time key is the marker's time offset in the record.
-        /// </summary>
-        protected int GetFrameIndexFromMarker(RemarkItemCore marker)
-        {
-            if (CurrentDataRecord == null || marker == null)
-                return -1;
-            if (marker.FrameIndex >= 0)
-                return marker.FrameIndex;
-            TimeSpan offset = marker is RemarkItem remark && remark.TimeOffset != TimeSpan.Zero
-                ? remark.TimeOffset
-                : marker.CreationDateTime.ToUniversalTime() - CurrentDataRecord.TimeStamp.ToUniversalTime();
-            return CurrentDataRecord.GetFrameIndexByTimeKey(0, offset);
         }
 
         /// <summary>Markers and remarks of the current record.</summary>
@@ -731,9 +672,6 @@ namespace VisuPress.PlantaPress
 
         #region Visualization and analysis state
 
-        /// <summary>The visualizers of the sensors (one per visualization).</summary>
-        protected MatrixVisualizationViewSingleton VizViewSingleton = MatrixVisualizationViewSingleton.GetInstance(2);
-
         protected Direct2DControl[] m_arrVisCtrlsCanvas;
         protected D2DVisualizationCtrlSensor[] m_arrVisCtrls;
         protected Direct2DControl[] m_arrCopCtrlsCanvas;
@@ -766,80 +704,12 @@ namespace VisuPress.PlantaPress
         protected CalculateFPS m_FPSLeftData = new CalculateFPS();
         protected CalculateFPS m_FPSRightData = new CalculateFPS();
 
-        /// <summary>Values of every frame of the record per client: [client][frame][cell].</summary>
-        protected float[][][] m_arrClientsFrameSensorValueLine = new float[0][][];
-        /// <summary>Time key of every frame of the record.</summary>
-        protected TimeSpan[] m_arrFramesTimeKeyLine = new TimeSpan[0];
-        /// <summary>Total force of every frame per client and visualization: [client][element][frame].</summary>
-        protected float[][][] m_arrClientFrameGaitProfileRawValuesLine;
-        protected float[][][] m_arrClientFrameGaitProfileTaredValuesLine;
-        protected MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameRaw;
-        protected MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameTared;
-        protected MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameRaw;
-        protected MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameTared;
-        protected MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameRaw;
-        protected MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameTared;
         /// <summary>Centre of pressure of every frame: [client][visualization] and of both insoles together.</summary>
         protected Point2F[][][] m_arrAnalyseSensorMassPointsRaw = new Point2F[0][][];
         protected Point2F[][][] m_arrAnalyseSensorMassPointsTared = new Point2F[0][][];
         protected Point2F[] m_arrAnalyseAllSensorsMassPointsRaw = new Point2F[0];
         protected Point2F[] m_arrAnalyseAllSensorsMassPointsTared = new Point2F[0];
         protected StatisticFrameType m_CurrentShownVisualization = StatisticFrameType.CurrentSelected;
-
-        /// <summary>
-        /// Takes the frames of the current record into the page: the values of every frame per
-        /// client, the gait profile (total force per frame) and the statistic frames (maximum and
-        /// average of every cell), raw and tared.
-        /// </summary>
-        protected void CalculateRecordAnalyseData()
-        {
-            PlantaPressDataRecord record = CurrentDataRecord;
-            int streamCount = (int)record.StreamCount;
-            int frameCount = record.FrameCount;
-            m_arrClientsFrameSensorValueLine = new float[streamCount][][];
-            m_arrClientFrameGaitProfileRawValuesLine = new float[streamCount][][];
-            m_arrClientFrameGaitProfileTaredValuesLine = new float[streamCount][][];
-            m_Analyse_AvgPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
-            m_Analyse_AvgPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
-            m_Analyse_MaxPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
-            m_Analyse_MaxPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
-            m_Analyse_CurrentlySelectedFrameRaw = null;
-            m_Analyse_CurrentlySelectedFrameTared = null;
-            m_arrFramesTimeKeyLine = Enumerable.Range(0, frameCount).Select(f => record.GetTimeKeyByFrameIndex(0, f)).ToArray();
-            for (int s = 0; s < streamCount; s++)
-            {
-                float[][] frames = Enumerable.Range(0, frameCount).Select(f => record.GetFrame(s, f) ?? new float[0]).ToArray();
-                m_arrClientsFrameSensorValueLine[s] = frames;
-                SensorThresholdParameters thresholds = record.SensorThresholdParameters != null && s < record.SensorThresholdParameters.Length ? record.SensorThresholdParameters[s] : null;
-                float[][] tared = frames.Select(f => thresholds == null ? f : thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(f))).ToArray();
-                m_arrClientFrameGaitProfileRawValuesLine[s] = new[] { frames.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
-                m_arrClientFrameGaitProfileTaredValuesLine[s] = new[] { tared.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
-                m_Analyse_MaxPressureFrameRaw[s] = AnalyseFrameOf(CellMaximum(frames), record);
-                m_Analyse_MaxPressureFrameTared[s] = AnalyseFrameOf(CellMaximum(tared), record);
-                m_Analyse_AvgPressureFrameRaw[s] = AnalyseFrameOf(CellAverage(frames), record);
-                m_Analyse_AvgPressureFrameTared[s] = AnalyseFrameOf(CellAverage(tared), record);
-            }
-        }
-
-        private MatrixSensorsAnalyseFrame AnalyseFrameOf(float[] values, PlantaPressDataRecord record)
-        {
-            int visCount = Math.Max(1, VizViewSingleton.VisualizationCount / Math.Max(1, (int)record.StreamCount));
-            float[][] perVisualization = ArrayHelper.CreateAndInitArray<float[]>(visCount, new float[0]);
-            perVisualization[0] = values;
-            return new MatrixSensorsAnalyseFrame(perVisualization, record.MinNmScale, record.MaxNmScale);
-        }
-
-        private static float[] CellMaximum(float[][] frames)
-        {
-            int cells = frames.Length == 0 ? 0 : frames.Max(f => f.Length);
-            return Enumerable.Range(0, cells).Select(c => frames.Max(f => c < f.Length ? f[c] : 0f)).ToArray();
-        }
-
-        private static float[] CellAverage(float[][] frames)
-        {
-            int cells = frames.Length == 0 ? 0 : frames.Max(f => f.Length);
-            return Enumerable.Range(0, cells).Select(c => frames.Average(f => c < f.Length ? f[c] : 0f)).ToArray();
-        }
 
         #endregion
 
@@ -984,57 +854,6 @@ namespace VisuPress.PlantaPress
         public string RightIMUGravityVector => IMUText(1, d => d.Data.GravityVector.ToString());
         public string LeftIMUTemperature => IMUText(0, d => d.Data.Temperature.ToString());
         public string RightIMUTemperature => IMUText(1, d => d.Data.Temperature.ToString());
-
-        #endregion
-
-        #region Export files
-
-        protected async Task<bool> SaveImageAsPngFile(string filePath, BitmapSource image, bool doOverwrite)
-        {
-            try
-            {
-                if (!doOverwrite && File.Exists(filePath))
-                    return false;
-                PngBitmapEncoder encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(image));
-                using (FileStream stream = new FileStream(filePath, FileMode.Create))
-                    encoder.Save(stream);
-                return await Task.FromResult(true);
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync("SaveImageAsPngFile() failed!", ex);
-                return false;
-            }
-        }
-
-        /// <summary>Writes the positions (mm) of the cells of a visualization: "index;x;y" lines.</summary>
-        protected Task<bool> SaveSensorPositionFile(string filePath, int visIdx, string delimiter)
-        {
-            return SavePointFile(filePath, VizViewSingleton.GetVisualizer(visIdx).RealSensorCoordinatesList, delimiter);
-        }
-
-        /// <summary>Writes the contour points (mm) of a visualization's sensor.</summary>
-        protected Task<bool> SaveSensorContourFile(string filePath, int visIdx, string delimiter)
-        {
-            return SavePointFile(filePath, VizViewSingleton.GetVisualizer(visIdx).RealSensorContourPointList, delimiter);
-        }
-
-        private async Task<bool> SavePointFile(string filePath, List<Point2F> points, string delimiter)
-        {
-            try
-            {
-                IEnumerable<string> lines = new[] { "Index" + delimiter + "X" + delimiter + "Y" }
-                    .Concat((points ?? new List<Point2F>()).Select((p, i) => string.Join(delimiter, i, p.X.ToString(System.Globalization.CultureInfo.InvariantCulture), p.Y.ToString(System.Globalization.CultureInfo.InvariantCulture))));
-                File.WriteAllLines(filePath, lines);
-                return await Task.FromResult(true);
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync("SavePointFile() failed!", ex);
-                return false;
-            }
-        }
 
         #endregion
     }

@@ -268,7 +268,7 @@ namespace VisuPress.SeatMat
         /// </summary>
         private void StartNewTaraDialog()
         {
-            ShowTaraPressureDialog(new InitSelection(TaraDialogInit), new SelectionFinishedExt(TaraDialogFinishedAsync));
+            ShowSetTaraPressureDialog(new InitSelection(TaraDialogInit), new SelectionFinishedExt(TaraDialogFinishedAsync));
         }
 
         private object TaraDialogInit()

@@ -86,50 +86,6 @@ namespace VisuPress.SeatMat
             return new object[] { statistic.MaxPressure, statistic.MinPressure, statistic.AvgPressure, statistic.PercPressureArea };
         }
 
-        private string ExportTime(int frame, bool absoluteTimeStamps)
-        {
-            return absoluteTimeStamps ? (CurrentDataRecord.TimeStamp + m_arrFramesTimeKeyLine[frame]).ToString("o") : m_arrFramesTimeKeyLine[frame].ToString();
-        }
-
-        /// <summary>
-        /// The centre of pressure (mm on the mat) of every frame of each mat, raw and/or tared, in
-        /// "&lt;export name&gt;_COP.csv".
-        /// </summary>
-        private async Task<bool> ExportCopCSV(string fileName, bool raw, bool tared, bool absoluteTimeStamps, string delimiter = ";")
-        {
-            if (CurrentDataRecord == null || (!raw && !tared))
-                return false;
-            try
-            {
-                string copFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName) + "_COP.csv");
-                var lines = new List<string>() { string.Join(delimiter, "Time", "Frame", "Sensor", "Raw_X", "Raw_Y", "Tared_X", "Tared_Y") };
-                for (int sensorIdx = 0; sensorIdx < m_arrClientsFrameSensorValueLine.Length; sensorIdx++)
-                {
-                    int visIdx = CurrentDataRecord.DeviceSetInfo.GetVisualizationPos(sensorIdx);
-                    if (visIdx < 0 || !VizViewSingleton.IsVisualizerInitialized(visIdx))
-                        continue;
-                    SensorVisualizationBase visualizer = VizViewSingleton.GetVisualizer(visIdx);
-                    SensorThresholdParameters thresholds = CurrentDataRecord.SensorThresholdParameters[sensorIdx];
-                    for (int frame = 0; frame < m_arrClientsFrameSensorValueLine[sensorIdx].Length; frame++)
-                    {
-                        float[] values = m_arrClientsFrameSensorValueLine[sensorIdx][frame];
-                        if (values == null)
-                            continue;
-                        Point? rawCop = raw ? visualizer.FastCalculateCurrentMasspoint(values, thresholds, false) : null;
-                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(values)), thresholds, true) : null;
-                        lines.Add(string.Join(delimiter, ExportTime(frame, absoluteTimeStamps), frame, sensorIdx, rawCop?.X, rawCop?.Y, taredCop?.X, taredCop?.Y));
-                    }
-                }
-                File.WriteAllLines(copFile, lines);
-                return await Task.FromResult(true);
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync("ExportCopCSV() failed!", ex);
-                return false;
-            }
-        }
-
         /// <summary>
         /// Saves a copy of the current record as a record file where the user chooses; true when
         /// it is saved or the user cancels.
@@ -157,53 +113,6 @@ namespace VisuPress.SeatMat
             finally
             {
                 await HideWaitScreenAsync();
-            }
-        }
-
-        private async Task<bool> SaveImageAsPngFile(string filePath, BitmapSource image, bool doOverwrite)
-        {
-            try
-            {
-                if (!doOverwrite && File.Exists(filePath))
-                    return false;
-                var encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(image));
-                using (var stream = new FileStream(filePath, FileMode.Create))
-                    encoder.Save(stream);
-                return await Task.FromResult(true);
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync("SaveImageAsPngFile() failed!", ex);
-                return false;
-            }
-        }
-
-        /// <summary>The positions (mm) of the cells of a visualization: "index;x;y" lines.</summary>
-        private Task<bool> SaveSensorPositionFile(string filePath, int visIdx, string delimiter)
-        {
-            return SavePointFile(filePath, VizViewSingleton.GetVisualizer(visIdx).RealSensorCoordinatesList, delimiter);
-        }
-
-        /// <summary>The contour points (mm) of a visualization's mat.</summary>
-        private Task<bool> SaveSensorContourFile(string filePath, int visIdx, string delimiter)
-        {
-            return SavePointFile(filePath, VizViewSingleton.GetVisualizer(visIdx).RealSensorContourPointList, delimiter);
-        }
-
-        private async Task<bool> SavePointFile(string filePath, List<Point2F> points, string delimiter)
-        {
-            try
-            {
-                IEnumerable<string> lines = new[] { "Index" + delimiter + "X" + delimiter + "Y" }
-                    .Concat((points ?? new List<Point2F>()).Select((p, i) => string.Join(delimiter, i, p.X.ToString(CultureInfo.InvariantCulture), p.Y.ToString(CultureInfo.InvariantCulture))));
-                File.WriteAllLines(filePath, lines);
-                return await Task.FromResult(true);
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync("SavePointFile() failed!", ex);
-                return false;
             }
         }
     }

@@ -430,14 +430,6 @@ namespace VisuPress.SeatMat
             return Task.CompletedTask;
         }
 
-        /// <summary>
-        /// A marker stores its time from the record start; the frame is the last one not later than
-        /// that time, -1 when there is none.
-        /// </summary>
-        private int GetFrameIndexFromMarker(RemarkItem marker)
-        {
-            return SeatMatRecordFrames.FrameIndexAt(m_arrFramesTimeKeyLine, marker.TimeOffset);
-        }
         #endregion
     }
 }

@@ -34,6 +34,8 @@ namespace VisuPress.SeatMat
             set { SetAndNotify(ref m_CurrentDataRecord, value); }
         }
 
+        protected override MeasuringComponents.Pressure.MatrixSensor.MatrixSensorDataRecordBase ShownDataRecord => CurrentDataRecord;
+
         /// <summary>
         /// The record that is filled from the live stream while the mats record.
         /// </summary>

@@ -100,19 +100,6 @@ namespace VisuPress.SeatMat
             HistoryViewButton_IsEnabled = await HasRecords();
         }
 
-        /// <summary>
-        /// True when the record is stored already: in the database by its id, else in the master
-        /// data's folder by its file name.
-        /// </summary>
-        private async Task<bool> RecordAlreadyExist(Guid masterDataId, string recordId, string recordFileName = null)
-        {
-            var masterData = CurrentMasterDataCollection?.GetDataById(masterDataId) as HumanPatientData;
-            if (masterData == null)
-                return false;
-            if (VisuPressApp.UseDataBaseServer && recordId != null)
-                return await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfoAsync(masterData.AccountNumber, recordId) != null;
-            return recordFileName != null && File.Exists(Path.Combine(masterData.DataFolderPath, recordFileName));
-        }
         #endregion
 
         #region Record selection
@@ -299,12 +286,11 @@ namespace VisuPress.SeatMat
             if (CurrentDataRecord == null)
                 return false;
             await ConnectionManager.Measure.StopDataReading();
-            TimeSpan[] timeKeys;
-            m_arrClientsFrameSensorValueLine = SeatMatRecordFrames.FrameLines(CurrentDataRecord.SensorValuesFramesets, out timeKeys);
-            m_arrFramesTimeKeyLine = timeKeys;
+            if (CurrentDataRecord.FrameCount == 0)
+                CurrentDataRecord.CalculateComplementedRecordFramesets();
+            CalculateRecordAnalyseData(CurrentDataRecord);
             if (m_arrFramesTimeKeyLine.Length == 0)
                 return false;
-            ComputeAnalyseFrames();
             m_MinNmScale = CurrentDataRecord.MinNmScale;
             m_MaxNmScale = CurrentDataRecord.MaxNmScale;
             MINSCALE = CurrentDataRecord.MinNmScale;
@@ -323,31 +309,6 @@ namespace VisuPress.SeatMat
             UpdatePressureUnit();
             await SetCurrentCalibrationFlagAsync();
             return true;
-        }
-
-        /// <summary>
-        /// The average and maximum frames of the record, raw and tared, for the statistic plug-ins.
-        /// </summary>
-        private void ComputeAnalyseFrames()
-        {
-            int streamCount = m_arrClientsFrameSensorValueLine.Length;
-            m_Analyse_AvgPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
-            m_Analyse_MaxPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
-            m_Analyse_AvgPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
-            m_Analyse_MaxPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
-            for (int s = 0; s < streamCount; s++)
-            {
-                var frames = m_arrClientsFrameSensorValueLine[s].Where(f => f != null).ToArray();
-                if (frames.Length == 0)
-                    continue;
-                var thresholds = CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(s)?.SensorThresholdParameters;
-                float[] avg = SeatMatRecordFrames.AverageFrame(frames);
-                float[] max = SeatMatRecordFrames.MaximumFrame(frames);
-                m_Analyse_AvgPressureFrameRaw[s] = new MatrixSensorsAnalyseFrame(new[] { avg }, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
-                m_Analyse_MaxPressureFrameRaw[s] = new MatrixSensorsAnalyseFrame(new[] { max }, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
-                m_Analyse_AvgPressureFrameTared[s] = new MatrixSensorsAnalyseFrame(new[] { thresholds == null ? avg : thresholds.TaraSensorValues(avg) }, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
-                m_Analyse_MaxPressureFrameTared[s] = new MatrixSensorsAnalyseFrame(new[] { thresholds == null ? max : thresholds.TaraSensorValues(max) }, CurrentDataRecord.MinNmScale, CurrentDataRecord.MaxNmScale);
-            }
         }
 
         /// <summary>
@@ -505,7 +466,9 @@ namespace VisuPress.SeatMat
             TimeSpan startKey = m_arrFramesTimeKeyLine[Math.Min(CurrentFrame, m_arrFramesTimeKeyLine.Length - 1)];
             while (IsPlaying && !token.IsCancellationRequested)
             {
-                int frame = SeatMatRecordFrames.FrameIndexAt(m_arrFramesTimeKeyLine, startKey + clock.Elapsed);
+                int frame = CurrentDataRecord?.GetFrameIndexByTimeKey(0, startKey + clock.Elapsed) ?? -1;
+                if (frame < 0)
+                    break;
                 await Dispatcher.InvokeAsync(() => SetPlayerToFrameCore(frame));
                 RealPlayTime = clock.Elapsed;
                 PlaySyncPlayedFrames++;

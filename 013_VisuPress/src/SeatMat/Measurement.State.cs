@@ -90,14 +90,6 @@ namespace VisuPress.SeatMat
         // record data of the current record prepared for playing and analysing
         private SeatMatDataRecord m_CurrentDataRecord = null;
         private SeatMatDataRecord m_CurrentFastDataRecord = null;
-        private float[][][] m_arrClientsFrameSensorValueLine = new float[0][][];
-        private TimeSpan[] m_arrFramesTimeKeyLine = new TimeSpan[0];
-        private MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameRaw = null;
-        private MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameTared = null;
-        private MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameRaw = null;
-        private MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameTared = null;
-        private MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameRaw = null;
-        private MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameTared = null;
         private List<Point2F>[][] m_arrAnalyseSensorMassPointsRaw = new List<Point2F>[0][];
         private List<Point2F>[][] m_arrAnalyseSensorMassPointsTared = new List<Point2F>[0][];
         private SensorFramePresenter[] framePresenters = new SensorFramePresenter[0];

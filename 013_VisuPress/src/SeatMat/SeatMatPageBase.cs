@@ -16,7 +16,7 @@ namespace VisuPress
     /// settings, the main window's screens it opens and the state of a record download that the
     /// page's pieces share.
     /// </summary>
-    public class SeatMatPageBase : VisuPressAppPage
+    public abstract class SeatMatPageBase : MeasurementPageBase
     {
         #region PRIVATE FIELDS
         private bool m_bDownloadingRecord = false;
@@ -28,6 +28,14 @@ namespace VisuPress
         protected List<DeviceFileInfo> m_lstDownloadFiles = new List<DeviceFileInfo>();
         protected int m_CurrentDownloadFileIndex = 0;
         #endregion
+
+        /// <summary>
+        /// The page keeps its own visualizer for its one mat: the app-wide instance (GetInstance)
+        /// holds the two insoles of the PlantaPress page.
+        /// </summary>
+        protected SeatMatPageBase() : base(new MatrixVisualizationViewSingleton(1))
+        {
+        }
 
         #region This page
         /// <summary>
@@ -91,40 +99,6 @@ namespace VisuPress
             ((ISeatMatDownloadSelection)VisuPressMainWindow).CloseSelection();
         }
 
-        protected void ShowRecordSelection(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
-        {
-            ((IRecordSelection)VisuPressMainWindow).ShowSelection(onInitSelection, onSelectionFinished);
-        }
-
-        protected void CloseRecordSelection()
-        {
-            ((IRecordSelection)VisuPressMainWindow).CloseSelection();
-        }
-
-        protected void ShowChooseRecordHandlingDialog(InitSelection onInitSelection, SelectionFinished onSelectionFinished)
-        {
-            ((IChooseRecordHandling)VisuPressMainWindow).ShowChooseRecordHandlingDialog(onInitSelection, onSelectionFinished);
-        }
-
-        protected void CloseChooseRecordHandlingDialog()
-        {
-            ((IChooseRecordHandling)VisuPressMainWindow).CloseChooseRecordHandlingDialog();
-        }
-
-        protected void ShowTaraPressureDialog(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
-        {
-            ((ISetTaraPressure)VisuPressMainWindow).ShowTaraPressureDialog(onInitSelection, onSelectionFinished);
-        }
-
-        protected void CloseTaraPressureDialog()
-        {
-            ((ISetTaraPressure)VisuPressMainWindow).CloseTaraPressureDialog();
-        }
-
-        /// <summary>
-        /// The CSV options the user chose in the main window's CSV options screen.
-        /// </summary>
-        public CSVOptionsScreen CsvOptionsCtrl => ((ICSVOptionsSelection)VisuPressMainWindow).CSVOptionsCtrl;
         #endregion
 
         #region Record download
@@ -182,14 +156,6 @@ namespace VisuPress
         /// The progress messages of the current download, null until the first one.
         /// </summary>
         protected List<string> ProgressMessages { get; set; }
-        #endregion
-
-        #region Visualization
-        /// <summary>
-        /// The visualizer of the page's one mat. The page keeps its own view: the app-wide
-        /// instance (GetInstance) holds the two insoles of the PlantaPress page.
-        /// </summary>
-        protected MatrixVisualizationViewSingleton VizViewSingleton = new MatrixVisualizationViewSingleton(1);
         #endregion
     }
 

@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media.Imaging;
+using FtdiCommunication.MatrixSensor.Pressure;
+using Helpers;
+using MasterDataComponents;
+using MeasuringComponents;
+using MeasuringComponents.Pressure.MatrixSensor;
+using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
+using Talmevio.AppConstructionKit.AppControls;
+using VisuPress.CoreTypes;
+using VisuPress.Logging;
+using VisuPressPlugins;
+
+namespace VisuPress
+{
+    /// <summary>
+    /// Base of the two measurement pages (PlantaPress and SeatMat): the frames of the record they
+    /// show laid out for playing and analysing, the main window's screens both open, the records
+    /// stored for the master data and the files of the CSV export.
+    /// </summary>
+    public abstract class MeasurementPageBase : VisuPressAppPage
+    {
+        protected MeasurementPageBase(MatrixVisualizationViewSingleton vizViewSingleton)
+        {
+            VizViewSingleton = vizViewSingleton;
+        }
+
+        /// <summary>The visualizers of the sensors (one per visualization).</summary>
+        protected MatrixVisualizationViewSingleton VizViewSingleton;
+
+        /// <summary>The record the page shows (its CurrentDataRecord).</summary>
+        protected abstract MatrixSensorDataRecordBase ShownDataRecord { get; }
+
+        #region Overlay screens of the main window
+
+        protected void ShowChooseRecordHandlingDialog(InitSelection onInitSelection, SelectionFinished onSelectionFinished)
+        {
+            ((IChooseRecordHandling)VisuPressMainWindow).ShowChooseRecordHandlingDialog(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseChooseRecordHandlingDialog()
+        {
+            ((IChooseRecordHandling)VisuPressMainWindow).CloseChooseRecordHandlingDialog();
+        }
+
+        protected void ShowRecordSelection(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
+        {
+            ((IRecordSelection)VisuPressMainWindow).ShowSelection(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseRecordSelection()
+        {
+            ((IRecordSelection)VisuPressMainWindow).CloseSelection();
+        }
+
+        protected void ShowSetTaraPressureDialog(InitSelection onInitSelection, SelectionFinishedExt onSelectionFinished)
+        {
+            ((ISetTaraPressure)VisuPressMainWindow).ShowTaraPressureDialog(onInitSelection, onSelectionFinished);
+        }
+
+        protected void CloseTaraPressureDialog()
+        {
+            ((ISetTaraPressure)VisuPressMainWindow).CloseTaraPressureDialog();
+        }
+
+        /// <summary>The CSV options the user chose for the export.</summary>
+        public CSVOptionsScreen CsvOptionsCtrl => ((ICSVOptionsSelection)VisuPressMainWindow).CSVOptionsCtrl;
+
+        #endregion
+
+        #region Records
+
+        /// <summary>
+        /// True when the record with the given id (database server) or file name (local folder) is
+        /// stored for the master data.
+        /// </summary>
+        protected async Task<bool> RecordAlreadyExist(Guid masterDataId, string recordId, string recordFileName = null)
+        {
+            try
+            {
+                HumanPatientData masterData = CurrentMasterDataCollection?.GetDataById(masterDataId) as HumanPatientData;
+                if (masterData == null)
+                    return false;
+                if (recordId != null && VisuPressApp.UseDataBaseServer)
+                    return await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfoAsync(masterData.AccountNumber, recordId) != null;
+                string fileName = recordFileName ?? recordId;
+                return fileName != null && File.Exists(Path.Combine(masterData.DataFolderPath, Path.GetFileName(fileName)));
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("RecordAlreadyExist() failed!", ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The frame of a marker: the frame whose time key is the marker's time offset in the record.
+        /// </summary>
+        protected int GetFrameIndexFromMarker(RemarkItemCore marker)
+        {
+            if (ShownDataRecord == null || marker == null)
+                return -1;
+            if (marker.FrameIndex >= 0)
+                return marker.FrameIndex;
+            TimeSpan offset = marker is RemarkItem remark && remark.TimeOffset != TimeSpan.Zero
+                ? remark.TimeOffset
+                : marker.CreationDateTime.ToUniversalTime() - ShownDataRecord.TimeStamp.ToUniversalTime();
+            return ShownDataRecord.GetFrameIndexByTimeKey(0, offset);
+        }
+
+        #endregion
+
+        #region Record analysis
+
+        /// <summary>Values of every frame of the record per client: [client][frame][cell].</summary>
+        protected float[][][] m_arrClientsFrameSensorValueLine = new float[0][][];
+        /// <summary>Time key of every frame of the record.</summary>
+        protected TimeSpan[] m_arrFramesTimeKeyLine = new TimeSpan[0];
+        /// <summary>Total force of every frame per client and visualization: [client][element][frame].</summary>
+        protected float[][][] m_arrClientFrameGaitProfileRawValuesLine;
+        protected float[][][] m_arrClientFrameGaitProfileTaredValuesLine;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameRaw;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_CurrentlySelectedFrameTared;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameRaw;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_AvgPressureFrameTared;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameRaw;
+        protected MatrixSensorsAnalyseFrame[] m_Analyse_MaxPressureFrameTared;
+
+        /// <summary>
+        /// Takes the frames of the record into the page: the values of every frame per client, the
+        /// gait profile (total force per frame) and the statistic frames (maximum and average of
+        /// every cell), raw and tared.
+        /// </summary>
+        protected void CalculateRecordAnalyseData(MatrixSensorDataRecordBase record)
+        {
+            int streamCount = (int)record.StreamCount;
+            int frameCount = record.FrameCount;
+            m_arrClientsFrameSensorValueLine = new float[streamCount][][];
+            m_arrClientFrameGaitProfileRawValuesLine = new float[streamCount][][];
+            m_arrClientFrameGaitProfileTaredValuesLine = new float[streamCount][][];
+            m_Analyse_AvgPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_AvgPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_MaxPressureFrameRaw = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_MaxPressureFrameTared = new MatrixSensorsAnalyseFrame[streamCount];
+            m_Analyse_CurrentlySelectedFrameRaw = null;
+            m_Analyse_CurrentlySelectedFrameTared = null;
+            m_arrFramesTimeKeyLine = Enumerable.Range(0, frameCount).Select(f => record.GetTimeKeyByFrameIndex(0, f)).ToArray();
+            for (int s = 0; s < streamCount; s++)
+            {
+                float[][] frames = Enumerable.Range(0, frameCount).Select(f => record.GetFrame(s, f) ?? new float[0]).ToArray();
+                m_arrClientsFrameSensorValueLine[s] = frames;
+                SensorThresholdParameters thresholds = record.SensorThresholdParameters != null && s < record.SensorThresholdParameters.Length ? record.SensorThresholdParameters[s] : null;
+                float[][] tared = frames.Select(f => thresholds == null ? f : thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(f))).ToArray();
+                m_arrClientFrameGaitProfileRawValuesLine[s] = new[] { frames.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
+                m_arrClientFrameGaitProfileTaredValuesLine[s] = new[] { tared.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
+                m_Analyse_MaxPressureFrameRaw[s] = AnalyseFrameOf(CellMaximum(frames), record);
+                m_Analyse_MaxPressureFrameTared[s] = AnalyseFrameOf(CellMaximum(tared), record);
+                m_Analyse_AvgPressureFrameRaw[s] = AnalyseFrameOf(CellAverage(frames), record);
+                m_Analyse_AvgPressureFrameTared[s] = AnalyseFrameOf(CellAverage(tared), record);
+            }
+        }
+
+        private MatrixSensorsAnalyseFrame AnalyseFrameOf(float[] values, MatrixSensorDataRecordBase record)
+        {
+            int visCount = Math.Max(1, VizViewSingleton.VisualizationCount / Math.Max(1, (int)record.StreamCount));
+            float[][] perVisualization = ArrayHelper.CreateAndInitArray<float[]>(visCount, new float[0]);
+            perVisualization[0] = values;
+            return new MatrixSensorsAnalyseFrame(perVisualization, record.MinNmScale, record.MaxNmScale);
+        }
+
+        private static float[] CellMaximum(float[][] frames)
+        {
+            int cells = frames.Length == 0 ? 0 : frames.Max(f => f.Length);
+            return Enumerable.Range(0, cells).Select(c => frames.Max(f => c < f.Length ? f[c] : 0f)).ToArray();
+        }
+
+        private static float[] CellAverage(float[][] frames)
+        {
+            int cells = frames.Length == 0 ? 0 : frames.Max(f => f.Length);
+            return Enumerable.Range(0, cells).Select(c => frames.Average(f => c < f.Length ? f[c] : 0f)).ToArray();
+        }
+
+        #endregion
+
+        #region Export files
+
+        /// <summary>
+        /// Writes the centre of pressure of every frame: one line per frame and sensor with the time
+        /// key and the x/y, raw and/or tared, in "&lt;export name&gt;_COP.csv".
+        /// </summary>
+        protected async Task<bool> ExportCopCSV(string fileName, bool raw, bool tared, bool absoluteTimeStamps, string delimiter = ";")
+        {
+            if (ShownDataRecord == null || (!raw && !tared))
+                return false;
+            try
+            {
+                string copFile = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName) + "_COP.csv");
+                List<string> lines = new List<string>() { string.Join(delimiter, "Time", "Frame", "Sensor", "Raw_X", "Raw_Y", "Tared_X", "Tared_Y") };
+                for (int sensorIdx = 0; sensorIdx < m_arrClientsFrameSensorValueLine.Length; sensorIdx++)
+                {
+                    int visIdx = (int)ShownDataRecord.DeviceSetInfo.GetHorizontalPosition(sensorIdx);
+                    if (visIdx < 0 || !VizViewSingleton.IsVisualizerInitialized(visIdx))
+                        continue;
+                    SensorVisualizationBase visualizer = VizViewSingleton.GetVisualizer(visIdx);
+                    SensorThresholdParameters thresholds = ShownDataRecord.SensorThresholdParameters[sensorIdx];
+                    for (int frame = 0; frame < m_arrClientsFrameSensorValueLine[sensorIdx].Length; frame++)
+                    {
+                        float[] values = m_arrClientsFrameSensorValueLine[sensorIdx][frame];
+                        Point? rawCop = raw ? visualizer.FastCalculateCurrentMasspoint(values, thresholds, false) : null;
+                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(values)), thresholds, true) : null;
+                        lines.Add(string.Join(delimiter, ExportTime(frame, absoluteTimeStamps), frame, sensorIdx, rawCop?.X, rawCop?.Y, taredCop?.X, taredCop?.Y));
+                    }
+                }
+                File.WriteAllLines(copFile, lines);
+                return await Task.FromResult(true);
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("ExportCopCSV() failed!", ex);
+                return false;
+            }
+        }
+
+        /// <summary>The time of a frame in the export: absolute, or from the record's start.</summary>
+        protected string ExportTime(int frame, bool absoluteTimeStamps)
+        {
+            return absoluteTimeStamps ? (ShownDataRecord.TimeStamp + m_arrFramesTimeKeyLine[frame]).ToString("o") : m_arrFramesTimeKeyLine[frame].ToString();
+        }
+
+        protected async Task<bool> SaveImageAsPngFile(string filePath, BitmapSource image, bool doOverwrite)
+        {
+            try
+            {
+                if (!doOverwrite && File.Exists(filePath))
+                    return false;
+                PngBitmapEncoder encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(image));
+                using (FileStream stream = new FileStream(filePath, FileMode.Create))
+                    encoder.Save(stream);
+                return await Task.FromResult(true);
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("SaveImageAsPngFile() failed!", ex);
+                return false;
+            }
+        }
+
+        /// <summary>Writes the positions (mm) of the cells of a visualization: "index;x;y" lines.</summary>
+        protected Task<bool> SaveSensorPositionFile(string filePath, int visIdx, string delimiter)
+        {
+            return SavePointFile(filePath, VizViewSingleton.GetVisualizer(visIdx).RealSensorCoordinatesList, delimiter);
+        }
+
+        /// <summary>Writes the contour points (mm) of a visualization's sensor.</summary>
+        protected Task<bool> SaveSensorContourFile(string filePath, int visIdx, string delimiter)
+        {
+            return SavePointFile(filePath, VizViewSingleton.GetVisualizer(visIdx).RealSensorContourPointList, delimiter);
+        }
+
+        private async Task<bool> SavePointFile(string filePath, List<Point2F> points, string delimiter)
+        {
+            try
+            {
+                IEnumerable<string> lines = new[] { "Index" + delimiter + "X" + delimiter + "Y" }
+                    .Concat((points ?? new List<Point2F>()).Select((p, i) => string.Join(delimiter, i, p.X.ToString(System.Globalization.CultureInfo.InvariantCulture), p.Y.ToString(System.Globalization.CultureInfo.InvariantCulture))));
+                File.WriteAllLines(filePath, lines);
+                return await Task.FromResult(true);
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("SavePointFile() failed!", ex);
+                return false;
+            }
+        }
+
+        #endregion
+    }
+}
