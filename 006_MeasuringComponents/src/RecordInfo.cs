@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Windows;
@@ -931,17 +932,60 @@ namespace MeasuringComponents
 			}
 		}
 
+		/// <summary>
+		/// The records as the record lists show them: parents newest first, each followed by its own
+		/// children, newest first.
+		/// </summary>
+		public static List<RecordInfo> SortParentsWithChildren(List<RecordInfo> RecordList)
+		{
+			List<RecordInfo> lstParentRecords = new List<RecordInfo>();
+			List<RecordInfo> lstSortedRecords = new List<RecordInfo>();
+			Dictionary<RecordInfo, List<RecordInfo>> dictChildRecords = new Dictionary<RecordInfo, List<RecordInfo>>();
+
+			for (int i = 0; i < RecordList.Count; i++)
+			{
+				var record = RecordList[i];
+				if (record.IsChildRecord == false)
+				{
+					lstParentRecords.Add(record);
+					// Parent ids are compared without regard to case, and records lacking either
+					// id are never linked.
+					var listChildren = RecordList.Where(x => (x.ParentRecordId != null && record.Id != null) && x.ParentRecordId.ToLower() == record.Id.ToLower()).ToList();
+					if (listChildren != null && listChildren.Count > 0)
+						dictChildRecords.Add(record, listChildren.OrderByDescending(x => Helpers.Extensions.StringExt.ConvertToDateTimeEx(x.RecordStart)).ToList());
+				}
+			}
+
+			// Parents are sorted newest first, and each is followed by its own children, also
+			// newest first.
+			lstParentRecords = lstParentRecords.OrderByDescending(x => Helpers.Extensions.StringExt.ConvertToDateTimeEx(x.RecordStart)).ToList();
+
+			//temporaeren SortResult sortieren
+			foreach (var recordInfo in lstParentRecords)
+			{
+				lstSortedRecords.Add(recordInfo);
+
+				// A child whose parent is missing from RecordList never appears in the returned
+				// list.
+				if (dictChildRecords.ContainsKey(recordInfo))
+					lstSortedRecords.AddRange(dictChildRecords[recordInfo]);
+			}
+
+			return lstSortedRecords;
+		}
+
 		public bool Equals(RecordInfo other)
 		{
 			if (other == null) { return false; }
-			// Equality and ordering depend on RecordFileInfo; if it is null on this instance,
-			// these calls throw.
-			return this.RecordFileInfo.Equals(other.RecordFileInfo);
+			// The same record, or the records of the same file info; a record of the database
+			// server has none.
+			return ReferenceEquals(this, other) || (this.RecordFileInfo != null && this.RecordFileInfo.Equals(other.RecordFileInfo));
 		}
 
 		public int CompareTo(RecordInfo other)
 		{
 			if (other == null) { return 1; }
+			// Ordering depends on RecordFileInfo; if it is null on this instance, this call throws.
 			// Ordering is by the file's creation time, which the file system reads when the
 			// property is first accessed.
 			return this.RecordFileInfo.CreationTimeUtc.CompareTo(other.RecordFileInfo.CreationTimeUtc);

@@ -8,6 +8,7 @@ using FTD2XX_NET.Simulation;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
+using MeasuringComponents;
 using VisuPress.SeatMat;
 using Xunit;
 
@@ -20,9 +21,9 @@ namespace VisuPress.Desktop.Tests
     /// <summary>
     /// The WPF-free part of the seat-mat measurement page (013): the mat's records read as
     /// SeatMatDeviceFile and downloaded through the connection manager (012) from the seat mat of
-    /// the stand-in hub (stubs/FTD2XX), and the frame logic the page shows and plays records with
-    /// (SeatMatFrames.cs). The page itself needs PresentationCore, which Mono lacks; both files are
-    /// compiled in here.
+    /// the stand-in hub (stubs/FTD2XX), its automatic scale (SeatMatScale.cs) and the order of its
+    /// record list (006's RecordInfo). The page itself needs PresentationCore, which Mono lacks; both
+    /// 013 files are compiled in here.
     /// </summary>
     public class SeatMatPageTests : IDisposable
     {
@@ -122,18 +123,20 @@ namespace VisuPress.Desktop.Tests
         [Fact]
         public void RecordListShowsParentsNewestFirstEachWithItsChildren()
         {
-            var records = new[]
+            Func<string, string, string, RecordInfo> record = (id, parentId, start) => new RecordInfo() { Id = id, ParentRecordId = parentId, RecordStart = start };
+            var records = new List<RecordInfo>()
             {
-                Tuple.Create("a", (string)null, new DateTime(2024, 1, 1)),
-                Tuple.Create("b", (string)null, new DateTime(2024, 3, 1)),
-                Tuple.Create("a1", "a", new DateTime(2024, 1, 2)),
-                Tuple.Create("x1", "x", new DateTime(2024, 5, 1)),
-                Tuple.Create("a2", "A", new DateTime(2024, 1, 3))
+                record("a", "", "2024-01-01T00:00:00Z"),
+                record("b", "", "2024-03-01T00:00:00Z"),
+                record("a1", "a", "2024-01-02T00:00:00Z"),
+                record("x1", "x", "2024-05-01T00:00:00Z"),
+                record("a2", "A", "2024-01-03T00:00:00Z")
             };
 
-            var ordered = SeatMatRecordOrder.ParentsWithChildren(records, r => r.Item1, r => r.Item2, r => r.Item2 != null, r => r.Item3);
+            // the record selection of both measurement pages
+            var ordered = RecordInfo.SortParentsWithChildren(records);
 
-            Assert.Equal(new[] { "b", "a", "a2", "a1" }, ordered.Select(r => r.Item1));
+            Assert.Equal(new[] { "b", "a", "a2", "a1" }, ordered.Select(r => r.Id));
         }
     }
 }

@@ -726,40 +726,7 @@ namespace VisuPress.PlantaPress
 			m_RecordSelected = false;
 			m_RecordSelectionCanceled = false;
 
-			List<RecordInfo> lstParentRecords = new List<RecordInfo>();
-			List<RecordInfo> lstSortedRecords = new List<RecordInfo>();
-			Dictionary<RecordInfo, List<RecordInfo>> dictChildRecords = new Dictionary<RecordInfo, List<RecordInfo>>();
-
-			for (int i = 0; i < RecordList.Count; i++)
-			{
-				var record = RecordList[i];
-				if (record.IsChildRecord == false)
-				{
-					lstParentRecords.Add(record);
-					// Parent ids are compared without regard to case, and records lacking either
-					// id are never linked.
-					var listChildren = RecordList.Where(x => (x.ParentRecordId != null && record.Id != null) && x.ParentRecordId.ToLower() == record.Id.ToLower()).ToList();
-					if (listChildren != null && listChildren.Count > 0)
-						dictChildRecords.Add(record, listChildren.OrderByDescending(x => x.RecordStart.ConvertToDateTimeEx()).ToList());
-				}
-			}
-
-			// Parents are sorted newest first, and each is followed by its own children, also
-			// newest first.
-			lstParentRecords = lstParentRecords.OrderByDescending(x => x.RecordStart.ConvertToDateTimeEx()).ToList();
-
-			//temporaeren SortResult sortieren
-			foreach (var recordInfo in lstParentRecords)
-			{
-				lstSortedRecords.Add(recordInfo);
-
-				// A child whose parent is missing from RecordList never appears in the returned
-				// list.
-				if (dictChildRecords.ContainsKey(recordInfo))
-					lstSortedRecords.AddRange(dictChildRecords[recordInfo]);
-			}
-
-			return lstSortedRecords;
+			return RecordInfo.SortParentsWithChildren(RecordList);
 		}
 		#endregion
 

@@ -114,8 +114,7 @@ namespace VisuPress.SeatMat
         /// </summary>
         private object RecordSelectionInit()
         {
-            return SeatMatRecordOrder.ParentsWithChildren(RecordList, r => r.Id, r => r.ParentRecordId, r => r.IsChildRecord,
-                r => DateTime.TryParse(r.RecordStart, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out DateTime start) ? start : DateTime.MinValue);
+            return RecordInfo.SortParentsWithChildren(RecordList);
         }
 
         /// <summary>

@@ -33,27 +33,4 @@ namespace VisuPress.SeatMat
             return (frames ?? new float[0][]).Where(f => f != null).SelectMany(f => f);
         }
     }
-
-    /// <summary>
-    /// The order of the record lists.
-    /// </summary>
-    public static class SeatMatRecordOrder
-    {
-        /// <summary>
-        /// Parent records newest first, each followed by its child records, newest first; a child
-        /// whose parent is not in the list is left out.
-        /// </summary>
-        public static List<T> ParentsWithChildren<T>(IEnumerable<T> records, Func<T, string> id, Func<T, string> parentId, Func<T, bool> isChild, Func<T, DateTime> start)
-        {
-            var all = records.ToList();
-            var result = new List<T>();
-            foreach (var parent in all.Where(r => !isChild(r)).OrderByDescending(start))
-            {
-                result.Add(parent);
-                result.AddRange(all.Where(r => isChild(r) && id(parent) != null && string.Equals(parentId(r), id(parent), StringComparison.OrdinalIgnoreCase))
-                    .OrderByDescending(start));
-            }
-            return result;
-        }
-    }
 }
