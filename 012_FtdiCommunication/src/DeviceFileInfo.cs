@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace FtdiCommunication
@@ -9,6 +10,9 @@ namespace FtdiCommunication
     /// </summary>
     public class DeviceFileInfo
     {
+        /// <summary>Start (UTC) of a record in its name.</summary>
+        public const string TIMESTAMP_FORMAT = "yyyyMMddHHmmss";
+
         /// <param name="filePathDevice">Complete path on the device, e.g. "/REC/R0001.rec".</param>
         /// <param name="fileNameLocal">Local file the download is written to; may be null.</param>
         /// <param name="firstFoundOnClientIndex">Index of the client the file was listed on first.</param>
@@ -32,6 +36,42 @@ namespace FtdiCommunication
         public bool RecordExistLocally { get; set; }
         public bool IsFromSupportedSensor { get; set; } = true;
         public bool IsInitialized { get; protected set; }
+
+        /// <summary>
+        /// Reads start and master data id from the name of a record as the devices write it:
+        /// "&lt;prefix&gt;&lt;yyyyMMddHHmmss&gt;_&lt;master data id as 32 hex digits&gt;.bin" (start in UTC);
+        /// false when the name is none of a record.
+        /// </summary>
+        protected bool ReadRecordName()
+        {
+            string name = Path.GetFileNameWithoutExtension(Name ?? "");
+            int separator = name.LastIndexOf('_');
+            if (separator < TIMESTAMP_FORMAT.Length)
+                return false;
+            string timestamp = name.Substring(separator - TIMESTAMP_FORMAT.Length, TIMESTAMP_FORMAT.Length);
+            DateTime timestampUtc;
+            Guid masterDataId;
+            if (!DateTime.TryParseExact(timestamp, TIMESTAMP_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out timestampUtc)
+                || !Guid.TryParseExact(name.Substring(separator + 1), "N", out masterDataId))
+                return false;
+            TimestampUTC = timestampUtc;
+            MasterDataId = masterDataId.ToString();
+            return true;
+        }
+
+        /// <summary>Start of the record in local time, as shown in the lists.</summary>
+        public string RecordLabel
+        {
+            get { return TimestampUTC.ToLocalTime().ToString("G", CultureInfo.CurrentCulture); }
+        }
+
+        /// <summary>The master data of the record: the id, or its display text once the page set it.</summary>
+        public string MasterDataShortString
+        {
+            get { return string.IsNullOrEmpty(m_MasterDataShortString) ? MasterDataId : m_MasterDataShortString; }
+            set { m_MasterDataShortString = value; }
+        }
+        private string m_MasterDataShortString;
 
         private readonly HashSet<int> m_clientsWithRecord = new HashSet<int>();
 

@@ -1,6 +1,4 @@
 using System;
-using System.Globalization;
-using System.IO;
 using FtdiCommunication;
 
 namespace VisuPress
@@ -22,44 +20,15 @@ namespace VisuPress
     /// </summary>
     public class PlantaPressDeviceFile : DeviceFileInfo
     {
-        public const string TIMESTAMP_FORMAT = "yyyyMMddHHmmss";
-
         public PlantaPressDeviceFile(string filePathDevice, string fileNameLocal, int clientIdx)
             : base(filePathDevice, fileNameLocal, clientIdx)
         {
-            IsInitialized = false;
-            string name = Path.GetFileNameWithoutExtension(Name ?? "");
-            int separator = name.LastIndexOf('_');
-            if (separator < TIMESTAMP_FORMAT.Length)
-                return;
-            string timestamp = name.Substring(separator - TIMESTAMP_FORMAT.Length, TIMESTAMP_FORMAT.Length);
-            DateTime timestampUtc;
-            Guid masterDataId;
-            if (!DateTime.TryParseExact(timestamp, TIMESTAMP_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out timestampUtc)
-                || !Guid.TryParseExact(name.Substring(separator + 1), "N", out masterDataId))
-                return;
-            TimestampUTC = timestampUtc;
-            MasterDataId = masterDataId.ToString();
-            if (FileNameLocal == null)
-                FileNameLocal = MeasuringComponents.RecordInfo.CreateRecordFilename(timestampUtc.ToLocalTime());
-            IsInitialized = true;
+            IsInitialized = ReadRecordName();
+            if (IsInitialized && FileNameLocal == null)
+                FileNameLocal = MeasuringComponents.RecordInfo.CreateRecordFilename(TimestampUTC.ToLocalTime());
         }
 
         public DataRecordingStructureType DataRecordingStructureType { get; set; } = DataRecordingStructureType.CompleteRecordByDriverApi;
-
-        /// <summary>Start of the record in local time, as shown in the lists.</summary>
-        public string RecordLabel
-        {
-            get { return TimestampUTC.ToLocalTime().ToString("G", CultureInfo.CurrentCulture); }
-        }
-
-        /// <summary>The patient of the record: the id, or its display name once the page set it.</summary>
-        public string MasterDataShortString
-        {
-            get { return string.IsNullOrEmpty(m_MasterDataShortString) ? MasterDataId : m_MasterDataShortString; }
-            set { m_MasterDataShortString = value; }
-        }
-        private string m_MasterDataShortString;
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 ﻿using System;
-using System.Globalization;
 using System.IO;
 using FtdiCommunication;
 using MeasuringComponents;
@@ -29,37 +28,8 @@ namespace VisuPress
         /// </summary>
         protected virtual bool ParseName()
         {
-            string name = Path.GetFileNameWithoutExtension(Name ?? "");
-            int idxSeparator = name.LastIndexOf('_');
-            if (idxSeparator < 14 || !string.Equals(Path.GetExtension(Name), RECORD_FILE_EXTENSION, StringComparison.OrdinalIgnoreCase))
-                return false;
-
-            DateTime timestamp;
-            Guid masterDataId;
-            if (!DateTime.TryParseExact(name.Substring(idxSeparator - 14, 14), "yyyyMMddHHmmss", CultureInfo.InvariantCulture,
-                    DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out timestamp)
-                || !Guid.TryParseExact(name.Substring(idxSeparator + 1), "N", out masterDataId))
-                return false;
-
-            TimestampUTC = timestamp;
-            MasterDataId = masterDataId.ToString();
-            return true;
+            return string.Equals(Path.GetExtension(Name), RECORD_FILE_EXTENSION, StringComparison.OrdinalIgnoreCase) && ReadRecordName();
         }
-
-        /// <summary>
-        /// The record's time in local time, as the record lists show it.
-        /// </summary>
-        public string RecordLabel => TimestampUTC.AsLocalTime().ToString("g", CultureInfo.CurrentCulture);
-
-        /// <summary>
-        /// The master data the record belongs to: its id, or its display text once the page set it.
-        /// </summary>
-        public string MasterDataShortString
-        {
-            get { return string.IsNullOrEmpty(m_MasterDataShortString) ? MasterDataId : m_MasterDataShortString; }
-            set { m_MasterDataShortString = value; }
-        }
-        private string m_MasterDataShortString;
     }
 
     /// <summary>
