@@ -23,74 +23,27 @@ namespace VisuPress.Desktop.Tests
     /// The device jobs through the connection manager (012) against the simulated sensor hub of
     /// stubs/FTD2XX: hub at address 0, insole clients at addresses 1 and 2.
     /// </summary>
-    public class FtdiCommunicationTests : IDisposable
+    public class FtdiCommunicationTests : StandInHubTests<InsolePair>
     {
-        /// <summary>The device set type the manager is made for, as VisuPress's insole pair.</summary>
-        public class InsolePair : MatrixDeviceSetInfo
-        {
-            public InsolePair() : base(2) { }
-        }
-
-        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-        private readonly SensorHubDevice m_hub = new SensorHubDevice("TTH00042");
         private readonly InsoleClient m_client = new InsoleClient(1, "C-0001");
         private readonly InsoleClient m_client2 = new InsoleClient(2, "C-0002");
-        private readonly MatrixConnectionManager<InsolePair> m_manager = new MatrixConnectionManager<InsolePair>();
 
-        public FtdiCommunicationTests()
+        public FtdiCommunicationTests() : base("TTH00042")
         {
-            UsbBus.UnplugAll();
-            UsbBus.Plug(m_hub);
         }
 
-        public void Dispose()
-        {
-            m_manager.DisconnectSharedDevice();
-            UsbBus.Unplug(m_hub);
-            m_hub.Dispose();
-        }
-
-        private IMatrixConnectionManager Manager { get { return m_manager; } }
         private string Pnp { get { return Manager.Connection.Master.CurrentUSBMasterInfo.PnPDeviceId; } }
-
-        private async Task<int> OpenHubAsync()
-        {
-            FTDI_USBDeviceInfo hub = Manager.Connection.Master.GetFTDIUSBDevices("sensor hub").Single();
-            Assert.True(await Manager.Connection.Master.SetCurrentUSBMaster(hub));
-            return await Manager.Connection.Master.HandleMasterHandshake(CancellationToken.None);
-        }
-
-        /// <summary>Switches the clients on (with a sensor each), opens the hub and runs the handshakes.</summary>
-        private async Task<bool> ConnectAsync(params InsoleClient[] clients)
-        {
-            foreach (InsoleClient client in clients)
-            {
-                m_hub.PlugSensor(client, new InsoleSensor("S-" + client.Address, 4, (ushort)(client.Address - 1)));
-                m_hub.ConnectClient(client);
-            }
-            await OpenHubAsync();
-            return await Manager.Connection.Clients.HandleClientSensorHandshake(CancellationToken.None);
-        }
 
         private static string Text(byte[] value)
         {
             return TransferData.ByteArrayToString(value, true, false);
         }
 
-        private static async Task<T> Within<T>(Task<T> task)
-        {
-            Assert.True(await Task.WhenAny(task, Task.Delay(Wait)) == task, "timed out");
-            return task.Result;
-        }
-
         /// <summary>Records on client 1 for a while and stops.</summary>
         private async Task<DeviceFileInfo> RecordAsync()
         {
             Assert.True(await ConnectAsync(m_client));
-            Assert.Equal(0, await Manager.Record.StartRemoteRecord(Guid.NewGuid(), null, "walk"));
-            await Task.Delay(100);
-            Assert.True(await Manager.Record.StopRemoteRecord());
-            return Manager.Record.CurrentRecordDeviceFile;
+            return await RecordAsync(Guid.NewGuid(), "walk");
         }
 
         [Fact]
@@ -222,31 +175,23 @@ namespace VisuPress.Desktop.Tests
         public async Task DownloadsARecordWithProgress()
         {
             DeviceFileInfo file = await RecordAsync();
-            var finished = new TaskCompletionSource<bool>();
-            SortedDictionary<DateTime, float[]> frames = null;
             int lastPercent = -1;
 
-            Assert.True(await Manager.Record.DownloadRecordData(file, (idx, pressure, imu, ok, sensorInfo, info, tara) =>
-            {
-                frames = pressure;
-                return Task.FromResult(finished.TrySetResult(ok));
-            }, (s, idx, name, percent) => Task.FromResult(lastPercent = percent)));
+            var download = await DownloadAsync(file, (s, idx, name, percent) => Task.FromResult(lastPercent = percent));
 
-            Assert.True(await Within(finished.Task));
+            Assert.True(download.Ok);
             Assert.Equal(100, lastPercent);
-            Assert.Equal(m_client.Files[file.FilePathDevice].Length / (4 + 2 * 4), frames.Count);
+            Assert.Equal(m_client.Files[file.FilePathDevice].Length / (4 + 2 * 4), download.Frames.Count);
         }
 
         [Fact]
         public async Task DownloadThatTheDeviceBreaksOffEndsUnsuccessfully()
         {
             DeviceFileInfo file = await RecordAsync();
-            var finished = new TaskCompletionSource<bool>();
 
-            Assert.True(await Manager.Record.DownloadRecordData(file, (idx, pressure, imu, ok, sensorInfo, info, tara) => Task.FromResult(finished.TrySetResult(ok)),
-                (s, idx, name, percent) => { lock (m_client.Files) { m_client.Files.Remove(file.FilePathDevice); } return Task.FromResult(0); }));
+            var download = await DownloadAsync(file, (s, idx, name, percent) => { lock (m_client.Files) { m_client.Files.Remove(file.FilePathDevice); } return Task.FromResult(0); });
 
-            Assert.False(await Within(finished.Task));
+            Assert.False(download.Ok);
         }
 
         [Fact]

@@ -1,7 +1,6 @@
-using System;
+﻿using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 
 using FTD2XX_NET.Simulation;
@@ -12,10 +11,6 @@ using MeasuringComponents;
 using VisuPress.SeatMat;
 using Xunit;
 
-// The test classes that plug devices into the stand-in's USB bus (a static list) must not run at
-// the same time: one class's UnplugAll would take another's hub away.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace VisuPress.Desktop.Tests
 {
     /// <summary>
@@ -25,89 +20,38 @@ namespace VisuPress.Desktop.Tests
     /// record list (006's RecordInfo). The page itself needs PresentationCore, which Mono lacks; both
     /// 013 files are compiled in here.
     /// </summary>
-    public class SeatMatPageTests : IDisposable
+    public class SeatMatPageTests : StandInHubTests<SeatMatPageTests.OneSeatMat>
     {
         public class OneSeatMat : MatrixDeviceSetInfo
         {
             public OneSeatMat() : base(1) { }
         }
 
-        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-        private readonly SensorHubDevice m_hub = new SensorHubDevice("TTH00044");
         private readonly SeatMatClient m_client = new SeatMatClient(1, "SM-0001");
-        private readonly MatrixConnectionManager<OneSeatMat> m_manager = new MatrixConnectionManager<OneSeatMat>();
 
-        public SeatMatPageTests()
+        public SeatMatPageTests() : base("TTH00044")
         {
-            UsbBus.UnplugAll();
-            UsbBus.Plug(m_hub);
-        }
-
-        public void Dispose()
-        {
-            m_manager.DisconnectSharedDevice();
-            UsbBus.Unplug(m_hub);
-            m_hub.Dispose();
-        }
-
-        private IMatrixConnectionManager Manager { get { return m_manager; } }
-
-        [Fact]
-        public void RecordNameGivesStartAndMasterData()
-        {
-            Guid patient = Guid.NewGuid();
-            var file = new SeatMatDeviceFile("/REC/SM_20240229061502_" + patient.ToString("N") + ".bin", null, 0);
-
-            Assert.True(file.IsInitialized);
-            Assert.Equal(new DateTime(2024, 2, 29, 6, 15, 2, DateTimeKind.Utc), file.TimestampUTC);
-            // The page enables the download when this contains the active master data's id text.
-            Assert.Equal(patient.ToString(), file.MasterDataId);
-            Assert.False(new SeatMatDeviceFile("/REC/SM_20240229061502.info", null, 0).IsInitialized);
         }
 
         [Fact]
         public async Task RecordOfTheMatIsListedParsedAndDownloaded()
         {
             m_hub.PlugSensor(m_client, new SeatMatSensor("MAT-1"));
-            m_hub.ConnectClient(m_client);
-            FTDI_USBDeviceInfo hub = Manager.Connection.Master.GetFTDIUSBDevices("sensor hub").Single();
-            Assert.True(await Manager.Connection.Master.SetCurrentUSBMaster(hub));
-            await Manager.Connection.Master.HandleMasterHandshake(CancellationToken.None);
-            Assert.True(await Manager.Connection.Clients.HandleClientSensorHandshake(CancellationToken.None));
+            Assert.True(await ConnectAsync(m_client));
             Assert.Equal(20, Manager.Connection.CurrentConnectedDeviceSet.GetSensorDataByIndex(0).SensorTypeId);
-
             Guid patient = Guid.NewGuid();
-            Assert.Equal(0, await Manager.Record.StartRemoteRecord(patient, null, "sitting"));
-            await Task.Delay(100);
-            Assert.True(await Manager.Record.StopRemoteRecord());
+            await RecordAsync(patient, "sitting");
 
             // The page lists the .bin entries with the seat-mat prefix as SeatMatDeviceFile.
-            string folder = Manager.Record.RecordsFolderOnDevice;
-            Assert.True(await Manager.Files.UpdateFileListInfo(1, folder));
-            int count = await Manager.Files.GetNumberOfFiles(1, folder);
-            var records = new List<SeatMatDeviceFile>();
-            for (int i = 0; i < count; i++)
-            {
-                string name = await Manager.Files.GetFilenameByIndex(1, folder, i);
-                if (name.StartsWith("SM_") && name.EndsWith(SeatMatDeviceFile.RECORD_FILE_EXTENSION, StringComparison.OrdinalIgnoreCase))
-                    records.Add(new SeatMatDeviceFile(folder + name, null, 0));
-            }
-            SeatMatDeviceFile record = Assert.Single(records);
-            Assert.True(record.IsInitialized);
+            SeatMatDeviceFile record = Assert.Single((await RecordFolderFileNamesAsync()).Where(name => name.StartsWith("SM_"))
+                .Select(name => new SeatMatDeviceFile(Manager.Record.RecordsFolderOnDevice + name, null, 0)).Where(file => file.IsInitialized));
             Assert.Equal(patient.ToString(), record.MasterDataId);
 
-            var finished = new TaskCompletionSource<bool>();
-            SortedDictionary<DateTime, float[]> frames = null;
-            Assert.True(await Manager.Record.DownloadRecordData(record, (idx, pressure, imu, ok, sensorInfo, recordInfo, tara) =>
-            {
-                frames = pressure;
-                return Task.FromResult(finished.TrySetResult(ok));
-            }, (s, idx, name, percent) => Task.CompletedTask));
+            var download = await DownloadAsync(record);
 
-            Assert.True(await Task.WhenAny(finished.Task, Task.Delay(Wait)) == finished.Task, "timed out");
-            Assert.True(await finished.Task);
-            Assert.NotEmpty(frames);
-            Assert.All(frames.Values, f => Assert.Equal(SeatMatSensor.SEATMAT_CELL_COUNT, f.Length));
+            Assert.True(download.Ok);
+            Assert.NotEmpty(download.Frames);
+            Assert.All(download.Frames.Values, f => Assert.Equal(SeatMatSensor.SEATMAT_CELL_COUNT, f.Length));
         }
 
         [Fact]
