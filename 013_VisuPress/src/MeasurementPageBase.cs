@@ -36,6 +36,26 @@ namespace VisuPress
         /// <summary>The record the page shows (its CurrentDataRecord).</summary>
         protected abstract MatrixSensorDataRecordBase ShownDataRecord { get; }
 
+        /// <summary>Battery state of charge of a client in percent.</summary>
+        protected byte GetSOCI(int clientIdx)
+        {
+            return ConnectionManager.Connection.Clients.GetSOCI(clientIdx);
+        }
+
+        /// <summary>
+        /// Reads the scan frequencies (desired and used) of a record from its record info.
+        /// </summary>
+        protected bool TryGetScanFrequenciesFromRecInfoDictionary(ref Dictionary<string, string> recordInfo, out int scanFrequency, out int scanFrequencyBase)
+        {
+            scanFrequency = -1;
+            scanFrequencyBase = -1;
+            string desired, used;
+            if (recordInfo == null || !recordInfo.TryGetValue("DesiredScanFrequency", out desired) || !int.TryParse(desired, out scanFrequency))
+                return false;
+            scanFrequencyBase = recordInfo.TryGetValue("UsedScanFrequency", out used) && int.TryParse(used, out scanFrequencyBase) ? scanFrequencyBase : scanFrequency;
+            return true;
+        }
+
         #region Overlay screens of the main window
 
         protected void ShowChooseRecordHandlingDialog(InitSelection onInitSelection, SelectionFinished onSelectionFinished)

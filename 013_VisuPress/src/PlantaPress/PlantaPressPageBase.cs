@@ -133,12 +133,6 @@ namespace VisuPress.PlantaPress
         public int CurrentConnectedClients { get; protected set; }
         public int CurrentConnectedSensors { get; protected set; }
 
-        /// <summary>Battery state of charge of a client in percent.</summary>
-        protected byte GetSOCI(int clientIdx)
-        {
-            return ConnectionManager.Connection.Clients.GetSOCI(clientIdx);
-        }
-
         /// <summary>Forgets what was known about the connected clients and their records.</summary>
         protected void ResetClientsConnectionInfos()
         {
@@ -528,20 +522,6 @@ namespace VisuPress.PlantaPress
         protected async Task NotifyError_MeasureDataWritePathTooLong(int nSensorConnectionIndex, string filePath)
         {
             await Logger.LogErrorAsync(string.Format("The path '{1}' for the measure data of client {0} is too long!", nSensorConnectionIndex, filePath));
-        }
-
-        /// <summary>
-        /// Reads the scan frequencies (desired and used) of a record from its record info.
-        /// </summary>
-        protected bool TryGetScanFrequenciesFromRecInfoDictionary(ref Dictionary<string, string> recordInfo, out int scanFrequency, out int scanFrequencyBase)
-        {
-            scanFrequency = -1;
-            scanFrequencyBase = -1;
-            string desired, used;
-            if (recordInfo == null || !recordInfo.TryGetValue("DesiredScanFrequency", out desired) || !int.TryParse(desired, out scanFrequency))
-                return false;
-            scanFrequencyBase = recordInfo.TryGetValue("UsedScanFrequency", out used) && int.TryParse(used, out scanFrequencyBase) ? scanFrequencyBase : scanFrequency;
-            return true;
         }
 
         /// <summary>

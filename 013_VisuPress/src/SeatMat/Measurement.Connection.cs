@@ -150,14 +150,6 @@ namespace VisuPress.SeatMat
             return false;
         }
 
-        /// <summary>
-        /// Charge of the client's battery in percent.
-        /// </summary>
-        private byte GetSOCI(int clientIdx)
-        {
-            return ConnectionManager.Connection.Clients.GetSOCI(clientIdx);
-        }
-
         private void RefreshMeasureFreqencyStatusOnGUI()
         {
             ScanRateInHz = VPResX.Settings.Default.DefinedScanFrequencyInHz;
@@ -176,19 +168,6 @@ namespace VisuPress.SeatMat
                 return;
             PressureUnitTextDevice = Enumerable.Range(0, deviceSetInfo.SensorConnectionCount)
                 .Select(i => i < m_arrTaraUnits.Length && !string.IsNullOrEmpty(m_arrTaraUnits[i]) ? m_arrTaraUnits[i] : PressureUnitText).ToArray();
-        }
-
-        /// <summary>
-        /// The scan frequencies a record was made with, from its record info ("ScanFreq" the one
-        /// asked for, "ScanFreqBase" the one used); false when the info lacks them.
-        /// </summary>
-        private bool TryGetScanFrequenciesFromRecInfoDictionary(ref Dictionary<string, string> recordInfo, out int desiredScanFreq, out int usedScanFreq)
-        {
-            desiredScanFreq = -1;
-            usedScanFreq = -1;
-            string desired, used;
-            return recordInfo != null && recordInfo.TryGetValue("ScanFreq", out desired) && recordInfo.TryGetValue("ScanFreqBase", out used)
-                && int.TryParse(desired, out desiredScanFreq) && int.TryParse(used, out usedScanFreq);
         }
         #endregion
 
