@@ -18,7 +18,7 @@ namespace VisuPress
     /// the main window's business logic, the master data, the connection managers, the main window's
     /// wait screen with a cancel button and the wait screens inside a page.
     /// </summary>
-    public abstract class VisuPressAppPage : VisuPressPageBase
+    public abstract partial class VisuPressAppPage : VisuPressPageBase
     {
         private ResourceManager m_PageResourceManager;
         private VisualizationMode m_CurrentVisualizationMode = VisualizationMode.None;

@@ -13,8 +13,9 @@ using VisuPressPlugins;
 namespace VisuPress.PlantaPress
 {
     /// <summary>
-    /// What the page hands to the plug-ins: images of sensor values, and in comparison mode the
-    /// data of the reference record, which the other VisuPress instance holds.
+    /// What the page hands to the plug-ins: images of sensor values; as the reference instance of
+    /// a comparison, its record's data for the comparing instance (what a plug-in asks of the
+    /// reference record is VisuPressAppPage's).
     /// </summary>
     public partial class Measurement : PlantaPressPageBase
     {
@@ -56,17 +57,7 @@ namespace VisuPress.PlantaPress
 
         #endregion
 
-        #region ISupportRecordDataComparisionPlugin
-
-        /// <summary>
-        /// The reference instance while records are compared (the hub's channel to the other
-        /// VisuPress instance), else null.
-        /// </summary>
-        private IIpcVisuPressCompareDataOperations Reference
-            => VisuPressApp.IsComparisionModeRunning ? VisuPressApp.ComparisionReference : null;
-
-        private static BitmapSource[] ToBitmapSources(ImgDataContainer[] images)
-            => images?.Select(i => i?.AsBitmapSource()).ToArray();
+        #region Comparison: answering the comparing instance
 
         private static ImgDataContainer ToImgDataContainer(BitmapSource image)
             => image == null ? null : new ImgDataContainer(image);
@@ -161,73 +152,6 @@ namespace VisuPress.PlantaPress
             => OnPageThreadAsync(async () => ToImgDataContainer(await GetVisualizationScaleImage(null, width, height, labelCount)));
         private Task<ImgDataContainer[]> Hub_OnVisualizationBorderImageRequest()
             => OnPageThreadAsync(async () => ToImgDataContainers(await GetVisualizationBorderImage(null)));
-
-        public bool IsComparisionModeRunning => VisuPressApp.IsComparisionModeRunning;
-        public string RecordDescriptionAndDateFromReference => Reference?.GetRecordDescriptionAndDateFromReference();
-        public int SensorCountFromReference => Reference == null ? 0 : Reference.GetSensorCountFromReference();
-        public string[] PressureUnitsTextFromReference => Reference?.GetPressureUnitsTextFromReference();
-        public string[] SerialNumberTextFromReference => Reference?.GetSerialNumberTextFromReference();
-        public string[] SensorTypeTextFromReference => Reference?.GetSensorTypeTextFromReference();
-        public string[] SensorSizeTextFromReference => Reference?.GetSensorSizeTextFromReference();
-        public float ScaleMinimumFromReference => Reference?.GetScaleMinimumFromReference() ?? ScaleMinimum;
-        public float ScaleMaximumFromReference => Reference?.GetScaleMaximumFromReference() ?? ScaleMaximum;
-        public bool IsTaraSelectedInReference => Reference?.GetIsTaraSelectedInReference() ?? false;
-
-        /// <summary>Differences between the reference markers of the reference and of this record.</summary>
-        public async Task<CompareModel[]> GetCompareModels(IVisuPressPlugin sender)
-        {
-            ReferenceMarkerItem[] reference = await GetReferenceMarkerFromReference(sender);
-            ReferenceMarkerItem[] current = await GetReferenceMarker(sender);
-            if (reference == null || current == null)
-                return new CompareModel[0];
-            return current.Select(c => new CompareModel() { SelectedA = reference.FirstOrDefault(r => r.ReferenceMarkerType == c.ReferenceMarkerType), SelectedB = c })
-                .Where(m => m.SelectedA != null).ToArray();
-        }
-
-        public async Task<ReferenceMarkerItem[]> GetReferenceMarkerFromReference(IVisuPressPlugin sender)
-        {
-            return Reference == null ? null : await Reference.GetReferenceMarkerFromReference();
-        }
-
-        public async Task<FrameStatistic[]> GetStatisticFramesFromReference(IVisuPressPlugin sender, StatisticFrameType statisticFrameType, bool useTaredValues)
-        {
-            return Reference == null ? null : await Reference.GetStatisticFramesFromReference(statisticFrameType, useTaredValues);
-        }
-
-        public async Task<FrameStatistic> GetStatisticFramesForReferenceMarkerFromReference(IVisuPressPlugin sender, ReferenceMarkerItem referenceMarker, bool useTaredValues)
-        {
-            return Reference == null ? null : await Reference.GetStatisticFramesForReferenceMarkerFromReference(referenceMarker, useTaredValues);
-        }
-
-        public async Task<BitmapSource[]> GetVisualizationImagesFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
-        {
-            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesFromReference(sensorValues, useTaredValues));
-        }
-
-        public async Task<BitmapSource[]> GetVisualizationImagesWithReferenceMarkerFromReference(IVisuPressPlugin sender, float[][] sensorValues, ReferenceMarkerItem[] referenceMarkers)
-        {
-            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesWithReferenceMarkerFromReference(sensorValues, referenceMarkers));
-        }
-
-        public async Task<BitmapSource[]> GetVisualizationImagesWithMasspointHistoryFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
-        {
-            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesWithMasspointHistoryFromReference(sensorValues, useTaredValues));
-        }
-
-        public async Task<BitmapSource> GetVisualizationCopImageFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
-        {
-            return Reference == null ? null : (await Reference.GetVisualizationCopImageFromReference(sensorValues, useTaredValues))?.AsBitmapSource();
-        }
-
-        public async Task<BitmapSource> GetVisualizationScaleImageFromReference(IVisuPressPlugin sender, uint width, uint height, uint labelCount = 4)
-        {
-            return Reference == null ? null : (await Reference.GetVisualizationScaleImageFromReference(width, height, labelCount))?.AsBitmapSource();
-        }
-
-        public async Task<BitmapSource[]> GetVisualizationBorderImageFromReference(IVisuPressPlugin sender)
-        {
-            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationBorderImageFromReference());
-        }
 
         #endregion
     }
