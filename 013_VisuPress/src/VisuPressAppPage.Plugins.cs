@@ -1,18 +1,163 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Helpers;
 using MeasuringComponents;
 using Talmevio.AppConstructionKit.AppControls;
+using VisuPress.Logging;
 using VisuPressPlugins;
+using PluginVisualizationMode = VisuPressPlugins.VisualizationMode;
 
 namespace VisuPress
 {
     /// <summary>
-    /// What the measurement pages hand to the plug-ins in common.
+    /// The plug-ins on a page that integrates them (ISupportPageMenuIntegrationPlugin): a button
+    /// in the menu each plug-in names, shown and enabled per mode; a click hands the page's data to
+    /// the plug-in and starts it, and its PluginFinished comes back to the page.
     /// </summary>
     public abstract partial class VisuPressAppPage
     {
+        #region Plug-ins
+
+        /// <summary>
+        /// Each plug-in interface with the page interface that serves it. 008 gives both the same
+        /// member names: the page's getters fill the plug-in's setters, the page's methods answer
+        /// the plug-in's request events.
+        /// </summary>
+        private static readonly Type[][] s_PluginInterfaces =
+        {
+            new[] { typeof(IGeneralStatisticDataPlugin), typeof(ISupportGeneralStatisticDataPlugin) },
+            new[] { typeof(IGeneralStatisticData2Plugin), typeof(ISupportGeneralStatisticData2Plugin) },
+            new[] { typeof(IDataVisualizationPlugin), typeof(ISupportDataVisualizationPlugin) },
+            new[] { typeof(IDataVisualization2Plugin), typeof(ISupportDataVisualization2Plugin) },
+            new[] { typeof(IMasterDataOperationPlugin), typeof(ISupportMasterDataOperationPlugin) },
+            new[] { typeof(IRecordDataOperationPlugin), typeof(ISupportRecordDataOperationPlugin) },
+            new[] { typeof(IRecordDataComparisionPlugin), typeof(ISupportRecordDataComparisionPlugin) },
+        };
+
+        /// <summary>The plug-ins' buttons on this page, with how each plug-in integrates itself here.</summary>
+        private Dictionary<Button, MeasurementPageIntegrationDefinition> m_PluginButtons;
+
+        /// <summary>
+        /// The first time the page loads: a button for each plug-in that integrates itself into a
+        /// menu of this page, at its ButtonMenuIndex. Then shows and enables them for the mode.
+        /// </summary>
+        protected void AddPluginButtons()
+        {
+            if (m_PluginButtons == null && this is ISupportPageMenuIntegrationPlugin menus)
+            {
+                m_PluginButtons = new Dictionary<Button, MeasurementPageIntegrationDefinition>();
+                foreach (App_VisuPressPlugins plugin in VisuPressApp.VisuPressPlugins.Values)
+                {
+                    PageIntegrationDefinition definition = null;
+                    plugin.IntegrationDefinition?.IntegratePluginInPage.TryGetValue(VisuPressPageType, out definition);
+                    StackPanel menu = GetPluginMenu(menus, definition);
+                    if (plugin.Plugin is IVisuPressPluginMenuIntegration menuPlugin && definition is MeasurementPageIntegrationDefinition pageDefinition && menu != null)
+                    {
+                        Button button = new Button()
+                        {
+                            Content = new StackPanel() { Orientation = Orientation.Horizontal, Children = { new Image() { Source = menuPlugin.ButtonIconImage, Height = 16 }, new TextBlock() { Text = menuPlugin.ButtonLabel } } },
+                            ToolTip = menuPlugin.ButtonTooltip,
+                            Tag = menuPlugin,
+                        };
+                        button.Click += PluginButton_Click;
+                        menu.Children.Insert(Math.Min(menuPlugin.ButtonMenuIndex, menu.Children.Count), button);
+                        m_PluginButtons[button] = pageDefinition;
+                    }
+                }
+            }
+            UpdatePluginButtons();
+        }
+
+        private static StackPanel GetPluginMenu(ISupportPageMenuIntegrationPlugin menus, PageIntegrationDefinition definition)
+        {
+            switch (definition?.IntegrateInMenu)
+            {
+                case MenuIntegrationType.PageCommandMenu:
+                    return menus.PageCommandMenuElement;
+                case MenuIntegrationType.VisualisationCommandMenu:
+                    return menus.VisualisationCommandMenuElement;
+                case MenuIntegrationType.RemarkCommandMenu:
+                    return menus.RemarkCommandMenuElement;
+                case MenuIntegrationType.AnalyseCommandMenu:
+                    return menus.AnalyseCommandMenuElement;
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>The plug-ins' buttons as their integration sets them for the page's current mode.</summary>
+        private void UpdatePluginButtons()
+        {
+            if (m_PluginButtons == null)
+                return;
+            foreach (KeyValuePair<Button, MeasurementPageIntegrationDefinition> button in m_PluginButtons)
+            {
+                button.Key.IsEnabled = button.Value.GetPluginEnabledInMode((PluginVisualizationMode)CurrentVisualizationMode);
+                button.Key.Visibility = button.Value.GetPluginVisibilityInMode((PluginVisualizationMode)CurrentVisualizationMode);
+            }
+        }
+
+        private async void PluginButton_Click(object sender, RoutedEventArgs e)
+        {
+            IVisuPressPlugin plugin = (IVisuPressPlugin)((Button)sender).Tag;
+            bool bStarted = false;
+            try
+            {
+                JoinPlugin(plugin, true);
+                bStarted = await plugin.OnStartPlugin();
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("Starting plug-in " + plugin.PluginId + " failed!", ex);
+            }
+            if (!bStarted)
+                JoinPlugin(plugin, false);
+        }
+
+        /// <summary>
+        /// Joins a plug-in to this page (join) or parts them: hands it the page's data through every
+        /// plug-in interface that it and the page serve, and has the page answer its request events
+        /// and take its PluginFinished. Each handler is removed before it is added, so it is never
+        /// added twice.
+        /// </summary>
+        private void JoinPlugin(IVisuPressPlugin plugin, bool join)
+        {
+            plugin.PluginFinished -= Plugin_Finished;
+            if (join)
+                plugin.PluginFinished += Plugin_Finished;
+            foreach (Type[] pluginInterface in s_PluginInterfaces.Where(i => i[0].IsInstanceOfType(plugin) && i[1].IsInstanceOfType(this)))
+            {
+                if (join)
+                    foreach (PropertyInfo data in pluginInterface[0].GetProperties())
+                        data.SetValue(plugin, pluginInterface[1].GetProperty(data.Name).GetValue(this));
+                foreach (EventInfo request in pluginInterface[0].GetEvents())
+                {
+                    Delegate handler = Delegate.CreateDelegate(request.EventHandlerType, this, pluginInterface[1].GetMethod(request.Name));
+                    request.RemoveEventHandler(plugin, handler);
+                    if (join)
+                        request.AddEventHandler(plugin, handler);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A plug-in this page started has finished: it is parted from the page, and a page that
+        /// takes plug-in results (ISupportVisuPressPlugin) gets the result.
+        /// </summary>
+        private void Plugin_Finished(IVisuPressPlugin sender, PluginFinishedResult pluginResult)
+        {
+            JoinPlugin(sender, false);
+            (this as ISupportVisuPressPlugin)?.OnPluginFinished(sender, pluginResult);
+        }
+
+        #endregion
+
         #region ISupportRecordDataComparisionPlugin
 
         // For the pages that serve ISupportRecordDataComparisionPlugin; they serve

@@ -69,6 +69,7 @@ namespace VisuPress
             {
                 m_CurrentVisualizationMode = value;
                 NotifyPropertyChanged();
+                UpdatePluginButtons();
             }
         }
 

@@ -258,6 +258,7 @@ namespace VisuPress.PlantaPress
             bool bRes = await InitializePlayView();
 
             await InitializeCommandBar();
+            AddPluginButtons();
             if (UseMeasurementStartView)
                 await InitStartView(true);
 

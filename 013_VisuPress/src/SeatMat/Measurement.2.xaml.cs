@@ -234,6 +234,7 @@ namespace VisuPress.SeatMat {
 
 			var bRes = await InitializePlayView();
 			await InitializeCommandBar();
+			AddPluginButtons();
 
 			if (this.UseMeasurementStartView)
 				await InitStartView(withReInit:true);
