@@ -19,7 +19,7 @@ namespace VisuPress
     //
     // Summary:
     //     Interaction logic for MasterDataOverview.xaml
-    public partial class MasterDataOverview : VisuPressAppPage, IVisuPressPage, ITranslation
+    public partial class MasterDataOverview : VisuPressPageBase, IVisuPressPage, ITranslation
     {
         /// <summary>
         /// The full, unfiltered set of search items for the current mode. It is rebuilt by
