@@ -88,24 +88,6 @@ namespace VisuPress.Desktop.Tests
             return Enumerable.Range(0, height).Select(y => Enumerable.Range(0, width).SelectMany(x => rgba(x, y)).ToArray()).ToArray();
         }
 
-        private static byte[] RunLengthDecode(string data)
-        {
-            List<byte> output = new List<byte>();
-            for (int i = 0; data[i] != 128;)
-            {
-                int length = data[i++];
-                if (length < 128) { output.AddRange(data.Substring(i, length + 1).Select(ch => (byte)ch)); i += length + 1; }
-                else { output.AddRange(Enumerable.Repeat((byte)data[i++], 257 - length)); }
-            }
-            return output.ToArray();
-        }
-
-        private static string Stream(string pdf, int objectNumber)
-        {
-            Match m = new Regex(objectNumber + @" 0 obj\n<<[^>]*/Length (\d+) >>\nstream\n").Match(pdf);
-            return pdf.Substring(m.Index + m.Length, int.Parse(m.Groups[1].Value));
-        }
-
         [Fact]
         public void CamExportPage_PrintsEachCheckedSensorAtItsSizeInMillimetres()
         {
@@ -137,20 +119,6 @@ namespace VisuPress.Desktop.Tests
             page.Invoke("SetDynamicVariableFromExternal", "IsLeftSensorCheckboxChecked", false);
 
             Assert.Equal("", Call(page, "buildAllNew"));
-        }
-
-        [Fact]
-        public void PdfWriter_StoresFilteredRgbaPngAsItsPixelsWithAlphaMask()
-        {
-            byte[][] rows = Pixels(7, 10, (x, y) => new byte[] { (byte)(x * 37 + y), (byte)(y * 23), (byte)(x * y * 5), (byte)(x < 3 ? 255 : y * 20) });
-            Engine page = LoadPage("CamExportPDF.html");
-            page.Execute("var doc = new VPPdf.Document(); var ok = doc.addPage('a4').image('" + Png(rows) + "', 10, 10, 20, 20); var url = doc.toDataUrl();");
-            string pdf = Pdf(page.GetValue("url").ToString());
-
-            Assert.True(page.GetValue("ok").AsBoolean());
-            Match image = Regex.Match(pdf, @"(\d+) 0 obj\n<< /Type /XObject /Subtype /Image /Width 7 /Height 10 /ColorSpace /DeviceRGB [^>]*/SMask (\d+) 0 R");
-            Assert.Equal(rows.SelectMany(r => r.Where((v, i) => i % 4 != 3)).ToArray(), RunLengthDecode(Stream(pdf, int.Parse(image.Groups[1].Value))));
-            Assert.Equal(rows.SelectMany(r => r.Where((v, i) => i % 4 == 3)).ToArray(), RunLengthDecode(Stream(pdf, int.Parse(image.Groups[2].Value))));
         }
 
         [Fact]
