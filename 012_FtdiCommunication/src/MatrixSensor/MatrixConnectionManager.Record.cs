@@ -30,10 +30,11 @@ namespace FtdiCommunication.MatrixSensor
             public FinishedDownloadRecordData Finished;
             public NotifyProgressFileTransferData Progress;
             public DateTime Start;
-            public long ExpectedBytes, ReceivedBytes;
+            public long ExpectedBytes;
             public int FrameLength, Percent = -1;
             public IMUDataRequest IMURequest;
             public readonly List<byte> Pending = new List<byte>();
+            /// <summary>Every byte of the stream received so far.</summary>
             public readonly List<byte> Raw = new List<byte>();
             public DateTime LastFrame = DateTime.Now;
             public readonly TaskCompletionSource<bool> Ended = new TaskCompletionSource<bool>();
@@ -261,7 +262,6 @@ namespace FtdiCommunication.MatrixSensor
             if (stream == null || stream.Ended.Task.IsCompleted || m_processDownloadCts.IsCancellationRequested)
                 return;
             stream.LastFrame = DateTime.Now;
-            stream.ReceivedBytes += buffer.Length;
             stream.Raw.AddRange(buffer);
             stream.Pending.AddRange(buffer);
             int nIMULength = MatrixIMUData.GetIMURawDataByteLength(stream.IMURequest);
@@ -274,7 +274,7 @@ namespace FtdiCommunication.MatrixSensor
                 if (nIMULength > 0)
                     NewDownloadedRecordIMUData[nSensorConnectionIndex][key] = new MatrixIMUData(frame.Skip(frame.Length - nIMULength).ToArray(), stream.IMURequest);
             }
-            int percent = stream.ExpectedBytes > 0 ? (int)Math.Min(100, stream.ReceivedBytes * 100 / stream.ExpectedBytes) : 100;
+            int percent = stream.ExpectedBytes > 0 ? (int)Math.Min(100, stream.Raw.Count * 100L / stream.ExpectedBytes) : 100;
             if (percent != stream.Percent && stream.Progress != null)
             {
                 stream.Percent = percent;
@@ -286,7 +286,7 @@ namespace FtdiCommunication.MatrixSensor
         {
             RecordStream stream = m_recordStreams[nSensorConnectionIndex];
             if (stream != null)
-                await EndRecordStream(nSensorConnectionIndex, finishedSuccessful && stream.ReceivedBytes == stream.ExpectedBytes && stream.Pending.Count == 0);
+                await EndRecordStream(nSensorConnectionIndex, finishedSuccessful && stream.Raw.Count == stream.ExpectedBytes && stream.Pending.Count == 0);
         }
 
         /// <summary>Hands one client's downloaded record on, once.</summary>
