@@ -3,7 +3,8 @@
 // and of a client (the image arrives in blocks; once complete, the device reports the new version).
 // A record is "/REC/<prefix><yyyyMMddHHmmss>_<patient GUID, 32 digits>.bin" (start time UTC; prefix
 // "PP_" of an insole, "SM_" of a seat mat) with its
-// info ("key;value" lines) in ".info" and the client's tara values in ".tara" beside it.
+// info (the "key;value" pairs the record info command answers) in ".info" and the client's tara
+// values in ".tara" beside it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,7 +25,6 @@ namespace FTD2XX_NET.Simulation
         public int FrameLength, StreamOffset;
         public byte ImuMask;
         public long StartMs, DurationMs;
-        public readonly Dictionary<string, Dictionary<string, string>> Infos = new Dictionary<string, Dictionary<string, string>>();
     }
 
     /// <summary>A firmware image while it is transferred.</summary>
@@ -55,6 +55,13 @@ namespace FTD2XX_NET.Simulation
             return Encoding.ASCII.GetBytes(string.Join(";", pairs.Select(p => p.Key + ";" + p.Value)));
         }
 
+        /// <summary>The record info in the ".info" file beside the record; null when there is none.</summary>
+        private static Dictionary<string, string> RecordInfo(InsoleClient client, string name)
+        {
+            byte[] info;
+            return name != null && client.Files.TryGetValue(Path.ChangeExtension(name, ".info"), out info) ? Pairs(Text(info)) : null;
+        }
+
         #region Records
 
         private void HandleRecord(InsoleClient client, DeviceFrame request)
@@ -76,24 +83,25 @@ namespace FTD2XX_NET.Simulation
                         Reply(request, client, new byte[] { (byte)(wasRecording ? 0 : 1) });
                         break;
                     case CMD_GETRECORDINFO:
-                        Dictionary<string, string> info;
-                        if (name == null || !rec.Infos.TryGetValue(name, out info) || !client.Files.ContainsKey(name))
+                        Dictionary<string, string> info = RecordInfo(client, name);
+                        if (info == null || !client.Files.ContainsKey(name))
                         {
                             Reply(request, client, null, ERR_BADREQUEST);
                             break;
                         }
-                        info = new Dictionary<string, string>(info) { { "RecordDataLength", client.Files[name].Length.ToString(CultureInfo.InvariantCulture) } };
+                        info["RecordDataLength"] = client.Files[name].Length.ToString(CultureInfo.InvariantCulture);
                         Reply(request, client, PairsBytes(info));
                         break;
                     case CMD_GETRECORDDATA:
-                        if (name == null || !client.Files.ContainsKey(name) || !rec.Infos.ContainsKey(name))
+                        Dictionary<string, string> streamInfo = RecordInfo(client, name);
+                        if (streamInfo == null || !client.Files.ContainsKey(name))
                         {
                             Reply(request, client, new byte[] { 1 });
                             break;
                         }
                         rec.StreamedFile = name;
                         rec.StreamOffset = 0;
-                        rec.FrameLength = int.Parse(rec.Infos[name]["FrameLength"], CultureInfo.InvariantCulture);
+                        rec.FrameLength = int.Parse(streamInfo["FrameLength"], CultureInfo.InvariantCulture);
                         Reply(request, client, new byte[] { 0 });
                         Schedule(RecordStreamIntervalInMs, () => StreamRecordFrame(client, name));
                         break;
@@ -111,7 +119,6 @@ namespace FTD2XX_NET.Simulation
                             client.Files.Remove(Path.ChangeExtension(name, ".info"));
                             client.Files.Remove(Path.ChangeExtension(name, ".tara"));
                         }
-                        rec.Infos.Remove(name ?? "");
                         Reply(request, client, new byte[] { (byte)(deleted ? 0 : 1) });
                         break;
                 }
@@ -154,9 +161,8 @@ namespace FTD2XX_NET.Simulation
             header["FrameLength"] = rec.FrameLength.ToString(CultureInfo.InvariantCulture);
             header["UsedScanFrequency"] = client.Properties.GetUInt16(PROP_USEDSCANFREQ).ToString(CultureInfo.InvariantCulture);
             header["DesiredScanFrequency"] = client.Properties.GetUInt16(PROP_DESIREDSCANFREQ).ToString(CultureInfo.InvariantCulture);
-            rec.Infos[rec.File] = header;
             client.Files[rec.File] = new byte[0];
-            client.Files[Path.ChangeExtension(rec.File, ".info")] = Encoding.ASCII.GetBytes(string.Join("\n", header.Select(p => p.Key + ";" + p.Value)));
+            client.Files[Path.ChangeExtension(rec.File, ".info")] = PairsBytes(header);
             client.Files[Path.ChangeExtension(rec.File, ".tara")] = client.Tara.SelectMany(BitConverter.GetBytes).ToArray();
             client.FlashStatus = 1;
             rec.StartMs = m_clock.ElapsedMilliseconds;
