@@ -22,6 +22,7 @@ namespace FTD2XX_NET.Simulation
     internal class FlashRecorder
     {
         public string File, LastFile, StreamedFile;
+        /// <summary>Frame length and position of the record being streamed.</summary>
         public int FrameLength, StreamOffset;
         public byte ImuMask;
         public long StartMs, DurationMs;
@@ -155,10 +156,10 @@ namespace FTD2XX_NET.Simulation
             Guid patientId;
             rec.File = RECORDS_FOLDER + client.RecordFilePrefix + start.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + "_"
                 + (header.TryGetValue("PatientId", out patient) && Guid.TryParse(patient, out patientId) ? patientId : Guid.Empty).ToString("N") + ".bin";
-            rec.FrameLength = 4 + CellBytes(sensor).Length + ImuBytes(client, rec.ImuMask).Length;
+            int frameLength = 4 + CellBytes(sensor).Length + ImuBytes(client, rec.ImuMask).Length;
             header["FileName"] = rec.File;
             header["CellCount"] = sensor.CellValues.Length.ToString(CultureInfo.InvariantCulture);
-            header["FrameLength"] = rec.FrameLength.ToString(CultureInfo.InvariantCulture);
+            header["FrameLength"] = frameLength.ToString(CultureInfo.InvariantCulture);
             header["UsedScanFrequency"] = client.Properties.GetUInt16(PROP_USEDSCANFREQ).ToString(CultureInfo.InvariantCulture);
             header["DesiredScanFrequency"] = client.Properties.GetUInt16(PROP_DESIREDSCANFREQ).ToString(CultureInfo.InvariantCulture);
             client.Files[rec.File] = new byte[0];
