@@ -28,13 +28,19 @@ namespace WebAPIClientCommunication
         #region Data members
 
         private readonly string m_strServerAddress;
-        private readonly HttpClient m_HttpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        private readonly HttpClient m_HttpClient;
 
         #endregion
 
-        public CustomersWebAPIClient(string serverAddress)
+        public CustomersWebAPIClient(string serverAddress) : this(serverAddress, TimeSpan.FromSeconds(30))
+        {
+        }
+
+        /// <param name="timeout">Time limit of each request.</param>
+        protected CustomersWebAPIClient(string serverAddress, TimeSpan timeout)
         {
             m_strServerAddress = serverAddress.TrimEnd('/');
+            m_HttpClient = new HttpClient { Timeout = timeout };
         }
 
         #region Public methods
@@ -131,9 +137,9 @@ namespace WebAPIClientCommunication
 
         #endregion
 
-        #region Private methods
+        #region Protected methods
 
-        private async Task<T> GetAsync<T>(string customerPath) where T : class
+        protected async Task<T> GetAsync<T>(string customerPath) where T : class
         {
             try
             {
@@ -156,7 +162,7 @@ namespace WebAPIClientCommunication
             return null;
         }
 
-        private async Task<bool> SendAsync(HttpMethod method, string customerPath, HttpContent content)
+        protected async Task<bool> SendAsync(HttpMethod method, string customerPath, HttpContent content)
         {
             try
             {

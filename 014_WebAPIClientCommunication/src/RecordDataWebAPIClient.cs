@@ -1,37 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
 
 namespace WebAPIClientCommunication
 {
     /// <summary>
-    /// Client of the server's record data routes of the Customers controller.
+    /// Client of the server's record data routes of the Customers controller; the requests go
+    /// through the customers client's.
     /// </summary>
-    public class RecordDataWebAPIClient
+    public class RecordDataWebAPIClient : CustomersWebAPIClient
     {
-        #region Constants
-
-        private const string CustomersRoute = "/visupress/api/1.0/Customers/";
-
-        #endregion
-
-        #region Data members
-
-        private readonly string m_strServerAddress;
-        private readonly HttpClient m_HttpClient = new HttpClient();
-
-        #endregion
-
         /// <param name="serverAddress">Base address of the server, e.g. "http://localhost:5000".</param>
-        public RecordDataWebAPIClient(string serverAddress)
+        /// <remarks>Its requests keep HttpClient's default time limit of 100 s.</remarks>
+        public RecordDataWebAPIClient(string serverAddress) : base(serverAddress, TimeSpan.FromSeconds(100))
         {
-            m_strServerAddress = serverAddress.TrimEnd('/');
         }
 
         #region Public methods
@@ -42,7 +28,7 @@ namespace WebAPIClientCommunication
         /// </summary>
         public Task<RecordInfoCore> Http_GetCustomerRecordInfoAsync(string customerId, string recordId)
         {
-            return GetRecordInfoAsync(Uri.EscapeDataString(customerId) + "/records/" + Uri.EscapeDataString(recordId) + "/info");
+            return GetAsync<RecordInfoCore>(Uri.EscapeDataString(customerId) + "/records/" + Uri.EscapeDataString(recordId) + "/info");
         }
 
         /// <summary>
@@ -51,7 +37,7 @@ namespace WebAPIClientCommunication
         /// </summary>
         public Task<RecordInfoCore> Http_GetCustomerChildRecordInfoAsync(string customerId, string parentRecordId, string childRecordId)
         {
-            return GetRecordInfoAsync(Uri.EscapeDataString(customerId) + "/records/" + Uri.EscapeDataString(parentRecordId) +
+            return GetAsync<RecordInfoCore>(Uri.EscapeDataString(customerId) + "/records/" + Uri.EscapeDataString(parentRecordId) +
                 "/childrecords/" + Uri.EscapeDataString(childRecordId) + "/info");
         }
 
@@ -60,22 +46,9 @@ namespace WebAPIClientCommunication
         /// </summary>
         public async Task<List<RecordInfoCore>> Http_GetCustomerRecordInfosAsync(string customerId)
         {
-            List<RecordShortInfo> records = null;
-            try
+            List<RecordShortInfo> records = await GetRecordsAsync(customerId).ConfigureAwait(false);
+            if (records == null)
             {
-                using (HttpResponseMessage response = await m_HttpClient.GetAsync(m_strServerAddress + CustomersRoute + Uri.EscapeDataString(customerId) + "/records").ConfigureAwait(false))
-                {
-                    if (!response.IsSuccessStatusCode)
-                    {
-                        await Logger.LogErrorAsync($"Getting the records of {customerId} failed with status {(int)response.StatusCode}!").ConfigureAwait(false);
-                        return null;
-                    }
-                    records = JsonConvert.DeserializeObject<List<RecordShortInfo>>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
-                }
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync($"Getting the records of {customerId} failed!", ex).ConfigureAwait(false);
                 return null;
             }
 
@@ -100,55 +73,20 @@ namespace WebAPIClientCommunication
             string[] pathParts = recordPath.Split('/');
             string customerPath = Uri.EscapeDataString(pathParts[0]) + "/records" +
                 (pathParts.Length > 2 ? "/" + Uri.EscapeDataString(pathParts[1]) + "/childrecords" : "");
+            byte[] recordFile;
             try
             {
-                using (var content = new MultipartFormDataContent())
-                {
-                    content.Add(new ByteArrayContent(File.ReadAllBytes(recordFilePath)), "recordFile", Path.GetFileName(recordFilePath));
-                    using (HttpResponseMessage response = await m_HttpClient.PutAsync(m_strServerAddress + CustomersRoute + customerPath, content).ConfigureAwait(false))
-                    {
-                        if (response.IsSuccessStatusCode)
-                        {
-                            return true;
-                        }
-                        await Logger.LogErrorAsync($"Storing the record {recordPath} failed with status {(int)response.StatusCode}!").ConfigureAwait(false);
-                    }
-                }
+                recordFile = File.ReadAllBytes(recordFilePath);
             }
             catch (Exception ex)
             {
                 await Logger.LogExceptionAsync($"Storing the record {recordPath} failed!", ex).ConfigureAwait(false);
+                return false;
             }
-            return false;
-        }
-
-        #endregion
-
-        #region Private methods
-
-        private async Task<RecordInfoCore> GetRecordInfoAsync(string customerPath)
-        {
-            try
-            {
-                using (HttpResponseMessage response = await m_HttpClient.GetAsync(m_strServerAddress + CustomersRoute + customerPath).ConfigureAwait(false))
-                {
-                    if (response.IsSuccessStatusCode)
-                    {
-                        return JsonConvert.DeserializeObject<RecordInfoCore>(await response.Content.ReadAsStringAsync().ConfigureAwait(false));
-                    }
-
-                    if (response.StatusCode != HttpStatusCode.NotFound)
-                    {
-                        await Logger.LogErrorAsync($"Getting the record info ({customerPath}) failed with status {(int)response.StatusCode}!").ConfigureAwait(false);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync($"Getting the record info ({customerPath}) failed!", ex).ConfigureAwait(false);
-            }
-
-            return null;
+            // The request that sends the content disposes it.
+            var content = new MultipartFormDataContent();
+            content.Add(new ByteArrayContent(recordFile), "recordFile", Path.GetFileName(recordFilePath));
+            return await SendAsync(HttpMethod.Put, customerPath, content).ConfigureAwait(false);
         }
 
         #endregion
