@@ -70,7 +70,7 @@ namespace MasterDataComponents
         public override async Task<bool> SaveDataAsync(HumanPatientData dataToSave)
         {
             dataToSave.OwnerCollection = this;
-            if (!await base.SaveDataAsync(dataToSave))
+            if (!await StoreDataAsync(dataToSave))
             {
                 return false;
             }
@@ -80,6 +80,22 @@ namespace MasterDataComponents
             }
             RefreshMasterDataTagList();
             return true;
+        }
+
+        /// <summary>
+        /// Writes one customer where the collection keeps them: its folder in the database folder.
+        /// </summary>
+        protected virtual Task<bool> StoreDataAsync(HumanPatientData dataToStore)
+        {
+            return base.SaveDataAsync(dataToStore);
+        }
+
+        /// <summary>
+        /// The customer as it is stored, null when it can't be read.
+        /// </summary>
+        protected virtual Task<HumanPatientData> LoadStoredDataAsync(HumanPatientData data)
+        {
+            return LoadDataAsync(Path.Combine(GeneralSettings.GetVisuPressDatabaseFolder(), data.DataFolderName));
         }
 
         /// <summary>
@@ -93,7 +109,7 @@ namespace MasterDataComponents
             {
                 return false;
             }
-            HumanPatientData storedData = await LoadDataAsync(Path.Combine(GeneralSettings.GetVisuPressDatabaseFolder(), currentData.DataFolderName));
+            HumanPatientData storedData = await LoadStoredDataAsync(currentData);
             if (storedData == null)
             {
                 return false;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MasterDataComponents;
@@ -62,19 +61,9 @@ namespace VisuPress
             return true;
         }
 
-        public override async Task<bool> SaveDataAsync(HumanPatientData dataToSave)
+        protected override Task<bool> StoreDataAsync(HumanPatientData dataToStore)
         {
-            dataToSave.OwnerCollection = this;
-            if (!await m_CustomersWebAPIClient.PostMasterDataAsync(dataToSave.AccountNumber, dataToSave))
-            {
-                return false;
-            }
-            if (!Collection.Contains(dataToSave))
-            {
-                AddData(dataToSave);
-            }
-            RefreshMasterDataTagList();
-            return true;
+            return m_CustomersWebAPIClient.PostMasterDataAsync(dataToStore.AccountNumber, dataToStore);
         }
 
         public override async Task<bool> DeleteDataAsync(HumanPatientData dataToDelete)
@@ -87,21 +76,9 @@ namespace VisuPress
             return true;
         }
 
-        public override async Task<bool> ReloadOriginalData(Guid id)
+        protected override Task<HumanPatientData> LoadStoredDataAsync(HumanPatientData data)
         {
-            HumanPatientData currentData = GetDataById(id);
-            if (currentData == null)
-            {
-                return false;
-            }
-            HumanPatientData storedData = await LoadFromServerAsync(currentData.AccountNumber);
-            if (storedData == null)
-            {
-                return false;
-            }
-            Collection[Collection.IndexOf(currentData)] = storedData;
-            RefreshMasterDataTagList();
-            return true;
+            return LoadFromServerAsync(data.AccountNumber);
         }
 
         protected override Task<bool> ImportDataAsync(HumanPatientData importedData, string importDataFolder)
