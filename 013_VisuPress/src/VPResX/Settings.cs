@@ -612,34 +612,6 @@ namespace VPResX
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("True")]
-        public bool SeatMat_UseTmpFilesForRecord
-        {
-            get
-            {
-                return ((bool)(this["SeatMat_UseTmpFilesForRecord"]));
-            }
-            set
-            {
-                this["SeatMat_UseTmpFilesForRecord"] = value;
-            }
-        }
-
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
-        public int RecordDownloadMode
-        {
-            get
-            {
-                return ((int)(this["RecordDownloadMode"]));
-            }
-            set
-            {
-                this["RecordDownloadMode"] = value;
-            }
-        }
-
-        [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool ShowHardwareLogFiles
         {
