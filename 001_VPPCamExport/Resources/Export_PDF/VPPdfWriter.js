@@ -2,7 +2,8 @@
 // WPF's WebBrowser (Internet Explorer), so this is plain ES3 and needs no library: it writes a
 // PDF 1.4 with the standard Helvetica fonts, and embeds PNG (decoded here and stored run-length
 // encoded, alpha as a soft mask), JPEG (as it is) and uncompressed BMP images given as data URLs.
-// Positions and sizes are in millimetres from the page's top left corner.
+// Positions and sizes are in millimetres from the page's top left corner. At its end stand the
+// functions through which both plug-ins hand their values to their page.
 var VPPdf = (function () {
   var B64 = 'ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/';
   var PT = 72 / 25.4;
@@ -391,3 +392,35 @@ var VPPdf = (function () {
 
   return { Document: Document, MM_PER_PX: 25.4 / 96 };
 })();
+
+// What CamExportScreen and PdfOptionsScreen call on their page through InvokeScript: a script
+// variable (the names set are kept in DynamicVariables, so a page can clear them), the content of
+// an element, and the values of a page (in PageInfos by page id; PageOrder holds the ids in the
+// order they first came).
+var DynamicVariables = [], PageInfos = {}, PageOrder = [];
+
+// Strings arrive in single quotes (they were once evaluated as script literals).
+function SetDynamicVariableFromExternal(name, value) {
+  if (typeof value == 'string' && value.length >= 2 && value.charAt(0) == "'" && value.charAt(value.length - 1) == "'") {
+    value = value.substring(1, value.length - 1);
+  }
+  window[name] = value;
+  DynamicVariables.push(name);
+  return true;
+}
+
+function SetInnerHtmlById(id, html) {
+  var elem = document.getElementById(id);
+  if (!elem) return false;
+  elem.innerHTML = html;
+  return true;
+}
+
+// SetPageInfos(pageId, key1, value1, key2, value2, ...)
+function SetPageInfos(pageId) {
+  var info = {};
+  for (var i = 1; i + 1 < arguments.length; i += 2) info[arguments[i]] = arguments[i + 1];
+  if (!PageInfos[pageId]) PageOrder.push(pageId);
+  PageInfos[pageId] = info;
+  return true;
+}
