@@ -16,6 +16,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Microsoft.Win32;
+using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using MasterDataComponents;
 using MeasuringComponents;
@@ -332,41 +333,34 @@ namespace VPP_PdfReport
 
         private string GetSensorTypeText(int sensorIdx, bool fromReference)
         {
-            if (fromReference)
-            {
-                return (SensorTypeTextFromReference != null && sensorIdx < SensorTypeTextFromReference.Length) ? SensorTypeTextFromReference[sensorIdx] : "unknown";
-            }
-            if (CurrentRecordData?.DeviceSetInfo != null && CurrentRecordData.DeviceSetInfo.IsSensorDataDefined(sensorIdx))
-            {
-                return ((VisuPressSensorType)CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorTypeId).Stringified();
-            }
-            return "unknown";
+            return GetSensorText(sensorIdx, fromReference, SensorTypeTextFromReference, sensor => ((VisuPressSensorType)sensor.SensorTypeId).Stringified(), "unknown");
         }
 
         private string GetSensorSizeText(int sensorIdx, bool fromReference)
         {
-            if (fromReference)
-            {
-                return (SensorSizeTextFromReference != null && sensorIdx < SensorSizeTextFromReference.Length) ? SensorSizeTextFromReference[sensorIdx] : "unknown";
-            }
-            if (CurrentRecordData?.DeviceSetInfo != null && CurrentRecordData.DeviceSetInfo.IsSensorDataDefined(sensorIdx))
-            {
-                return ((PlantaPressVariants)CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorVariantId).Stringified();
-            }
-            return "unknown";
+            return GetSensorText(sensorIdx, fromReference, SensorSizeTextFromReference, sensor => ((PlantaPressVariants)sensor.SensorVariantId).Stringified(), "unknown");
         }
 
         private string GetSensorSerialNumberText(int sensorIdx, bool fromReference)
         {
+            return GetSensorText(sensorIdx, fromReference, SerialNumberTextFromReference, sensor => "SN: " + sensor.SensorSerialNumber, "SN: unknown");
+        }
+
+        /// <summary>
+        /// A text of sensor sensorIdx: the reference's (fromReference) or the current record's;
+        /// unknown where that sensor has none.
+        /// </summary>
+        private string GetSensorText(int sensorIdx, bool fromReference, string[] referenceTexts, Func<MatrixDeviceSetInfo.MatrixSensorData, string> recordText, string unknown)
+        {
             if (fromReference)
             {
-                return (SerialNumberTextFromReference != null && sensorIdx < SerialNumberTextFromReference.Length) ? SerialNumberTextFromReference[sensorIdx] : "SN: unknown";
+                return (referenceTexts != null && sensorIdx < referenceTexts.Length) ? referenceTexts[sensorIdx] : unknown;
             }
             if (CurrentRecordData?.DeviceSetInfo != null && CurrentRecordData.DeviceSetInfo.IsSensorDataDefined(sensorIdx))
             {
-                return "SN: " + CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx).SensorSerialNumber;
+                return recordText(CurrentRecordData.DeviceSetInfo.GetSensorDataByIndex(sensorIdx));
             }
-            return "SN: unknown";
+            return unknown;
         }
 
         private float[][] GetValuesFromFrameStatistics(ref FrameStatistic[] frameStatistics)
