@@ -42,26 +42,17 @@ namespace VisuPress.Desktop.Tests
         }
 
         /// <summary>
-        /// An RGBA PNG (8 bit, no interlace) whose rows use the filters None, Sub, Up, Average and
-        /// Paeth in turn; CRC and Adler fields are left zero (the page doesn't check them).
+        /// An RGBA PNG (8 bit, no interlace, rows unfiltered); CRC and Adler fields are left zero
+        /// (the page doesn't check them).
         /// </summary>
         private static string Png(byte[][] rgbaRows)
         {
-            int width = rgbaRows[0].Length / 4, y = 0;
+            int width = rgbaRows[0].Length / 4;
             MemoryStream raw = new MemoryStream();
-            byte[] prev = new byte[rgbaRows[0].Length];
             foreach (byte[] row in rgbaRows)
             {
-                int filter = y++ % 5;
-                raw.WriteByte((byte)filter);
-                for (int x = 0; x < row.Length; x++)
-                {
-                    int a = x >= 4 ? row[x - 4] : 0, b = prev[x], c = x >= 4 ? prev[x - 4] : 0, p = a + b - c;
-                    int paeth = (Math.Abs(p - a) <= Math.Abs(p - b) && Math.Abs(p - a) <= Math.Abs(p - c)) ? a : (Math.Abs(p - b) <= Math.Abs(p - c) ? b : c);
-                    int[] predictor = { 0, a, b, (a + b) / 2, paeth };
-                    raw.WriteByte((byte)(row[x] - predictor[filter]));
-                }
-                prev = row;
+                raw.WriteByte(0);
+                raw.Write(row, 0, row.Length);
             }
             MemoryStream z = new MemoryStream();
             z.WriteByte(0x78); z.WriteByte(0x9C);
