@@ -176,7 +176,7 @@ namespace VisuPress
 
         public bool IsComparisionModeRunning => VisuPressApp.IsComparisionModeRunning;
         public string RecordDescriptionAndDateFromReference => Reference?.GetRecordDescriptionAndDateFromReference();
-        public int SensorCountFromReference => Reference == null ? 0 : Reference.GetSensorCountFromReference();
+        public int SensorCountFromReference => Reference?.GetSensorCountFromReference() ?? 0;
         public string[] PressureUnitsTextFromReference => Reference?.GetPressureUnitsTextFromReference();
         public string[] SerialNumberTextFromReference => Reference?.GetSerialNumberTextFromReference();
         public string[] SensorTypeTextFromReference => Reference?.GetSensorTypeTextFromReference();
@@ -198,47 +198,56 @@ namespace VisuPress
 
         public async Task<ReferenceMarkerItem[]> GetReferenceMarkerFromReference(IVisuPressPlugin sender)
         {
-            return Reference == null ? null : await Reference.GetReferenceMarkerFromReference();
+            IIpcVisuPressCompareDataOperations reference = Reference;
+            return reference == null ? null : await reference.GetReferenceMarkerFromReference();
         }
 
         public async Task<FrameStatistic[]> GetStatisticFramesFromReference(IVisuPressPlugin sender, StatisticFrameType statisticFrameType, bool useTaredValues)
         {
-            return Reference == null ? null : await Reference.GetStatisticFramesFromReference(statisticFrameType, useTaredValues);
+            IIpcVisuPressCompareDataOperations reference = Reference;
+            return reference == null ? null : await reference.GetStatisticFramesFromReference(statisticFrameType, useTaredValues);
         }
 
         public async Task<FrameStatistic> GetStatisticFramesForReferenceMarkerFromReference(IVisuPressPlugin sender, ReferenceMarkerItem referenceMarker, bool useTaredValues)
         {
-            return Reference == null ? null : await Reference.GetStatisticFramesForReferenceMarkerFromReference(referenceMarker, useTaredValues);
+            IIpcVisuPressCompareDataOperations reference = Reference;
+            return reference == null ? null : await reference.GetStatisticFramesForReferenceMarkerFromReference(referenceMarker, useTaredValues);
         }
 
         public async Task<BitmapSource[]> GetVisualizationImagesFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
         {
-            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesFromReference(sensorValues, useTaredValues));
+            IIpcVisuPressCompareDataOperations reference = Reference;
+            return reference == null ? null : ToBitmapSources(await reference.GetVisualizationImagesFromReference(sensorValues, useTaredValues));
         }
 
         public async Task<BitmapSource[]> GetVisualizationImagesWithReferenceMarkerFromReference(IVisuPressPlugin sender, float[][] sensorValues, ReferenceMarkerItem[] referenceMarkers)
         {
-            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesWithReferenceMarkerFromReference(sensorValues, referenceMarkers));
+            IIpcVisuPressCompareDataOperations reference = Reference;
+            return reference == null ? null : ToBitmapSources(await reference.GetVisualizationImagesWithReferenceMarkerFromReference(sensorValues, referenceMarkers));
         }
 
         public async Task<BitmapSource[]> GetVisualizationImagesWithMasspointHistoryFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
         {
-            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationImagesWithMasspointHistoryFromReference(sensorValues, useTaredValues));
+            IIpcVisuPressCompareDataOperations reference = Reference;
+            return reference == null ? null : ToBitmapSources(await reference.GetVisualizationImagesWithMasspointHistoryFromReference(sensorValues, useTaredValues));
         }
 
         public async Task<BitmapSource> GetVisualizationCopImageFromReference(IVisuPressPlugin sender, float[][] sensorValues, bool useTaredValues)
         {
-            return Reference == null ? null : (await Reference.GetVisualizationCopImageFromReference(sensorValues, useTaredValues))?.AsBitmapSource();
+            IIpcVisuPressCompareDataOperations reference = Reference;
+            return reference == null ? null : (await reference.GetVisualizationCopImageFromReference(sensorValues, useTaredValues))?.AsBitmapSource();
         }
 
         public async Task<BitmapSource> GetVisualizationScaleImageFromReference(IVisuPressPlugin sender, uint width, uint height, uint labelCount = 4)
         {
-            return Reference == null ? null : (await Reference.GetVisualizationScaleImageFromReference(width, height, labelCount))?.AsBitmapSource();
+            IIpcVisuPressCompareDataOperations reference = Reference;
+            return reference == null ? null : (await reference.GetVisualizationScaleImageFromReference(width, height, labelCount))?.AsBitmapSource();
         }
 
         public async Task<BitmapSource[]> GetVisualizationBorderImageFromReference(IVisuPressPlugin sender)
         {
-            return Reference == null ? null : ToBitmapSources(await Reference.GetVisualizationBorderImageFromReference());
+            IIpcVisuPressCompareDataOperations reference = Reference;
+            return reference == null ? null : ToBitmapSources(await reference.GetVisualizationBorderImageFromReference());
         }
 
         #endregion
