@@ -58,13 +58,12 @@ namespace VPP_PdfReport
             AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(LoadFromMainAppFolderResolveEventHandler);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(LoadFromMainAppFolderResolveEventHandler);
 
+            SetCurrentUICulture();
             m_PDFSettings = PdfReportSettings.FromJson(VPResX.Settings.Default.PDFSettings);
             foreach (OptionItem option in m_PDFSettings.PersonalInfosOptionsForReport)
             {
                 option.OptionLabel = GetPluginStringResource("PersonalInfoOption_" + option.OptionId) ?? option.OptionId;
             }
-
-            SetCurrentUICulture();
             InitializeComponent();
             this.DataContext = this;
             HideScriptErrors(ReportWebView, true);
