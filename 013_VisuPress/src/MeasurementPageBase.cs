@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
+using FtdiCommunication;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using MasterDataComponents;
@@ -21,7 +23,8 @@ namespace VisuPress
     /// <summary>
     /// Base of the two measurement pages (PlantaPress and SeatMat): the frames of the record they
     /// show laid out for playing and analysing, the main window's screens both open, the records
-    /// stored for the master data and the files of the CSV export.
+    /// stored for the master data, the devices' records and their download, and the files of the
+    /// CSV export.
     /// </summary>
     public abstract class MeasurementPageBase : VisuPressAppPage
     {
@@ -132,6 +135,67 @@ namespace VisuPress
                 : marker.CreationDateTime.ToUniversalTime() - ShownDataRecord.TimeStamp.ToUniversalTime();
             return ShownDataRecord.GetFrameIndexByTimeKey(0, offset);
         }
+
+        #endregion
+
+        #region Device records and download
+
+        /// <summary>
+        /// The records found on the connected devices, by their time stamp; a record of several
+        /// devices is one entry.
+        /// </summary>
+        public Dictionary<DateTime, DeviceFileInfo> DictDeviceRecordFiles { get; } = new Dictionary<DateTime, DeviceFileInfo>();
+        protected List<DeviceFileInfo> m_lstDevRecordsSelection = new List<DeviceFileInfo>();
+        protected List<DeviceFileInfo> m_lstSelectedDevRecordItems = new List<DeviceFileInfo>();
+        protected CancellationTokenSource m_ReadDeviceFileListCancellationTokenSource = new CancellationTokenSource();
+        protected TaskCompletionSource<(ushort, bool)> m_FileListInfoUpdatedWaiter;
+        /// <summary>True when a record already ran on the devices while they were connected.</summary>
+        protected bool m_bRecordWasRunningWhileConnecting = false;
+
+        /// <summary>The files of the current download, in the order they are downloaded.</summary>
+        protected List<DeviceFileInfo> m_lstDownloadFiles = new List<DeviceFileInfo>();
+        protected int m_CurrentDownloadFileIndex = 0;
+
+        /// <summary>The result of each file of the current download, in download order.</summary>
+        internal List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
+
+        /// <summary>What the user chose to do with each file of the current download that exists already.</summary>
+        internal List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
+
+        public bool DownloadingRecord
+        {
+            get { return m_bDownloadingRecord; }
+            set { m_bDownloadingRecord = value; NotifyPropertyChanged(); }
+        }
+        private bool m_bDownloadingRecord = false;
+
+        public bool FileDownloadIsAborted { get; set; } = false;
+
+        /// <summary>Set when the user chose to open the record just downloaded instead of saving it.</summary>
+        protected bool UserChoiceOpenJustDownloadedFile { get; set; }
+
+        /// <summary>Keeps one file of a download at a time in progress.</summary>
+        public object AsyncDownloadQueueLock { get; } = new object();
+
+        /// <summary>Set when a download and the saving of its record has ended, however it ended.</summary>
+        public ManualResetEvent SignalEvent_DownloadAndSaveRecordFinished { get; } = new ManualResetEvent(false);
+
+        /// <summary>Measures how long the downloaded data takes to be processed.</summary>
+        protected Benchmark ProcessRecordData { get; } = new Benchmark("ProcessRecordData");
+
+        /// <summary>The progress messages of the current download, null until the first one.</summary>
+        protected List<string> ProgressMessages { get; set; }
+
+        /// <summary>Per sensor connection: the download of its stream has ended / ended successfully.</summary>
+        protected bool[] StreamRecordEnded = new bool[0];
+        protected bool[] StreamRecordFinishResult = new bool[0];
+        /// <summary>Frames read of each sensor connection's stream.</summary>
+        protected long[] m_arrReadCountRecordDataFramesSensor = new long[0];
+
+        /// <summary>What the record header of the download tells: description, original time stamp and id.</summary>
+        protected string m_OnEndRecordTransferData_RecordDescriptionFromRecordHeader = "";
+        protected DateTime? m_OnEndRecordTransferData_OriginalTimeStamp;
+        protected Guid? m_OnEndRecordTransferData_RecordGuid;
 
         #endregion
 

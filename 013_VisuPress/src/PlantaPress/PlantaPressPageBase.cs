@@ -86,7 +86,6 @@ namespace VisuPress.PlantaPress
         protected bool IsAsyncCmdBarBtnClickFinished = true;
         protected readonly object AsyncStartViewBtnLock = new object();
         protected bool PlantaPress_IsAsyncStartViewBtnClickFinished = true;
-        protected readonly object AsyncDownloadQueueLock = new object();
         protected readonly object AsyncLoadDeviceRecordListLock = new object();
         protected bool IsAsyncLoadDeviceRecordListFinished = true;
         protected readonly object AsyncOnConnectionStageChangedLock = new object();
@@ -95,7 +94,6 @@ namespace VisuPress.PlantaPress
         protected bool ReConnectDialogIsOpen = false;
 
         protected readonly ManualResetEvent SignalEvent_ChooseRecordHandlingFinished = new ManualResetEvent(false);
-        protected readonly ManualResetEvent SignalEvent_DownloadAndSaveRecordFinished = new ManualResetEvent(false);
         protected readonly ManualResetEvent SignalEvent_PageUnloadingFinished = new ManualResetEvent(false);
 
         protected CancellationTokenSource PlayingDataCancellationTokenSource;
@@ -401,34 +399,11 @@ namespace VisuPress.PlantaPress
 
         #region Device records and download
 
-        public Dictionary<DateTime, DeviceFileInfo> DictDeviceRecordFiles { get; } = new Dictionary<DateTime, DeviceFileInfo>();
-        protected List<DeviceFileInfo> m_lstDevRecordsSelection = new List<DeviceFileInfo>();
-        protected List<DeviceFileInfo> m_lstSelectedDevRecordItems = new List<DeviceFileInfo>();
-        protected List<DeviceFileInfo> m_lstDownloadFiles = new List<DeviceFileInfo>();
-        protected int m_CurrentDownloadFileIndex = 0;
-        protected CancellationTokenSource m_ReadDeviceFileListCancellationTokenSource = new CancellationTokenSource();
-        protected TaskCompletionSource<(ushort, bool)> m_FileListInfoUpdatedWaiter;
         protected ushort m_ExpectedMasterDevAddr;
         protected ushort m_ExpectedClientDevAddr;
 
         /// <summary>Files waiting to be downloaded one after the other.</summary>
         protected Queue<DeviceFileInfo> DownloadFileList { get; } = new Queue<DeviceFileInfo>();
-        internal List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
-        internal List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
-        protected bool DownloadingRecord { get; set; }
-        protected bool FileDownloadIsAborted { get; set; }
-        protected bool UserChoiceOpenJustDownloadedFile { get; set; }
-        protected bool m_bRecordWasRunningWhileConnecting = false;
-
-        /// <summary>Measures how long the downloaded data takes to be processed.</summary>
-        protected Benchmark ProcessRecordData { get; } = new Benchmark("ProcessRecordData");
-        protected List<string> ProgressMessages { get; set; }
-        protected bool[] StreamRecordEnded = new bool[0];
-        protected bool[] StreamRecordFinishResult = new bool[0];
-        protected long[] m_arrReadCountRecordDataFramesSensor = new long[0];
-        protected string m_OnEndRecordTransferData_RecordDescriptionFromRecordHeader;
-        protected DateTime? m_OnEndRecordTransferData_OriginalTimeStamp;
-        protected Guid? m_OnEndRecordTransferData_RecordGuid;
 
         /// <summary>The pressure and IMU frames of each client handed over by the last download.</summary>
         private SortedDictionary<DateTime, float[]>[] m_DownloadedPressureData = new SortedDictionary<DateTime, float[]>[0];

@@ -37,12 +37,6 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// The records found on the connected mats, by their time stamp; a record of several mats
-        /// is one entry.
-        /// </summary>
-        public Dictionary<DateTime, DeviceFileInfo> DictDeviceRecordFiles { get; } = new Dictionary<DateTime, DeviceFileInfo>();
-
-        /// <summary>
         /// Shows the start view: the mats are connected for their record list and the records of
         /// the master data are listed.
         /// </summary>

@@ -43,7 +43,6 @@ namespace VisuPress.SeatMat
         private bool m_PageResettedForLoad = false;
         private bool m_PageResettedForUnload = true;
         private bool m_bRenderingStoppedUnexpected = false;
-        private bool m_bRecordWasRunningWhileConnecting = false;
         private bool m_IsRecordStopping = false;
         private bool m_bShowTara = false;
         private bool m_bLiveCopWasActive = false;
@@ -73,17 +72,9 @@ namespace VisuPress.SeatMat
         private CalibrationFlag currentCalibrationFlag = CalibrationFlag.None;
         private DeviceSetConfigContainer m_CurrentConnectedDeviceSetConfig = new DeviceSetConfigContainer();
         private SensorInterpolationVariant m_CurrentSensorInterpolationVariant;
-        private CancellationTokenSource m_ReadDeviceFileListCancellationTokenSource = new CancellationTokenSource();
         private DebuggerWindow m_loggerWindow = null;
 
         // record download of the connected mats
-        private string m_OnEndRecordTransferData_RecordDescriptionFromRecordHeader = "";
-        private DateTime? m_OnEndRecordTransferData_OriginalTimeStamp = null;
-        private Guid? m_OnEndRecordTransferData_RecordGuid = null;
-        private long[] m_arrReadCountRecordDataFramesSensor = new long[0];
-        private List<DeviceFileInfo> m_lstDevRecordsSelection = new List<DeviceFileInfo>();
-        private List<DeviceFileInfo> m_lstSelectedDevRecordItems = new List<DeviceFileInfo>();
-        private TaskCompletionSource<(ushort, bool)> m_FileListInfoUpdatedWaiter = null;
         private int m_ExpectedMasterDevAddr = 0;
         private int m_ExpectedClientDevAddr = 0;
 
@@ -150,8 +141,6 @@ namespace VisuPress.SeatMat
         public System.Timers.Timer CurrentRecordTimer { get; } = new System.Timers.Timer(1000);
         /// <summary>Redraws the views while the page shows data.</summary>
         public System.Timers.Timer Direct2DCtrls_IdleRefreshTimer { get; } = new System.Timers.Timer(500);
-        /// <summary>Measures the processing of a downloaded record.</summary>
-        protected Benchmark ProcessRecordData { get; } = new Benchmark("ProcessRecordData");
         public ParallelOptions ParallelOptionsLive { get; set; } = null;
 
         private Storyboard OpenCmdBar = new Storyboard();

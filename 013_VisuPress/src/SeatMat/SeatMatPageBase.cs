@@ -1,6 +1,5 @@
 ﻿using System;
 using System.Collections.Generic;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using FtdiCommunication;
@@ -13,20 +12,12 @@ namespace VisuPress
 {
     /// <summary>
     /// Base of the seat-mat measurement page: the seat-mat connection manager, the page's own
-    /// settings, the main window's screens it opens and the state of a record download that the
-    /// page's pieces share.
+    /// settings, the main window's screens it opens and the list of files a download works through.
     /// </summary>
     public abstract class SeatMatPageBase : MeasurementPageBase
     {
         #region PRIVATE FIELDS
-        private bool m_bDownloadingRecord = false;
         private DownloadFileBusyStatus m_DownloadFileState = DownloadFileBusyStatus.Free;
-        #endregion
-
-        #region PROTECTED FIELDS
-        /// <summary>The files of the current download, in the order they are downloaded.</summary>
-        protected List<DeviceFileInfo> m_lstDownloadFiles = new List<DeviceFileInfo>();
-        protected int m_CurrentDownloadFileIndex = 0;
         #endregion
 
         /// <summary>
@@ -103,59 +94,15 @@ namespace VisuPress
 
         #region Record download
         /// <summary>
-        /// The result of each file of the current download, in download order.
-        /// </summary>
-        internal List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
-
-        /// <summary>
-        /// What the user chose to do with each file of the current download that exists already.
-        /// </summary>
-        internal List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
-
-        /// <summary>
         /// The files of the current download.
         /// </summary>
         public List<DeviceFileInfo> DownloadFileList => m_lstDownloadFiles;
-
-        public bool DownloadingRecord
-        {
-            get { return m_bDownloadingRecord; }
-            set { m_bDownloadingRecord = value; NotifyPropertyChanged(); }
-        }
 
         public DownloadFileBusyStatus DownloadFileState
         {
             get { return m_DownloadFileState; }
             set { m_DownloadFileState = value; NotifyPropertyChanged(); }
         }
-
-        /// <summary>
-        /// Set when a download and the saving of its record has ended, however it ended.
-        /// </summary>
-        public ManualResetEvent SignalEvent_DownloadAndSaveRecordFinished { get; } = new ManualResetEvent(false);
-
-        public bool FileDownloadIsAborted { get; set; } = false;
-
-        /// <summary>
-        /// Keeps one file of a download at a time in progress.
-        /// </summary>
-        public object AsyncDownloadQueueLock { get; } = new object();
-
-        /// <summary>
-        /// Set when the user chose to open the record just downloaded instead of saving it.
-        /// </summary>
-        protected bool UserChoiceOpenJustDownloadedFile { get; set; }
-
-        /// <summary>
-        /// Per sensor connection: the download of its stream ended successfully / has ended.
-        /// </summary>
-        protected bool[] StreamRecordEnded = new bool[0];
-        protected bool[] StreamRecordFinishResult = new bool[0];
-
-        /// <summary>
-        /// The progress messages of the current download, null until the first one.
-        /// </summary>
-        protected List<string> ProgressMessages { get; set; }
         #endregion
     }
 
