@@ -39,6 +39,21 @@ namespace VisuPress
         /// <summary>The record the page shows (its CurrentDataRecord).</summary>
         protected abstract MatrixSensorDataRecordBase ShownDataRecord { get; }
 
+        #region Locks and signals of the asynchronous handlers
+
+        public object AsyncCmdBarBtnLock { get; } = new object();
+        public bool IsAsyncCmdBarBtnClickFinished { get; set; } = true;
+        public object AsyncOnConnectionStageChangedLock { get; } = new object();
+        public bool IsAsyncOnConnectionStageChangedFinished { get; set; } = true;
+        public object AsyncLoadDeviceRecordListLock { get; } = new object();
+        public bool IsAsyncLoadDeviceRecordListFinished { get; set; } = true;
+        public bool ReConnectDialogIsOpen { get; set; } = false;
+
+        public ManualResetEvent SignalEvent_ChooseRecordHandlingFinished { get; } = new ManualResetEvent(false);
+        public ManualResetEvent SignalEvent_PageUnloadingFinished { get; } = new ManualResetEvent(false);
+
+        #endregion
+
         /// <summary>Battery state of charge of a client in percent.</summary>
         protected byte GetSOCI(int clientIdx)
         {

@@ -82,19 +82,8 @@ namespace VisuPress.PlantaPress
 
         #region Locks and signals of the asynchronous button handlers
 
-        protected readonly object AsyncCmdBarBtnLock = new object();
-        protected bool IsAsyncCmdBarBtnClickFinished = true;
         protected readonly object AsyncStartViewBtnLock = new object();
         protected bool PlantaPress_IsAsyncStartViewBtnClickFinished = true;
-        protected readonly object AsyncLoadDeviceRecordListLock = new object();
-        protected bool IsAsyncLoadDeviceRecordListFinished = true;
-        protected readonly object AsyncOnConnectionStageChangedLock = new object();
-        protected bool IsAsyncOnConnectionStageChangedFinished = true;
-
-        protected bool ReConnectDialogIsOpen = false;
-
-        protected readonly ManualResetEvent SignalEvent_ChooseRecordHandlingFinished = new ManualResetEvent(false);
-        protected readonly ManualResetEvent SignalEvent_PageUnloadingFinished = new ManualResetEvent(false);
 
         protected CancellationTokenSource PlayingDataCancellationTokenSource;
         protected CancellationTokenSource VizualizationCancellationTokenSource;

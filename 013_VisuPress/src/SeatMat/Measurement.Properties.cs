@@ -93,7 +93,6 @@ namespace VisuPress.SeatMat
         public int CurrentConnectedSensors { get; set; } = 0;
 
         public bool DeviceRecordsLoaded { get; set; } = false;
-        public bool ReConnectDialogIsOpen { get; set; } = false;
         /// <summary>
         /// The page opens with its start view (device records and database records) instead of an
         /// empty visualisation.

@@ -119,16 +119,8 @@ namespace VisuPress.SeatMat
         #endregion
 
         #region Locks, signals and timers
-        public object AsyncCmdBarBtnLock { get; } = new object();
-        public bool IsAsyncCmdBarBtnClickFinished { get; set; } = true;
-        public object AsyncOnConnectionStageChangedLock { get; } = new object();
-        public bool IsAsyncOnConnectionStageChangedFinished { get; set; } = true;
-        public object AsyncLoadDeviceRecordListLock { get; } = new object();
-        public bool IsAsyncLoadDeviceRecordListFinished { get; set; } = true;
         public object AsyncLockMasspointHandling { get; } = new object();
 
-        public ManualResetEvent SignalEvent_ChooseRecordHandlingFinished { get; } = new ManualResetEvent(false);
-        public ManualResetEvent SignalEvent_PageUnloadingFinished { get; } = new ManualResetEvent(false);
         /// <summary>
         /// Set while a record is played, reset while it is paused; null until a record was played.
         /// </summary>
