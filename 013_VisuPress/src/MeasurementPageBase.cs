@@ -5,8 +5,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
+using Direct2D;
+using Direct2D.Controls.Charts;
+using Direct2D.Controls.PressureVisualization;
 using FtdiCommunication;
+using FtdiCommunication.MatrixSensor.IMU;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using MasterDataComponents;
@@ -211,6 +216,71 @@ namespace VisuPress
         protected string m_OnEndRecordTransferData_RecordDescriptionFromRecordHeader = "";
         protected DateTime? m_OnEndRecordTransferData_OriginalTimeStamp;
         protected Guid? m_OnEndRecordTransferData_RecordGuid;
+
+        #endregion
+
+        #region View, charts and markers
+
+        protected Direct2DControl[] m_arrVisCtrlsCanvas;
+        protected D2DVisualizationCtrlSensor[] m_arrVisCtrls;
+        protected Direct2DControl[] m_arrCopCtrlsCanvas;
+        protected D2DVisualizationCtrlCop2Sensors[] m_arrCopCtrls;
+        protected MatrixSensorPreviewChartControl m_ChartPreviewCtrl;
+        protected MatrixSensorChartControl m_GaitProfileChartCtrl;
+        public ChartUpdateMode UpdateMode { get; set; } = ChartUpdateMode.Complete;
+        protected int m_ChartItemsSize = 0;
+
+        protected Point2F[][] m_arrMassPointsOnVisCache;
+        protected List<DateTime>[] m_arrVisMasspointTimestamps;
+        protected bool m_bLiveCopWasActive;
+        protected bool m_bRenderingStoppedUnexpected;
+        protected bool m_PageResettedForLoad = false;
+
+        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingChartMarkers = new Dictionary<string, MarkerPoint>();
+        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingPreviewChartMarkers = new Dictionary<string, MarkerPoint>();
+        protected readonly Dictionary<string, MarkerArea> m_dictCuttingChartMarkerAreas = new Dictionary<string, MarkerArea>();
+        protected readonly Dictionary<string, MarkerArea> m_dictCuttingPreviewChartMarkerAreas = new Dictionary<string, MarkerArea>();
+        protected int m_nCuttingStartFrame = -1;
+        protected int m_nCuttingEndFrame = -1;
+
+        protected List<LiveMarkerItem> m_LiveMarkerList = new List<LiveMarkerItem>();
+        public List<LiveMarkerItem> LiveMarkerList => m_LiveMarkerList;
+        protected List<MatrixIMUData> m_lstCurrentIMUData = new List<MatrixIMUData>();
+
+        /// <summary>Scale of the record (N); the view's scale is set from it.</summary>
+        protected float m_MinNmScale = 0;
+        protected float m_MaxNmScale = 100;
+        protected string m_strCurrentLoadedRecordFile;
+        protected bool m_IsRecordStopping = false;
+
+        protected readonly Storyboard OpenCmdBar = new Storyboard();
+        protected readonly Storyboard CloseCmdBar = new Storyboard();
+
+        public bool UseHighlightning { get; set; }
+        public int MaxMasspointsOnVisualizerDefinedByTime { get; set; }
+
+        public Visibility VisualizationPage_Visibility
+        {
+            get { return m_VisualizationPage_Visibility; }
+            set { m_VisualizationPage_Visibility = value; NotifyPropertyChanged(); }
+        }
+        private Visibility m_VisualizationPage_Visibility = Visibility.Collapsed;
+
+        public bool ShowMasspointsOnVisualizer { get { return m_ShowMasspointsOnVisualizer; } set { m_ShowMasspointsOnVisualizer = value; NotifyPropertyChanged(); } }
+        private bool m_ShowMasspointsOnVisualizer;
+        public bool ShowLiveCop { get { return m_ShowLiveCop; } set { m_ShowLiveCop = value; NotifyPropertyChanged(); } }
+        private bool m_ShowLiveCop;
+        /// <summary>True while the command bar of the page is open.</summary>
+        public bool IsOpen { get { return m_IsOpen; } set { m_IsOpen = value; NotifyPropertyChanged(); } }
+        private bool m_IsOpen;
+        public string PatientLabelText { get { return m_PatientLabelText; } set { m_PatientLabelText = value; NotifyPropertyChanged(); } }
+        private string m_PatientLabelText = "";
+        public bool CmdCloseLiveViewButton_IsEnabled { get { return m_CmdCloseLiveViewButton_IsEnabled; } set { m_CmdCloseLiveViewButton_IsEnabled = value; NotifyPropertyChanged(); } }
+        private bool m_CmdCloseLiveViewButton_IsEnabled;
+        public bool RecordDataButton_IsEnabled { get { return m_RecordDataButton_IsEnabled; } set { m_RecordDataButton_IsEnabled = value; NotifyPropertyChanged(); } }
+        private bool m_RecordDataButton_IsEnabled = true;
+        public bool RecordButtonOption_IsEnabled { get { return m_RecordButtonOption_IsEnabled; } set { m_RecordButtonOption_IsEnabled = value; NotifyPropertyChanged(); } }
+        private bool m_RecordButtonOption_IsEnabled = true;
 
         #endregion
 

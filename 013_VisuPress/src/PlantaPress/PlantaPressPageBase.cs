@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Direct2D;
@@ -221,8 +220,6 @@ namespace VisuPress.PlantaPress
         public float MINSCALE { get; set; } = 0;
         public float MINSCALE_DISPLAY { get; set; } = 0;
         public float MAXSCALE { get; set; } = 100;
-        protected float m_MinNmScale = 0;
-        protected float m_MaxNmScale = 100;
 
         public double RecordTimeInMinutes
         {
@@ -272,8 +269,6 @@ namespace VisuPress.PlantaPress
         public PlantaPressDataRecord CurrentFastDataRecord { get; protected set; }
         public bool IsFastDataRecordInitialized => CurrentFastDataRecord != null && CurrentFastDataRecord.FrameCount > 0;
         public string CurrentLoadedRecordDescription { get; set; } = "";
-        protected string m_strCurrentLoadedRecordFile;
-        protected bool m_IsRecordStopping = false;
 
         /// <summary>The records of the current master data.</summary>
         public List<RecordInfo> RecordList { get; protected set; } = new List<RecordInfo>();
@@ -537,8 +532,6 @@ namespace VisuPress.PlantaPress
 
         #region Live markers
 
-        protected List<LiveMarkerItem> m_LiveMarkerList = new List<LiveMarkerItem>();
-        public List<LiveMarkerItem> LiveMarkerList => m_LiveMarkerList;
         /// <summary>Start (UTC) of the device record the live markers belong to.</summary>
         public DateTime? RecordTimestampForLiveMarkerUtc { get; set; }
         /// <summary>Start of the device record per client, as the device writes it (hex).</summary>
@@ -616,27 +609,15 @@ namespace VisuPress.PlantaPress
 
         #region Visualization and analysis state
 
-        protected Direct2DControl[] m_arrVisCtrlsCanvas;
-        protected D2DVisualizationCtrlSensor[] m_arrVisCtrls;
-        protected Direct2DControl[] m_arrCopCtrlsCanvas;
-        protected D2DVisualizationCtrlCop2Sensors[] m_arrCopCtrls;
-        protected MatrixSensorPreviewChartControl m_ChartPreviewCtrl;
-        protected MatrixSensorChartControl m_GaitProfileChartCtrl;
         public Direct2DControl[] VisCtrlsCanvas => m_arrVisCtrlsCanvas;
         public D2DVisualizationCtrlSensor[] VisCtrls => m_arrVisCtrls;
         public Direct2DControl[] CopCtrlsCanvas => m_arrCopCtrlsCanvas;
         public D2DVisualizationCtrlCop2Sensors[] CopCtrls => m_arrCopCtrls;
         public MatrixSensorChartControl GaitProfileChartCtrl => m_GaitProfileChartCtrl;
         public MatrixSensorPreviewChartControl ChartPreviewCtrl => m_ChartPreviewCtrl;
-        public ChartUpdateMode UpdateMode { get; set; } = ChartUpdateMode.Complete;
 
-        protected Point2F[][] m_arrMassPointsOnVisCache;
-        protected List<DateTime>[] m_arrVisMasspointTimestamps;
         protected List<DateTime>[] m_arrCopMasspointTimestamps;
         protected Point2F[][] m_arrLiveCopCache;
-        protected bool m_bLiveCopWasActive;
-        protected bool m_bRenderingStoppedUnexpected;
-        protected bool m_PageResettedForLoad = false;
         protected bool m_PageResettedForUnload = false;
         /// <summary>Redraws the Direct2D controls while nothing else triggers a redraw.</summary>
         protected readonly DispatcherTimer Direct2DCtrls_IdleRefreshTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(500) };
@@ -689,17 +670,9 @@ namespace VisuPress.PlantaPress
 
         protected int StartChartIndex = 0;
         protected int m_ChartItemIndex = 0;
-        protected int m_ChartItemsSize = 0;
         protected int m_ChartPage = 0;
         protected int m_FramePositionSliderXValue = 0;
         protected Thickness m_GaitProfileChartMargin = new Thickness(0);
-
-        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingChartMarkers = new Dictionary<string, MarkerPoint>();
-        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingPreviewChartMarkers = new Dictionary<string, MarkerPoint>();
-        protected readonly Dictionary<string, MarkerArea> m_dictCuttingChartMarkerAreas = new Dictionary<string, MarkerArea>();
-        protected readonly Dictionary<string, MarkerArea> m_dictCuttingPreviewChartMarkerAreas = new Dictionary<string, MarkerArea>();
-        protected int m_nCuttingStartFrame = -1;
-        protected int m_nCuttingEndFrame = -1;
 
         #endregion
 
@@ -711,13 +684,6 @@ namespace VisuPress.PlantaPress
             set { m_StartViewPage_Visibility = value; NotifyPropertyChanged(); NotifyPropertyChanged("CloseLiveViewButtonVisibility"); NotifyPropertyChanged("MoreButtonVisibility"); }
         }
         private Visibility m_StartViewPage_Visibility = Visibility.Collapsed;
-
-        public Visibility VisualizationPage_Visibility
-        {
-            get { return m_VisualizationPage_Visibility; }
-            set { m_VisualizationPage_Visibility = value; NotifyPropertyChanged(); }
-        }
-        private Visibility m_VisualizationPage_Visibility = Visibility.Collapsed;
 
         public bool IsPlayControlVisible
         {
@@ -731,30 +697,13 @@ namespace VisuPress.PlantaPress
 
         public bool ShowTara { get { return m_ShowTara; } set { m_ShowTara = value; NotifyPropertyChanged(); } }
         private bool m_ShowTara;
-        public bool ShowMasspointsOnVisualizer { get { return m_ShowMasspointsOnVisualizer; } set { m_ShowMasspointsOnVisualizer = value; NotifyPropertyChanged(); } }
-        private bool m_ShowMasspointsOnVisualizer;
-        public bool ShowLiveCop { get { return m_ShowLiveCop; } set { m_ShowLiveCop = value; NotifyPropertyChanged(); } }
-        private bool m_ShowLiveCop;
         public bool ShowRelativeTimeKey { get { return m_ShowRelativeTimeKey; } set { m_ShowRelativeTimeKey = value; NotifyPropertyChanged(); NotifyPropertyChanged("TimeKeyLabelText"); } }
         private bool m_ShowRelativeTimeKey = true;
-        /// <summary>True while the command bar of the page is open.</summary>
-        public bool IsOpen { get { return m_IsOpen; } set { m_IsOpen = value; NotifyPropertyChanged(); } }
-        private bool m_IsOpen;
         public bool IsSetFlagMode { get; set; }
-        public bool UseHighlightning { get; set; }
         public bool ShowInterpolationSwitch { get; set; }
         public bool ShowLeftValues => true;
-        public string PatientLabelText { get { return m_PatientLabelText; } set { m_PatientLabelText = value; NotifyPropertyChanged(); } }
-        private string m_PatientLabelText = "";
-        public int MaxMasspointsOnVisualizerDefinedByTime { get; set; }
         public bool DoOutputBenchmarkResults { get; protected set; }
         public SensorInterpolationVariant CurrentSensorInterpolationVariant { get; protected set; }
-        public bool CmdCloseLiveViewButton_IsEnabled { get { return m_CmdCloseLiveViewButton_IsEnabled; } set { m_CmdCloseLiveViewButton_IsEnabled = value; NotifyPropertyChanged(); } }
-        private bool m_CmdCloseLiveViewButton_IsEnabled;
-        public bool RecordDataButton_IsEnabled { get { return m_RecordDataButton_IsEnabled; } set { m_RecordDataButton_IsEnabled = value; NotifyPropertyChanged(); } }
-        private bool m_RecordDataButton_IsEnabled = true;
-        public bool RecordButtonOption_IsEnabled { get { return m_RecordButtonOption_IsEnabled; } set { m_RecordButtonOption_IsEnabled = value; NotifyPropertyChanged(); } }
-        private bool m_RecordButtonOption_IsEnabled = true;
         /// <summary>Timer records are offered when the clients support them and no record of another session runs.</summary>
         public bool TimerRecordingAllowed => !m_bRecordWasRunningWhileConnecting && VisuPressApp.PlantaPress_TimerRecordingAllowed;
 
@@ -766,14 +715,10 @@ namespace VisuPress.PlantaPress
         /// <summary>True exports absolute time stamps instead of times relative to the record's start.</summary>
         protected bool m_bUseAbsoluteTimeStamps = false;
 
-        protected readonly Storyboard OpenCmdBar = new Storyboard();
-        protected readonly Storyboard CloseCmdBar = new Storyboard();
-
         #endregion
 
         #region IMU
 
-        protected List<MatrixIMUData> m_lstCurrentIMUData = new List<MatrixIMUData>();
         protected Visibility[] m_IMUVisibility = new Visibility[] { Visibility.Collapsed, Visibility.Collapsed };
         /// <summary>Sign of the acceleration axes of the left insole as shown.</summary>
         protected readonly (float X, float Y, float Z) LeftIMUAccelerationMultipliers = (1f, 1f, 1f);

@@ -388,8 +388,6 @@ namespace VisuPress.SeatMat
         #endregion
 
         #region Markers
-        public List<LiveMarkerItem> LiveMarkerList => m_LiveMarkerList;
-
         private void SetLiveMarkerControlElementsToDefaults()
         {
             m_LiveMarkerList.Clear();

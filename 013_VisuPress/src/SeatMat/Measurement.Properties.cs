@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Direct2D.Controls.Charts;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
 using Helpers.Space3D;
@@ -103,11 +102,10 @@ namespace VisuPress.SeatMat
         /// Recreates the visualisation even when the device set did not change.
         /// </summary>
         public bool ForceReInit { get; set; } = false;
-        public bool UseHighlightning { get; set; } = false;
         #endregion
 
         #region Visibilities
-        private Visibility m_StartViewPage_Visibility = Visibility.Collapsed, m_VisualizationPage_Visibility = Visibility.Collapsed,
+        private Visibility m_StartViewPage_Visibility = Visibility.Collapsed,
             m_LiveControlVisibility = Visibility.Collapsed, m_FileDescriptionVisibility = Visibility.Collapsed,
             m_ViewModeFlag_Live_Visibility = Visibility.Collapsed, m_ViewModeFlag_LiveDisturbed_Visibility = Visibility.Collapsed,
             m_ViewModeFlag_Play_Visibility = Visibility.Collapsed, m_ViewModeFlag_Record_Visibility = Visibility.Collapsed,
@@ -117,7 +115,6 @@ namespace VisuPress.SeatMat
             m_RSSIFlag_Visibility = Visibility.Collapsed, m_SOCIFlag_Visibility = Visibility.Collapsed, m_MeasureFreq_Visibility = Visibility.Collapsed;
 
         public Visibility StartViewPage_Visibility { get { return m_StartViewPage_Visibility; } set { SetAndNotify(ref m_StartViewPage_Visibility, value); } }
-        public Visibility VisualizationPage_Visibility { get { return m_VisualizationPage_Visibility; } set { SetAndNotify(ref m_VisualizationPage_Visibility, value); } }
         public Visibility LiveControlVisibility { get { return m_LiveControlVisibility; } set { SetAndNotify(ref m_LiveControlVisibility, value); } }
         public Visibility FileDescriptionVisibility { get { return m_FileDescriptionVisibility; } set { SetAndNotify(ref m_FileDescriptionVisibility, value); } }
         public Visibility ViewModeFlag_Live_Visibility { get { return m_ViewModeFlag_Live_Visibility; } set { SetAndNotify(ref m_ViewModeFlag_Live_Visibility, value); } }
@@ -136,40 +133,31 @@ namespace VisuPress.SeatMat
         #endregion
 
         #region Enabled states of the command bar
-        private bool m_bIsPlayControlVisible, m_bIsVisualizationToolsVisible, m_bRecordDataButton_IsEnabled = true, m_bRecordButtonOption_IsEnabled = true,
+        private bool m_bIsPlayControlVisible, m_bIsVisualizationToolsVisible,
             m_bHistoryViewButton_IsEnabled = true, m_bCalibrateButton_IsEnabled, m_bLiveCopButtonIsEnabled, m_bCmdDeleteRecordButton_IsEnabled,
-            m_bCmdCloseRecordButton_IsEnabled, m_bCmdCloseLiveViewButton_IsEnabled, m_bExportCsvDataButton_IsEnabled, m_bExportRecDataButton_IsEnabled,
-            m_bScanRateOptionButton_IsEnabled = true, m_bIsOpen;
+            m_bCmdCloseRecordButton_IsEnabled, m_bExportCsvDataButton_IsEnabled, m_bExportRecDataButton_IsEnabled,
+            m_bScanRateOptionButton_IsEnabled = true;
 
         public bool IsPlayControlVisible { get { return m_bIsPlayControlVisible; } set { SetAndNotify(ref m_bIsPlayControlVisible, value); } }
         public bool IsVisualizationToolsVisible { get { return m_bIsVisualizationToolsVisible; } set { SetAndNotify(ref m_bIsVisualizationToolsVisible, value); } }
-        public bool RecordDataButton_IsEnabled { get { return m_bRecordDataButton_IsEnabled; } set { SetAndNotify(ref m_bRecordDataButton_IsEnabled, value); } }
-        public bool RecordButtonOption_IsEnabled { get { return m_bRecordButtonOption_IsEnabled; } set { SetAndNotify(ref m_bRecordButtonOption_IsEnabled, value); } }
         public bool HistoryViewButton_IsEnabled { get { return m_bHistoryViewButton_IsEnabled; } set { SetAndNotify(ref m_bHistoryViewButton_IsEnabled, value); } }
         public bool CalibrateButton_IsEnabled { get { return m_bCalibrateButton_IsEnabled; } set { SetAndNotify(ref m_bCalibrateButton_IsEnabled, value); } }
         public bool LiveCopButtonIsEnabled { get { return m_bLiveCopButtonIsEnabled; } set { SetAndNotify(ref m_bLiveCopButtonIsEnabled, value); } }
         public bool CmdDeleteRecordButton_IsEnabled { get { return m_bCmdDeleteRecordButton_IsEnabled; } set { SetAndNotify(ref m_bCmdDeleteRecordButton_IsEnabled, value); } }
         public bool CmdCloseRecordButton_IsEnabled { get { return m_bCmdCloseRecordButton_IsEnabled; } set { SetAndNotify(ref m_bCmdCloseRecordButton_IsEnabled, value); } }
-        public bool CmdCloseLiveViewButton_IsEnabled { get { return m_bCmdCloseLiveViewButton_IsEnabled; } set { SetAndNotify(ref m_bCmdCloseLiveViewButton_IsEnabled, value); } }
         public bool ExportCsvDataButton_IsEnabled { get { return m_bExportCsvDataButton_IsEnabled; } set { SetAndNotify(ref m_bExportCsvDataButton_IsEnabled, value); } }
         public bool ExportRecDataButton_IsEnabled { get { return m_bExportRecDataButton_IsEnabled; } set { SetAndNotify(ref m_bExportRecDataButton_IsEnabled, value); } }
         public bool ScanRateOptionButton_IsEnabled { get { return m_bScanRateOptionButton_IsEnabled; } set { SetAndNotify(ref m_bScanRateOptionButton_IsEnabled, value); } }
         /// <summary>True while the record button opens its options instead of starting a record.</summary>
         public bool IsRecordButtonOptionClicked { get; set; } = false;
-        /// <summary>The command bar is opened (its labels are shown).</summary>
-        public bool IsOpen { get { return m_bIsOpen; } set { SetAndNotify(ref m_bIsOpen, value); } }
         #endregion
 
         #region Visualisation options
-        private bool m_bShowMasspointsOnVisualizer, m_bShowRelativeTimeKey, m_bShowLiveCop, m_bBlendInCOPDiagram, m_bIsSetFlagMode;
-        public bool ShowMasspointsOnVisualizer { get { return m_bShowMasspointsOnVisualizer; } set { SetAndNotify(ref m_bShowMasspointsOnVisualizer, value); } }
+        private bool m_bShowRelativeTimeKey, m_bBlendInCOPDiagram, m_bIsSetFlagMode;
         public bool ShowRelativeTimeKey { get { return m_bShowRelativeTimeKey; } set { SetAndNotify(ref m_bShowRelativeTimeKey, value); } }
-        public bool ShowLiveCop { get { return m_bShowLiveCop; } set { SetAndNotify(ref m_bShowLiveCop, value); } }
         public bool BlendInCOPDiagram { get { return m_bBlendInCOPDiagram; } set { SetAndNotify(ref m_bBlendInCOPDiagram, value); } }
         /// <summary>True while a click on the visualisation sets a reference marker.</summary>
         public bool IsSetFlagMode { get { return m_bIsSetFlagMode; } set { SetAndNotify(ref m_bIsSetFlagMode, value); } }
-        public int MaxMasspointsOnVisualizerDefinedByTime { get; set; } = 0;
-        public ChartUpdateMode UpdateMode { get; set; } = ChartUpdateMode.Complete;
         #endregion
 
         #region Tara and calibration
@@ -207,8 +195,7 @@ namespace VisuPress.SeatMat
         #endregion
 
         #region Texts
-        private string m_strPatientLabelText = "", m_strDeviceSetLabelText = "";
-        public string PatientLabelText { get { return m_strPatientLabelText; } set { SetAndNotify(ref m_strPatientLabelText, value); } }
+        private string m_strDeviceSetLabelText = "";
         public string DeviceSetLabelText { get { return m_strDeviceSetLabelText; } set { SetAndNotify(ref m_strDeviceSetLabelText, value); } }
 
         private string[] m_arrPressureUnitTextDevice = new string[] { "N/cm²" };

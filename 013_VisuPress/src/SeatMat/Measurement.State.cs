@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Media.Animation;
-using Direct2D;
-using Direct2D.Controls.Charts;
-using Direct2D.Controls.PressureVisualization;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
-using FtdiCommunication.MatrixSensor.IMU;
 using Helpers;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
@@ -40,30 +35,20 @@ namespace VisuPress.SeatMat
         #endregion
 
         #region Fields
-        private bool m_PageResettedForLoad = false;
         private bool m_PageResettedForUnload = true;
-        private bool m_bRenderingStoppedUnexpected = false;
-        private bool m_IsRecordStopping = false;
         private bool m_bShowTara = false;
-        private bool m_bLiveCopWasActive = false;
         private bool m_bShowInterpolationSwitch = false;
         private bool m_bShowSensorPositions = false;
         private bool m_bMixedHorizontalPosition = false;
         private bool m_bSwitchedHorizontalPosition = false;
         private int m_nSupport = -1;
-        private int m_nCuttingStartFrame = -1;
-        private int m_nCuttingEndFrame = -1;
         private float m_MAXSCALE = 100;
         private float m_MINSCALE = 0;
         private float m_MINSCALE_DISPLAY = 0;
-        private float m_MaxNmScale = 100;
-        private float m_MinNmScale = 0;
         private float m_OldYLegendWidth = 0;
-        private int m_ChartItemsSize = 0;
         private double m_CmdBarButtonLabelsOpacity = 1.0;
         private string m_strLiveViewButtonToolTipText = "";
         private string m_strHistoryViewButtonToolTipText = "";
-        private string m_strCurrentLoadedRecordFile = null;
         /// <summary>
         /// Absolute time stamps are on by default.
         /// </summary>
@@ -88,24 +73,9 @@ namespace VisuPress.SeatMat
         // live data of the connected mats
         private float[][] m_arrLiveFrames = new float[0][];
         private string[] m_arrTaraUnits = new string[0];
-        private List<MatrixIMUData> m_lstCurrentIMUData = new List<MatrixIMUData>();
         private Visibility[] m_IMUVisibility = new Visibility[] { Visibility.Collapsed };
 
-        // visualisation and charts
-        private Direct2DControl[] m_arrVisCtrlsCanvas = null;
-        private D2DVisualizationCtrlSensor[] m_arrVisCtrls = null;
-        private Direct2DControl[] m_arrCopCtrlsCanvas = null;
-        private D2DVisualizationCtrlCop2Sensors[] m_arrCopCtrls = null;
-        private Point2F[][] m_arrMassPointsOnVisCache = null;
-        private List<DateTime>[] m_arrVisMasspointTimestamps = null;
-        private MatrixSensorChartControl m_GaitProfileChartCtrl = null;
-        private MatrixSensorPreviewChartControl m_ChartPreviewCtrl = null;
-        private Dictionary<string, MarkerPoint> m_dictCuttingChartMarkers = new Dictionary<string, MarkerPoint>();
-        private Dictionary<string, MarkerPoint> m_dictCuttingPreviewChartMarkers = new Dictionary<string, MarkerPoint>();
-        private Dictionary<string, MarkerArea> m_dictCuttingChartMarkerAreas = new Dictionary<string, MarkerArea>();
-        private Dictionary<string, MarkerArea> m_dictCuttingPreviewChartMarkerAreas = new Dictionary<string, MarkerArea>();
-        private List<LiveMarkerItem> m_LiveMarkerList = new List<LiveMarkerItem>();
-
+        // frame rates of the mats' data and its visualisation
         private Helpers.CalculateFPS m_FPSDevice0Read = new Helpers.CalculateFPS();
         private Helpers.CalculateFPS m_FPSDevice1Read = new Helpers.CalculateFPS();
         private Helpers.CalculateFPS m_FPSDevice0LeftViz = new Helpers.CalculateFPS();
@@ -134,9 +104,6 @@ namespace VisuPress.SeatMat
         /// <summary>Redraws the views while the page shows data.</summary>
         public System.Timers.Timer Direct2DCtrls_IdleRefreshTimer { get; } = new System.Timers.Timer(500);
         public ParallelOptions ParallelOptionsLive { get; set; } = null;
-
-        private Storyboard OpenCmdBar = new Storyboard();
-        private Storyboard CloseCmdBar = new Storyboard();
 
         public static readonly DependencyProperty CmdBarBtnLabelsOpacityProperty =
             DependencyProperty.Register(nameof(CmdBarBtnLabelsOpacity), typeof(double), typeof(Measurement), new PropertyMetadata(1.0));
