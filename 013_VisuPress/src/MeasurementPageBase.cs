@@ -334,6 +334,27 @@ namespace VisuPress
             }
         }
 
+        /// <summary>Drops what CalculateRecordAnalyseData took from the record.</summary>
+        protected void FreeRecordAnalyseData()
+        {
+            m_arrClientsFrameSensorValueLine = new float[0][][];
+            m_arrClientFrameGaitProfileRawValuesLine = null;
+            m_arrClientFrameGaitProfileTaredValuesLine = null;
+            m_arrFramesTimeKeyLine = new TimeSpan[0];
+            ResetAnalyseFrames();
+        }
+
+        /// <summary>Drops the statistic frames (selected frame, cell maximum and average; raw and tared).</summary>
+        protected void ResetAnalyseFrames()
+        {
+            m_Analyse_CurrentlySelectedFrameRaw = null;
+            m_Analyse_CurrentlySelectedFrameTared = null;
+            m_Analyse_AvgPressureFrameRaw = null;
+            m_Analyse_AvgPressureFrameTared = null;
+            m_Analyse_MaxPressureFrameRaw = null;
+            m_Analyse_MaxPressureFrameTared = null;
+        }
+
         private MatrixSensorsAnalyseFrame AnalyseFrameOf(float[] values, MatrixSensorDataRecordBase record)
         {
             int visCount = Math.Max(1, VizViewSingleton.VisualizationCount / Math.Max(1, (int)record.StreamCount));

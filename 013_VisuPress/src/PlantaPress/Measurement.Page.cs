@@ -395,12 +395,7 @@ namespace VisuPress.PlantaPress
 
         protected void ResetCompleteStatisticNow(bool notify)
         {
-            m_Analyse_CurrentlySelectedFrameRaw = null;
-            m_Analyse_CurrentlySelectedFrameTared = null;
-            m_Analyse_AvgPressureFrameRaw = null;
-            m_Analyse_AvgPressureFrameTared = null;
-            m_Analyse_MaxPressureFrameRaw = null;
-            m_Analyse_MaxPressureFrameTared = null;
+            ResetAnalyseFrames();
             if (notify)
                 NotifyPropertyChanged(nameof(CurrentShownVisualization));
         }
@@ -419,11 +414,7 @@ namespace VisuPress.PlantaPress
         {
             CurrentDataRecord = null;
             CurrentFastDataRecord = null;
-            m_arrClientsFrameSensorValueLine = new float[0][][];
-            m_arrClientFrameGaitProfileRawValuesLine = null;
-            m_arrClientFrameGaitProfileTaredValuesLine = null;
-            m_arrFramesTimeKeyLine = new TimeSpan[0];
-            ResetCompleteStatisticNow(false);
+            FreeRecordAnalyseData();
             await Task.CompletedTask;
         }
 

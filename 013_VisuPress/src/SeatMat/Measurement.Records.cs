@@ -245,14 +245,7 @@ namespace VisuPress.SeatMat
         {
             await StopDataPlaying();
             CurrentDataRecord = null;
-            m_arrClientsFrameSensorValueLine = new float[0][][];
-            m_arrFramesTimeKeyLine = new TimeSpan[0];
-            m_Analyse_CurrentlySelectedFrameRaw = null;
-            m_Analyse_CurrentlySelectedFrameTared = null;
-            m_Analyse_AvgPressureFrameRaw = null;
-            m_Analyse_AvgPressureFrameTared = null;
-            m_Analyse_MaxPressureFrameRaw = null;
-            m_Analyse_MaxPressureFrameTared = null;
+            FreeRecordAnalyseData();
             CurrentFrame = 0;
         }
         #endregion
