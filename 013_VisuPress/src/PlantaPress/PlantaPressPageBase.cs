@@ -548,17 +548,26 @@ namespace VisuPress.PlantaPress
             return Path.Combine(folder, name + ".json");
         }
 
+        /// <summary>Serial numbers of the current device set's insoles (none without master data).</summary>
+        private IEnumerable<string> LiveMarkerDeviceSerialNumbers()
+        {
+            DeviceSetInfo_PlantaPress deviceSet = CurrentDeviceSetInfo;
+            if (deviceSet == null || CurrentMasterData == null)
+                yield break;
+            for (int clientIdx = 0; clientIdx < deviceSet.SensorConnectionCount; clientIdx++)
+            {
+                string serialNumber = deviceSet.GetSensorDataByIndex(clientIdx)?.DeviceSerialNumber;
+                if (!string.IsNullOrEmpty(serialNumber))
+                    yield return serialNumber;
+            }
+        }
+
         /// <summary>Saves the live markers of the running record for every connected insole.</summary>
         protected async Task SaveLiveMarkerList()
         {
-            if (CurrentDeviceSetInfo == null || CurrentMasterData == null)
-                return;
-            for (int clientIdx = 0; clientIdx < CurrentDeviceSetInfo.SensorConnectionCount; clientIdx++)
+            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
             {
-                MatrixDeviceSetInfo.MatrixSensorData sensorData = CurrentDeviceSetInfo.GetSensorDataByIndex(clientIdx);
-                if (sensorData == null || string.IsNullOrEmpty(sensorData.DeviceSerialNumber))
-                    continue;
-                string file = GetLiveMarkerFilepath(sensorData.DeviceSerialNumber, RecordTimestampForLiveMarkerUtc);
+                string file = GetLiveMarkerFilepath(serialNumber, RecordTimestampForLiveMarkerUtc);
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
                 await CustomSerializer.SaveToFile(new LiveMarkerListContainer() { TimeStamp = RecordTimestampForLiveMarkerUtc, LiveMarkerList = m_LiveMarkerList }, file, false, false, true);
             }
@@ -572,14 +581,9 @@ namespace VisuPress.PlantaPress
         {
             m_LiveMarkerList.Clear();
             NotifyPropertyChanged(nameof(LiveMarkerList));
-            if (CurrentDeviceSetInfo == null || CurrentMasterData == null)
-                return;
-            for (int clientIdx = 0; clientIdx < CurrentDeviceSetInfo.SensorConnectionCount; clientIdx++)
+            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
             {
-                MatrixDeviceSetInfo.MatrixSensorData sensorData = CurrentDeviceSetInfo.GetSensorDataByIndex(clientIdx);
-                if (sensorData == null || string.IsNullOrEmpty(sensorData.DeviceSerialNumber))
-                    continue;
-                string folder = Path.GetDirectoryName(GetLiveMarkerFilepath(sensorData.DeviceSerialNumber, null));
+                string folder = Path.GetDirectoryName(GetLiveMarkerFilepath(serialNumber, null));
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
             }
