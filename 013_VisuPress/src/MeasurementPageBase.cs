@@ -142,6 +142,17 @@ namespace VisuPress
         }
 
         /// <summary>
+        /// Deletes a stored record file and the record info file kept beside it; true when the
+        /// record file is gone.
+        /// </summary>
+        protected static async Task<bool> DeleteRecordFilesAsync(string recordFile)
+        {
+            bool bDeleted = await MatrixSensorDataRecordBase.DeleteRecordDataAsync(recordFile);
+            await RecordInfoCore.DeleteRecordInfoCoreFileAsync(Path.GetDirectoryName(recordFile), RecordInfoCore.GetTmpInfoFilenameForStorageFile(recordFile));
+            return bDeleted;
+        }
+
+        /// <summary>
         /// The frame of a marker: the frame whose time key is the marker's time offset in the record.
         /// </summary>
         protected int GetFrameIndexFromMarker(RemarkItemCore marker)

@@ -783,11 +783,8 @@ namespace VisuPress.PlantaPress
             foreach (RecordInfoCore core in records)
             {
                 RecordInfo record = await RecordInfo.FromCore(core);
-                if (record.RecordFile != null && File.Exists(record.RecordFile))
-                    File.Delete(record.RecordFile);
-                string infoFile = record.RecordFile == null ? null : RecordInfo.GetTmpInfoFilenameForStorageFile(record.RecordFile);
-                if (infoFile != null && File.Exists(infoFile))
-                    File.Delete(infoFile);
+                if (record.RecordFile != null)
+                    await DeleteRecordFilesAsync(record.RecordFile);
                 if (CurrentDataRecord != null && CurrentDataRecord.RecordId == record.Id)
                     await FreeCurrentRecordAndPlaySyncAndAnalyseData();
             }

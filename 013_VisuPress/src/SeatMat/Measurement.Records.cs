@@ -181,8 +181,7 @@ namespace VisuPress.SeatMat
                     bAllDeleted = false;
                     continue;
                 }
-                bAllDeleted &= await MatrixSensorDataRecordBase.DeleteRecordDataAsync(recordFile);
-                await RecordInfoCore.DeleteRecordInfoCoreFileAsync(Path.GetDirectoryName(recordFile), RecordInfoCore.GetTmpInfoFilenameForStorageFile(recordFile));
+                bAllDeleted &= await DeleteRecordFilesAsync(recordFile);
             }
             return bAllDeleted;
         }
