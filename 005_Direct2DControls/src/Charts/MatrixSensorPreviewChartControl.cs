@@ -11,6 +11,7 @@ namespace Direct2D.Controls.Charts
     public class MatrixSensorPreviewChartControl : ChartPreviewControlBase
     {
         private float[][] m_PreviewValues = new float[0][];
+        /// <summary>Colours of the curves, one per visualization (left, right, ...).</summary>
         private Color[] m_DataColors;
 
         public MatrixSensorPreviewChartControl(Direct2DControl chartCanvas, int visualizationCount)
@@ -21,13 +22,6 @@ namespace Direct2D.Controls.Charts
         }
 
         public int VisualizationCount { get; private set; }
-
-        /// <summary>Colours of the curves, one per visualization (left, right, ...).</summary>
-        public Color[] DataColors
-        {
-            get { return m_DataColors; }
-            set { m_DataColors = value; IsDirty = true; }
-        }
 
         public override bool IsCompleteDataPreviewCalculated
         {
