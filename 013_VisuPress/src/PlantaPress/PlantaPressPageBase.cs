@@ -316,8 +316,8 @@ namespace VisuPress.PlantaPress
             }
             finally
             {
-                if (showWaitScreen && waitScreenCtrl != null)
-                    await Dispatcher.InvokeAsync(() => { waitScreenCtrl.Visibility = Visibility.Collapsed; waitScreenCtrl.IsActive = false; });
+                if (showWaitScreen)
+                    HideElementWaitScreen(waitScreenCtrl);
             }
         }
 
