@@ -335,7 +335,7 @@ namespace VisuPress
                 float[][] frames = Enumerable.Range(0, frameCount).Select(f => record.GetFrame(s, f) ?? new float[0]).ToArray();
                 m_arrClientsFrameSensorValueLine[s] = frames;
                 SensorThresholdParameters thresholds = record.SensorThresholdParameters != null && s < record.SensorThresholdParameters.Length ? record.SensorThresholdParameters[s] : null;
-                float[][] tared = frames.Select(f => thresholds == null ? f : thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(f))).ToArray();
+                float[][] tared = frames.Select(f => thresholds == null ? f : thresholds.TaraSensorValues(f)).ToArray();
                 m_arrClientFrameGaitProfileRawValuesLine[s] = new[] { frames.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
                 m_arrClientFrameGaitProfileTaredValuesLine[s] = new[] { tared.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
                 m_Analyse_MaxPressureFrameRaw[s] = AnalyseFrameOf(CellMaximum(frames), record);
@@ -413,7 +413,7 @@ namespace VisuPress
                     {
                         float[] values = m_arrClientsFrameSensorValueLine[sensorIdx][frame];
                         Point? rawCop = raw ? visualizer.FastCalculateCurrentMasspoint(values, thresholds, false) : null;
-                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(values)), thresholds, true) : null;
+                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(thresholds.TaraSensorValues(values), thresholds, true) : null;
                         lines.Add(string.Join(delimiter, ExportTime(frame, absoluteTimeStamps), frame, sensorIdx, rawCop?.X, rawCop?.Y, taredCop?.X, taredCop?.Y));
                     }
                 }

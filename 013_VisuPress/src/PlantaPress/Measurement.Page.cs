@@ -367,7 +367,7 @@ namespace VisuPress.PlantaPress
             if (visIdx < 0 || visIdx >= VizViewSingleton.VisualizationCount || !VizViewSingleton.IsVisualizerInitialized(visIdx))
                 return;
             if (ShowTara && deviceSet.GetSensorDataByIndex(sensorIdx) != null)
-                values = deviceSet.GetSensorDataByIndex(sensorIdx).SensorThresholdParameters.TaraSensorValues(ArrayHelper.FilterNegativeValues(values));
+                values = deviceSet.GetSensorDataByIndex(sensorIdx).SensorThresholdParameters.TaraSensorValues(values);
             VizViewSingleton.GetVisualizer(visIdx).ComputeVizualizationEventBased(values, MINSCALE, MAXSCALE);
         }
 

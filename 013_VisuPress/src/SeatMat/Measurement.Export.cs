@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using FtdiCommunication.MatrixSensor.Pressure;
-using Helpers;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
@@ -65,7 +64,7 @@ namespace VisuPress.SeatMat
                             cells.AddRange(StatisticCells(new FrameStatistic(values)));
                         if (tared)
                         {
-                            float[] taredValues = thresholds == null ? values : thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(values));
+                            float[] taredValues = thresholds == null ? values : thresholds.TaraSensorValues(values);
                             cells.AddRange(StatisticCells(new FrameStatistic(taredValues)));
                         }
                         lines.Add(string.Join(separator, cells));
