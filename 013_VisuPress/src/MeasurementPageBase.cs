@@ -11,6 +11,7 @@ using Direct2D;
 using Direct2D.Controls.Charts;
 using Direct2D.Controls.PressureVisualization;
 using FtdiCommunication;
+using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.IMU;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
@@ -58,6 +59,16 @@ namespace VisuPress
         public ManualResetEvent SignalEvent_PageUnloadingFinished { get; } = new ManualResetEvent(false);
 
         #endregion
+
+        /// <summary>How far the devices are connected, and how many clients and sensors are.</summary>
+        public ConnectionStages CurrentConnectionStage
+        {
+            get { return m_CurrentConnectionStage; }
+            set { m_CurrentConnectionStage = value; NotifyPropertyChanged(); }
+        }
+        private ConnectionStages m_CurrentConnectionStage = ConnectionStages.NothingConnected;
+        public int CurrentConnectedClients { get; set; } = 0;
+        public int CurrentConnectedSensors { get; set; } = 0;
 
         /// <summary>Battery state of charge of a client in percent.</summary>
         protected byte GetSOCI(int clientIdx)

@@ -115,10 +115,6 @@ namespace VisuPress.PlantaPress
 
         #region Connection state
 
-        public ConnectionStages CurrentConnectionStage { get; protected set; } = ConnectionStages.NothingConnected;
-        public int CurrentConnectedClients { get; protected set; }
-        public int CurrentConnectedSensors { get; protected set; }
-
         /// <summary>Forgets what was known about the connected clients and their records.</summary>
         protected void ResetClientsConnectionInfos()
         {

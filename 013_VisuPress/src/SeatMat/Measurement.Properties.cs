@@ -86,11 +86,6 @@ namespace VisuPress.SeatMat
 
         public string PlayPauseButtonText => IsPlaying ? "\uE769" : "\uE768";
 
-        private ConnectionStages m_CurrentConnectionStage = ConnectionStages.NothingConnected;
-        public ConnectionStages CurrentConnectionStage { get { return m_CurrentConnectionStage; } set { SetAndNotify(ref m_CurrentConnectionStage, value); } }
-        public int CurrentConnectedClients { get; set; } = 0;
-        public int CurrentConnectedSensors { get; set; } = 0;
-
         public bool DeviceRecordsLoaded { get; set; } = false;
         /// <summary>
         /// The page opens with its start view (device records and database records) instead of an
