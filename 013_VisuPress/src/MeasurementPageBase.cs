@@ -2,9 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
+using Direct2D;
+using Direct2D.Controls.Charts;
+using Direct2D.Controls.PressureVisualization;
+using FtdiCommunication;
+using FtdiCommunication.MatrixSensor;
+using FtdiCommunication.MatrixSensor.IMU;
 using FtdiCommunication.MatrixSensor.Pressure;
 using Helpers;
 using MasterDataComponents;
@@ -21,7 +29,8 @@ namespace VisuPress
     /// <summary>
     /// Base of the two measurement pages (PlantaPress and SeatMat): the frames of the record they
     /// show laid out for playing and analysing, the main window's screens both open, the records
-    /// stored for the master data and the files of the CSV export.
+    /// stored for the master data, the devices' records and their download, and the files of the
+    /// CSV export.
     /// </summary>
     public abstract class MeasurementPageBase : VisuPressAppPage
     {
@@ -35,6 +44,31 @@ namespace VisuPress
 
         /// <summary>The record the page shows (its CurrentDataRecord).</summary>
         protected abstract MatrixSensorDataRecordBase ShownDataRecord { get; }
+
+        #region Locks and signals of the asynchronous handlers
+
+        public object AsyncCmdBarBtnLock { get; } = new object();
+        public bool IsAsyncCmdBarBtnClickFinished { get; set; } = true;
+        public object AsyncOnConnectionStageChangedLock { get; } = new object();
+        public bool IsAsyncOnConnectionStageChangedFinished { get; set; } = true;
+        public object AsyncLoadDeviceRecordListLock { get; } = new object();
+        public bool IsAsyncLoadDeviceRecordListFinished { get; set; } = true;
+        public bool ReConnectDialogIsOpen { get; set; } = false;
+
+        public ManualResetEvent SignalEvent_ChooseRecordHandlingFinished { get; } = new ManualResetEvent(false);
+        public ManualResetEvent SignalEvent_PageUnloadingFinished { get; } = new ManualResetEvent(false);
+
+        #endregion
+
+        /// <summary>How far the devices are connected, and how many clients and sensors are.</summary>
+        public ConnectionStages CurrentConnectionStage
+        {
+            get { return m_CurrentConnectionStage; }
+            set { m_CurrentConnectionStage = value; NotifyPropertyChanged(); }
+        }
+        private ConnectionStages m_CurrentConnectionStage = ConnectionStages.NothingConnected;
+        public int CurrentConnectedClients { get; set; } = 0;
+        public int CurrentConnectedSensors { get; set; } = 0;
 
         /// <summary>Battery state of charge of a client in percent.</summary>
         protected byte GetSOCI(int clientIdx)
@@ -119,6 +153,17 @@ namespace VisuPress
         }
 
         /// <summary>
+        /// Deletes a stored record file and the record info file kept beside it; true when the
+        /// record file is gone.
+        /// </summary>
+        protected static async Task<bool> DeleteRecordFilesAsync(string recordFile)
+        {
+            bool bDeleted = await MatrixSensorDataRecordBase.DeleteRecordDataAsync(recordFile);
+            await RecordInfoCore.DeleteRecordInfoCoreFileAsync(Path.GetDirectoryName(recordFile), RecordInfoCore.GetTmpInfoFilenameForStorageFile(recordFile));
+            return bDeleted;
+        }
+
+        /// <summary>
         /// The frame of a marker: the frame whose time key is the marker's time offset in the record.
         /// </summary>
         protected int GetFrameIndexFromMarker(RemarkItemCore marker)
@@ -132,6 +177,132 @@ namespace VisuPress
                 : marker.CreationDateTime.ToUniversalTime() - ShownDataRecord.TimeStamp.ToUniversalTime();
             return ShownDataRecord.GetFrameIndexByTimeKey(0, offset);
         }
+
+        #endregion
+
+        #region Device records and download
+
+        /// <summary>
+        /// The records found on the connected devices, by their time stamp; a record of several
+        /// devices is one entry.
+        /// </summary>
+        public Dictionary<DateTime, DeviceFileInfo> DictDeviceRecordFiles { get; } = new Dictionary<DateTime, DeviceFileInfo>();
+        protected List<DeviceFileInfo> m_lstDevRecordsSelection = new List<DeviceFileInfo>();
+        protected List<DeviceFileInfo> m_lstSelectedDevRecordItems = new List<DeviceFileInfo>();
+        protected CancellationTokenSource m_ReadDeviceFileListCancellationTokenSource = new CancellationTokenSource();
+        protected TaskCompletionSource<(ushort, bool)> m_FileListInfoUpdatedWaiter;
+        /// <summary>True when a record already ran on the devices while they were connected.</summary>
+        protected bool m_bRecordWasRunningWhileConnecting = false;
+
+        /// <summary>The files of the current download, in the order they are downloaded.</summary>
+        protected List<DeviceFileInfo> m_lstDownloadFiles = new List<DeviceFileInfo>();
+        protected int m_CurrentDownloadFileIndex = 0;
+
+        /// <summary>The result of each file of the current download, in download order.</summary>
+        internal List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
+
+        /// <summary>What the user chose to do with each file of the current download that exists already.</summary>
+        internal List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
+
+        public bool DownloadingRecord
+        {
+            get { return m_bDownloadingRecord; }
+            set { m_bDownloadingRecord = value; NotifyPropertyChanged(); }
+        }
+        private bool m_bDownloadingRecord = false;
+
+        public bool FileDownloadIsAborted { get; set; } = false;
+
+        /// <summary>Set when the user chose to open the record just downloaded instead of saving it.</summary>
+        protected bool UserChoiceOpenJustDownloadedFile { get; set; }
+
+        /// <summary>Keeps one file of a download at a time in progress.</summary>
+        public object AsyncDownloadQueueLock { get; } = new object();
+
+        /// <summary>Set when a download and the saving of its record has ended, however it ended.</summary>
+        public ManualResetEvent SignalEvent_DownloadAndSaveRecordFinished { get; } = new ManualResetEvent(false);
+
+        /// <summary>Measures how long the downloaded data takes to be processed.</summary>
+        protected Benchmark ProcessRecordData { get; } = new Benchmark("ProcessRecordData");
+
+        /// <summary>The progress messages of the current download, null until the first one.</summary>
+        protected List<string> ProgressMessages { get; set; }
+
+        /// <summary>Per sensor connection: the download of its stream has ended / ended successfully.</summary>
+        protected bool[] StreamRecordEnded = new bool[0];
+        protected bool[] StreamRecordFinishResult = new bool[0];
+        /// <summary>Frames read of each sensor connection's stream.</summary>
+        protected long[] m_arrReadCountRecordDataFramesSensor = new long[0];
+
+        /// <summary>What the record header of the download tells: description, original time stamp and id.</summary>
+        protected string m_OnEndRecordTransferData_RecordDescriptionFromRecordHeader = "";
+        protected DateTime? m_OnEndRecordTransferData_OriginalTimeStamp;
+        protected Guid? m_OnEndRecordTransferData_RecordGuid;
+
+        #endregion
+
+        #region View, charts and markers
+
+        protected Direct2DControl[] m_arrVisCtrlsCanvas;
+        protected D2DVisualizationCtrlSensor[] m_arrVisCtrls;
+        protected Direct2DControl[] m_arrCopCtrlsCanvas;
+        protected D2DVisualizationCtrlCop2Sensors[] m_arrCopCtrls;
+        protected MatrixSensorPreviewChartControl m_ChartPreviewCtrl;
+        protected MatrixSensorChartControl m_GaitProfileChartCtrl;
+        public ChartUpdateMode UpdateMode { get; set; } = ChartUpdateMode.Complete;
+        protected int m_ChartItemsSize = 0;
+
+        protected Point2F[][] m_arrMassPointsOnVisCache;
+        protected List<DateTime>[] m_arrVisMasspointTimestamps;
+        protected bool m_bLiveCopWasActive;
+        protected bool m_bRenderingStoppedUnexpected;
+        protected bool m_PageResettedForLoad = false;
+
+        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingChartMarkers = new Dictionary<string, MarkerPoint>();
+        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingPreviewChartMarkers = new Dictionary<string, MarkerPoint>();
+        protected readonly Dictionary<string, MarkerArea> m_dictCuttingChartMarkerAreas = new Dictionary<string, MarkerArea>();
+        protected readonly Dictionary<string, MarkerArea> m_dictCuttingPreviewChartMarkerAreas = new Dictionary<string, MarkerArea>();
+        protected int m_nCuttingStartFrame = -1;
+        protected int m_nCuttingEndFrame = -1;
+
+        protected List<LiveMarkerItem> m_LiveMarkerList = new List<LiveMarkerItem>();
+        public List<LiveMarkerItem> LiveMarkerList => m_LiveMarkerList;
+        protected List<MatrixIMUData> m_lstCurrentIMUData = new List<MatrixIMUData>();
+
+        /// <summary>Scale of the record (N); the view's scale is set from it.</summary>
+        protected float m_MinNmScale = 0;
+        protected float m_MaxNmScale = 100;
+        protected string m_strCurrentLoadedRecordFile;
+        protected bool m_IsRecordStopping = false;
+
+        protected readonly Storyboard OpenCmdBar = new Storyboard();
+        protected readonly Storyboard CloseCmdBar = new Storyboard();
+
+        public bool UseHighlightning { get; set; }
+        public int MaxMasspointsOnVisualizerDefinedByTime { get; set; }
+
+        public Visibility VisualizationPage_Visibility
+        {
+            get { return m_VisualizationPage_Visibility; }
+            set { m_VisualizationPage_Visibility = value; NotifyPropertyChanged(); }
+        }
+        private Visibility m_VisualizationPage_Visibility = Visibility.Collapsed;
+
+        public bool ShowMasspointsOnVisualizer { get { return m_ShowMasspointsOnVisualizer; } set { m_ShowMasspointsOnVisualizer = value; NotifyPropertyChanged(); } }
+        private bool m_ShowMasspointsOnVisualizer;
+        public bool ShowLiveCop { get { return m_ShowLiveCop; } set { m_ShowLiveCop = value; NotifyPropertyChanged(); } }
+        private bool m_ShowLiveCop;
+        /// <summary>True while the command bar of the page is open.</summary>
+        public bool IsOpen { get { return m_IsOpen; } set { m_IsOpen = value; NotifyPropertyChanged(); } }
+        private bool m_IsOpen;
+        public string PatientLabelText { get { return m_PatientLabelText; } set { m_PatientLabelText = value; NotifyPropertyChanged(); } }
+        private string m_PatientLabelText = "";
+        public bool CmdCloseLiveViewButton_IsEnabled { get { return m_CmdCloseLiveViewButton_IsEnabled; } set { m_CmdCloseLiveViewButton_IsEnabled = value; NotifyPropertyChanged(); } }
+        private bool m_CmdCloseLiveViewButton_IsEnabled;
+        public bool RecordDataButton_IsEnabled { get { return m_RecordDataButton_IsEnabled; } set { m_RecordDataButton_IsEnabled = value; NotifyPropertyChanged(); } }
+        private bool m_RecordDataButton_IsEnabled = true;
+        public bool RecordButtonOption_IsEnabled { get { return m_RecordButtonOption_IsEnabled; } set { m_RecordButtonOption_IsEnabled = value; NotifyPropertyChanged(); } }
+        private bool m_RecordButtonOption_IsEnabled = true;
 
         #endregion
 
@@ -175,7 +346,7 @@ namespace VisuPress
                 float[][] frames = Enumerable.Range(0, frameCount).Select(f => record.GetFrame(s, f) ?? new float[0]).ToArray();
                 m_arrClientsFrameSensorValueLine[s] = frames;
                 SensorThresholdParameters thresholds = record.SensorThresholdParameters != null && s < record.SensorThresholdParameters.Length ? record.SensorThresholdParameters[s] : null;
-                float[][] tared = frames.Select(f => thresholds == null ? f : thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(f))).ToArray();
+                float[][] tared = frames.Select(f => thresholds == null ? f : thresholds.TaraSensorValues(f)).ToArray();
                 m_arrClientFrameGaitProfileRawValuesLine[s] = new[] { frames.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
                 m_arrClientFrameGaitProfileTaredValuesLine[s] = new[] { tared.Select(f => f.Where(v => v > 0).Sum()).ToArray() };
                 m_Analyse_MaxPressureFrameRaw[s] = AnalyseFrameOf(CellMaximum(frames), record);
@@ -183,6 +354,27 @@ namespace VisuPress
                 m_Analyse_AvgPressureFrameRaw[s] = AnalyseFrameOf(CellAverage(frames), record);
                 m_Analyse_AvgPressureFrameTared[s] = AnalyseFrameOf(CellAverage(tared), record);
             }
+        }
+
+        /// <summary>Drops what CalculateRecordAnalyseData took from the record.</summary>
+        protected void FreeRecordAnalyseData()
+        {
+            m_arrClientsFrameSensorValueLine = new float[0][][];
+            m_arrClientFrameGaitProfileRawValuesLine = null;
+            m_arrClientFrameGaitProfileTaredValuesLine = null;
+            m_arrFramesTimeKeyLine = new TimeSpan[0];
+            ResetAnalyseFrames();
+        }
+
+        /// <summary>Drops the statistic frames (selected frame, cell maximum and average; raw and tared).</summary>
+        protected void ResetAnalyseFrames()
+        {
+            m_Analyse_CurrentlySelectedFrameRaw = null;
+            m_Analyse_CurrentlySelectedFrameTared = null;
+            m_Analyse_AvgPressureFrameRaw = null;
+            m_Analyse_AvgPressureFrameTared = null;
+            m_Analyse_MaxPressureFrameRaw = null;
+            m_Analyse_MaxPressureFrameTared = null;
         }
 
         private MatrixSensorsAnalyseFrame AnalyseFrameOf(float[] values, MatrixSensorDataRecordBase record)
@@ -232,7 +424,7 @@ namespace VisuPress
                     {
                         float[] values = m_arrClientsFrameSensorValueLine[sensorIdx][frame];
                         Point? rawCop = raw ? visualizer.FastCalculateCurrentMasspoint(values, thresholds, false) : null;
-                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(thresholds.TaraSensorValues(ArrayHelper.FilterNegativeValues(values)), thresholds, true) : null;
+                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(thresholds.TaraSensorValues(values), thresholds, true) : null;
                         lines.Add(string.Join(delimiter, ExportTime(frame, absoluteTimeStamps), frame, sensorIdx, rawCop?.X, rawCop?.Y, taredCop?.X, taredCop?.Y));
                     }
                 }

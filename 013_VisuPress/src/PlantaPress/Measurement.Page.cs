@@ -367,7 +367,7 @@ namespace VisuPress.PlantaPress
             if (visIdx < 0 || visIdx >= VizViewSingleton.VisualizationCount || !VizViewSingleton.IsVisualizerInitialized(visIdx))
                 return;
             if (ShowTara && deviceSet.GetSensorDataByIndex(sensorIdx) != null)
-                values = deviceSet.GetSensorDataByIndex(sensorIdx).SensorThresholdParameters.TaraSensorValues(ArrayHelper.FilterNegativeValues(values));
+                values = deviceSet.GetSensorDataByIndex(sensorIdx).SensorThresholdParameters.TaraSensorValues(values);
             VizViewSingleton.GetVisualizer(visIdx).ComputeVizualizationEventBased(values, MINSCALE, MAXSCALE);
         }
 
@@ -395,12 +395,7 @@ namespace VisuPress.PlantaPress
 
         protected void ResetCompleteStatisticNow(bool notify)
         {
-            m_Analyse_CurrentlySelectedFrameRaw = null;
-            m_Analyse_CurrentlySelectedFrameTared = null;
-            m_Analyse_AvgPressureFrameRaw = null;
-            m_Analyse_AvgPressureFrameTared = null;
-            m_Analyse_MaxPressureFrameRaw = null;
-            m_Analyse_MaxPressureFrameTared = null;
+            ResetAnalyseFrames();
             if (notify)
                 NotifyPropertyChanged(nameof(CurrentShownVisualization));
         }
@@ -419,11 +414,7 @@ namespace VisuPress.PlantaPress
         {
             CurrentDataRecord = null;
             CurrentFastDataRecord = null;
-            m_arrClientsFrameSensorValueLine = new float[0][][];
-            m_arrClientFrameGaitProfileRawValuesLine = null;
-            m_arrClientFrameGaitProfileTaredValuesLine = null;
-            m_arrFramesTimeKeyLine = new TimeSpan[0];
-            ResetCompleteStatisticNow(false);
+            FreeRecordAnalyseData();
             await Task.CompletedTask;
         }
 
@@ -792,11 +783,8 @@ namespace VisuPress.PlantaPress
             foreach (RecordInfoCore core in records)
             {
                 RecordInfo record = await RecordInfo.FromCore(core);
-                if (record.RecordFile != null && File.Exists(record.RecordFile))
-                    File.Delete(record.RecordFile);
-                string infoFile = record.RecordFile == null ? null : RecordInfo.GetTmpInfoFilenameForStorageFile(record.RecordFile);
-                if (infoFile != null && File.Exists(infoFile))
-                    File.Delete(infoFile);
+                if (record.RecordFile != null)
+                    await DeleteRecordFilesAsync(record.RecordFile);
                 if (CurrentDataRecord != null && CurrentDataRecord.RecordId == record.Id)
                     await FreeCurrentRecordAndPlaySyncAndAnalyseData();
             }

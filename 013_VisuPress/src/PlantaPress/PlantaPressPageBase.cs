@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Direct2D;
@@ -82,21 +81,8 @@ namespace VisuPress.PlantaPress
 
         #region Locks and signals of the asynchronous button handlers
 
-        protected readonly object AsyncCmdBarBtnLock = new object();
-        protected bool IsAsyncCmdBarBtnClickFinished = true;
         protected readonly object AsyncStartViewBtnLock = new object();
         protected bool PlantaPress_IsAsyncStartViewBtnClickFinished = true;
-        protected readonly object AsyncDownloadQueueLock = new object();
-        protected readonly object AsyncLoadDeviceRecordListLock = new object();
-        protected bool IsAsyncLoadDeviceRecordListFinished = true;
-        protected readonly object AsyncOnConnectionStageChangedLock = new object();
-        protected bool IsAsyncOnConnectionStageChangedFinished = true;
-
-        protected bool ReConnectDialogIsOpen = false;
-
-        protected readonly ManualResetEvent SignalEvent_ChooseRecordHandlingFinished = new ManualResetEvent(false);
-        protected readonly ManualResetEvent SignalEvent_DownloadAndSaveRecordFinished = new ManualResetEvent(false);
-        protected readonly ManualResetEvent SignalEvent_PageUnloadingFinished = new ManualResetEvent(false);
 
         protected CancellationTokenSource PlayingDataCancellationTokenSource;
         protected CancellationTokenSource VizualizationCancellationTokenSource;
@@ -128,10 +114,6 @@ namespace VisuPress.PlantaPress
         #endregion
 
         #region Connection state
-
-        public ConnectionStages CurrentConnectionStage { get; protected set; } = ConnectionStages.NothingConnected;
-        public int CurrentConnectedClients { get; protected set; }
-        public int CurrentConnectedSensors { get; protected set; }
 
         /// <summary>Forgets what was known about the connected clients and their records.</summary>
         protected void ResetClientsConnectionInfos()
@@ -234,8 +216,6 @@ namespace VisuPress.PlantaPress
         public float MINSCALE { get; set; } = 0;
         public float MINSCALE_DISPLAY { get; set; } = 0;
         public float MAXSCALE { get; set; } = 100;
-        protected float m_MinNmScale = 0;
-        protected float m_MaxNmScale = 100;
 
         public double RecordTimeInMinutes
         {
@@ -285,8 +265,6 @@ namespace VisuPress.PlantaPress
         public PlantaPressDataRecord CurrentFastDataRecord { get; protected set; }
         public bool IsFastDataRecordInitialized => CurrentFastDataRecord != null && CurrentFastDataRecord.FrameCount > 0;
         public string CurrentLoadedRecordDescription { get; set; } = "";
-        protected string m_strCurrentLoadedRecordFile;
-        protected bool m_IsRecordStopping = false;
 
         /// <summary>The records of the current master data.</summary>
         public List<RecordInfo> RecordList { get; protected set; } = new List<RecordInfo>();
@@ -334,8 +312,8 @@ namespace VisuPress.PlantaPress
             }
             finally
             {
-                if (showWaitScreen && waitScreenCtrl != null)
-                    await Dispatcher.InvokeAsync(() => { waitScreenCtrl.Visibility = Visibility.Collapsed; waitScreenCtrl.IsActive = false; });
+                if (showWaitScreen)
+                    HideElementWaitScreen(waitScreenCtrl);
             }
         }
 
@@ -401,34 +379,11 @@ namespace VisuPress.PlantaPress
 
         #region Device records and download
 
-        public Dictionary<DateTime, DeviceFileInfo> DictDeviceRecordFiles { get; } = new Dictionary<DateTime, DeviceFileInfo>();
-        protected List<DeviceFileInfo> m_lstDevRecordsSelection = new List<DeviceFileInfo>();
-        protected List<DeviceFileInfo> m_lstSelectedDevRecordItems = new List<DeviceFileInfo>();
-        protected List<DeviceFileInfo> m_lstDownloadFiles = new List<DeviceFileInfo>();
-        protected int m_CurrentDownloadFileIndex = 0;
-        protected CancellationTokenSource m_ReadDeviceFileListCancellationTokenSource = new CancellationTokenSource();
-        protected TaskCompletionSource<(ushort, bool)> m_FileListInfoUpdatedWaiter;
         protected ushort m_ExpectedMasterDevAddr;
         protected ushort m_ExpectedClientDevAddr;
 
         /// <summary>Files waiting to be downloaded one after the other.</summary>
         protected Queue<DeviceFileInfo> DownloadFileList { get; } = new Queue<DeviceFileInfo>();
-        internal List<DownloadFinishedState> DownloadingRecordsSuccessStates { get; } = new List<DownloadFinishedState>();
-        internal List<DownloadHandleState> DownloadingRecordsHandleStates { get; } = new List<DownloadHandleState>();
-        protected bool DownloadingRecord { get; set; }
-        protected bool FileDownloadIsAborted { get; set; }
-        protected bool UserChoiceOpenJustDownloadedFile { get; set; }
-        protected bool m_bRecordWasRunningWhileConnecting = false;
-
-        /// <summary>Measures how long the downloaded data takes to be processed.</summary>
-        protected Benchmark ProcessRecordData { get; } = new Benchmark("ProcessRecordData");
-        protected List<string> ProgressMessages { get; set; }
-        protected bool[] StreamRecordEnded = new bool[0];
-        protected bool[] StreamRecordFinishResult = new bool[0];
-        protected long[] m_arrReadCountRecordDataFramesSensor = new long[0];
-        protected string m_OnEndRecordTransferData_RecordDescriptionFromRecordHeader;
-        protected DateTime? m_OnEndRecordTransferData_OriginalTimeStamp;
-        protected Guid? m_OnEndRecordTransferData_RecordGuid;
 
         /// <summary>The pressure and IMU frames of each client handed over by the last download.</summary>
         private SortedDictionary<DateTime, float[]>[] m_DownloadedPressureData = new SortedDictionary<DateTime, float[]>[0];
@@ -573,8 +528,6 @@ namespace VisuPress.PlantaPress
 
         #region Live markers
 
-        protected List<LiveMarkerItem> m_LiveMarkerList = new List<LiveMarkerItem>();
-        public List<LiveMarkerItem> LiveMarkerList => m_LiveMarkerList;
         /// <summary>Start (UTC) of the device record the live markers belong to.</summary>
         public DateTime? RecordTimestampForLiveMarkerUtc { get; set; }
         /// <summary>Start of the device record per client, as the device writes it (hex).</summary>
@@ -591,17 +544,26 @@ namespace VisuPress.PlantaPress
             return Path.Combine(folder, name + ".json");
         }
 
+        /// <summary>Serial numbers of the current device set's insoles (none without master data).</summary>
+        private IEnumerable<string> LiveMarkerDeviceSerialNumbers()
+        {
+            DeviceSetInfo_PlantaPress deviceSet = CurrentDeviceSetInfo;
+            if (deviceSet == null || CurrentMasterData == null)
+                yield break;
+            for (int clientIdx = 0; clientIdx < deviceSet.SensorConnectionCount; clientIdx++)
+            {
+                string serialNumber = deviceSet.GetSensorDataByIndex(clientIdx)?.DeviceSerialNumber;
+                if (!string.IsNullOrEmpty(serialNumber))
+                    yield return serialNumber;
+            }
+        }
+
         /// <summary>Saves the live markers of the running record for every connected insole.</summary>
         protected async Task SaveLiveMarkerList()
         {
-            if (CurrentDeviceSetInfo == null || CurrentMasterData == null)
-                return;
-            for (int clientIdx = 0; clientIdx < CurrentDeviceSetInfo.SensorConnectionCount; clientIdx++)
+            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
             {
-                MatrixDeviceSetInfo.MatrixSensorData sensorData = CurrentDeviceSetInfo.GetSensorDataByIndex(clientIdx);
-                if (sensorData == null || string.IsNullOrEmpty(sensorData.DeviceSerialNumber))
-                    continue;
-                string file = GetLiveMarkerFilepath(sensorData.DeviceSerialNumber, RecordTimestampForLiveMarkerUtc);
+                string file = GetLiveMarkerFilepath(serialNumber, RecordTimestampForLiveMarkerUtc);
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
                 await CustomSerializer.SaveToFile(new LiveMarkerListContainer() { TimeStamp = RecordTimestampForLiveMarkerUtc, LiveMarkerList = m_LiveMarkerList }, file, false, false, true);
             }
@@ -615,14 +577,9 @@ namespace VisuPress.PlantaPress
         {
             m_LiveMarkerList.Clear();
             NotifyPropertyChanged(nameof(LiveMarkerList));
-            if (CurrentDeviceSetInfo == null || CurrentMasterData == null)
-                return;
-            for (int clientIdx = 0; clientIdx < CurrentDeviceSetInfo.SensorConnectionCount; clientIdx++)
+            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
             {
-                MatrixDeviceSetInfo.MatrixSensorData sensorData = CurrentDeviceSetInfo.GetSensorDataByIndex(clientIdx);
-                if (sensorData == null || string.IsNullOrEmpty(sensorData.DeviceSerialNumber))
-                    continue;
-                string folder = Path.GetDirectoryName(GetLiveMarkerFilepath(sensorData.DeviceSerialNumber, null));
+                string folder = Path.GetDirectoryName(GetLiveMarkerFilepath(serialNumber, null));
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
             }
@@ -652,27 +609,15 @@ namespace VisuPress.PlantaPress
 
         #region Visualization and analysis state
 
-        protected Direct2DControl[] m_arrVisCtrlsCanvas;
-        protected D2DVisualizationCtrlSensor[] m_arrVisCtrls;
-        protected Direct2DControl[] m_arrCopCtrlsCanvas;
-        protected D2DVisualizationCtrlCop2Sensors[] m_arrCopCtrls;
-        protected MatrixSensorPreviewChartControl m_ChartPreviewCtrl;
-        protected MatrixSensorChartControl m_GaitProfileChartCtrl;
         public Direct2DControl[] VisCtrlsCanvas => m_arrVisCtrlsCanvas;
         public D2DVisualizationCtrlSensor[] VisCtrls => m_arrVisCtrls;
         public Direct2DControl[] CopCtrlsCanvas => m_arrCopCtrlsCanvas;
         public D2DVisualizationCtrlCop2Sensors[] CopCtrls => m_arrCopCtrls;
         public MatrixSensorChartControl GaitProfileChartCtrl => m_GaitProfileChartCtrl;
         public MatrixSensorPreviewChartControl ChartPreviewCtrl => m_ChartPreviewCtrl;
-        public ChartUpdateMode UpdateMode { get; set; } = ChartUpdateMode.Complete;
 
-        protected Point2F[][] m_arrMassPointsOnVisCache;
-        protected List<DateTime>[] m_arrVisMasspointTimestamps;
         protected List<DateTime>[] m_arrCopMasspointTimestamps;
         protected Point2F[][] m_arrLiveCopCache;
-        protected bool m_bLiveCopWasActive;
-        protected bool m_bRenderingStoppedUnexpected;
-        protected bool m_PageResettedForLoad = false;
         protected bool m_PageResettedForUnload = false;
         /// <summary>Redraws the Direct2D controls while nothing else triggers a redraw.</summary>
         protected readonly DispatcherTimer Direct2DCtrls_IdleRefreshTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(500) };
@@ -725,17 +670,9 @@ namespace VisuPress.PlantaPress
 
         protected int StartChartIndex = 0;
         protected int m_ChartItemIndex = 0;
-        protected int m_ChartItemsSize = 0;
         protected int m_ChartPage = 0;
         protected int m_FramePositionSliderXValue = 0;
         protected Thickness m_GaitProfileChartMargin = new Thickness(0);
-
-        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingChartMarkers = new Dictionary<string, MarkerPoint>();
-        protected readonly Dictionary<string, MarkerPoint> m_dictCuttingPreviewChartMarkers = new Dictionary<string, MarkerPoint>();
-        protected readonly Dictionary<string, MarkerArea> m_dictCuttingChartMarkerAreas = new Dictionary<string, MarkerArea>();
-        protected readonly Dictionary<string, MarkerArea> m_dictCuttingPreviewChartMarkerAreas = new Dictionary<string, MarkerArea>();
-        protected int m_nCuttingStartFrame = -1;
-        protected int m_nCuttingEndFrame = -1;
 
         #endregion
 
@@ -747,13 +684,6 @@ namespace VisuPress.PlantaPress
             set { m_StartViewPage_Visibility = value; NotifyPropertyChanged(); NotifyPropertyChanged("CloseLiveViewButtonVisibility"); NotifyPropertyChanged("MoreButtonVisibility"); }
         }
         private Visibility m_StartViewPage_Visibility = Visibility.Collapsed;
-
-        public Visibility VisualizationPage_Visibility
-        {
-            get { return m_VisualizationPage_Visibility; }
-            set { m_VisualizationPage_Visibility = value; NotifyPropertyChanged(); }
-        }
-        private Visibility m_VisualizationPage_Visibility = Visibility.Collapsed;
 
         public bool IsPlayControlVisible
         {
@@ -767,30 +697,13 @@ namespace VisuPress.PlantaPress
 
         public bool ShowTara { get { return m_ShowTara; } set { m_ShowTara = value; NotifyPropertyChanged(); } }
         private bool m_ShowTara;
-        public bool ShowMasspointsOnVisualizer { get { return m_ShowMasspointsOnVisualizer; } set { m_ShowMasspointsOnVisualizer = value; NotifyPropertyChanged(); } }
-        private bool m_ShowMasspointsOnVisualizer;
-        public bool ShowLiveCop { get { return m_ShowLiveCop; } set { m_ShowLiveCop = value; NotifyPropertyChanged(); } }
-        private bool m_ShowLiveCop;
         public bool ShowRelativeTimeKey { get { return m_ShowRelativeTimeKey; } set { m_ShowRelativeTimeKey = value; NotifyPropertyChanged(); NotifyPropertyChanged("TimeKeyLabelText"); } }
         private bool m_ShowRelativeTimeKey = true;
-        /// <summary>True while the command bar of the page is open.</summary>
-        public bool IsOpen { get { return m_IsOpen; } set { m_IsOpen = value; NotifyPropertyChanged(); } }
-        private bool m_IsOpen;
         public bool IsSetFlagMode { get; set; }
-        public bool UseHighlightning { get; set; }
         public bool ShowInterpolationSwitch { get; set; }
         public bool ShowLeftValues => true;
-        public string PatientLabelText { get { return m_PatientLabelText; } set { m_PatientLabelText = value; NotifyPropertyChanged(); } }
-        private string m_PatientLabelText = "";
-        public int MaxMasspointsOnVisualizerDefinedByTime { get; set; }
         public bool DoOutputBenchmarkResults { get; protected set; }
         public SensorInterpolationVariant CurrentSensorInterpolationVariant { get; protected set; }
-        public bool CmdCloseLiveViewButton_IsEnabled { get { return m_CmdCloseLiveViewButton_IsEnabled; } set { m_CmdCloseLiveViewButton_IsEnabled = value; NotifyPropertyChanged(); } }
-        private bool m_CmdCloseLiveViewButton_IsEnabled;
-        public bool RecordDataButton_IsEnabled { get { return m_RecordDataButton_IsEnabled; } set { m_RecordDataButton_IsEnabled = value; NotifyPropertyChanged(); } }
-        private bool m_RecordDataButton_IsEnabled = true;
-        public bool RecordButtonOption_IsEnabled { get { return m_RecordButtonOption_IsEnabled; } set { m_RecordButtonOption_IsEnabled = value; NotifyPropertyChanged(); } }
-        private bool m_RecordButtonOption_IsEnabled = true;
         /// <summary>Timer records are offered when the clients support them and no record of another session runs.</summary>
         public bool TimerRecordingAllowed => !m_bRecordWasRunningWhileConnecting && VisuPressApp.PlantaPress_TimerRecordingAllowed;
 
@@ -802,14 +715,10 @@ namespace VisuPress.PlantaPress
         /// <summary>True exports absolute time stamps instead of times relative to the record's start.</summary>
         protected bool m_bUseAbsoluteTimeStamps = false;
 
-        protected readonly Storyboard OpenCmdBar = new Storyboard();
-        protected readonly Storyboard CloseCmdBar = new Storyboard();
-
         #endregion
 
         #region IMU
 
-        protected List<MatrixIMUData> m_lstCurrentIMUData = new List<MatrixIMUData>();
         protected Visibility[] m_IMUVisibility = new Visibility[] { Visibility.Collapsed, Visibility.Collapsed };
         /// <summary>Sign of the acceleration axes of the left insole as shown.</summary>
         protected readonly (float X, float Y, float Z) LeftIMUAccelerationMultipliers = (1f, 1f, 1f);

@@ -37,12 +37,6 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// The records found on the connected mats, by their time stamp; a record of several mats
-        /// is one entry.
-        /// </summary>
-        public Dictionary<DateTime, DeviceFileInfo> DictDeviceRecordFiles { get; } = new Dictionary<DateTime, DeviceFileInfo>();
-
-        /// <summary>
         /// Shows the start view: the mats are connected for their record list and the records of
         /// the master data are listed.
         /// </summary>
@@ -187,8 +181,7 @@ namespace VisuPress.SeatMat
                     bAllDeleted = false;
                     continue;
                 }
-                bAllDeleted &= await MatrixSensorDataRecordBase.DeleteRecordDataAsync(recordFile);
-                await RecordInfoCore.DeleteRecordInfoCoreFileAsync(Path.GetDirectoryName(recordFile), RecordInfoCore.GetTmpInfoFilenameForStorageFile(recordFile));
+                bAllDeleted &= await DeleteRecordFilesAsync(recordFile);
             }
             return bAllDeleted;
         }
@@ -251,14 +244,7 @@ namespace VisuPress.SeatMat
         {
             await StopDataPlaying();
             CurrentDataRecord = null;
-            m_arrClientsFrameSensorValueLine = new float[0][][];
-            m_arrFramesTimeKeyLine = new TimeSpan[0];
-            m_Analyse_CurrentlySelectedFrameRaw = null;
-            m_Analyse_CurrentlySelectedFrameTared = null;
-            m_Analyse_AvgPressureFrameRaw = null;
-            m_Analyse_AvgPressureFrameTared = null;
-            m_Analyse_MaxPressureFrameRaw = null;
-            m_Analyse_MaxPressureFrameTared = null;
+            FreeRecordAnalyseData();
             CurrentFrame = 0;
         }
         #endregion
