@@ -198,6 +198,25 @@ namespace VisuPress.Desktop.Tests
                 Assert.Equal("Record: 24.03.14 10:30:05 123", info.RecordDateTimeLabel);
             }
         }
+
+        [Fact]
+        public void RecordListShowsParentsNewestFirstEachWithItsChildren()
+        {
+            Func<string, string, string, RecordInfo> record = (id, parentId, start) => new RecordInfo() { Id = id, ParentRecordId = parentId, RecordStart = start };
+            var records = new List<RecordInfo>()
+            {
+                record("a", "", "2024-01-01T00:00:00Z"),
+                record("b", "", "2024-03-01T00:00:00Z"),
+                record("a1", "a", "2024-01-02T00:00:00Z"),
+                record("x1", "x", "2024-05-01T00:00:00Z"),
+                record("a2", "A", "2024-01-03T00:00:00Z")
+            };
+
+            // the record selection of both measurement pages
+            var ordered = RecordInfo.SortParentsWithChildren(records);
+
+            Assert.Equal(new[] { "b", "a", "a2", "a1" }, ordered.Select(r => r.Id));
+        }
         #endregion
 
         #region Binary record conversion

@@ -1,5 +1,4 @@
 ﻿using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -7,7 +6,6 @@ using FTD2XX_NET.Simulation;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.Pressure;
-using MeasuringComponents;
 using VisuPress.SeatMat;
 using Xunit;
 
@@ -16,9 +14,8 @@ namespace VisuPress.Desktop.Tests
     /// <summary>
     /// The WPF-free part of the seat-mat measurement page (013): the mat's records read as
     /// SeatMatDeviceFile and downloaded through the connection manager (012) from the seat mat of
-    /// the stand-in hub (stubs/FTD2XX), its automatic scale (SeatMatScale.cs) and the order of its
-    /// record list (006's RecordInfo). The page itself needs PresentationCore, which Mono lacks; both
-    /// 013 files are compiled in here.
+    /// the stand-in hub (stubs/FTD2XX) and its automatic scale (SeatMatScale.cs). The page itself
+    /// needs PresentationCore, which Mono lacks; both 013 files are compiled in here.
     /// </summary>
     public class SeatMatPageTests : StandInHubTests<SeatMatPageTests.OneSeatMat>
     {
@@ -62,25 +59,6 @@ namespace VisuPress.Desktop.Tests
             Assert.Equal(18f, SeatMatScale.AutoMaximum(frames, 0f));
             Assert.Equal(0f, SeatMatScale.AutoMinimum(frames));
             Assert.Equal(30f, SeatMatScale.AutoMaximum(new[] { new[] { 1f } }, 30f));
-        }
-
-        [Fact]
-        public void RecordListShowsParentsNewestFirstEachWithItsChildren()
-        {
-            Func<string, string, string, RecordInfo> record = (id, parentId, start) => new RecordInfo() { Id = id, ParentRecordId = parentId, RecordStart = start };
-            var records = new List<RecordInfo>()
-            {
-                record("a", "", "2024-01-01T00:00:00Z"),
-                record("b", "", "2024-03-01T00:00:00Z"),
-                record("a1", "a", "2024-01-02T00:00:00Z"),
-                record("x1", "x", "2024-05-01T00:00:00Z"),
-                record("a2", "A", "2024-01-03T00:00:00Z")
-            };
-
-            // the record selection of both measurement pages
-            var ordered = RecordInfo.SortParentsWithChildren(records);
-
-            Assert.Equal(new[] { "b", "a", "a2", "a1" }, ordered.Select(r => r.Id));
         }
     }
 }
