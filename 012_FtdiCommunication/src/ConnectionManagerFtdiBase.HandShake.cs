@@ -352,8 +352,8 @@ namespace FtdiCommunication
                     int nClntIdx = evtTransaction.Address;
                     if (nClntIdx <= ConnectionCount)
                     {
-                        // For this event the ErrorFlag field carries whether any files are
-                        // present.
+                        // For this event the ErrorFlag field tells that the device could not
+                        // update the file list; it reaches the listeners as isError.
                         bool bFilesPresent = evtTransaction.ErrorFlag;
                         // The payload is decoded as text using the endianness of the communication
                         // and passed on unchanged.

@@ -262,6 +262,7 @@ namespace FTD2XX_NET.Simulation
         private const ushort PROP_ALLSENSORPROPS = 0xFFFF, PROP_RECFILEHEADER = 0xFEF0, PROP_DESIREDSCANFREQ = 0xFEFC, PROP_USEDSCANFREQ = 0xFEFD;
         private const int MAX_SCANFREQ = 200;
         private const int MAX_TRANSFER_CHUNK = 48;
+        private const string FILELIST_INFO = "FileList.info";
 
         private static readonly ushort[] s_hubEvents = { EVT_CLIENTCONNECTED, EVT_CLIENTDISCONNECTED, EVT_HEARTBEAT };
         private static readonly ushort[] s_clientEvents = { EVT_SENSORCONNECTED, EVT_SENSORDISCONNECTED, EVT_HEARTBEAT, EVT_FILELISTUPDATED };
@@ -825,6 +826,25 @@ namespace FTD2XX_NET.Simulation
             return path.EndsWith("/") ? path : path + "/";
         }
 
+        /// <summary>
+        /// The list file a list update writes into the folder: the listed folders and files (itself
+        /// not among them) as 003's FileListCsvParser reads them, a record with its record info.
+        /// </summary>
+        private static byte[] FileListInfo(InsoleClient client)
+        {
+            StringBuilder csv = new StringBuilder("Version=1.0\r\nSep=;\r\nindex;type;size;name;info\r\n");
+            int index = 0;
+            foreach (string directory in client.ListedDirectories)
+                csv.Append(index++ + ";dir;0;" + directory + ";\r\n");
+            foreach (string file in client.ListedFiles)
+            {
+                Dictionary<string, string> info = file.EndsWith(".bin") ? RecordInfo(client, client.ListedPath + file) : null;
+                csv.Append(index++ + ";fil;" + client.Files[client.ListedPath + file].Length + ";" + file + ";\""
+                    + (info == null ? "" : Text(PairsBytes(info)).Replace("\"", "\"\"")) + "\"\r\n");
+            }
+            return Encoding.UTF8.GetBytes(csv.ToString());
+        }
+
         private void HandleFileList(InsoleClient client, DeviceFrame request)
         {
             lock (client.Files)
@@ -839,11 +859,12 @@ namespace FTD2XX_NET.Simulation
                         return;
                     }
                     client.ListedPath = prefix;
-                    client.ListedFiles = below.Where(k => !k.Contains("/")).OrderBy(k => k).ToArray();
+                    client.ListedFiles = below.Where(k => !k.Contains("/") && k != FILELIST_INFO).OrderBy(k => k).ToArray();
                     client.ListedDirectories = below.Where(k => k.Contains("/")).Select(k => k.Substring(0, k.IndexOf('/'))).Distinct().OrderBy(k => k).ToArray();
+                    client.Files[prefix + FILELIST_INFO] = FileListInfo(client);
                     Reply(request, client, new byte[] { 0 });
-                    SendClientEvent(client, EVT_FILELISTUPDATED, Encoding.ASCII.GetBytes(string.Join(";", client.ListedFiles)),
-                        (byte)(client.ListedFiles.Length > 0 ? 1 : 0));
+                    // The event names the list file; its error flag stays clear, the list was written.
+                    SendClientEvent(client, EVT_FILELISTUPDATED, Encoding.ASCII.GetBytes(prefix + FILELIST_INFO));
                     return;
                 }
                 bool byIndex = request.Command == CMD_GETFILENAMEBYINDEX || request.Command == CMD_GETDIRNAMEBYINDEX;

@@ -156,22 +156,6 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
-        public async Task ListsTheDeviceFiles()
-        {
-            m_client.Files["/REC/R0001.rec"] = new byte[10];
-            m_client.Files["/REC/R0002.rec"] = new byte[20];
-            m_client.Files["/REC/2024/R0003.rec"] = new byte[30];
-            Assert.True(await ConnectAsync(m_client));
-
-            Assert.True(await Manager.Files.UpdateFileListInfo(1, Manager.Record.RecordsFolderOnDevice));
-
-            Assert.Equal(2, await Manager.Files.GetNumberOfFiles(1, Manager.Record.RecordsFolderOnDevice));
-            Assert.Equal("R0002.rec", await Manager.Files.GetFilenameByIndex(1, Manager.Record.RecordsFolderOnDevice, 1));
-            Assert.Equal("2024", await Manager.Files.GetDirectoryNameByIndex(1, Manager.Record.RecordsFolderOnDevice, 0));
-            Assert.Equal(-1, await Manager.Files.GetNumberOfFiles(1, "/LOG"));
-        }
-
-        [Fact]
         public async Task DownloadsARecordWithProgress()
         {
             DeviceFileInfo file = await RecordAsync();

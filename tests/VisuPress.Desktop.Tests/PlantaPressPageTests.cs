@@ -6,13 +6,15 @@ using System.Threading.Tasks;
 using FTD2XX_NET.Simulation;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
+using VisuPress.FileListInfo;
 using Xunit;
 
 namespace VisuPress.Desktop.Tests
 {
     /// <summary>
     /// The WPF-free part of the PlantaPress measurement page's record download (013): the page
-    /// lists an insole's records, reads each name as a PlantaPressDeviceFile (start and patient),
+    /// lists an insole's records from the device's FileList.info, reads each name as a
+    /// PlantaPressDeviceFile (start and patient),
     /// and downloads the record through the connection manager (012) against the stand-in hub of
     /// stubs/FTD2XX. The page itself (and PlantaPressDataRecord, on 006's WPF record model) needs
     /// PresentationCore, which Mono lacks; PlantaPressDeviceFile.cs is compiled in here.
@@ -46,9 +48,20 @@ namespace VisuPress.Desktop.Tests
             DateTime before = DateTime.UtcNow.AddSeconds(-2);
             await RecordAsync(patient, "walk");
 
-            // The page's record list: the .bin entries of the records folder as device files.
-            PlantaPressDeviceFile record = Assert.Single((await RecordFolderFileNamesAsync()).Where(name => name.EndsWith(".bin", StringComparison.OrdinalIgnoreCase))
-                .Select(name => new PlantaPressDeviceFile(Manager.Record.RecordsFolderOnDevice + name, null, 0)));
+            string folder = Manager.Record.RecordsFolderOnDevice;
+
+            // The page's record list (UpdateAndReadFileListInfoAsync): the device updates the
+            // folder's FileList.info (and tells so by OnFileListInfoUpdated, which goes through
+            // the WPF dispatcher); the page reads it with FileListCsvParser and takes the .bin
+            // rows, with their record info, as device files.
+            Assert.True(Manager.Files.IsFileListInfoSupported);
+            Assert.True(await Manager.Files.UpdateFileListInfo(1, folder));
+            byte[] fileList = await Manager.Files.DownloadFile(1, folder + "FileList.info");
+            Assert.Equal(FileListCsvParser.SupportedFormatVersion, FileListCsvParser.ReadHeader(fileList).FormatVersion);
+            FileEntry row = Assert.Single(FileListCsvParser.Parse(fileList), entry => entry.Type == "fil" && entry.Name.EndsWith(".bin"));
+            Assert.Equal(patient.ToString(), row.RecordInfo["PatientId"]);
+            Assert.True(Guid.TryParse(row.RecordInfo["RecordGuid"], out _));
+            var record = new PlantaPressDeviceFile(folder + row.Name, null, 0);
             Assert.True(record.IsInitialized);
             Assert.Equal(patient.ToString(), record.MasterDataId);
             Assert.InRange(record.TimestampUTC, before, DateTime.UtcNow.AddSeconds(2));

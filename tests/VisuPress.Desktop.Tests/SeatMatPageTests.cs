@@ -1,4 +1,6 @@
 ﻿using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -39,10 +41,17 @@ namespace VisuPress.Desktop.Tests
             Guid patient = Guid.NewGuid();
             await RecordAsync(patient, "sitting");
 
-            // The page lists the .bin entries with the seat-mat prefix as SeatMatDeviceFile.
-            SeatMatDeviceFile record = Assert.Single((await RecordFolderFileNamesAsync()).Where(name => name.StartsWith("SM_"))
-                .Select(name => new SeatMatDeviceFile(Manager.Record.RecordsFolderOnDevice + name, null, 0)).Where(file => file.IsInitialized));
+            // The page's listing without the list file (Measurement.5.xaml.cs): the count, then
+            // each file's path; the .bin entries with the seat-mat prefix as SeatMatDeviceFile,
+            // each one's record info read by its listed path.
+            string folder = Manager.Record.RecordsFolderOnDevice;
+            var paths = new List<string>();
+            for (int i = await Manager.Files.GetNumberOfFiles(1, folder) - 1; i >= 0; i--)
+                paths.Add(await Manager.Files.GetFilenameByIndex(1, folder, i));
+            SeatMatDeviceFile record = Assert.Single(paths.Where(path => path.EndsWith(".bin") && Path.GetFileName(path).StartsWith("SM_"))
+                .Select(path => new SeatMatDeviceFile(path, null, 0)).Where(file => file.IsInitialized));
             Assert.Equal(patient.ToString(), record.MasterDataId);
+            Assert.Equal(patient.ToString(), (await Manager.Record.GetRecordInfo(0, record.FilePathDevice))["PatientId"]);
 
             var download = await DownloadAsync(record);
 

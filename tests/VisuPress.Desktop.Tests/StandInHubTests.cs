@@ -86,18 +86,6 @@ namespace VisuPress.Desktop.Tests
             return Manager.Record.CurrentRecordDeviceFile;
         }
 
-        /// <summary>The names of the files in the records folder of the client at address 1.</summary>
-        protected async Task<List<string>> RecordFolderFileNamesAsync()
-        {
-            string folder = Manager.Record.RecordsFolderOnDevice;
-            Assert.True(await Manager.Files.UpdateFileListInfo(1, folder));
-            int count = await Manager.Files.GetNumberOfFiles(1, folder);
-            var names = new List<string>();
-            for (int i = 0; i < count; i++)
-                names.Add(await Manager.Files.GetFilenameByIndex(1, folder, i));
-            return names;
-        }
-
         /// <summary>Downloads a record: whether it ended successfully, its frames and its record info.</summary>
         protected async Task<(bool Ok, SortedDictionary<DateTime, float[]> Frames, Dictionary<string, string> Info)> DownloadAsync(DeviceFileInfo file, NotifyProgressFileTransferData progress = null)
         {

@@ -394,14 +394,18 @@ namespace FtdiCommunication.MatrixSensor
             return bDeleted;
         }
 
-        public Task<int> GetNumberOfFiles(ushort devAddr, string path)
+        /// <summary>The device lists the folder first: the count and the names read its last list.</summary>
+        public async Task<int> GetNumberOfFiles(ushort devAddr, string path)
         {
-            return Communication.GetNumberOfFiles(PnpDeviceId, devAddr, path);
+            await Communication.UpdateFileListInfo(PnpDeviceId, devAddr, path);
+            return await Communication.GetNumberOfFiles(PnpDeviceId, devAddr, path);
         }
 
-        public Task<string> GetFilenameByIndex(ushort devAddr, string path, int fileIndex)
+        /// <summary>The path of the file on the device (the device names it within the folder), as the pages use it.</summary>
+        public async Task<string> GetFilenameByIndex(ushort devAddr, string path, int fileIndex)
         {
-            return Communication.GetFilenameByIndex(PnpDeviceId, devAddr, path, fileIndex);
+            string name = await Communication.GetFilenameByIndex(PnpDeviceId, devAddr, path, fileIndex);
+            return name == null ? null : path.TrimEnd('/') + "/" + name;
         }
 
         public Task<int> GetNumberOfDirectories(ushort devAddr, string path)
