@@ -84,4 +84,24 @@ namespace FtdiCommunication.MatrixSensor
             get { lock (m_sessions) { return m_sessions.IndexOf(m_activeSession); } }
         }
     }
+
+    /// <summary>
+    /// A connection manager that is its own IConnectionSession (as the PlantaPress page casts its
+    /// manager to restore a session); the sessions are those of Sessions. A type of its own, as the
+    /// interface names WPF colours, which MatrixConnectionManager itself does without.
+    /// </summary>
+    public class MatrixConnectionManagerWithSessions<TMatrixDeviceSetInfo> : MatrixConnectionManager<TMatrixDeviceSetInfo>, IConnectionSession<TMatrixDeviceSetInfo>
+        where TMatrixDeviceSetInfo : MatrixDeviceSetInfo, new()
+    {
+        public bool ExistSession(string sessionId) { return Sessions.ExistSession(sessionId); }
+        public Task<bool> RemoveSession(string sessionId) { return Sessions.RemoveSession(sessionId); }
+        public Task<bool> SetSessionActive(string sessionId, string sessionLabel = "", Color? sessionColor = null) { return Sessions.SetSessionActive(sessionId, sessionLabel, sessionColor); }
+        public Task<SessionInfoCommunicationContainer> GetActiveSession() { return Sessions.GetActiveSession(); }
+        public SessionInfo<TMatrixDeviceSetInfo> GetSession(string sessionId) { return Sessions.GetSession(sessionId); }
+        public string CurrentActiveSessionId { get { return Sessions.CurrentActiveSessionId; } }
+        public string CurrentActiveSessionLabel { get { return Sessions.CurrentActiveSessionLabel; } }
+        public Color CurrentActiveSessionColor { get { return Sessions.CurrentActiveSessionColor; } }
+        public SolidColorBrush CurrentActiveSessionColorBrush { get { return Sessions.CurrentActiveSessionColorBrush; } }
+        public int CurrentActiveSessionIndex { get { return Sessions.CurrentActiveSessionIndex; } }
+    }
 }

@@ -35,7 +35,7 @@ namespace VisuPress
         {
             IMatrixConnectionManager[] connectionManagers = new IMatrixConnectionManager[Enum.GetValues(typeof(ConnectionManagerType)).Length];
             connectionManagers[(int)ConnectionManagerType.Setup] = SetSupportedVersions(new MatrixConnectionManager<MatrixDeviceSetInfo>(2));
-            connectionManagers[(int)ConnectionManagerType.PlantaPress] = SetSupportedVersions(new MatrixConnectionManager<DeviceSetInfo_PlantaPress>());
+            connectionManagers[(int)ConnectionManagerType.PlantaPress] = SetSupportedVersions(new MatrixConnectionManagerWithSessions<DeviceSetInfo_PlantaPress>());
             connectionManagers[(int)ConnectionManagerType.SeatMat] = SetSupportedVersions(new MatrixConnectionManager<DeviceSetInfo_SeatMat>());
             return connectionManagers;
         }
