@@ -110,6 +110,13 @@ namespace FtdiCommunication
             return IsValidConnectionIndex(nSensorConnectionIndex) && m_arrIsReading[nSensorConnectionIndex];
         }
 
+        /// <summary>The connection streams no more though no last stream frame came (its client dropped out).</summary>
+        protected void EndReading(int nSensorConnectionIndex)
+        {
+            if (IsValidConnectionIndex(nSensorConnectionIndex))
+                m_arrIsReading[nSensorConnectionIndex] = false;
+        }
+
         /// <summary>True while at least one connection streams data.</summary>
         protected virtual bool IsListeningForData
         {

@@ -230,21 +230,40 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
-        public async Task ClientDroppingOutWhileStreamingDisturbsItsConnection()
+        public async Task ClientDroppingOutWhileStreamingIsADisturbanceUntilItStreamsAgain()
         {
             Assert.True(await ConnectAsync(m_client));
-            var disturbed = new TaskCompletionSource<CommunicationInterruptionType>();
-            Manager.Connection.OnDisturbedCommunication += (s, idx, type) => Task.FromResult(disturbed.TrySetResult(type));
+            var disturbances = new List<CommunicationInterruptionType>();
+            var lost = new TaskCompletionSource<bool>();
+            Manager.Connection.OnDisturbedCommunication += (s, idx, type) => { lock (disturbances) { disturbances.Add(type); } return Task.FromResult(0); };
+            m_manager.OnNewHandshakeState += (s, id, type, state) => Task.FromResult(type == DeviceType.Client && state == HandshakeState.LostDevice && lost.TrySetResult(true));
             Assert.True(Manager.Measure.StartDataReading());
             Assert.True(SpinWait.SpinUntil(() => Manager.Measure.IsDataStreamingStarted(0), Wait));
 
             m_hub.DisconnectClient(m_client);
 
-            Assert.Equal(CommunicationInterruptionType.ClientDisconnected, await Within(disturbed.Task));
+            Assert.True(SpinWait.SpinUntil(() => disturbances.Count == 1, Wait));
+            Assert.Equal(CommunicationInterruptionType.ClientDisconnected, disturbances.Single());
             Assert.True(Manager.Connection.IsConnectionDisturbed(0));
             // The hub answers for the absent client; its last signal strength stays.
             Assert.Null(await Manager.DeviceSetup.Clients.GetClientDeviceProperty(Pnp, 1, BaseConstants.PROP_DEVICE_SERIALNUMBER));
             Assert.Equal((sbyte)-48, Manager.Connection.Clients.GetRSSI(0));
+            // The page stops the live view (before a record): the absent client sends no last frame.
+            Stopwatch watch = Stopwatch.StartNew();
+            Assert.True(await Manager.Measure.StopDataReading());
+            Assert.True(watch.ElapsedMilliseconds < CommunicationBase.TIMEOUTS[CommunicationBase.STREAM_STOPPED]);
+
+            // Back and streaming again: the disturbance is over; gone while not streaming, the client is lost.
+            m_hub.ConnectClient(m_client);
+            Assert.True(SpinWait.SpinUntil(() => Manager.Connection.IsCompatibleClientAndSensorConnected(0), Wait));
+            Assert.True(Manager.Measure.StartDataReading());
+            Assert.True(SpinWait.SpinUntil(() => disturbances.Count == 2, Wait));
+            Assert.Equal(CommunicationInterruptionType.NoDisturbance, disturbances.Last());
+            Assert.True(SpinWait.SpinUntil(() => Manager.Measure.IsDataStreamingStarted(0), Wait));
+            Assert.True(await Manager.Measure.StopDataReading());
+            m_hub.DisconnectClient(m_client);
+            Assert.True(await Within(lost.Task));
+            Assert.Equal(2, disturbances.Count);
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace FtdiCommunication.MatrixSensor
             if (m_listeningCts.IsCancellationRequested)
                 m_listeningCts = new CancellationTokenSource();
             m_bListeningForStreamData = true;
-            InternalUpdateDisturbedStateInfo(-1, CommunicationInterruptionType.NoDisturbance);
+            EndDisturbances();
         }
 
         /// <summary>Listens and lets every client with a sensor start its stream (in the background).</summary>
@@ -67,12 +67,17 @@ namespace FtdiCommunication.MatrixSensor
             return true;
         }
 
-        /// <summary>Stops the streams of the clients and waits for their last frames.</summary>
+        /// <summary>
+        /// Stops the streams of the clients and waits for their last frames; a client that dropped
+        /// out while streaming (its connection disturbed) sends none, its stream ends here.
+        /// </summary>
         public async Task<bool> PauseStreamingData()
         {
             bool bAll = true;
             foreach (int clientIdx in Enumerable.Range(0, (int)ConnectionCount).Where(IsCompatibleClientConnected))
                 bAll &= await Communication.StopStreamData(PnpDeviceId, ClientAddressFromIndex(clientIdx));
+            foreach (int clientIdx in Enumerable.Range(0, (int)ConnectionCount).Where(IsConnectionDisturbed))
+                EndReading(clientIdx);
             int nTimeout = CommunicationBase.TIMEOUTS[CommunicationBase.STREAM_STOPPED];
             return bAll & SpinWait.SpinUntil(() => !IsListeningForData, nTimeout);
         }

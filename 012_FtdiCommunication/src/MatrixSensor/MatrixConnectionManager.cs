@@ -129,8 +129,17 @@ namespace FtdiCommunication.MatrixSensor
                 Communication.ConnectionScreenCtrl.Description = "";
             Communication.ResetHandshakeStates();
             ResetConnectionStateInfos();
-            InternalUpdateDisturbedStateInfo(-1, CommunicationInterruptionType.NoDisturbance);
+            EndDisturbances();
             CurrentConnectedDeviceSet = new TMatrixDeviceSetInfo();
+        }
+
+        /// <summary>No connection is disturbed any more; the listeners hear it (for all connections) when one was.</summary>
+        private void EndDisturbances()
+        {
+            bool bWasDisturbed = CurrentCommunicationInterruptionType.Any(type => type != CommunicationInterruptionType.NoDisturbance);
+            InternalUpdateDisturbedStateInfo(-1, CommunicationInterruptionType.NoDisturbance);
+            if (bWasDisturbed)
+                Task.Run(() => base.NotifyForDisturbedCommunication(-1, CommunicationInterruptionType.NoDisturbance));
         }
 
         /// <summary>A new connection process: the screen it reports to, and cancellation armed again.</summary>
