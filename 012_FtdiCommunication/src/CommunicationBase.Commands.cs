@@ -146,6 +146,12 @@ namespace FtdiCommunication
             return await TransactStatusAsync(pnpDeviceId, devAddr, setCmd, BuildPropertyRecord(propId, propType, propValue));
         }
 
+        /// <summary>Sets the device's clock: the time as Unix milliseconds (8 bytes).</summary>
+        public async Task<bool> SetSystemTime(string pnpDeviceId, ushort devAddr, DateTime time)
+        {
+            return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_SETSYSTIME, GetUnixTimeStampBytes(time));
+        }
+
         protected async Task<bool> SaveConfigBase(string pnpDeviceId, ushort devAddr)
         {
             return await TransactStatusAsync(pnpDeviceId, devAddr, CMD_SAVECONFIG, null);

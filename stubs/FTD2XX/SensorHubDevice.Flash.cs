@@ -145,7 +145,7 @@ namespace FTD2XX_NET.Simulation
                 Reply(request, client, new[] { client.FlashStatus });
                 return;
             }
-            DateTime start = DateTime.UtcNow;
+            DateTime start = client.ClockUtc;
             string stamp;
             if (header.TryGetValue("TimeStamp", out stamp) && stamp.Length == 16)
                 start = DateTimeOffset.FromUnixTimeMilliseconds(BitConverter.ToInt64(Enumerable.Range(0, 8).Select(i => Convert.ToByte(stamp.Substring(2 * i, 2), 16)).ToArray(), 0)).UtcDateTime;

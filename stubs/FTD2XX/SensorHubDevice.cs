@@ -209,6 +209,9 @@ namespace FTD2XX_NET.Simulation
         /// <summary>Values of the IMU in the order of the IMU request bits: acceleration(3), magnetic field(3), angular rate(3), Euler angles(3), quaternion(4), linear acceleration(3), gravity(3), temperature(1).</summary>
         public float[] ImuValues { get; } = new float[23];
         public bool SDLogEnabled { get; set; }
+        /// <summary>The client's clock (UTC), which runs on from where it was set.</summary>
+        public DateTime ClockUtc { get { return DateTime.UtcNow + m_clockOffset; } set { m_clockOffset = value - DateTime.UtcNow; } }
+        private TimeSpan m_clockOffset;
         /// <summary>Begin of the names of the records the client writes.</summary>
         public string RecordFilePrefix { get; protected set; } = "PP_";
 
@@ -250,7 +253,7 @@ namespace FTD2XX_NET.Simulation
         private const ushort CMD_ERROR = 0, CMD_GETDEVICEPROPERTY = 1, CMD_SETDEVICEPROPERTY = 2, CMD_POLLDATA = 3, CMD_STARTSTREAM = 4,
             CMD_STOPSTREAM = 5, CMD_STARTRECORD = 6, CMD_STOPRECORD = 7, CMD_GETRECORDINFO = 8, CMD_GETRECORDDATA = 9, CMD_STOPGETRECORDDATA = 10,
             CMD_DELETERECORD = 11, CMD_POLLDATACALIBRATION = 12, CMD_FACTORYRESET = 13, CMD_STARTSTREAMCALIBRATION = 14, CMD_SAVECONFIG = 15,
-            CMD_SETGAINMODE = 16, CMD_GETGAINMODE = 17, CMD_SETTARA = 18, CMD_GETTARA = 19, CMD_GETSDLOGFLAG = 190, CMD_SETSDLOGFLAG = 191,
+            CMD_SETGAINMODE = 16, CMD_GETGAINMODE = 17, CMD_SETTARA = 18, CMD_GETTARA = 19, CMD_SETSYSTIME = 177, CMD_GETSDLOGFLAG = 190, CMD_SETSDLOGFLAG = 191,
             CMD_BEGINUPDATETRANSFER = 192, CMD_GETUPDATETRANSFERDATA = 193, CMD_ENDUPDATETRANSFER = 194,
             CMD_GETCONNECTEDCLIENTS = 164, CMD_GETSENSORPROPERTY = 183, CMD_SETSENSORPROPERTY = 184, CMD_BEGINFILEDOWNLOAD = 195,
             CMD_GETDOWNLOADDATA = 196, CMD_ENDFILEDOWNLOAD = 197, CMD_DELETEFILE = 198, CMD_GETNROFFILES = 199,
@@ -690,6 +693,16 @@ namespace FTD2XX_NET.Simulation
                     for (int i = 0; i < client.Tara.Length; i++)
                         client.Tara[i] = 4 * i < request.Payload.Length ? BitConverter.ToSingle(request.Payload, 4 * i) : 0;
                     Reply(request, client, BitConverter.GetBytes(client.Tara.Count(t => t != 0)));
+                    break;
+                case CMD_SETSYSTIME:
+                    // The time as Unix milliseconds.
+                    if (request.Payload.Length < 8)
+                    {
+                        Reply(request, client, null, ERR_BADREQUEST);
+                        break;
+                    }
+                    client.ClockUtc = DateTimeOffset.FromUnixTimeMilliseconds(BitConverter.ToInt64(request.Payload, 0)).UtcDateTime;
+                    Reply(request, client, new byte[] { 0 });
                     break;
                 case CMD_SAVECONFIG:
                     client.Properties.Save();

@@ -129,10 +129,15 @@ namespace VisuPress.Desktop.Tests
         [Fact]
         public async Task StartsAndStopsARecordOnTheDevice()
         {
-            Assert.True(await ConnectAsync(m_client));
+            Assert.True(await ConnectAsync(m_client, m_client2));
             Guid patient = Guid.NewGuid();
+            m_client.ClockUtc = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
+            // As the pages start a record: the clocks set, then the start, whose time counts the record time.
+            Assert.True(await Manager.Record.SynchronizeTime());
+            Assert.InRange(m_client.ClockUtc, DateTime.UtcNow.AddSeconds(-2), DateTime.UtcNow.AddSeconds(2));
             Assert.Equal(0, await Manager.Record.StartRemoteRecord(patient, null, "walk"));
+            Assert.InRange(Manager.Record.CurrentRecordTimeStampUtc.Value, DateTime.UtcNow.AddSeconds(-2), DateTime.UtcNow);
             Assert.Equal(FlashStorageStatus.Recording, (await Manager.Record.CheckSDCardStatusCurrentDeviceSet())[0]);
             await Task.Delay(100);
             Assert.True(await Manager.Record.StopRemoteRecord());
@@ -147,12 +152,18 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
-        public async Task RecordDoesNotStartOnAFullFlash()
+        public async Task RecordDoesNotStartOnAFlashThatIsNotReady()
         {
             Assert.True(await ConnectAsync(m_client));
             m_client.FlashStatus = (byte)FlashStorageStatus.Volume_Full;
 
-            Assert.Equal((int)FlashStorageStatus.Volume_Full + 11, await Manager.Record.StartRemoteRecord(Guid.NewGuid()));
+            // The pages decode 10 to 19 as the flash status + 11; a status the firmware does not
+            // report (unknown) is a start that failed.
+            int result = await Manager.Record.StartRemoteRecord(Guid.NewGuid());
+            Assert.InRange(result, 10, 19);
+            Assert.Equal(FlashStorageStatus.Volume_Full, (FlashStorageStatus)(result - 11));
+            m_client.FlashStatus = (byte)FlashStorageStatus.Unknown;
+            Assert.Equal(1, await Manager.Record.StartRemoteRecord(Guid.NewGuid()));
         }
 
         [Fact]

@@ -80,13 +80,15 @@ namespace FtdiCommunication.MatrixSensor
 
         #region Remote record
 
-        /// <summary>The time stamp of the next record is the host's time, taken when every client of the set is connected.</summary>
-        public Task<bool> SynchronizeTime()
+        /// <summary>Sets the host's time on the clocks of the clients; every client of the set must be connected.</summary>
+        public async Task<bool> SynchronizeTime()
         {
-            bool bAllConnected = AreAllCompatibleClientsAndSensorsConnected;
-            if (bAllConnected)
-                CurrentRecordTimeStampUtc = DateTime.UtcNow;
-            return Task.FromResult(bAllConnected);
+            if (!AreAllCompatibleClientsAndSensorsConnected)
+                return false;
+            bool bAllSet = true;
+            foreach (int clientIdx in Enumerable.Range(0, (int)ConnectionCount).Where(IsCompatibleClientConnected))
+                bAllSet &= await Communication.SetSystemTime(PnpDeviceId, ClientAddressFromIndex(clientIdx), DateTime.UtcNow);
+            return bAllSet;
         }
 
         /// <summary>Flash status of each client of the connected set (Unknown for a client that is not connected); null without a hub.</summary>
@@ -118,7 +120,11 @@ namespace FtdiCommunication.MatrixSensor
         /// <summary>
         /// Starts the record on every client with a sensor.
         /// </summary>
-        /// <returns>0 when started; a client's flash status + 11 when a flash storage is not ready; 1 when a client did not start.</returns>
+        /// <returns>
+        /// 0 when started, and CurrentRecordTimeStampUtc holds its start; when a flash storage is not
+        /// ready, its status + 11 (10 to 19, as the pages decode it) for a status the firmware reports,
+        /// else 1, as when a client did not start.
+        /// </returns>
         public async Task<int> StartRemoteRecord(Guid masterDataId, TimeSpan? tsRecordingTimeInMs = null, string recordDescription = null)
         {
             FlashStorageStatus[] states = await CheckSDCardStatusCurrentDeviceSet();
@@ -126,10 +132,9 @@ namespace FtdiCommunication.MatrixSensor
             if (states == null || clients.Length == 0)
                 return 1;
             foreach (int clientIdx in clients.Where(i => i < states.Length && states[i] != FlashStorageStatus.Ready))
-                return (int)states[clientIdx] + 11;
+                return states[clientIdx] <= FlashStorageStatus.ERROR ? (int)states[clientIdx] + 11 : 1;
 
-            DateTime timeStamp = CurrentRecordTimeStampUtc ?? DateTime.UtcNow;
-            CurrentRecordTimeStampUtc = timeStamp;
+            DateTime timeStamp = DateTime.UtcNow;
             string header = "PatientId;" + masterDataId.ToString() + ";RecordGuid;" + Guid.NewGuid().ToString() + ";RecordDescription;" + recordDescription
                 + ";TimeStamp;" + TransferData.ByteArrayToHexString(TransferData.GetUnixTimeStampBytes(timeStamp, CommunicationIsBigEndian), CommunicationIsBigEndian)
                 + ";Version;" + APIVersion.ToString();
@@ -154,7 +159,7 @@ namespace FtdiCommunication.MatrixSensor
                     CurrentRecordDeviceFile = new DeviceFileInfo(value, null, clientIdx) { TimestampUTC = timeStamp, MasterDataId = masterDataId.ToString() };
                 CurrentRecordDeviceFile.SetRecordExistOnClient(clientIdx, true);
             }
-            CurrentRecordTimeStampUtc = null;
+            CurrentRecordTimeStampUtc = timeStamp;
             return 0;
         }
 
