@@ -38,6 +38,7 @@ namespace FtdiCommunication.MatrixSensor
             public readonly List<byte> Raw = new List<byte>();
             public DateTime LastFrame = DateTime.Now;
             public readonly TaskCompletionSource<bool> Ended = new TaskCompletionSource<bool>();
+            public bool KeptInFiles;
         }
 
         private RecordStream[] m_recordStreams;
@@ -320,7 +321,8 @@ namespace FtdiCommunication.MatrixSensor
         /// <summary>
         /// Waits until the record stream of every client has ended. With keepDataInFiles each
         /// client's record frames are also written, as streamed, to a temporary file named in its
-        /// record info under "TmpPressureFileClient&lt;index&gt;".
+        /// record info under "TmpPressureFileClient&lt;index&gt;", their IMU values beside it under
+        /// "TmpIMUFileClient&lt;index&gt;"; also those of a stream that ended before this call.
         /// </summary>
         /// <returns>True when every client's record arrived completely.</returns>
         public async Task<bool> ListeningForDataAsync(NotifyMeasureDataError onWriteError, NotifyMeasureDataError onPathTooLong, bool keepDataInFiles)
@@ -331,18 +333,45 @@ namespace FtdiCommunication.MatrixSensor
             RecordStream[] streams = m_recordStreams.Where(s => s != null).ToArray();
             if (streams.Length == 0)
                 return false;
+            for (int clientIdx = 0; keepDataInFiles && clientIdx < m_recordStreams.Length; clientIdx++)
+            {
+                RecordStream stream = m_recordStreams[clientIdx];
+                if (stream != null && stream.Ended.Task.IsCompleted && stream.Ended.Task.Result)
+                    await KeepRecordDataInFile(clientIdx, stream);
+            }
             bool[] results = await Task.WhenAll(streams.Select(s => s.Ended.Task));
             return results.All(b => b);
         }
 
+        /// <summary>The record frames of the stream in a file, once; the IMU values of each frame, after its time (4 bytes), in a second.</summary>
         private async Task KeepRecordDataInFile(int clientIdx, RecordStream stream)
         {
+            lock (stream)
+            {
+                if (stream.KeptInFiles)
+                    return;
+                stream.KeptInFiles = true;
+            }
             string path = Path.Combine(Path.GetTempPath(), "VisuPress", Path.GetFileNameWithoutExtension(stream.File.Name) + "_Client" + clientIdx.ToString() + ".tmp");
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllBytes(path, stream.Raw.ToArray());
+                byte[] raw = stream.Raw.ToArray();
+                File.WriteAllBytes(path, raw);
                 NewDownloadedRecordInfo[clientIdx]["TmpPressureFileClient" + clientIdx.ToString()] = path;
+                int nIMULength = MatrixIMUData.GetIMURawDataByteLength(stream.IMURequest), nFrames = raw.Length / stream.FrameLength;
+                if (nIMULength > 0)
+                {
+                    path = Path.ChangeExtension(path, null) + "_IMU.tmp";
+                    byte[] imu = new byte[nFrames * (4 + nIMULength)];
+                    for (int i = 0; i < nFrames; i++)
+                    {
+                        Buffer.BlockCopy(raw, i * stream.FrameLength, imu, i * (4 + nIMULength), 4);
+                        Buffer.BlockCopy(raw, (i + 1) * stream.FrameLength - nIMULength, imu, i * (4 + nIMULength) + 4, nIMULength);
+                    }
+                    File.WriteAllBytes(path, imu);
+                    NewDownloadedRecordInfo[clientIdx]["TmpIMUFileClient" + clientIdx.ToString()] = path;
+                }
             }
             catch (PathTooLongException)
             {
