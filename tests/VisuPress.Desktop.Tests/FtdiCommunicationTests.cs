@@ -214,9 +214,11 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
-        public async Task UpdatesTheClientFirmware()
+        public async Task UpdatesTheClientFirmwareAsTheSettingsPageStartsIt()
         {
-            Assert.True(await ConnectAsync(m_client));
+            // The Settings page runs the update on the current manager, at first one that was
+            // given no receiver; here none is plugged in yet.
+            UsbBus.Unplug(m_hub);
             string package = Path.Combine(Path.GetTempPath(), "fw-" + Guid.NewGuid() + ".zip");
             using (ZipArchive zip = ZipFile.Open(package, ZipArchiveMode.Create))
             {
@@ -225,18 +227,35 @@ namespace VisuPress.Desktop.Tests
                 using (Stream image = zip.CreateEntry("client.bin").Open())
                     image.Write(new byte[200], 0, 200);
             }
-            var ended = new TaskCompletionSource<bool>();
-            m_manager.OnEndFirmwareUpdateTransferData += (s, idx, ok) => Task.FromResult(ended.TrySetResult(ok));
+            var states = new List<string>();
+            var percents = new List<int>();
+            // The user answers OK to "connect one receiver" with the hub plugged in, and to
+            // "connect the missing client" with the client switched on.
+            UpdateStateChanged settingsPage = (state, ok, result) =>
+            {
+                states.Add(state + (ok ? " " : " failed ") + result);
+                if (state == UpdateState.FinishMasterDeviceCheck && !ok)
+                    UsbBus.Plug(m_hub);
+                if (state == UpdateState.FinishClientDeviceCheck && !ok)
+                {
+                    m_hub.ConnectClient(m_client);
+                    SpinWait.SpinUntil(() => Manager.Connection.IsCompatibleClientConnected(0), Wait);
+                }
+                return Task.FromResult(true);
+            };
             try
             {
-                Assert.Equal(1, await Manager.DeviceSetup.Update.FirmwareUpdate(package, null, null, null));
+                Assert.Equal(1, await Manager.DeviceSetup.Update.FirmwareUpdate(package, settingsPage, percent => { percents.Add(percent); return Task.CompletedTask; }, key => null));
             }
             finally
             {
                 File.Delete(package);
             }
 
-            Assert.True(await Within(ended.Task));
+            Assert.Contains("FinishMasterDeviceCheck failed ", states);
+            Assert.Contains("FinishClientDeviceCheck failed No client found with address: 1", states);
+            Assert.Contains("RunningUpdateOperation 0", states);
+            Assert.Equal(new[] { 100 }, percents);
             Assert.Equal("2.2.0", Text(await Manager.DeviceSetup.Clients.GetClientDeviceProperty(Pnp, 1, BaseConstants.PROP_DEVICE_FWVERSION_COMMMODULE)));
         }
 

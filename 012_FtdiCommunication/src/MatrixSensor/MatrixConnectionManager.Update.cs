@@ -62,29 +62,47 @@ namespace FtdiCommunication.MatrixSensor
             if (!await report(UpdateState.FinishExtractUpdatePackage, images != null, null) || images == null)
                 return -1;
 
-            await report(UpdateState.StartProcessUpdatePackage, true, null);
+            if (!await report(UpdateState.StartProcessUpdatePackage, true, null))
+                return -1;
             bool bValid = ReadUpdateOperations(images);
             string info = string.Join(Environment.NewLine, UpdateOperations.Select(o => o.GetInfoString(getStringResouceHandler)));
             if (!await report(UpdateState.FinishProcessUpdatePackage, bValid, info) || !bValid)
                 return -1;
 
-            await report(UpdateState.StartMasterDeviceCheck, true, null);
-            bool bMaster = IsCurrentUSBMasterSet;
-            if (!await report(UpdateState.FinishMasterDeviceCheck, bMaster, PnpDeviceId) || !bMaster)
+            // Until a receiver is connected, the user is asked to connect one; the answer decides
+            // whether to look again.
+            if (!await report(UpdateState.StartMasterDeviceCheck, true, null))
+                return -1;
+            while (!await ConnectUpdateReceiver())
+            {
+                if (!await report(UpdateState.FinishMasterDeviceCheck, false, null))
+                    return -1;
+            }
+            if (!await report(UpdateState.FinishMasterDeviceCheck, true, PnpDeviceId))
                 return -1;
 
-            await report(UpdateState.StartClientDeviceCheck, true, null);
-            bool bClients = UpdateOperations.All(o => o.Address == 0 || IsCompatibleClientConnected(ClientIndexFromAddress((ushort)o.Address)));
-            if (!await report(UpdateState.FinishClientDeviceCheck, bClients, null) || !bClients)
+            // So too for the clients the operations are for.
+            if (!await report(UpdateState.StartClientDeviceCheck, true, null))
+                return -1;
+            string missingClients;
+            while ((missingClients = string.Join(",", UpdateOperations.Where(o => o.Address != 0 && !IsCompatibleClientConnected(ClientIndexFromAddress((ushort)o.Address)))
+                .Select(o => o.Address).Distinct())) != "")
+            {
+                if (!await report(UpdateState.FinishClientDeviceCheck, false, "No client found with address: " + missingClients))
+                    return -1;
+            }
+            if (!await report(UpdateState.FinishClientDeviceCheck, true, null))
                 return -1;
 
-            await report(UpdateState.StartUpdateOperation, true, null);
+            // The running and finished operation are reported by their index in UpdateOperations.
+            if (!await report(UpdateState.StartUpdateOperation, true, null))
+                return -1;
             int nDone = 0;
             foreach (UpdateOperation operation in UpdateOperations.OrderBy(o => o.Order).ToList())
             {
                 CurrentUpdateOperationIndex = UpdateOperations.IndexOf(operation);
                 operation.State = UpdateOperation.OperationState.Processing;
-                if (!await report(UpdateState.RunningUpdateOperation, true, operation.GetInfoString(getStringResouceHandler)))
+                if (!await report(UpdateState.RunningUpdateOperation, true, CurrentUpdateOperationIndex.ToString()))
                 {
                     operation.State = UpdateOperation.OperationState.Canceled;
                     break;
@@ -93,15 +111,35 @@ namespace FtdiCommunication.MatrixSensor
                 bool bOk = await Communication.StartUpdateTransfer(PnpDeviceId, devAddr, operation.OperationalInfoString)
                     && await Communication.HandleUpdateTransfer(PnpDeviceId, devAddr, images[operation.BinaryFile]);
                 operation.State = bOk ? UpdateOperation.OperationState.Done : UpdateOperation.OperationState.Failed;
-                if (percentProgressCallback != null)
-                    await percentProgressCallback((nDone + 1) * 100 / UpdateOperations.Count);
                 if (!bOk)
                     break;
                 nDone++;
+                if (percentProgressCallback != null)
+                    await percentProgressCallback(nDone * 100 / UpdateOperations.Count);
                 await Task.Delay(operation.AfterFinishDelay);
             }
-            await report(UpdateState.FinishUpdateOperation, nDone == UpdateOperations.Count, null);
+            await report(UpdateState.FinishUpdateOperation, nDone == UpdateOperations.Count, CurrentUpdateOperationIndex.ToString());
             return nDone;
+        }
+
+        /// <summary>
+        /// The receiver in use, else the only one connected, opened and handshaken with its clients
+        /// (at the start the current manager has none).
+        /// </summary>
+        private async Task<bool> ConnectUpdateReceiver()
+        {
+            if (IsCurrentUSBMasterSet)
+                return true;
+            List<FTDI_USBDeviceInfo> receivers = GetFTDIUSBDevices();
+            if (receivers.Count != 1 || !await SetCurrentUSBMaster(receivers[0]))
+                return false;
+            if (await HandleMasterHandshake(CancelAllOperationToken.Token) >= 0)
+            {
+                await HandleClientSensorHandshake(CancelAllOperationToken.Token);
+                return true;
+            }
+            DisposeCurrentUSBMaster();
+            return false;
         }
 
         private bool ReadUpdateOperations(Dictionary<string, byte[]> images)
