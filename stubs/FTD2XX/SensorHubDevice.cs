@@ -1,7 +1,7 @@
 ﻿// Stand-in for the measuring hardware behind the FTDI adapter: a USB hub (address 0) holding the
 // wireless link to PlantaPress insole clients (addresses 1..n; seat mats in SeatMatDevice.cs) with their pressure sensors. It parses
 // the request frames the host writes, answers each one from the state it holds (properties, event
-// subscriptions, tara, gain mode, flash files and records, firmware images), sends events when
+// subscriptions, tara, gain mode, clock, flash files and records, firmware images), sends events when
 // clients or sensors come and go, and streams live and record frames - all in the frame format of
 // the serial interface (20-byte header, payload, CRC32). The flash records and the firmware update
 // are in SensorHubDevice.Flash.cs.
