@@ -65,6 +65,9 @@ namespace VisuPress.SeatMat {
 				this.VizualizationCancellationTokenSource = new CancellationTokenSource();
 
 				SubscribeAllDataProcessingEventHandler();
+				SystemEvents.SessionEnding += SystemEvents_SessionEnding;
+				SystemEvents.SessionSwitch += SystemEvents_SessionSwitch;
+				System.Windows.Media.CompositionTarget.Rendering += CompositionTarget_Rendering;
 				IsPlayControlVisible = false;
 
 				VisualizationPage_Visibility = Visibility.Collapsed;
@@ -88,6 +91,7 @@ namespace VisuPress.SeatMat {
 
 				SystemEvents.SessionEnding -= SystemEvents_SessionEnding;
 				SystemEvents.SessionSwitch -= SystemEvents_SessionSwitch;
+				System.Windows.Media.CompositionTarget.Rendering -= CompositionTarget_Rendering;
 
 				StopD2DControls();
 				IsPlayControlVisible = false;

@@ -361,6 +361,9 @@ namespace VisuPress.SeatMat
                 maxLine[s] = m_arrClientsFrameSensorValueLine[s]?.Skip(startFrame).Take(frameCount).Select(f => f == null || f.Length == 0 ? 0 : f.Max()).ToArray() ?? new float[0];
             // the seat mat is one stream: its maximum line is the chart's first (left) line
             GaitProfileChartCtrl.CurrentChartData_LeftValues = maxLine.Length > 0 ? maxLine[0] : new float[0];
+            GaitProfileChartCtrl.StartRender();
+            // the preview of this record is calculated on the next rendered frame (CompositionTarget_Rendering)
+            ChartPreviewCtrl?.ClearPreview();
             m_ChartItemsSize = frameCount;
             UpdateGeneralMarkerInCharts();
             UpdateGeneralMarkerAreasInCharts();

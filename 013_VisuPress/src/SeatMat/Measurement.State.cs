@@ -29,7 +29,11 @@ namespace VisuPress.SeatMat
             CurrentRecordTimer.Elapsed += async (s, e) => await Dispatcher.InvokeAsync(async () => await UpdateCurrentRecordTime(false));
             Direct2DCtrls_IdleRefreshTimer.Elapsed += (s, e) => Dispatcher.InvokeAsync(RefreshCompleteVisDev);
             InitializeCmdBarAnimation();
+            // Page_Loading switches to the seat-mat connection manager while Page_Loaded waits for
+            // it; Page_Unloading stops the device operations that Page_Unloaded waits for.
+            Loaded += async (s, e) => await Page_Loading(null, Title);
             Loaded += Page_Loaded;
+            Unloaded += async (s, e) => await Page_Unloading(null, null);
             Unloaded += Page_Unloaded;
         }
         #endregion
