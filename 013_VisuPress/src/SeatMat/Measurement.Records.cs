@@ -59,7 +59,8 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// Reads the seat-mat records of the current master data into RecordList.
+        /// Reads the seat-mat records of the current master data into RecordList: from the
+        /// database server, or from the records in the master data's folder.
         /// </summary>
         private async Task<bool> InitRecordList(bool bForceFullReadMetaInfo = false, FrameworkElement waitScreenCtrl = null)
         {
@@ -70,7 +71,10 @@ namespace VisuPress.SeatMat
                 await CurrentMasterData.CreateRecordInfoList(bForceFullReadMetaInfo);
                 string seatMatTypeId = VisuPressSensorType.SeatMat.Stringified();
                 var lstRecords = new List<RecordInfo>();
-                foreach (var infoCore in CurrentMasterData.RecordInfoList.Where(r => r.RecordInfoTypeId == seatMatTypeId))
+                List<RecordInfoCore> recordInfos = VisuPressApp.UseDataBaseServer
+                    ? await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfosAsync(CurrentMasterData.AccountNumber) ?? new List<RecordInfoCore>()
+                    : CurrentMasterData.RecordInfoList;
+                foreach (var infoCore in recordInfos.Where(r => r.RecordInfoTypeId == seatMatTypeId))
                     lstRecords.Add(new RecordInfoSeatMat(await RecordInfo.FromCore(infoCore)));
                 RecordList = lstRecords;
                 CurrentMasterData.RecordFiles = CurrentMasterData.RecordInfoList.Select(r => r.RecordFile).ToList();
@@ -83,14 +87,14 @@ namespace VisuPress.SeatMat
             return false;
         }
 
-        private Task<bool> HasRecords()
+        /// <summary>True when the current master data has seat-mat records.</summary>
+        private async Task<bool> HasRecords()
         {
-            return Task.FromResult(CurrentMasterData != null && CurrentMasterData.HasRecords());
+            return await InitRecordList() && RecordList.Count > 0;
         }
 
         private async Task RefreshHasRecordState()
         {
-            await InitRecordList();
             HistoryViewButton_IsEnabled = await HasRecords();
         }
 
@@ -148,7 +152,8 @@ namespace VisuPress.SeatMat
         {
             string recordFile = recordInfo.RecordFile;
             if (string.IsNullOrEmpty(recordFile) && CurrentMasterData != null && recordInfo.Id != null)
-                recordFile = CurrentMasterData.RecordInfoList.FirstOrDefault(r => r.Id == recordInfo.Id)?.RecordFile;
+                recordFile = VisuPressApp.UseDataBaseServer ? await GetRecordFileFromDataBaseServerAsync(recordInfo.Id)
+                    : CurrentMasterData.RecordInfoList.FirstOrDefault(r => r.Id == recordInfo.Id)?.RecordFile;
             if (await LoadRecordFileAsync(recordFile))
             {
                 StartViewPage_Visibility = Visibility.Collapsed;
@@ -156,6 +161,20 @@ namespace VisuPress.SeatMat
             }
             await new ErrorMessageDialog(GetPageStringResource("LoadRecordFailedDialogText"), GetPageStringResource("LoadRecordFailedDialogTitle")).ShowAsync();
             return false;
+        }
+
+        /// <summary>
+        /// The record of the database server as a temporary file to load it from; null when the
+        /// server does not give it.
+        /// </summary>
+        private async Task<string> GetRecordFileFromDataBaseServerAsync(string recordId)
+        {
+            byte[] recordData = await VisuPressApp.RecordDataWebAPIClient.GetRecordFileAsync(CurrentMasterData.AccountNumber, recordId);
+            if (recordData == null)
+                return null;
+            string recordFile = Path.Combine(Path.GetTempPath(), recordId + GeneralSettings.GetVisuPressRecordDataFileExtension());
+            File.WriteAllBytes(recordFile, recordData);
+            return recordFile;
         }
 
         /// <summary>

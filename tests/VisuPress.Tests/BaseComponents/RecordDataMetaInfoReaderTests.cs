@@ -17,7 +17,7 @@ namespace VisuPress.Tests.BaseComponents
         /// Lays out a record file with the reader's own table writers: flag byte, record info
         /// table, then device, sensor and sensor data table of one device.
         /// </summary>
-        private sealed class RecordBytes : RecordDataMetaInfoReader
+        internal sealed class RecordBytes : RecordDataMetaInfoReader
         {
             public static byte[] Build(RecordDataMetaInfo record, byte[] sensorData, bool compress)
             {

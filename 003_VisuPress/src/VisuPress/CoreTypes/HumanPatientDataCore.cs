@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
+using VisuPress.Extensions;
 using VisuPress.FilesAndFolders;
 
 namespace VisuPress.CoreTypes
@@ -451,6 +452,7 @@ namespace VisuPress.CoreTypes
                                     recordInfo.RecordFormatVersion = tmpRecordData.Version;
                                     recordInfo.AccountNumber = AccountNumber;
                                     recordInfo.Id = tmpRecordData.RecordId;
+                                    recordInfo.RecordInfoTypeId = tmpRecordData.VisuPressSensorType.Stringified();
                                     recordInfo.UniqueRecordFilename =
                                         RecordInfoCore.CreateUniqueRecordFilename(tmpRecordData.TimeStamp,
                                             tmpRecordData.RecordGuid);
@@ -507,6 +509,7 @@ namespace VisuPress.CoreTypes
                             recordInfo.RecordFormatVersion = tmpRecordData.Version;
                             recordInfo.AccountNumber = AccountNumber;
                             recordInfo.Id = tmpRecordData.RecordId;
+                            recordInfo.RecordInfoTypeId = tmpRecordData.VisuPressSensorType.Stringified();
                             recordInfo.UniqueRecordFilename =
                                 RecordInfoCore.CreateUniqueRecordFilename(tmpRecordData.TimeStamp,
                                     tmpRecordData.RecordGuid);
