@@ -225,8 +225,8 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// Saves a record in the current master data's folder under the file name; in the database
-        /// the records are stored by the database server.
+        /// Saves a record in the current master data's folder under the file name, or on the
+        /// database server under its path ("account/record" or "account/parent record/record").
         /// </summary>
         private async Task<bool> SaveRecordFileAsync(SeatMatDataRecord record, string fileNameOrId, bool toDatabase, bool overwrite = true)
         {
@@ -234,8 +234,12 @@ namespace VisuPress.SeatMat
                 return false;
             if (toDatabase)
             {
-                await Logger.LogErrorAsync($"SaveRecordFileAsync(): records are stored by the database server, {fileNameOrId} is not saved here!");
-                return false;
+                // The server takes the record file: it is written to a temporary file first (a
+                // child record into its parent's subfolder), which stays the record's
+                // LastSavedAsPath to open it from.
+                string tmpFile = Path.Combine(Path.GetTempPath(), Path.GetFileName(fileNameOrId) + GeneralSettings.GetVisuPressRecordDataFileExtension());
+                return await MatrixSensorDataRecordBase.SaveRecordDataAsync<SeatMatDataRecord>(record, tmpFile, true)
+                    && await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(fileNameOrId, record.LastSavedAsPath);
             }
             if (!Directory.Exists(CurrentMasterData.DataFolderPath))
                 Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
