@@ -44,6 +44,14 @@ public partial class Measurement : SeatMatPageBase,
         Dictionary<string, string> newDownloadedRecordInfo,
         float[] newDownloadedSensorTara)
     {
+        // The manager reports the end of a stream on its worker thread; the record and the view
+        // are handled on the page's.
+        if (!Dispatcher.CheckAccess())
+        {
+            await Dispatcher.InvokeAsync(() => OnDownloadRecordFinished(nSensorConnectionIndex, newDownloadedRecordPressureData, newDownloadedRecordIMUData,
+                finishedSuccessful, newDownloadedSensorInfo, newDownloadedRecordInfo, newDownloadedSensorTara)).Task.Unwrap();
+            return;
+        }
         bool bRecordTransferFinished = false;
         try
         {
@@ -321,6 +329,8 @@ public partial class Measurement : SeatMatPageBase,
                             await SetCurrentMode(VisualizationMode.Live);
                         }
                         bRecordTransferFinished = true;
+                        // StartFileDownload waits for the end of the file's download.
+                        SignalEvent_DownloadAndSaveRecordFinished.Set();
                     }
                     else
                     {
@@ -361,6 +371,7 @@ public partial class Measurement : SeatMatPageBase,
                             // A failed download still adds a state, so the count of states matches
                             // the count of attempted downloads.
                             DownloadingRecordsSuccessStates.Add(DownloadFinishedState.Failed);
+                            DownloadingRecord = false;
                         }
                         bRecordTransferFinished = true;
 

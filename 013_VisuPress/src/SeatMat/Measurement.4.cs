@@ -139,6 +139,8 @@ namespace VisuPress.SeatMat
 					// "don't show again" choice lasts only for this batch.
 					VPResX.Settings.Default.DontShowAgain_SaveRecordOverwrite = false;
 					VPResX.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = 0u;
+					// The files are saved, not opened as the record just made (DoStopRunningRecord).
+					UserChoiceOpenJustDownloadedFile = false;
 					if (this.ConnectionManager != null && this.ConnectionManager.Connection.CurrentConnectedDeviceSet != null && lstDeviceFileInfos != null)
 					{
 						m_lstDownloadFiles = new List<DeviceFileInfo>(lstDeviceFileInfos);
@@ -223,11 +225,10 @@ namespace VisuPress.SeatMat
 							// at a time, and a second caller cannot interleave its queue.
 							lock (AsyncDownloadQueueLock)
 							{
-								// This reads the state just added for the current file. If
-								// MultiFileRecordingAllowed is false, nothing is added in this
-								// pass, so Last() sees an earlier entry or throws on an empty
-								// list.
-								if (base.DownloadingRecordsHandleStates.Last() != DownloadHandleState.Skip)
+								// This reads the state just added for the current file; if
+								// MultiFileRecordingAllowed is false, no state is added and the
+								// file is downloaded.
+								if (!ThisPage.MultiFileRecordingAllowed || base.DownloadingRecordsHandleStates.Last() != DownloadHandleState.Skip)
 								{
 									Task.Factory.StartNew(async delegate
 									{
@@ -244,20 +245,15 @@ namespace VisuPress.SeatMat
 										}
 										base.DownloadFileState = DownloadFileBusyStatus.Free;
 										base.DownloadingRecord = true;
-										string errMsg;
 										// The task reads m_CurrentDownloadFileIndex when it runs,
 										// not when it was queued. That works because the loop does
-										// not advance until the signal is set after this call. The
-										// index goes into DownloadFileList, which is cleared at
-										// the start and not filled in this method.
-										DownloadFinishedState downloadResult = DownloadAndSaveRecord(base.DownloadFileList[m_CurrentDownloadFileIndex], out errMsg);
-										// One success state is added per processed file, and
-										// Canceled stands for a skipped file. This keeps the
-										// states lined up by index with m_lstDownloadFiles for the
-										// summaries below.
-										base.DownloadingRecordsSuccessStates.Add(downloadResult);
-										base.DownloadingRecord = false;
-										SignalEvent_DownloadAndSaveRecordFinished.Set();
+										// not advance until the file's download has ended: its end
+										// (OnDownloadRecordFinished, DownloadSystemFile) adds one
+										// success state per processed file, Canceled standing for
+										// a skipped file, and sets the signal the loop waits on.
+										// This keeps the states lined up by index with
+										// m_lstDownloadFiles for the summaries below.
+										DownloadAndSaveRecord(base.DownloadFileList[m_CurrentDownloadFileIndex]);
 										Thread.Sleep(100);
 										if (!bResAll)
 										{

@@ -580,7 +580,7 @@ namespace VisuPress.SeatMat
 					{
 						// With multi-file recording allowed the user chooses records first;
 						// downloading directly here as well would start an additional download.
-						if (this.VisuPressApp.PlantaPress_MultiFileRecordingAllowed == false)
+						if (this.ThisPage.MultiFileRecordingAllowed == false)
 						{
 							// INFO: not executed when using new multiple record logic this would cause an additional record downlodad
 							return await DownloadRecordData();

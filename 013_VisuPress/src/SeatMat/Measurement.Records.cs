@@ -416,28 +416,22 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// The one-file step of StartFileDownload: downloads the file (a record is saved as a
-        /// record of its master data, a system file where the user chooses), waits until that has
-        /// ended and hands back how it ended.
+        /// The one-file step of StartFileDownload: starts the download of the file (a record is
+        /// saved as a record of its master data, a system file where the user chooses). Its end
+        /// adds the file's success state and sets SignalEvent_DownloadAndSaveRecordFinished, which
+        /// the loop waits on; a record download that does not start ends here as Failed.
         /// </summary>
-        private DownloadFinishedState DownloadAndSaveRecord(DeviceFileInfo deviceFileInfo, out string errMsg)
+        private void DownloadAndSaveRecord(DeviceFileInfo deviceFileInfo)
         {
-            errMsg = null;
-            int nStatesBefore = DownloadingRecordsSuccessStates.Count;
-            bool bStarted = Dispatcher.Invoke(() => deviceFileInfo is SeatMatSystemFile ? DownloadSystemFile(deviceFileInfo) : DownloadRecordData(deviceFileInfo)).GetAwaiter().GetResult();
-            if (bStarted && DownloadingRecordsSuccessStates.Count == nStatesBefore)
-                VisuPressMainWindow.WaitForEvent(SignalEvent_DownloadAndSaveRecordFinished, TimeSpan.FromMilliseconds(Timeout.Infinite));
-
-            DownloadFinishedState result = DownloadFinishedState.Failed;
-            if (DownloadingRecordsSuccessStates.Count > nStatesBefore)
+            bool bSystemFile = deviceFileInfo is SeatMatSystemFile;
+            bool bStarted = Dispatcher.Invoke(() => bSystemFile ? DownloadSystemFile(deviceFileInfo) : DownloadRecordData(deviceFileInfo)).GetAwaiter().GetResult();
+            if (bSystemFile || !bStarted)
+                DownloadingRecord = false;
+            if (!bSystemFile && !bStarted && !FileDownloadIsAborted)
             {
-                result = DownloadingRecordsSuccessStates[nStatesBefore];
-                DownloadingRecordsSuccessStates.RemoveAt(nStatesBefore);
+                DownloadingRecordsSuccessStates.Add(DownloadFinishedState.Failed);
+                SignalEvent_DownloadAndSaveRecordFinished.Set();
             }
-            if (result == DownloadFinishedState.Failed)
-                errMsg = deviceFileInfo.FileNameLocal;
-            SignalEvent_DownloadAndSaveRecordFinished.Reset();
-            return result;
         }
         #endregion
 
