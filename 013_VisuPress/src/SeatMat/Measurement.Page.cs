@@ -1,5 +1,6 @@
 ﻿using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -243,13 +244,16 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// The seat mat has no second sensor for a centre of pressure between two sensors, so the
-        /// button only follows the general setting.
+        /// Shows on the CoP button and on the mat whether the centre of pressure is shown: the
+        /// seat mat has no second sensor for a centre of pressure between two sensors, so it is
+        /// the mat's own, drawn on the mat view (RefreshCompleteVisDev).
         /// </summary>
         private void ToggleLiveCopButton()
         {
             LiveCopWasActive = ShowLiveCop;
+            LiveCopButton.Background = ShowLiveCop ? (Brush)FindResource("CmdBarBtnDownBackground") : new SolidColorBrush(Colors.Transparent);
             NotifyPropertyChanged(nameof(IsCopSelected));
+            RefreshCompleteVisDev();
         }
 
         private void UnsubscribeTooltipsToImageEvents()
@@ -285,21 +289,45 @@ namespace VisuPress.SeatMat
             canvas.ToolTip = string.Format("{0:0.0} {1}", visualizer.ReturnSensorValueFromPixel(pixel, frames[visIdx], ScaleStartValue, MAXSCALE), PressureUnitText);
         }
 
+        /// <summary>
+        /// Takes the highlighting off a row (or all rows) of the statistic view of a
+        /// visualization; the page has the view of the first mat (0).
+        /// </summary>
         private void ResetStatisticViewRowHighlighting(StatisticViewRow row, int visIdx)
         {
-            NotifyPropertyChanged(nameof(Device0OverallMaxPressure));
-            NotifyPropertyChanged(nameof(Device0OverallMinPressure));
-            NotifyPropertyChanged(nameof(Device0OverallAvgPressure));
-            NotifyPropertyChanged(nameof(Device0OverallAvgPressureArea));
+            if (visIdx != 0)
+                return;
+            TextBlock[] rows = { Device0MaxPressureRow, Device0MinPressureRow, Device0AvgPressureRow, Device0AreaRow };
+            foreach (TextBlock rowText in row == StatisticViewRow.All ? rows : new[] { rows[(int)row] })
+                rowText.ClearValue(TextBlock.BackgroundProperty);
         }
 
         /// <summary>
-        /// The flag markers are shown while a played record is paused.
+        /// The flag markers are shown while a played record is paused: a flag at the maximum of
+        /// each reference marker's frame.
         /// </summary>
-        private Task SwitchFlagMarkerVisibility()
+        private async Task SwitchFlagMarkerVisibility()
         {
             CurrentPlayMode = IsPlayModeRunning ? (IsPlaying ? PlayMode.Play : PlayMode.Pause) : PlayMode.None;
-            return Task.CompletedTask;
+            FlagMarkerCanvas.Children.Clear();
+            var deviceSetInfo = CurrentDeviceSetInfo;
+            if (CurrentPlayMode != PlayMode.Pause || deviceSetInfo == null)
+                return;
+            int visIdx = (int)deviceSetInfo.GetVisualizationPos(0);
+            if (!VizViewSingleton.IsVisualizerInitialized(visIdx))
+                return;
+            var imageSize = VizViewSingleton.GetVisualizer(visIdx).VisualizationImageSize;
+            ReferenceMarkerItem[] markers = await GetReferenceMarker(null) ?? new ReferenceMarkerItem[0];
+            for (int i = 0; i < markers.Length; i++)
+            {
+                if (markers[i].FrameIndex < 0 || markers[i].FrameIndex >= CurrentDataRecord.FrameCount)
+                    continue;
+                Point max = SensorFramePresenter.MaximumPosition(0, visIdx, VizViewSingleton, CurrentDataRecord, markers[i].FrameIndex);
+                var flag = new FlagMarker() { Flag = i, Width = 24, Height = 24 };
+                Canvas.SetLeft(flag, max.X * FlagMarkerCanvas.ActualWidth / Math.Max(1, imageSize.Width));
+                Canvas.SetTop(flag, max.Y * FlagMarkerCanvas.ActualHeight / Math.Max(1, imageSize.Height) - flag.Height);
+                FlagMarkerCanvas.Children.Add(flag);
+            }
         }
         #endregion
 
@@ -377,10 +405,23 @@ namespace VisuPress.SeatMat
             ChartPreviewCtrl.CalculatePreview(maxLine, Math.Max(1, chartItemsSize));
         }
 
+        /// <summary>The markers of the record and the cutting markers in both charts.</summary>
         private void UpdateGeneralMarkerInCharts()
         {
-            GaitProfileChartCtrl?.SetMarkerPoints(m_dictCuttingChartMarkers.Values.ToList());
-            ChartPreviewCtrl?.SetMarkerPoints(m_dictCuttingPreviewChartMarkers.Values.ToList());
+            List<MarkerPoint> markers = RemarkList.Where(r => r.IsMarker).Select(r => new MarkerPoint()
+            {
+                Id = r.Id,
+                DoRender = true,
+                Label = r.Label,
+                ToolTip = r.Text,
+                Index = GetFrameIndexFromMarker(r),
+                Color = Colors.DarkOrange,
+                Thickness = 2f,
+                FontFamily = "Arial",
+                FontSize = 12
+            }).ToList();
+            GaitProfileChartCtrl?.SetMarkerPoints(markers.Concat(m_dictCuttingChartMarkers.Values).ToList());
+            ChartPreviewCtrl?.SetMarkerPoints(markers.Concat(m_dictCuttingPreviewChartMarkers.Values).ToList());
         }
 
         private void UpdateGeneralMarkerAreasInCharts()
@@ -410,6 +451,29 @@ namespace VisuPress.SeatMat
         {
             m_LiveMarkerList.Clear();
             UpdateLiveMarkerListVisibility();
+            foreach (string folder in LiveMarkerFoldersForCurrentDevices())
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// The folders of the live markers of the connected mats: one per mat (serial number) in
+        /// the live marker folder.
+        /// </summary>
+        private IEnumerable<string> LiveMarkerFoldersForCurrentDevices()
+        {
+            var deviceSet = ConnectionManager?.Connection.CurrentConnectedDeviceSet;
+            string liveMarkerFolder = GeneralSettings.GetVisuPressLiveMarkerFolder();
+            if (deviceSet == null || liveMarkerFolder == null)
+                yield break;
+            for (int clientIdx = 0; clientIdx < deviceSet.SensorConnectionCount; clientIdx++)
+            {
+                string serialNumber = deviceSet.GetSensorDataByIndex(clientIdx)?.DeviceSerialNumber;
+                if (!string.IsNullOrEmpty(serialNumber))
+                    yield return Path.Combine(liveMarkerFolder, serialNumber);
+            }
         }
 
         /// <summary>
@@ -425,9 +489,11 @@ namespace VisuPress.SeatMat
             return Task.CompletedTask;
         }
 
+        /// <summary>The remarks and markers of the current record in the remark list and the charts.</summary>
         private Task LoadRemarkListFromCurrentDataRecord()
         {
-            NotifyPropertyChanged(nameof(CurrentDataRecord));
+            RemarkList = CurrentDataRecord?.RemarkList == null ? new List<RemarkItem>() : new List<RemarkItem>(CurrentDataRecord.RemarkList);
+            UpdateGeneralMarkerInCharts();
             return Task.CompletedTask;
         }
 

@@ -68,6 +68,10 @@ namespace VisuPress.SeatMat
             set { SetAndNotify(ref m_RealPlayTime, value); }
         }
 
+        private List<RemarkItem> m_lstRemarkList = new List<RemarkItem>();
+        /// <summary>The remarks and markers of the current record.</summary>
+        public List<RemarkItem> RemarkList { get { return m_lstRemarkList; } private set { SetAndNotify(ref m_lstRemarkList, value); } }
+
         public int PlaySyncPlayedFrames { get; set; } = 0;
         public int PlaySyncDroppedFrames { get; set; } = 0;
         #endregion

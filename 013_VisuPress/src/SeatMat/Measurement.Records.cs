@@ -273,11 +273,18 @@ namespace VisuPress.SeatMat
         #endregion
 
         #region Modes
+        /// <summary>
+        /// The play view without a record: play controls hidden, the first frame; the gait
+        /// profile chart draws the mat's line in the page's colour (the one the plug-ins get).
+        /// </summary>
         private Task<bool> InitializePlayView()
         {
             IsPlayControlVisible = false;
             IsPlaying = false;
             CurrentFrame = 0;
+            if (GaitProfileChartCtrl == null)
+                return Task.FromResult(false);
+            GaitProfileChartCtrl.LeftDataColor = DataVisualizationColor[0];
             return Task.FromResult(true);
         }
 
@@ -305,6 +312,7 @@ namespace VisuPress.SeatMat
             MAXSCALE = CurrentDataRecord.MaxNmScale > CurrentDataRecord.MinNmScale ? CurrentDataRecord.MaxNmScale : MAXSCALE;
             CurrentFrame = 0;
             ResetCutting();
+            await LoadRemarkListFromCurrentDataRecord();
             InitializeGaitProfileChart(0, m_arrFramesTimeKeyLine.Length);
             IsPlayControlVisible = true;
             IsVisualizationToolsVisible = true;

@@ -85,6 +85,7 @@ namespace VisuPress.SeatMat
 
         private void LiveCopButton_Click(object sender, RoutedEventArgs e)
         {
+            ShowLiveCop = !ShowLiveCop;
             ToggleLiveCopButton();
         }
 

@@ -44,6 +44,18 @@ namespace VisuPress.SeatMat
             return Task.FromResult(Rotated(image, visualizer.RotationAngle));
         }
 
+        /// <summary>
+        /// Where a frame of the record has its maximum on the mat's image (pixels of the
+        /// visualization image).
+        /// </summary>
+        public static Point MaximumPosition(int streamIdx, int visIdx, MatrixVisualizationViewSingleton vizView, MatrixSensorDataRecordBase record, int frameIndex)
+        {
+            new MatrixSensorsAnalyseFrame(new float[][] { record.GetFrame(streamIdx, frameIndex) }, record.MinNmScale, record.MaxNmScale)
+                .GetSensorBitmapImage(0, visIdx, ref vizView, record.MinNmScale, record.MaxNmScale);
+            var max = vizView.GetVisualizer(visIdx).MaxInterpolatedValuePixelPosition;
+            return new Point(max.X, max.Y);
+        }
+
         private static BitmapSource Rotated(BitmapSource image, double angle)
         {
             return image == null || angle == 0 ? image : new TransformedBitmap(image, new RotateTransform(angle));
