@@ -179,10 +179,64 @@ namespace VisuPress.SeatMat
                     .GetSensorBitmapImage(0, visIdx, ref VizViewSingleton, ScaleStartValue, MAXSCALE);
                 if (image != null)
                     m_arrVisCtrls[visIdx].ShowImage(image);
+                ShowMassPointsOnVisualization(visIdx, deviceSetInfo.GetSensorDataByIndex(streamIdx)?.SensorThresholdParameters, frames[streamIdx]);
                 m_arrVisCtrls[visIdx].UpdateContent();
                 if (streamIdx == 0)
                     UpdateDevice0Statistic(values);
             }
+        }
+
+        /// <summary>
+        /// The mass point of the shown frame on the mat's view: its trail over the last
+        /// MaxMasspointsOnVisualizerDefinedByTime milliseconds (mass points), or the point alone
+        /// (centre of pressure); tared when the tara is shown.
+        /// </summary>
+        private void ShowMassPointsOnVisualization(int visIdx, SensorThresholdParameters thresholds, float[] values)
+        {
+            var visCtrl = m_arrVisCtrls[visIdx];
+            visCtrl.ShowMasspoints = ShowMasspointsOnVisualizer || ShowLiveCop;
+            if (!visCtrl.ShowMasspoints || m_arrMassPointsOnVisCache == null || visIdx >= m_arrMassPointsOnVisCache.Length || m_arrVisMasspointTimestamps[visIdx] == null)
+                return;
+            Point? point = VizViewSingleton.GetVisualizer(visIdx).FastCalculateCurrentMasspoint(values, thresholds, ShowTara && thresholds != null);
+            List<Point2F> trail = m_arrMassPointsOnVisCache[visIdx].ToList();
+            if (point.HasValue)
+            {
+                DateTime timeStamp = IsPlayModeRunning ? CurrentDataRecord.TimeStamp + m_arrFramesTimeKeyLine[CurrentFrame] : DateTime.Now;
+                trail = HandleMasspointsByTime(ref m_arrVisMasspointTimestamps[visIdx], trail, timeStamp, MassPoint(point), MaxMasspointsOnVisualizerDefinedByTime);
+                m_arrMassPointsOnVisCache[visIdx] = trail.ToArray();
+            }
+            visCtrl.MasspointHistory = ShowMasspointsOnVisualizer ? trail : point.HasValue ? new List<Point2F>() { MassPoint(point) } : new List<Point2F>();
+        }
+
+        /// <summary>
+        /// The mass point trace of the whole record per mat side (left 0, right 1), raw and tared,
+        /// which the plug-ins' pictures with mass point history draw; an unloaded frame breaks it.
+        /// </summary>
+        private void CalculateRecordMassPoints()
+        {
+            m_arrAnalyseSensorMassPointsRaw = new[] { new[] { new List<Point2F>() }, new[] { new List<Point2F>() } };
+            m_arrAnalyseSensorMassPointsTared = new[] { new[] { new List<Point2F>() }, new[] { new List<Point2F>() } };
+            var deviceSetInfo = CurrentDataRecord.DeviceSetInfo;
+            for (int streamIdx = 0; streamIdx < m_arrClientsFrameSensorValueLine.Length; streamIdx++)
+            {
+                int visIdx = (int)deviceSetInfo.GetVisualizationPos(streamIdx);
+                if (!deviceSetInfo.IsSensorDataDefined(streamIdx) || !VizViewSingleton.IsVisualizerInitialized(visIdx))
+                    continue;
+                int side = deviceSetInfo.GetHorizontalPosition(streamIdx) == HorizontalPosition.Right ? 1 : 0;
+                var visualizer = VizViewSingleton.GetVisualizer(visIdx);
+                SensorThresholdParameters thresholds = CurrentDataRecord.SensorThresholdParameters?.ElementAtOrDefault(streamIdx);
+                foreach (float[] values in m_arrClientsFrameSensorValueLine[streamIdx])
+                {
+                    m_arrAnalyseSensorMassPointsRaw[side][0].Add(MassPoint(visualizer.FastCalculateCurrentMasspoint(values, thresholds, false)));
+                    m_arrAnalyseSensorMassPointsTared[side][0].Add(MassPoint(thresholds == null ? null : visualizer.FastCalculateCurrentMasspoint(values, thresholds, true)));
+                }
+            }
+        }
+
+        /// <summary>A mass point in the visualization's pixels; none is (-1, -1), a break in a trace.</summary>
+        private static Point2F MassPoint(Point? point)
+        {
+            return point.HasValue ? new Point2F((float)point.Value.X, (float)point.Value.Y) : new Point2F(-1, -1);
         }
 
         private static float[] TaraValues(MatrixDeviceSetInfo deviceSetInfo, int streamIdx, float[] values)

@@ -306,6 +306,7 @@ namespace VisuPress.SeatMat
             CalculateRecordAnalyseData(CurrentDataRecord);
             if (m_arrFramesTimeKeyLine.Length == 0)
                 return false;
+            CalculateRecordMassPoints();
             m_MinNmScale = CurrentDataRecord.MinNmScale;
             m_MaxNmScale = CurrentDataRecord.MaxNmScale;
             MINSCALE = CurrentDataRecord.MinNmScale;
