@@ -531,16 +531,51 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// The live markers set while recording are kept as remarks of the recorded record.
+        /// The file of the live markers of a mat's record: named after the record's start (UTC).
         /// </summary>
-        private Task RestoreLiveMarker()
+        private static string LiveMarkerFile(string liveMarkerFolder, DateTime recordStartUtc)
         {
-            if (CurrentDataRecord != null && m_LiveMarkerList.Count > 0)
+            return Path.Combine(liveMarkerFolder, recordStartUtc.ToUniversalTime().ToString("yyyyMMddHHmmss") + ".json");
+        }
+
+        /// <summary>
+        /// Saves the live markers of the running record for every connected mat, so that they are
+        /// found when the record is downloaded later.
+        /// </summary>
+        private async Task SaveLiveMarkerList()
+        {
+            DateTime? recordStartUtc = ConnectionManager.Record.CurrentRecordTimeStampUtc;
+            if (!recordStartUtc.HasValue)
+                return;
+            foreach (string folder in LiveMarkerFoldersForCurrentDevices())
             {
+                Directory.CreateDirectory(folder);
+                await Serializing.CustomSerializer.SaveToFile(new PlantaPress.LiveMarkerListContainer() { TimeStamp = recordStartUtc, LiveMarkerList = m_LiveMarkerList },
+                    LiveMarkerFile(folder, recordStartUtc.Value), false, false, true);
+            }
+        }
+
+        /// <summary>
+        /// The live markers set while recording are kept as remarks of the recorded record: the
+        /// ones set on the page, or else the ones saved for the record's start.
+        /// </summary>
+        private async Task RestoreLiveMarker()
+        {
+            if (CurrentDataRecord == null)
+                return;
+            if (m_LiveMarkerList.Count == 0)
+            {
+                DateTime recordStartUtc = CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp;
+                string file = LiveMarkerFoldersForCurrentDevices().Select(folder => LiveMarkerFile(folder, recordStartUtc)).FirstOrDefault(File.Exists);
+                if (file != null)
+                    m_LiveMarkerList.AddRange((await Serializing.CustomSerializer.LoadFromFile<PlantaPress.LiveMarkerListContainer>(file, false, false, true))?.LiveMarkerList ?? new List<LiveMarkerItem>());
+            }
+            if (m_LiveMarkerList.Count > 0)
+            {
+                CurrentDataRecord.RemarkList.AddRange(m_LiveMarkerList.Where(marker => !CurrentDataRecord.RemarkList.Exists(it => it.Id == marker.Id)));
                 CurrentDataRecord.LiveMarkerList = new List<LiveMarkerItem>(m_LiveMarkerList);
                 m_LiveMarkerList.Clear();
             }
-            return Task.CompletedTask;
         }
 
         /// <summary>The remarks and markers of the current record in the remark list and the charts.</summary>

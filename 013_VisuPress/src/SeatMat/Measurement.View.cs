@@ -1,5 +1,9 @@
 using System;
+using System.Linq;
 using System.Windows;
+using System.Windows.Input;
+using Talmevio.AppConstructionKit.AppControls;
+using VisuPress.CoreTypes;
 using VisuPress.Logging;
 
 namespace VisuPress.SeatMat
@@ -93,6 +97,60 @@ namespace VisuPress.SeatMat
         private void SetReferenceMarkerModeButton_Click(object sender, RoutedEventArgs e)
         {
             IsSetFlagMode = !IsSetFlagMode;
+        }
+
+        /// <summary>Sets a live marker at this moment of the live view or the running record.</summary>
+        private async void AddLiveMarkerButton_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                m_LiveMarkerList.Insert(0, new LiveMarkerItem(string.Format(GetPageStringResource("LiveMarkerLabelFormat"), m_LiveMarkerList.Count + 1), "") { IsMarker = true });
+                UpdateLiveMarkerListVisibility();
+                if (IsRecordModeRunning)
+                    await SaveLiveMarkerList();
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("AddLiveMarkerButton_Click() failed!", ex);
+            }
+        }
+        #endregion
+
+        #region Mat view
+        /// <summary>
+        /// In the reference marker mode a click on the mat of the played record sets a reference
+        /// marker at the shown frame; the record is saved with it.
+        /// </summary>
+        private async void VisCanvas_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (!IsSetFlagMode || !IsPlayModeRunning || CurrentDataRecord == null || m_arrFramesTimeKeyLine.Length == 0)
+                return;
+            try
+            {
+                TimeSpan timeOffset = m_arrFramesTimeKeyLine[CurrentFrame];
+                int referenceMarkerCount = CurrentDataRecord.RemarkList.Count(r => r.MarkerType == MarkerType.ReferenceMarker);
+                CurrentDataRecord.RemarkList.Add(new RemarkItem(string.Format(GetPageStringResource("ReferenceMarkerLabelFormat"), referenceMarkerCount + 1), "")
+                {
+                    IsMarker = true,
+                    MarkerType = MarkerType.ReferenceMarker,
+                    CreationDateTime = CurrentDataRecord.TimeStamp.ToUniversalTime() + timeOffset,
+                    TimeOffset = timeOffset,
+                    Tag = new ReferenceMarkerData()
+                    {
+                        ReferenceMarkerType = CurrentDeviceSetInfo.GetHorizontalPosition(0) == FtdiCommunication.MatrixSensor.Pressure.HorizontalPosition.Right ? ReferenceMarkerType.Type1 : ReferenceMarkerType.Type0,
+                        SensorValue = Device0OverallMaxPressure,
+                        SensorValueUnit = PressureUnitText
+                    }
+                });
+                await LoadRemarkListFromCurrentDataRecord();
+                await SwitchFlagMarkerVisibility();
+                if (!VisuPressApp.UseDataBaseServer)
+                    await SaveCurrentRecordDataAsync(null, true);
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("VisCanvas_MouseLeftButtonUp() failed!", ex);
+            }
         }
         #endregion
     }

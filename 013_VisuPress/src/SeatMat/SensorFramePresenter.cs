@@ -26,22 +26,34 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// The frame with a flag at the maximum of each reference marker frame of this mat.
+        /// The frame with a flag at the maximum of each reference marker's own frame of this mat,
+        /// all on one image (with room above for the flags).
         /// </summary>
         public Task<BitmapSource> CreateFrameWithReferenceMarker(int streamIdx, int visIdx, MatrixVisualizationViewSingleton vizView, MatrixSensorDataRecordBase record,
             float[] sensorValues, ReferenceMarkerItem[] referenceMarkers)
         {
             var analyseFrame = new MatrixSensorsAnalyseFrame(new float[][] { sensorValues }, record.MinNmScale, record.MaxNmScale);
             var visualizer = vizView.GetVisualizer(visIdx);
-            BitmapSource image = analyseFrame.GetSensorBitmapImage(0, visIdx, ref vizView, record.MinNmScale, record.MaxNmScale);
             var border = visualizer.ReturnBorderBitmapSource(visualizer.BorderColor, visualizer.BorderImageEffect, ZoneDraw.All);
-            foreach (var marker in (referenceMarkers ?? new ReferenceMarkerItem[0]).Where(m => m != null && m.FrameIndex >= 0))
+            // The frame and its border without a flag; the flags are drawn over it below.
+            BitmapSource image = analyseFrame.GetSensorBitmapImageWithReferenceMarkerFlag(0, visIdx, ref vizView, border, null, new Point(), record.MinNmScale, record.MaxNmScale);
+            if (image == null)
+                return Task.FromResult<BitmapSource>(null);
+            var drawingVisual = new DrawingVisual();
+            using (DrawingContext dc = drawingVisual.RenderOpen())
             {
-                var flag = analyseFrame.GetFlagMarkerImage(new FlagMarker());
-                var position = new Point(visualizer.MaxInterpolatedValuePixelPosition.X, visualizer.MaxInterpolatedValuePixelPosition.Y);
-                image = analyseFrame.GetSensorBitmapImageWithReferenceMarkerFlag(0, visIdx, ref vizView, border, flag, position, record.MinNmScale, record.MaxNmScale) ?? image;
+                dc.DrawImage(image, new Rect(0, 0, image.PixelWidth, image.PixelHeight));
+                var markers = (referenceMarkers ?? new ReferenceMarkerItem[0]).Where(m => m != null && m.FrameIndex >= 0 && m.FrameIndex < record.FrameCount).ToArray();
+                for (int i = 0; i < markers.Length; i++)
+                {
+                    BitmapSource flag = analyseFrame.GetFlagMarkerImage(new FlagMarker() { Flag = i });
+                    Point position = MaximumPosition(streamIdx, visIdx, vizView, record, markers[i].FrameIndex);
+                    dc.DrawImage(flag, new Rect(position.X, flag.PixelHeight + position.Y, flag.PixelWidth, flag.PixelHeight));
+                }
             }
-            return Task.FromResult(Rotated(image, visualizer.RotationAngle));
+            var withFlags = new RenderTargetBitmap(image.PixelWidth, image.PixelHeight, image.DpiX, image.DpiY, PixelFormats.Pbgra32);
+            withFlags.Render(drawingVisual);
+            return Task.FromResult(Rotated(withFlags, visualizer.RotationAngle));
         }
 
         /// <summary>
