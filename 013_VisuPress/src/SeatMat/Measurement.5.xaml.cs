@@ -382,7 +382,11 @@ namespace VisuPress.SeatMat
 			{
 				// Waitscreen is hidden within ReloadOriginalData!
 				if ( doReloadListAfterRemoved )
+				{
 					await this.CurrentMasterDataCollection.ReloadOriginalData( this.CurrentMasterData.Id );
+					// the mats' record list is read again
+					await this.LoadDevRecordList();
+				}
 			}
 
 			return bResult;
