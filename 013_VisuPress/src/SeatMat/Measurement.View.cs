@@ -61,6 +61,13 @@ namespace VisuPress.SeatMat
             }
         }
 
+        /// <summary>Opens the record double-clicked in the list of the master data's records.</summary>
+        private async void DBRecordListView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (DBRecordListView.SelectedItem is MeasuringComponents.RecordInfo recordInfo)
+                await RecordSelectionFinished(recordInfo, RecordSelectionScreenAction.Open);
+        }
+
         private async void RefreshDevRecordListButton_Click(object sender, RoutedEventArgs e)
         {
             try
@@ -91,6 +98,15 @@ namespace VisuPress.SeatMat
         {
             ShowLiveCop = !ShowLiveCop;
             ToggleLiveCopButton();
+        }
+
+        /// <summary>Turns the mat's view by a quarter.</summary>
+        private void RotateButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (m_arrVisCtrls == null)
+                return;
+            foreach (var visCtrl in m_arrVisCtrls.Where(c => c != null))
+                visCtrl.RotationAngle = (visCtrl.RotationAngle + 90) % 360;
         }
 
         /// <summary>Switches the mode in which a click on the mat sets a reference marker.</summary>
