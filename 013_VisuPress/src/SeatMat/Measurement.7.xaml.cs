@@ -185,12 +185,9 @@ namespace VisuPress.SeatMat
                         // the wait screen. Its result decides whether the loop ends.
                         var task = Task.Run(() => ExportPlantarDataAsync(SaveExportCsvDialog.FileName));
 
+                        // The statistic files (raw/tared, as the CSV options choose) come with the
+                        // export of ExportPlantarDataAsync.
                         isOperationCanceled = await task;
-
-                        await SaveCompleteStatisticFiles(SaveExportCsvDialog.FileName,
-                            CsvOptionsCtrl.CSVSettings.StatisticValues_Raw_CheckBoxIsChecked,
-                            CsvOptionsCtrl.CSVSettings.StatisticValues_Tared_CheckBoxIsChecked && IsTaraSet,
-                            m_bUseAbsoluteTimeStamps, ";");
 
                         await ExportCopCSV(SaveExportCsvDialog.FileName,
                             CsvOptionsCtrl.CSVSettings.CopPoints_Raw_CheckBoxIsChecked,

@@ -15,9 +15,8 @@ using VisuPress.Logging;
 namespace VisuPress.SeatMat
 {
     /// <summary>
-    /// The CSV export of the current record (ExportCsvRecordData): the files of each mat, the
-    /// statistic of the whole record and the centre of pressure of every frame; the pictures and
-    /// point lists of the mat's cells.
+    /// The CSV export of the current record (ExportCsvRecordData): the files of each mat with
+    /// their statistic files (006's record exporter); and the copy of the record as a record file.
     /// </summary>
     public partial class Measurement : SeatMatPageBase
     {
@@ -34,55 +33,6 @@ namespace VisuPress.SeatMat
             return await CurrentDataRecord.ExportDataCSVExt(fileName, true, IsTaraSet,
                 settings.StatisticValues_Raw_CheckBoxIsChecked, settings.StatisticValues_Tared_CheckBoxIsChecked && IsTaraSet,
                 true, CsvOptionsCtrl.UseIMU, null, m_bUseAbsoluteTimeStamps, ";");
-        }
-
-        /// <summary>
-        /// The statistic of every frame of each mat (006's FrameStatistic: maximum, minimum and
-        /// average of the loaded cells, loaded area), raw and/or tared, in the file of the export
-        /// name itself.
-        /// </summary>
-        private async Task<bool> SaveCompleteStatisticFiles(string fileName, bool raw, bool tared, bool absoluteTimeStamps, string separator)
-        {
-            if (CurrentDataRecord == null || (!raw && !tared))
-                return false;
-            try
-            {
-                var header = new List<string>() { "Time", "Frame", "Sensor" };
-                foreach (string kind in new[] { raw ? "Raw" : null, tared ? "Tared" : null }.Where(k => k != null))
-                    header.AddRange(new[] { kind + "_Max", kind + "_Min", kind + "_Avg", kind + "_Area%" });
-                var lines = new List<string>() { string.Join(separator, header) };
-                for (int sensorIdx = 0; sensorIdx < m_arrClientsFrameSensorValueLine.Length; sensorIdx++)
-                {
-                    SensorThresholdParameters thresholds = CurrentDataRecord.SensorThresholdParameters?.ElementAtOrDefault(sensorIdx);
-                    for (int frame = 0; frame < m_arrClientsFrameSensorValueLine[sensorIdx].Length; frame++)
-                    {
-                        float[] values = m_arrClientsFrameSensorValueLine[sensorIdx][frame];
-                        if (values == null)
-                            continue;
-                        var cells = new List<object>() { ExportTime(frame, absoluteTimeStamps), frame, sensorIdx };
-                        if (raw)
-                            cells.AddRange(StatisticCells(new FrameStatistic(values)));
-                        if (tared)
-                        {
-                            float[] taredValues = thresholds == null ? values : thresholds.TaraSensorValues(values);
-                            cells.AddRange(StatisticCells(new FrameStatistic(taredValues)));
-                        }
-                        lines.Add(string.Join(separator, cells));
-                    }
-                }
-                File.WriteAllLines(Path.ChangeExtension(fileName, "csv"), lines);
-                return await Task.FromResult(true);
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync("SaveCompleteStatisticFiles() failed!", ex);
-                return false;
-            }
-        }
-
-        private static IEnumerable<object> StatisticCells(FrameStatistic statistic)
-        {
-            return new object[] { statistic.MaxPressure, statistic.MinPressure, statistic.AvgPressure, statistic.PercPressureArea };
         }
 
         /// <summary>
