@@ -1,5 +1,6 @@
 ﻿using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -178,10 +179,64 @@ namespace VisuPress.SeatMat
                     .GetSensorBitmapImage(0, visIdx, ref VizViewSingleton, ScaleStartValue, MAXSCALE);
                 if (image != null)
                     m_arrVisCtrls[visIdx].ShowImage(image);
+                ShowMassPointsOnVisualization(visIdx, deviceSetInfo.GetSensorDataByIndex(streamIdx)?.SensorThresholdParameters, frames[streamIdx]);
                 m_arrVisCtrls[visIdx].UpdateContent();
                 if (streamIdx == 0)
                     UpdateDevice0Statistic(values);
             }
+        }
+
+        /// <summary>
+        /// The mass point of the shown frame on the mat's view: its trail over the last
+        /// MaxMasspointsOnVisualizerDefinedByTime milliseconds (mass points), or the point alone
+        /// (centre of pressure); tared when the tara is shown.
+        /// </summary>
+        private void ShowMassPointsOnVisualization(int visIdx, SensorThresholdParameters thresholds, float[] values)
+        {
+            var visCtrl = m_arrVisCtrls[visIdx];
+            visCtrl.ShowMasspoints = ShowMasspointsOnVisualizer || ShowLiveCop;
+            if (!visCtrl.ShowMasspoints || m_arrMassPointsOnVisCache == null || visIdx >= m_arrMassPointsOnVisCache.Length || m_arrVisMasspointTimestamps[visIdx] == null)
+                return;
+            Point? point = VizViewSingleton.GetVisualizer(visIdx).FastCalculateCurrentMasspoint(values, thresholds, ShowTara && thresholds != null);
+            List<Point2F> trail = m_arrMassPointsOnVisCache[visIdx].ToList();
+            if (point.HasValue)
+            {
+                DateTime timeStamp = IsPlayModeRunning ? CurrentDataRecord.TimeStamp + m_arrFramesTimeKeyLine[CurrentFrame] : DateTime.Now;
+                trail = HandleMasspointsByTime(ref m_arrVisMasspointTimestamps[visIdx], trail, timeStamp, MassPoint(point), MaxMasspointsOnVisualizerDefinedByTime);
+                m_arrMassPointsOnVisCache[visIdx] = trail.ToArray();
+            }
+            visCtrl.MasspointHistory = ShowMasspointsOnVisualizer ? trail : point.HasValue ? new List<Point2F>() { MassPoint(point) } : new List<Point2F>();
+        }
+
+        /// <summary>
+        /// The mass point trace of the whole record per mat side (left 0, right 1), raw and tared,
+        /// which the plug-ins' pictures with mass point history draw; an unloaded frame breaks it.
+        /// </summary>
+        private void CalculateRecordMassPoints()
+        {
+            m_arrAnalyseSensorMassPointsRaw = new[] { new[] { new List<Point2F>() }, new[] { new List<Point2F>() } };
+            m_arrAnalyseSensorMassPointsTared = new[] { new[] { new List<Point2F>() }, new[] { new List<Point2F>() } };
+            var deviceSetInfo = CurrentDataRecord.DeviceSetInfo;
+            for (int streamIdx = 0; streamIdx < m_arrClientsFrameSensorValueLine.Length; streamIdx++)
+            {
+                int visIdx = (int)deviceSetInfo.GetVisualizationPos(streamIdx);
+                if (!deviceSetInfo.IsSensorDataDefined(streamIdx) || !VizViewSingleton.IsVisualizerInitialized(visIdx))
+                    continue;
+                int side = deviceSetInfo.GetHorizontalPosition(streamIdx) == HorizontalPosition.Right ? 1 : 0;
+                var visualizer = VizViewSingleton.GetVisualizer(visIdx);
+                SensorThresholdParameters thresholds = CurrentDataRecord.SensorThresholdParameters?.ElementAtOrDefault(streamIdx);
+                foreach (float[] values in m_arrClientsFrameSensorValueLine[streamIdx])
+                {
+                    m_arrAnalyseSensorMassPointsRaw[side][0].Add(MassPoint(visualizer.FastCalculateCurrentMasspoint(values, thresholds, false)));
+                    m_arrAnalyseSensorMassPointsTared[side][0].Add(MassPoint(thresholds == null ? null : visualizer.FastCalculateCurrentMasspoint(values, thresholds, true)));
+                }
+            }
+        }
+
+        /// <summary>A mass point in the visualization's pixels; none is (-1, -1), a break in a trace.</summary>
+        private static Point2F MassPoint(Point? point)
+        {
+            return point.HasValue ? new Point2F((float)point.Value.X, (float)point.Value.Y) : new Point2F(-1, -1);
         }
 
         private static float[] TaraValues(MatrixDeviceSetInfo deviceSetInfo, int streamIdx, float[] values)
@@ -243,13 +298,16 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// The seat mat has no second sensor for a centre of pressure between two sensors, so the
-        /// button only follows the general setting.
+        /// Shows on the CoP button and on the mat whether the centre of pressure is shown: the
+        /// seat mat has no second sensor for a centre of pressure between two sensors, so it is
+        /// the mat's own, drawn on the mat view (RefreshCompleteVisDev).
         /// </summary>
         private void ToggleLiveCopButton()
         {
             LiveCopWasActive = ShowLiveCop;
+            LiveCopButton.Background = ShowLiveCop ? (Brush)FindResource("CmdBarBtnDownBackground") : new SolidColorBrush(Colors.Transparent);
             NotifyPropertyChanged(nameof(IsCopSelected));
+            RefreshCompleteVisDev();
         }
 
         private void UnsubscribeTooltipsToImageEvents()
@@ -285,21 +343,45 @@ namespace VisuPress.SeatMat
             canvas.ToolTip = string.Format("{0:0.0} {1}", visualizer.ReturnSensorValueFromPixel(pixel, frames[visIdx], ScaleStartValue, MAXSCALE), PressureUnitText);
         }
 
+        /// <summary>
+        /// Takes the highlighting off a row (or all rows) of the statistic view of a
+        /// visualization; the page has the view of the first mat (0).
+        /// </summary>
         private void ResetStatisticViewRowHighlighting(StatisticViewRow row, int visIdx)
         {
-            NotifyPropertyChanged(nameof(Device0OverallMaxPressure));
-            NotifyPropertyChanged(nameof(Device0OverallMinPressure));
-            NotifyPropertyChanged(nameof(Device0OverallAvgPressure));
-            NotifyPropertyChanged(nameof(Device0OverallAvgPressureArea));
+            if (visIdx != 0)
+                return;
+            TextBlock[] rows = { Device0MaxPressureRow, Device0MinPressureRow, Device0AvgPressureRow, Device0AreaRow };
+            foreach (TextBlock rowText in row == StatisticViewRow.All ? rows : new[] { rows[(int)row] })
+                rowText.ClearValue(TextBlock.BackgroundProperty);
         }
 
         /// <summary>
-        /// The flag markers are shown while a played record is paused.
+        /// The flag markers are shown while a played record is paused: a flag at the maximum of
+        /// each reference marker's frame.
         /// </summary>
-        private Task SwitchFlagMarkerVisibility()
+        private async Task SwitchFlagMarkerVisibility()
         {
             CurrentPlayMode = IsPlayModeRunning ? (IsPlaying ? PlayMode.Play : PlayMode.Pause) : PlayMode.None;
-            return Task.CompletedTask;
+            FlagMarkerCanvas.Children.Clear();
+            var deviceSetInfo = CurrentDeviceSetInfo;
+            if (CurrentPlayMode != PlayMode.Pause || deviceSetInfo == null)
+                return;
+            int visIdx = (int)deviceSetInfo.GetVisualizationPos(0);
+            if (!VizViewSingleton.IsVisualizerInitialized(visIdx))
+                return;
+            var imageSize = VizViewSingleton.GetVisualizer(visIdx).VisualizationImageSize;
+            ReferenceMarkerItem[] markers = await GetReferenceMarker(null) ?? new ReferenceMarkerItem[0];
+            for (int i = 0; i < markers.Length; i++)
+            {
+                if (markers[i].FrameIndex < 0 || markers[i].FrameIndex >= CurrentDataRecord.FrameCount)
+                    continue;
+                Point max = SensorFramePresenter.MaximumPosition(0, visIdx, VizViewSingleton, CurrentDataRecord, markers[i].FrameIndex);
+                var flag = new FlagMarker() { Flag = i, Width = 24, Height = 24 };
+                Canvas.SetLeft(flag, max.X * FlagMarkerCanvas.ActualWidth / Math.Max(1, imageSize.Width));
+                Canvas.SetTop(flag, max.Y * FlagMarkerCanvas.ActualHeight / Math.Max(1, imageSize.Height) - flag.Height);
+                FlagMarkerCanvas.Children.Add(flag);
+            }
         }
         #endregion
 
@@ -361,6 +443,9 @@ namespace VisuPress.SeatMat
                 maxLine[s] = m_arrClientsFrameSensorValueLine[s]?.Skip(startFrame).Take(frameCount).Select(f => f == null || f.Length == 0 ? 0 : f.Max()).ToArray() ?? new float[0];
             // the seat mat is one stream: its maximum line is the chart's first (left) line
             GaitProfileChartCtrl.CurrentChartData_LeftValues = maxLine.Length > 0 ? maxLine[0] : new float[0];
+            GaitProfileChartCtrl.StartRender();
+            // the preview of this record is calculated on the next rendered frame (CompositionTarget_Rendering)
+            ChartPreviewCtrl?.ClearPreview();
             m_ChartItemsSize = frameCount;
             UpdateGeneralMarkerInCharts();
             UpdateGeneralMarkerAreasInCharts();
@@ -374,10 +459,23 @@ namespace VisuPress.SeatMat
             ChartPreviewCtrl.CalculatePreview(maxLine, Math.Max(1, chartItemsSize));
         }
 
+        /// <summary>The markers of the record and the cutting markers in both charts.</summary>
         private void UpdateGeneralMarkerInCharts()
         {
-            GaitProfileChartCtrl?.SetMarkerPoints(m_dictCuttingChartMarkers.Values.ToList());
-            ChartPreviewCtrl?.SetMarkerPoints(m_dictCuttingPreviewChartMarkers.Values.ToList());
+            List<MarkerPoint> markers = RemarkList.Where(r => r.IsMarker).Select(r => new MarkerPoint()
+            {
+                Id = r.Id,
+                DoRender = true,
+                Label = r.Label,
+                ToolTip = r.Text,
+                Index = GetFrameIndexFromMarker(r),
+                Color = Colors.DarkOrange,
+                Thickness = 2f,
+                FontFamily = "Arial",
+                FontSize = 12
+            }).ToList();
+            GaitProfileChartCtrl?.SetMarkerPoints(markers.Concat(m_dictCuttingChartMarkers.Values).ToList());
+            ChartPreviewCtrl?.SetMarkerPoints(markers.Concat(m_dictCuttingPreviewChartMarkers.Values).ToList());
         }
 
         private void UpdateGeneralMarkerAreasInCharts()
@@ -407,24 +505,84 @@ namespace VisuPress.SeatMat
         {
             m_LiveMarkerList.Clear();
             UpdateLiveMarkerListVisibility();
+            foreach (string folder in LiveMarkerFoldersForCurrentDevices())
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
         }
 
         /// <summary>
-        /// The live markers set while recording are kept as remarks of the recorded record.
+        /// The folders of the live markers of the connected mats: one per mat (serial number) in
+        /// the live marker folder.
         /// </summary>
-        private Task RestoreLiveMarker()
+        private IEnumerable<string> LiveMarkerFoldersForCurrentDevices()
         {
-            if (CurrentDataRecord != null && m_LiveMarkerList.Count > 0)
+            var deviceSet = ConnectionManager?.Connection.CurrentConnectedDeviceSet;
+            string liveMarkerFolder = GeneralSettings.GetVisuPressLiveMarkerFolder();
+            if (deviceSet == null || liveMarkerFolder == null)
+                yield break;
+            for (int clientIdx = 0; clientIdx < deviceSet.SensorConnectionCount; clientIdx++)
             {
+                string serialNumber = deviceSet.GetSensorDataByIndex(clientIdx)?.DeviceSerialNumber;
+                if (!string.IsNullOrEmpty(serialNumber))
+                    yield return Path.Combine(liveMarkerFolder, serialNumber);
+            }
+        }
+
+        /// <summary>
+        /// The file of the live markers of a mat's record: named after the record's start (UTC).
+        /// </summary>
+        private static string LiveMarkerFile(string liveMarkerFolder, DateTime recordStartUtc)
+        {
+            return Path.Combine(liveMarkerFolder, recordStartUtc.ToUniversalTime().ToString("yyyyMMddHHmmss") + ".json");
+        }
+
+        /// <summary>
+        /// Saves the live markers of the running record for every connected mat, so that they are
+        /// found when the record is downloaded later.
+        /// </summary>
+        private async Task SaveLiveMarkerList()
+        {
+            DateTime? recordStartUtc = ConnectionManager.Record.CurrentRecordTimeStampUtc;
+            if (!recordStartUtc.HasValue)
+                return;
+            foreach (string folder in LiveMarkerFoldersForCurrentDevices())
+            {
+                Directory.CreateDirectory(folder);
+                await Serializing.CustomSerializer.SaveToFile(new PlantaPress.LiveMarkerListContainer() { TimeStamp = recordStartUtc, LiveMarkerList = m_LiveMarkerList },
+                    LiveMarkerFile(folder, recordStartUtc.Value), false, false, true);
+            }
+        }
+
+        /// <summary>
+        /// The live markers set while recording are kept as remarks of the recorded record: the
+        /// ones set on the page, or else the ones saved for the record's start.
+        /// </summary>
+        private async Task RestoreLiveMarker()
+        {
+            if (CurrentDataRecord == null)
+                return;
+            if (m_LiveMarkerList.Count == 0)
+            {
+                DateTime recordStartUtc = CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp;
+                string file = LiveMarkerFoldersForCurrentDevices().Select(folder => LiveMarkerFile(folder, recordStartUtc)).FirstOrDefault(File.Exists);
+                if (file != null)
+                    m_LiveMarkerList.AddRange((await Serializing.CustomSerializer.LoadFromFile<PlantaPress.LiveMarkerListContainer>(file, false, false, true))?.LiveMarkerList ?? new List<LiveMarkerItem>());
+            }
+            if (m_LiveMarkerList.Count > 0)
+            {
+                CurrentDataRecord.RemarkList.AddRange(m_LiveMarkerList.Where(marker => !CurrentDataRecord.RemarkList.Exists(it => it.Id == marker.Id)));
                 CurrentDataRecord.LiveMarkerList = new List<LiveMarkerItem>(m_LiveMarkerList);
                 m_LiveMarkerList.Clear();
             }
-            return Task.CompletedTask;
         }
 
+        /// <summary>The remarks and markers of the current record in the remark list and the charts.</summary>
         private Task LoadRemarkListFromCurrentDataRecord()
         {
-            NotifyPropertyChanged(nameof(CurrentDataRecord));
+            RemarkList = CurrentDataRecord?.RemarkList == null ? new List<RemarkItem>() : new List<RemarkItem>(CurrentDataRecord.RemarkList);
+            UpdateGeneralMarkerInCharts();
             return Task.CompletedTask;
         }
 

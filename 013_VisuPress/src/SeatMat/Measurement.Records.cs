@@ -59,7 +59,8 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// Reads the seat-mat records of the current master data into RecordList.
+        /// Reads the seat-mat records of the current master data into RecordList: from the
+        /// database server, or from the records in the master data's folder.
         /// </summary>
         private async Task<bool> InitRecordList(bool bForceFullReadMetaInfo = false, FrameworkElement waitScreenCtrl = null)
         {
@@ -70,7 +71,10 @@ namespace VisuPress.SeatMat
                 await CurrentMasterData.CreateRecordInfoList(bForceFullReadMetaInfo);
                 string seatMatTypeId = VisuPressSensorType.SeatMat.Stringified();
                 var lstRecords = new List<RecordInfo>();
-                foreach (var infoCore in CurrentMasterData.RecordInfoList.Where(r => r.RecordInfoTypeId == seatMatTypeId))
+                List<RecordInfoCore> recordInfos = VisuPressApp.UseDataBaseServer
+                    ? await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfosAsync(CurrentMasterData.AccountNumber) ?? new List<RecordInfoCore>()
+                    : CurrentMasterData.RecordInfoList;
+                foreach (var infoCore in recordInfos.Where(r => r.RecordInfoTypeId == seatMatTypeId))
                     lstRecords.Add(new RecordInfoSeatMat(await RecordInfo.FromCore(infoCore)));
                 RecordList = lstRecords;
                 CurrentMasterData.RecordFiles = CurrentMasterData.RecordInfoList.Select(r => r.RecordFile).ToList();
@@ -83,14 +87,14 @@ namespace VisuPress.SeatMat
             return false;
         }
 
-        private Task<bool> HasRecords()
+        /// <summary>True when the current master data has seat-mat records.</summary>
+        private async Task<bool> HasRecords()
         {
-            return Task.FromResult(CurrentMasterData != null && CurrentMasterData.HasRecords());
+            return await InitRecordList() && RecordList.Count > 0;
         }
 
         private async Task RefreshHasRecordState()
         {
-            await InitRecordList();
             HistoryViewButton_IsEnabled = await HasRecords();
         }
 
@@ -148,7 +152,8 @@ namespace VisuPress.SeatMat
         {
             string recordFile = recordInfo.RecordFile;
             if (string.IsNullOrEmpty(recordFile) && CurrentMasterData != null && recordInfo.Id != null)
-                recordFile = CurrentMasterData.RecordInfoList.FirstOrDefault(r => r.Id == recordInfo.Id)?.RecordFile;
+                recordFile = VisuPressApp.UseDataBaseServer ? await GetRecordFileFromDataBaseServerAsync(recordInfo.Id)
+                    : CurrentMasterData.RecordInfoList.FirstOrDefault(r => r.Id == recordInfo.Id)?.RecordFile;
             if (await LoadRecordFileAsync(recordFile))
             {
                 StartViewPage_Visibility = Visibility.Collapsed;
@@ -156,6 +161,20 @@ namespace VisuPress.SeatMat
             }
             await new ErrorMessageDialog(GetPageStringResource("LoadRecordFailedDialogText"), GetPageStringResource("LoadRecordFailedDialogTitle")).ShowAsync();
             return false;
+        }
+
+        /// <summary>
+        /// The record of the database server as a temporary file to load it from; null when the
+        /// server does not give it.
+        /// </summary>
+        private async Task<string> GetRecordFileFromDataBaseServerAsync(string recordId)
+        {
+            byte[] recordData = await VisuPressApp.RecordDataWebAPIClient.GetRecordFileAsync(CurrentMasterData.AccountNumber, recordId);
+            if (recordData == null)
+                return null;
+            string recordFile = Path.Combine(Path.GetTempPath(), recordId + GeneralSettings.GetVisuPressRecordDataFileExtension());
+            File.WriteAllBytes(recordFile, recordData);
+            return recordFile;
         }
 
         /// <summary>
@@ -206,8 +225,8 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// Saves a record in the current master data's folder under the file name; in the database
-        /// the records are stored by the database server.
+        /// Saves a record in the current master data's folder under the file name, or on the
+        /// database server under its path ("account/record" or "account/parent record/record").
         /// </summary>
         private async Task<bool> SaveRecordFileAsync(SeatMatDataRecord record, string fileNameOrId, bool toDatabase, bool overwrite = true)
         {
@@ -215,8 +234,12 @@ namespace VisuPress.SeatMat
                 return false;
             if (toDatabase)
             {
-                await Logger.LogErrorAsync($"SaveRecordFileAsync(): records are stored by the database server, {fileNameOrId} is not saved here!");
-                return false;
+                // The server takes the record file: it is written to a temporary file first (a
+                // child record into its parent's subfolder), which stays the record's
+                // LastSavedAsPath to open it from.
+                string tmpFile = Path.Combine(Path.GetTempPath(), Path.GetFileName(fileNameOrId) + GeneralSettings.GetVisuPressRecordDataFileExtension());
+                return await MatrixSensorDataRecordBase.SaveRecordDataAsync<SeatMatDataRecord>(record, tmpFile, true)
+                    && await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(fileNameOrId, record.LastSavedAsPath);
             }
             if (!Directory.Exists(CurrentMasterData.DataFolderPath))
                 Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
@@ -250,11 +273,18 @@ namespace VisuPress.SeatMat
         #endregion
 
         #region Modes
+        /// <summary>
+        /// The play view without a record: play controls hidden, the first frame; the gait
+        /// profile chart draws the mat's line in the page's colour (the one the plug-ins get).
+        /// </summary>
         private Task<bool> InitializePlayView()
         {
             IsPlayControlVisible = false;
             IsPlaying = false;
             CurrentFrame = 0;
+            if (GaitProfileChartCtrl == null)
+                return Task.FromResult(false);
+            GaitProfileChartCtrl.LeftDataColor = DataVisualizationColor[0];
             return Task.FromResult(true);
         }
 
@@ -276,12 +306,14 @@ namespace VisuPress.SeatMat
             CalculateRecordAnalyseData(CurrentDataRecord);
             if (m_arrFramesTimeKeyLine.Length == 0)
                 return false;
+            CalculateRecordMassPoints();
             m_MinNmScale = CurrentDataRecord.MinNmScale;
             m_MaxNmScale = CurrentDataRecord.MaxNmScale;
             MINSCALE = CurrentDataRecord.MinNmScale;
             MAXSCALE = CurrentDataRecord.MaxNmScale > CurrentDataRecord.MinNmScale ? CurrentDataRecord.MaxNmScale : MAXSCALE;
             CurrentFrame = 0;
             ResetCutting();
+            await LoadRemarkListFromCurrentDataRecord();
             InitializeGaitProfileChart(0, m_arrFramesTimeKeyLine.Length);
             IsPlayControlVisible = true;
             IsVisualizationToolsVisible = true;
@@ -393,28 +425,22 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// The one-file step of StartFileDownload: downloads the file (a record is saved as a
-        /// record of its master data, a system file where the user chooses), waits until that has
-        /// ended and hands back how it ended.
+        /// The one-file step of StartFileDownload: starts the download of the file (a record is
+        /// saved as a record of its master data, a system file where the user chooses). Its end
+        /// adds the file's success state and sets SignalEvent_DownloadAndSaveRecordFinished, which
+        /// the loop waits on; a record download that does not start ends here as Failed.
         /// </summary>
-        private DownloadFinishedState DownloadAndSaveRecord(DeviceFileInfo deviceFileInfo, out string errMsg)
+        private void DownloadAndSaveRecord(DeviceFileInfo deviceFileInfo)
         {
-            errMsg = null;
-            int nStatesBefore = DownloadingRecordsSuccessStates.Count;
-            bool bStarted = Dispatcher.Invoke(() => deviceFileInfo is SeatMatSystemFile ? DownloadSystemFile(deviceFileInfo) : DownloadRecordData(deviceFileInfo)).GetAwaiter().GetResult();
-            if (bStarted && DownloadingRecordsSuccessStates.Count == nStatesBefore)
-                VisuPressMainWindow.WaitForEvent(SignalEvent_DownloadAndSaveRecordFinished, TimeSpan.FromMilliseconds(Timeout.Infinite));
-
-            DownloadFinishedState result = DownloadFinishedState.Failed;
-            if (DownloadingRecordsSuccessStates.Count > nStatesBefore)
+            bool bSystemFile = deviceFileInfo is SeatMatSystemFile;
+            bool bStarted = Dispatcher.Invoke(() => bSystemFile ? DownloadSystemFile(deviceFileInfo) : DownloadRecordData(deviceFileInfo)).GetAwaiter().GetResult();
+            if (bSystemFile || !bStarted)
+                DownloadingRecord = false;
+            if (!bSystemFile && !bStarted && !FileDownloadIsAborted)
             {
-                result = DownloadingRecordsSuccessStates[nStatesBefore];
-                DownloadingRecordsSuccessStates.RemoveAt(nStatesBefore);
+                DownloadingRecordsSuccessStates.Add(DownloadFinishedState.Failed);
+                SignalEvent_DownloadAndSaveRecordFinished.Set();
             }
-            if (result == DownloadFinishedState.Failed)
-                errMsg = deviceFileInfo.FileNameLocal;
-            SignalEvent_DownloadAndSaveRecordFinished.Reset();
-            return result;
         }
         #endregion
 
