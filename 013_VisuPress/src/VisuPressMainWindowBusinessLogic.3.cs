@@ -351,6 +351,9 @@ namespace VisuPress
         else
         {
           NavigationMenu.MainMenu.Activate(NavigationMenu.MenuStartItem);
+          // As with the news item: the list selects its first item while the menu is built, so
+          // activating a start item that stands first (no news item) runs no selection logic.
+          MainMenuSelectionChanged(NavigationMenu.MenuStartItem);
           TackMainWindow.PageFrame.Navigate(NavigationMenu.MenuStartItem.LinkPage);
         }
       }
