@@ -59,7 +59,8 @@ namespace VisuPress
         public SolidColorBrush HostAddressInputColorBrush => new SolidColorBrush(m_HostAddressInputColorBrushColor);
 
         /// <summary>
-        /// An absolute http or https address becomes the server address of the settings.
+        /// An absolute http or https address is the address to check; the settings take it once
+        /// the check found a server there.
         /// </summary>
         private async Task<bool> AnalyseNewDataBaseServerAdress(string newDataBaseServerAdress)
         {
@@ -69,8 +70,7 @@ namespace VisuPress
                 await Logger.LogWarnAsync("AnalyseNewDataBaseServerAdress(): '" + newDataBaseServerAdress + "' is no server address.");
                 return false;
             }
-            VPResX.Settings.Default.DataBaseServerAddress = serverUri.GetLeftPart(UriPartial.Authority);
-            VPResX.Settings.Default.Save();
+            NewDataBaseServerAdressToCheck = serverUri.GetLeftPart(UriPartial.Authority);
             return true;
         }
         #endregion

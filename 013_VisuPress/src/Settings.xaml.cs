@@ -43,13 +43,18 @@ namespace VisuPress
                     // tried, because these calls can take a while.
                     await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_DataBaseServerCheck"));
                     //Restart all web service clients
-                    VisuPressApp.ResetWebApiClients();
+                    VisuPressApp.ResetWebApiClients(m_strNewDataBaseServerAdressToCheck);
                     await VisuPressApp.CheckAndTryStartWebApiServer();
                     // The wait screen is hidden before the result is acted on, so a failure dialog
                     // is not covered by it.
                     await HideWaitScreenAsync();
                     if (VisuPressApp.IsDataBaseServerFound)
                     {
+                        // The server found keeps the customers and records from now on; the
+                        // reconnect loads them from it.
+                        VPResX.Settings.Default.DataBaseServerAddress = m_strNewDataBaseServerAdressToCheck;
+                        VPResX.Settings.Default.UseDataBaseServer = true;
+                        VPResX.Settings.Default.Save();
                         // A reconnect is tried only when the server was found after the restart
                         // attempt.
                         await VisuPressApp.ReconnectWebAPIServer();

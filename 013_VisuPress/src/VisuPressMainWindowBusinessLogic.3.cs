@@ -100,8 +100,9 @@ namespace VisuPress
             // empty instead of showing the last selected record.
             CurrentMasterDataCollection.ActiveDataId = System.Guid.Empty; // Wichtig fuer die Anzeige. // always needed!
 
-            // Adding records is offered only when a database server was found.
-            if (VisuPressApp.IsDataBaseServerFound)
+            // Adding records is offered while they are kept in the local database folder, or
+            // through a database server that was found.
+            if (!VisuPressApp.UseDataBaseServer || VisuPressApp.IsDataBaseServerFound)
               ShowSubMenuItem("AddMasterData_MenuItem");
             else
               HideSubMenuItem("AddMasterData_MenuItem");
@@ -161,7 +162,7 @@ namespace VisuPress
       {
         case "MasterDataOverview_MenuItem":
           {
-            if (VisuPressApp.IsDataBaseServerFound)
+            if (!VisuPressApp.UseDataBaseServer || VisuPressApp.IsDataBaseServerFound)
               ShowSubMenuItem("AddMasterData_MenuItem");
             else
               HideSubMenuItem("AddMasterData_MenuItem");
@@ -324,12 +325,13 @@ namespace VisuPress
           this.VisuPressApp.HideReferenceMeasurementStartMenu();
         }
 
-        // The file passed on the command line is opened only when a database server was found. The
-        // setting is then cleared so the same file is not opened again on the next start.
+        // The file passed on the command line is opened when the records are kept in the local
+        // database folder or a database server was found. The setting is then cleared so the same
+        // file is not opened again on the next start.
         string openedWithFile = Talmevio.AppConstructionKit.Properties.Settings.Default.OpenedWithFileArgument;
         if (openedWithFile != null
           && openedWithFile != ""
-          && VisuPressApp.IsDataBaseServerFound)
+          && (!VisuPressApp.UseDataBaseServer || VisuPressApp.IsDataBaseServerFound))
         {
           await TackMainWindow_OnTryOpenWithFile(openedWithFile);
           Talmevio.AppConstructionKit.Properties.Settings.Default.OpenedWithFileArgument = "";

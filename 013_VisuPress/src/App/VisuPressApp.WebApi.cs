@@ -31,11 +31,11 @@ namespace VisuPress
         public CustomersWebAPIClient CustomersWebAPIClient { get; private set; }
 
         /// <summary>
-        /// New clients for the server address of the settings.
+        /// New clients for the given server address, by default the one of the settings.
         /// </summary>
-        public void ResetWebApiClients()
+        public void ResetWebApiClients(string serverAddress = null)
         {
-            string serverAddress = VPResX.Settings.Default.DataBaseServerAddress;
+            serverAddress = serverAddress ?? VPResX.Settings.Default.DataBaseServerAddress;
             FunctionsWebAPIClient = new FunctionsWebAPIClient(serverAddress);
             RecordDataWebAPIClient = new RecordDataWebAPIClient(serverAddress);
             CustomersWebAPIClient = new CustomersWebAPIClient(serverAddress);
@@ -47,7 +47,7 @@ namespace VisuPress
             {
                 ResetWebApiClients();
             }
-            IsDataBaseServerFound = UseDataBaseServer && await CustomersWebAPIClient.IsServerAliveAsync();
+            IsDataBaseServerFound = await CustomersWebAPIClient.IsServerAliveAsync();
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace VisuPress
         {
             await CheckDataBaseServer();
             string serverExecutable = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ServerExecutableName);
-            if (!IsDataBaseServerFound && UseDataBaseServer && File.Exists(serverExecutable))
+            if (!IsDataBaseServerFound && File.Exists(serverExecutable))
             {
                 Process.Start(new ProcessStartInfo(serverExecutable) { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory });
                 for (int attempt = 0; attempt < 10 && !IsDataBaseServerFound; attempt++)
