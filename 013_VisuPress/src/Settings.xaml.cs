@@ -43,7 +43,7 @@ namespace VisuPress
                     // tried, because these calls can take a while.
                     await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_DataBaseServerCheck"));
                     //Restart all web service clients
-                    VisuPressApp.ResetWebApiClients(m_strNewDataBaseServerAdressToCheck);
+                    await VisuPressApp.ResetWebApiClients(m_strNewDataBaseServerAdressToCheck);
                     await VisuPressApp.CheckAndTryStartWebApiServer();
                     // The wait screen is hidden before the result is acted on, so a failure dialog
                     // is not covered by it.

@@ -31,10 +31,16 @@ namespace VisuPress
         public CustomersWebAPIClient CustomersWebAPIClient { get; private set; }
 
         /// <summary>
-        /// New clients for the given server address, by default the one of the settings.
+        /// New clients for the given server address, by default the one of the settings. The
+        /// function calls the previous client follows end first: the server takes one subscription
+        /// of this installation's id at a time.
         /// </summary>
-        public void ResetWebApiClients(string serverAddress = null)
+        public async Task ResetWebApiClients(string serverAddress = null)
         {
+            if (UseDataBaseServer && FunctionsWebAPIClient != null)
+            {
+                await FunctionsWebAPIClient.UnsubscribeFunctionsAPI(VPResX.Settings.Default.VisuPressInstanceId);
+            }
             serverAddress = serverAddress ?? VPResX.Settings.Default.DataBaseServerAddress;
             FunctionsWebAPIClient = new FunctionsWebAPIClient(serverAddress);
             RecordDataWebAPIClient = new RecordDataWebAPIClient(serverAddress);
@@ -45,7 +51,7 @@ namespace VisuPress
         {
             if (CustomersWebAPIClient == null)
             {
-                ResetWebApiClients();
+                await ResetWebApiClients();
             }
             IsDataBaseServerFound = await CustomersWebAPIClient.IsServerAliveAsync();
         }
@@ -165,13 +171,18 @@ namespace VisuPress
                         continue;
                     }
                     List<RecordShortInfo> storedRecords = await CustomersWebAPIClient.GetRecordsAsync(customer.AccountNumber) ?? new List<RecordShortInfo>();
-                    foreach (string recordFile in Directory.GetFiles(customerFolders[index], "*" + recordExtension))
+                    // A record's child records lie in the folder named after it; they follow their parents.
+                    List<string> recordFiles = Directory.GetFiles(customerFolders[index], "*" + recordExtension).ToList();
+                    recordFiles.AddRange(Directory.GetDirectories(customerFolders[index]).SelectMany(parentFolder => Directory.GetFiles(parentFolder, "*" + recordExtension)));
+                    foreach (string recordFile in recordFiles)
                     {
                         if (!overwriteExisting && storedRecords.Any(record => record.Id == Path.GetFileNameWithoutExtension(recordFile)))
                         {
                             continue;
                         }
-                        bResult &= await RecordDataWebAPIClient.Http_PutCustomerRecordAsync(customer.AccountNumber + "/" + Path.GetFileNameWithoutExtension(recordFile), recordFile);
+                        string parentFolder = Path.GetDirectoryName(recordFile);
+                        string parentPath = (parentFolder == customerFolders[index]) ? "" : Path.GetFileName(parentFolder) + "/";
+                        bResult &= await RecordDataWebAPIClient.Http_PutCustomerRecordAsync(customer.AccountNumber + "/" + parentPath + Path.GetFileNameWithoutExtension(recordFile), recordFile);
                     }
                     if (percentProgressed != null)
                     {

@@ -35,7 +35,8 @@ namespace VisuPress
 
             if (UseDataBaseServer)
             {
-                ResetWebApiClients();
+                // No client is there yet, so nothing is waited for.
+                _ = ResetWebApiClients();
             }
             ArrayConnectionManager = VisuPressStart.CreateConnectionManagers();
             ComposePlugins();
