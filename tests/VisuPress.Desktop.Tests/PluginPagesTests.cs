@@ -103,6 +103,39 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
+        public void ExportPages_StoreImagesAsTheImageCompressionSays()
+        {
+            byte[][] rows = Pixels(16, 16, (x, y) => new byte[] { (byte)(x / 4 * 60), (byte)(y / 4 * 60), 200, 255 });
+            byte[] rgb = rows.SelectMany(row => row.Where((b, i) => i % 4 != 3)).ToArray();
+            uint s1 = 1, s2 = 0;
+            foreach (byte b in rgb) { s1 = (s1 + b) % 65521; s2 = (s2 + s1) % 65521; }
+            foreach (string level in new[] { "0", "2" })
+            {
+                Engine page = LoadPage("CamExportPDF.html");
+                page.Invoke("setImageCompression", level);
+                page.Invoke("SetDynamicVariableFromExternal", "IsLeftSensorCheckboxChecked", true);
+                page.Invoke("SetPageInfos", "1", "headline", "PlantaPress 1", "img_vis_data", Png(rows), "img_px_width", "16", "img_px_height", "16", "img_mm_height", "40");
+
+                string pdf = Pdf(Call(page, "buildAllNew"));
+
+                Match image = Regex.Match(pdf, "/Width 16 /Height 16 /ColorSpace /DeviceRGB /BitsPerComponent 8( /Filter /FlateDecode)? /Length (\\d+) >>\nstream\n");
+                byte[] data = Encoding.GetEncoding("ISO-8859-1").GetBytes(pdf.Substring(image.Index + image.Length, int.Parse(image.Groups[2].Value)));
+                Assert.Equal(level != "0", image.Groups[1].Success);
+                if (level == "0")
+                {
+                    Assert.Equal(rgb, data);
+                    continue;
+                }
+                // A zlib stream: header, deflated samples, Adler-32 of the samples.
+                Assert.True(data.Length < rgb.Length / 4);
+                MemoryStream inflated = new MemoryStream();
+                using (DeflateStream deflate = new DeflateStream(new MemoryStream(data, 2, data.Length - 6), CompressionMode.Decompress)) { deflate.CopyTo(inflated); }
+                Assert.Equal(rgb, inflated.ToArray());
+                Assert.Equal(new[] { (byte)(s2 >> 8), (byte)s2, (byte)(s1 >> 8), (byte)s1 }, data.Skip(data.Length - 4));
+            }
+        }
+
+        [Fact]
         public void CamExportPage_GivesNoPdfWhenNoSideIsChecked()
         {
             Engine page = LoadPage("CamExportPDF.html");

@@ -1,7 +1,8 @@
 // PDF writer of the plug-ins' export pages (CamExportPDF.html, PdfReport.html). The pages run in
 // WPF's WebBrowser (Internet Explorer), so this is plain ES3 and needs no library: it writes a
-// PDF 1.4 with the standard Helvetica fonts, and embeds PNG (decoded here and stored run-length
-// encoded, alpha as a soft mask), JPEG (as it is) and uncompressed BMP images given as data URLs.
+// PDF 1.4 with the standard Helvetica fonts, and embeds PNG (decoded here, alpha as a soft mask)
+// and uncompressed BMP images given as data URLs with their samples deflated as the image
+// compression option says, and JPEG images as they are.
 // Positions and sizes are in millimetres from the page's top left corner. At its end stand the
 // functions through which both plug-ins hand their values to their page.
 var VPPdf = (function () {
@@ -241,25 +242,56 @@ var VPPdf = (function () {
     throw new Error('JPEG: no frame header');
   }
 
-  // PDF RunLengthDecode encoding of a byte array, as a binary string.
-  function runLength(a) {
-    var out = [], n = a.length, i = 0, k;
+  // The zlib stream (RFC 1950/1951, one block of the fixed Huffman codes) of a byte array, as a
+  // binary string. Each place looks for the longest repeat among the last 8, 64 or 512 places
+  // (level 1, 2, 3) that began with the same 3 bytes: a higher level gives less and takes longer.
+  function deflate(a, level) {
+    var out = [0x78, 0x9C], buf = 0, cnt = 0, n = a.length, chain = [0, 8, 64, 512][level];
+    var head = {}, prev = [], i = 0, k;
+    function put(v, len) {
+      buf |= v << cnt; cnt += len;
+      while (cnt >= 8) { out.push(buf & 255); buf >>>= 8; cnt -= 8; }
+    }
+    // Huffman codes are packed from their highest bit.
+    function code(c, len) {
+      for (var r = 0, b = 0; b < len; b++) { r = (r << 1) | (c & 1); c >>= 1; }
+      put(r, len);
+    }
+    function symbol(s) {
+      if (s < 144) code(0x30 + s, 8);
+      else if (s < 256) code(0x190 + s - 144, 9);
+      else if (s < 280) code(s - 256, 7);
+      else code(0xC0 + s - 280, 8);
+    }
+    function find(base, v) { var s = base.length - 1; while (base[s] > v) s--; return s; }
+    function key(p) { return (a[p] << 16) | (a[p + 1] << 8) | a[p + 2]; }
+    function insert(p) { if (p + 2 < n) { var h = key(p); prev[p & 32767] = head[h]; head[h] = p; } }
+    put(1, 1); put(1, 2); // the one and last block, fixed codes
     while (i < n) {
-      var j = i;
-      while (j + 1 < n && a[j + 1] == a[i] && j - i < 127) j++;
-      if (j > i) {
-        out.push(String.fromCharCode(257 - (j - i + 1), a[i]));
-        i = j + 1;
+      var best = 0, dist = 0;
+      if (i + 2 < n) {
+        for (var c = head[key(i)], tries = chain; c !== undefined && i - c <= 32768 && tries-- > 0; c = prev[c & 32767]) {
+          var l = 0;
+          while (l < 258 && i + l < n && a[c + l] == a[i + l]) l++;
+          if (l > best) { best = l; dist = i - c; if (l == 258) break; }
+        }
+      }
+      if (best >= 3) {
+        var ls = find(LBASE, best), ds = find(DBASE, dist);
+        symbol(257 + ls); put(best - LBASE[ls], LEXT[ls]);
+        code(ds, 5); put(dist - DBASE[ds], DEXT[ds]);
+        for (k = 0; k < best; k++) insert(i + k);
+        i += best;
       } else {
-        var s = i++;
-        while (i < n && i - s < 128 && !(i + 1 < n && a[i] == a[i + 1])) i++;
-        var lit = [i - s - 1];
-        for (k = s; k < i; k++) lit.push(a[k]);
-        out.push(String.fromCharCode.apply(null, lit));
+        symbol(a[i]); insert(i); i++;
       }
     }
-    out.push(String.fromCharCode(128));
-    return out.join('');
+    symbol(256);
+    if (cnt > 0) out.push(buf & 255);
+    var s1 = 1, s2 = 0;
+    for (k = 0; k < n; k++) { s1 = (s1 + a[k]) % 65521; s2 = (s2 + s1) % 65521; }
+    out.push(s2 >> 8, s2 & 255, s1 >> 8, s1 & 255);
+    return bytesToBin(out, 0, out.length);
   }
 
   // Text as a PDF string in WinAnsiEncoding; characters it lacks become '?'.
@@ -307,7 +339,9 @@ var VPPdf = (function () {
     return true;
   };
 
-  function Document() {
+  // compression: the level of the image samples, 0 (stored as they are) to 3.
+  function Document(compression) {
+    this.compression = Math.max(0, Math.min(3, parseInt(compression, 10) || 0));
     this.objects = [];
     this.pages = [];
     this.images = {};
@@ -322,6 +356,12 @@ var VPPdf = (function () {
 
   Document.prototype.stream = function (dict, data) {
     return this.add('<< ' + dict + ' /Length ' + data.length + ' >>\nstream\n' + data + '\nendstream');
+  };
+
+  // An image's samples as an image stream, deflated at the document's level.
+  Document.prototype.imageStream = function (dict, bytes) {
+    var level = this.compression;
+    return this.stream(dict + (level ? ' /Filter /FlateDecode' : ''), level ? deflate(bytes, level) : bytesToBin(bytes, 0, bytes.length));
   };
 
   Document.prototype.addPage = function (format) {
@@ -350,11 +390,11 @@ var VPPdf = (function () {
         if (!img) return null;
         var mask = '';
         if (img.alpha) {
-          mask = ' /SMask ' + this.stream('/Type /XObject /Subtype /Image /Width ' + img.w + ' /Height ' + img.h +
-                                          ' /ColorSpace /DeviceGray /BitsPerComponent 8 /Filter /RunLengthDecode', runLength(img.alpha)) + ' 0 R';
+          mask = ' /SMask ' + this.imageStream('/Type /XObject /Subtype /Image /Width ' + img.w + ' /Height ' + img.h +
+                                               ' /ColorSpace /DeviceGray /BitsPerComponent 8', img.alpha) + ' 0 R';
         }
-        obj = this.stream('/Type /XObject /Subtype /Image /Width ' + img.w + ' /Height ' + img.h +
-                          ' /ColorSpace /DeviceRGB /BitsPerComponent 8 /Filter /RunLengthDecode' + mask, runLength(img.rgb));
+        obj = this.imageStream('/Type /XObject /Subtype /Image /Width ' + img.w + ' /Height ' + img.h +
+                               ' /ColorSpace /DeviceRGB /BitsPerComponent 8' + mask, img.rgb);
       }
       name = 'Im' + obj;
       this.images[name] = obj;
@@ -395,9 +435,14 @@ var VPPdf = (function () {
 
 // What CamExportScreen and PdfOptionsScreen call on their page through InvokeScript: a script
 // variable (the names set are kept in DynamicVariables, so a page can clear them), the content of
-// an element, and the values of a page (in PageInfos by page id; PageOrder holds the ids in the
-// order they first came).
+// an element, the values of a page (in PageInfos by page id; PageOrder holds the ids in the
+// order they first came) and the image compression the pages build their document with.
 var DynamicVariables = [], PageInfos = {}, PageOrder = [];
+
+// PdfReport's ImageCompressionModePDF: 0 NONE, 1 FAST, 2 MEDIUM, 3 SLOW (CamExport gives 2).
+var ImageCompression = 1;
+
+function setImageCompression(level) { ImageCompression = level; }
 
 // Strings arrive in single quotes (they were once evaluated as script literals).
 function SetDynamicVariableFromExternal(name, value) {
