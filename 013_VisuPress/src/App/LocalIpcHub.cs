@@ -11,17 +11,17 @@ using VisuPressPlugins;
 namespace VisuPress
 {
     /// <summary>
-    /// The comparison mode's link between the two VisuPress instances on this machine: each
-    /// instance offers IIpcComparisionService on a named pipe of the session and its role, and calls
-    /// the other instance's through Proxy. Requests for the instance's own data go to the handlers
-    /// its pages register; the handshake is answered from the application's comparison state.
+    /// The service side of the comparison mode's link between the two VisuPress instances on this
+    /// machine: what an instance offers the other as IIpcComparisionService (and as the callback of
+    /// its own channel). 007's Helpers.LocalIpcHub hosts it on a named pipe of the session and its
+    /// role and connects to the other instance's (VisuPressApp.Comparision). Requests for the
+    /// instance's own data go to the handlers its pages register; the handshake is answered from
+    /// the application's comparison state.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
-    public class LocalIpcHub : IIpcComparisionService, IIpcCallback, IDisposable
+    public class LocalIpcHub : IIpcComparisionService, IIpcCallback
     {
         private readonly VisuPressApp m_VisuPressApp;
-        private ServiceHost m_ServiceHost;
-        private DuplexChannelFactory<IIpcComparisionService> m_ProxyFactory;
 
         public LocalIpcHub(VisuPressApp visuPressApp)
         {
@@ -29,60 +29,12 @@ namespace VisuPress
         }
 
         /// <summary>
-        /// The address an instance of the given role offers its service at.
+        /// The pipe an instance of the given role offers its service at
+        /// (net.pipe://localhost/&lt;pipe&gt;).
         /// </summary>
-        public static string GetAddress(string sessionId, VisuPressComparisionInstanceType role)
+        public static string GetPipeName(string sessionId, VisuPressComparisionInstanceType role)
         {
-            return "net.pipe://localhost/VisuPress/" + sessionId + "/" + role;
-        }
-
-        /// <summary>
-        /// The other instance's service; null until Connect succeeded.
-        /// </summary>
-        public IIpcComparisionService Proxy { get; private set; }
-
-        /// <summary>
-        /// Offers this instance's service for the session in its role.
-        /// </summary>
-        public void Open(string sessionId, VisuPressComparisionInstanceType ownRole)
-        {
-            m_ServiceHost = new ServiceHost(this);
-            m_ServiceHost.AddServiceEndpoint(typeof(IIpcComparisionService), new NetNamedPipeBinding(), GetAddress(sessionId, ownRole));
-            m_ServiceHost.Open();
-        }
-
-        /// <summary>
-        /// Connects to the other instance's service; true when it answers.
-        /// </summary>
-        public async Task<bool> Connect(string sessionId, VisuPressComparisionInstanceType otherRole)
-        {
-            try
-            {
-                m_ProxyFactory = new DuplexChannelFactory<IIpcComparisionService>(new InstanceContext(this), new NetNamedPipeBinding(), new EndpointAddress(GetAddress(sessionId, otherRole)));
-                Proxy = m_ProxyFactory.CreateChannel();
-                return await Proxy.Ping().ConfigureAwait(false);
-            }
-            catch (Exception ex)
-            {
-                await Logger.LogExceptionAsync("LocalIpcHub.Connect(...) failed!", ex);
-                Proxy = null;
-                return false;
-            }
-        }
-
-        public void Dispose()
-        {
-            try
-            {
-                m_ProxyFactory?.Abort();
-                m_ServiceHost?.Abort();
-            }
-            finally
-            {
-                Proxy = null;
-                m_ProxyFactory = null;
-                m_ServiceHost = null;
-            }
+            return "VisuPress/" + sessionId + "/" + role;
         }
 
         #region Handlers of the pages

@@ -6,19 +6,22 @@ using System.Threading.Tasks;
 using System.Windows;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
+using ComparisionIpc = Helpers.LocalIpcHub<VisuPress.IIpcComparisionService, VisuPress.IIpcCallback, VisuPress.LocalIpcHub>;
 
 namespace VisuPress
 {
     /// <summary>
     /// Comparison mode: the instance that compares two records starts a second instance that shows
-    /// the older (reference) one; both talk through LocalIpcHub. The second instance is started
-    /// with the reference record's file and "/comparision &lt;session&gt;".
+    /// the older (reference) one; each hosts its LocalIpcHub on a named pipe and connects to the
+    /// other's through 007's Helpers.LocalIpcHub. The second instance is started with the reference
+    /// record's file and "/comparision &lt;session&gt;".
     /// </summary>
     public partial class VisuPressApp
     {
         public const string ComparisionArgument = "/comparision";
 
         private LocalIpcHub m_ComparisionHub;
+        private ComparisionIpc m_ComparisionIpc;
         private string m_ComparisionSessionId;
 
         public bool IsComparisionModeRunning { get; private set; }
@@ -34,14 +37,27 @@ namespace VisuPress
         public Guid ComparisionMasterDataId { get; private set; } = Guid.Empty;
 
         /// <summary>
-        /// The link to the other instance while comparing.
+        /// What this instance offers the other one while comparing; its pages answer through it.
+        /// It lasts as long as the application, the pipes only as long as a comparison.
         /// </summary>
         public LocalIpcHub ComparisionHub => m_ComparisionHub;
 
         /// <summary>
+        /// The other instance's service once it answered, null else.
+        /// </summary>
+        private IIpcComparisionService ComparisionPartner
+        {
+            get
+            {
+                ComparisionIpc ipc = m_ComparisionIpc;
+                return (ipc != null && ipc.IsReadytoSend()) ? ipc.Proxy : null;
+            }
+        }
+
+        /// <summary>
         /// The reference instance's data while comparing, null else.
         /// </summary>
-        public IIpcVisuPressCompareDataOperations ComparisionReference => m_ComparisionHub?.Proxy;
+        public IIpcVisuPressCompareDataOperations ComparisionReference => ComparisionPartner;
 
         /// <summary>
         /// Started as the reference instance: links to the instance that started it and takes the
@@ -49,6 +65,7 @@ namespace VisuPress
         /// </summary>
         private void InitializeComparisionMode(string[] args)
         {
+            m_ComparisionHub = new LocalIpcHub(this);
             int argumentIndex = Array.IndexOf(args, ComparisionArgument);
             if (argumentIndex < 0 || argumentIndex + 1 >= args.Length)
             {
@@ -56,21 +73,55 @@ namespace VisuPress
             }
             m_ComparisionSessionId = args[argumentIndex + 1];
             ThisInstanceComparisionType = VisuPressComparisionInstanceType.ReferenceRecording;
-            m_ComparisionHub = new LocalIpcHub(this);
-            m_ComparisionHub.Open(m_ComparisionSessionId, VisuPressComparisionInstanceType.ReferenceRecording);
-            if (m_ComparisionHub.Connect(m_ComparisionSessionId, VisuPressComparisionInstanceType.CurrentRecording).GetAwaiter().GetResult())
+            m_ComparisionIpc = new ComparisionIpc(LocalIpcHub.GetPipeName(m_ComparisionSessionId, VisuPressComparisionInstanceType.ReferenceRecording), true, m_ComparisionHub);
+            if (ConnectComparisionPartner(m_ComparisionIpc, VisuPressComparisionInstanceType.CurrentRecording).GetAwaiter().GetResult())
             {
-                ThisInstanceReferenceRecordingInfo = m_ComparisionHub.Proxy.GetReferenceRecording();
-                ComparisionMasterDataId = m_ComparisionHub.Proxy.GetMasterDataId();
-                m_ReferenceScreenIndex = m_ComparisionHub.Proxy.GetReferenceScreenIndex();
+                ThisInstanceReferenceRecordingInfo = m_ComparisionIpc.Proxy.GetReferenceRecording();
+                ComparisionMasterDataId = m_ComparisionIpc.Proxy.GetMasterDataId();
+                m_ReferenceScreenIndex = m_ComparisionIpc.Proxy.GetReferenceScreenIndex();
                 IsComparisionModeRunning = true;
             }
         }
         private int m_ReferenceScreenIndex = 0;
 
         /// <summary>
+        /// Connects to the other instance's service; true when it answers.
+        /// </summary>
+        private async Task<bool> ConnectComparisionPartner(ComparisionIpc ipc, VisuPressComparisionInstanceType otherRole)
+        {
+            try
+            {
+                ipc.Connect(LocalIpcHub.GetPipeName(m_ComparisionSessionId, otherRole), m_ComparisionHub);
+                // The reference instance pings while its start blocks the UI thread, so the
+                // answer must not wait for that thread.
+                return await ipc.Proxy.Ping().ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("ConnectComparisionPartner(...) failed!", ex).ConfigureAwait(false);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The reference instance offers its service once it has started: it is asked each second,
+        /// for at most 30 s, while this comparison runs.
+        /// </summary>
+        private async Task ConnectComparisionReference(ComparisionIpc ipc)
+        {
+            for (int attempt = 0; attempt < 30 && ipc == m_ComparisionIpc; attempt++)
+            {
+                if (await ConnectComparisionPartner(ipc, VisuPressComparisionInstanceType.ReferenceRecording))
+                {
+                    return;
+                }
+                await Task.Delay(1000);
+            }
+        }
+
+        /// <summary>
         /// Compares the current record, shown here, with the reference record, shown by a second
-        /// instance that this starts.
+        /// instance that this starts and then connects to.
         /// </summary>
         public void StartComparision(Guid masterDataId, RecordInfoCore currentRecording, RecordInfoCore referenceRecording)
         {
@@ -82,13 +133,13 @@ namespace VisuPress
                 ComparisionCurrentRecording = currentRecording;
                 ThisInstanceReferenceRecordingInfo = referenceRecording;
                 ThisInstanceComparisionType = VisuPressComparisionInstanceType.CurrentRecording;
-                m_ComparisionHub = new LocalIpcHub(this);
-                m_ComparisionHub.Open(m_ComparisionSessionId, VisuPressComparisionInstanceType.CurrentRecording);
+                m_ComparisionIpc = new ComparisionIpc(LocalIpcHub.GetPipeName(m_ComparisionSessionId, VisuPressComparisionInstanceType.CurrentRecording), true, m_ComparisionHub);
 
                 string referenceRecordFile = Path.Combine(GeneralSettings.GetVisuPressDatabaseFolder(), masterDataId.ToString(),
                     Path.GetFileNameWithoutExtension(referenceRecording.RecordFile ?? referenceRecording.Id) + GeneralSettings.GetVisuPressRecordDataFileExtension());
                 Process.Start(new ProcessStartInfo(Assembly_Location, "\"" + referenceRecordFile + "\" " + ComparisionArgument + " " + m_ComparisionSessionId));
                 IsComparisionModeRunning = true;
+                _ = ConnectComparisionReference(m_ComparisionIpc);
             }
             catch (Exception ex)
             {
@@ -108,12 +159,12 @@ namespace VisuPress
         /// </summary>
         public void EndComparision(bool notifyOtherInstance)
         {
-            if (m_ComparisionHub == null)
+            if (m_ComparisionIpc == null)
             {
                 return;
             }
-            m_ComparisionHub.Dispose();
-            m_ComparisionHub = null;
+            m_ComparisionIpc.Abort();
+            m_ComparisionIpc = null;
             IsComparisionModeRunning = false;
             if (ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording)
             {
@@ -127,11 +178,12 @@ namespace VisuPress
         /// </summary>
         public async Task ProxySend_NotifyFinishComparision()
         {
-            if (m_ComparisionHub?.Proxy != null)
+            IIpcComparisionService partner = ComparisionPartner;
+            if (partner != null)
             {
                 try
                 {
-                    await m_ComparisionHub.Proxy.NotifyFinishComparision();
+                    await partner.NotifyFinishComparision();
                 }
                 catch (Exception ex)
                 {
@@ -143,19 +195,21 @@ namespace VisuPress
 
         public async Task ProxySend_NotifyNewOverallStatisticData(int visIdx, float maxPressure, float minPressure, float avgPressure, double ttlFrontPressure, double ttlBackPressure, int pressureArea, double pressureAreaMM2, ulong frameCounter)
         {
-            if (m_ComparisionHub?.Proxy != null)
+            IIpcComparisionService partner = ComparisionPartner;
+            if (partner != null)
             {
-                await m_ComparisionHub.Proxy.NotifyNewOverallStatisticData(visIdx, maxPressure, minPressure, avgPressure, ttlFrontPressure, ttlBackPressure, pressureArea, pressureAreaMM2, frameCounter);
+                await partner.NotifyNewOverallStatisticData(visIdx, maxPressure, minPressure, avgPressure, ttlFrontPressure, ttlBackPressure, pressureArea, pressureAreaMM2, frameCounter);
             }
         }
 
         public async Task<bool> ProxySend_NotifyPressVisCmdMenuButtonForComparision(string btnName, bool newState)
         {
-            if (m_ComparisionHub?.Proxy == null)
+            IIpcComparisionService partner = ComparisionPartner;
+            if (partner == null)
             {
                 return false;
             }
-            return await m_ComparisionHub.Proxy.NotifyPressVisCmdMenuButtonForComparision(btnName, newState);
+            return await partner.NotifyPressVisCmdMenuButtonForComparision(btnName, newState);
         }
 
         #region Reference window
