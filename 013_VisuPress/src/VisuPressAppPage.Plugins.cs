@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Helpers;
 using MeasuringComponents;
+using MeasuringComponents.Pressure.MatrixSensor;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.Logging;
 using VisuPressPlugins;
@@ -249,6 +250,126 @@ namespace VisuPress
             IIpcVisuPressCompareDataOperations reference = Reference;
             return reference == null ? null : ToBitmapSources(await reference.GetVisualizationBorderImageFromReference());
         }
+
+        #endregion
+
+        #region Comparison: answering the other instance
+
+        private static ImgDataContainer ToImgDataContainer(BitmapSource image)
+            => image == null ? null : new ImgDataContainer(image);
+
+        private static ImgDataContainer[] ToImgDataContainers(BitmapSource[] images)
+            => images?.Select(ToImgDataContainer).ToArray();
+
+        /// <summary>
+        /// The texts of the shown record's sensors, one a visualization, for the other instance of
+        /// a comparison; null where the page names none (the PlantaPress page names them).
+        /// </summary>
+        public virtual string[] SerialNumberText => null;
+        public virtual string[] SensorTypeText => null;
+        public virtual string[] SensorSizeText => null;
+
+        /// <summary>
+        /// The other instance pressed a button of its visualization command menu (newState: the
+        /// state it switched to); true when this page followed it.
+        /// </summary>
+        protected virtual Task<bool> PressVisCmdMenuButtonForComparision(string btnName, bool newState) => Task.FromResult(false);
+
+        /// <summary>
+        /// The requests of the other instance of a comparison are answered from this page (its
+        /// record, visualizers and statistics) and its menu presses followed. The measurement
+        /// pages call this when they are loaded and StopAnsweringComparisionRequests when unloaded.
+        /// </summary>
+        internal void AnswerComparisionRequests()
+        {
+            LocalIpcHub hub = VisuPressApp.ComparisionHub;
+            if (hub == null)
+                return;
+            StopAnsweringComparisionRequests();
+            hub.OnRecordDescriptionAndDateRequest += Hub_OnRecordDescriptionAndDateRequest;
+            hub.OnSensorCountRequest += Hub_OnSensorCountRequest;
+            hub.OnPressureUnitsTextRequest += Hub_OnPressureUnitsTextRequest;
+            hub.OnSerialNumberTextRequest += Hub_OnSerialNumberTextRequest;
+            hub.OnSensorTypeTextRequest += Hub_OnSensorTypeTextRequest;
+            hub.OnSensorSizeTextRequest += Hub_OnSensorSizeTextRequest;
+            hub.OnScaleMinimumRequest += Hub_OnScaleMinimumRequest;
+            hub.OnScaleMaximumRequest += Hub_OnScaleMaximumRequest;
+            hub.OnIsTaraSelectedRequest += Hub_OnIsTaraSelectedRequest;
+            hub.OnReferenceMarkerRequest += Hub_OnReferenceMarkerRequest;
+            hub.OnStatisticFramesRequest += Hub_OnStatisticFramesRequest;
+            hub.OnStatisticFramesForReferenceMarkerRequest += Hub_OnStatisticFramesForReferenceMarkerRequest;
+            hub.OnVisualizationImagesRequest += Hub_OnVisualizationImagesRequest;
+            hub.OnVisualizationImagesWithReferenceMarkerRequest += Hub_OnVisualizationImagesWithReferenceMarkerRequest;
+            hub.OnVisualizationImagesWithMasspointHistoryRequest += Hub_OnVisualizationImagesWithMasspointHistoryRequest;
+            hub.OnVisualizationCopImageRequest += Hub_OnVisualizationCopImageRequest;
+            hub.OnVisualizationScaleImageRequest += Hub_OnVisualizationScaleImageRequest;
+            hub.OnVisualizationBorderImageRequest += Hub_OnVisualizationBorderImageRequest;
+            hub.OnVisCmdMenuButtonPressed += Hub_OnVisCmdMenuButtonPressed;
+        }
+
+        internal void StopAnsweringComparisionRequests()
+        {
+            LocalIpcHub hub = VisuPressApp.ComparisionHub;
+            if (hub == null)
+                return;
+            hub.OnRecordDescriptionAndDateRequest -= Hub_OnRecordDescriptionAndDateRequest;
+            hub.OnSensorCountRequest -= Hub_OnSensorCountRequest;
+            hub.OnPressureUnitsTextRequest -= Hub_OnPressureUnitsTextRequest;
+            hub.OnSerialNumberTextRequest -= Hub_OnSerialNumberTextRequest;
+            hub.OnSensorTypeTextRequest -= Hub_OnSensorTypeTextRequest;
+            hub.OnSensorSizeTextRequest -= Hub_OnSensorSizeTextRequest;
+            hub.OnScaleMinimumRequest -= Hub_OnScaleMinimumRequest;
+            hub.OnScaleMaximumRequest -= Hub_OnScaleMaximumRequest;
+            hub.OnIsTaraSelectedRequest -= Hub_OnIsTaraSelectedRequest;
+            hub.OnReferenceMarkerRequest -= Hub_OnReferenceMarkerRequest;
+            hub.OnStatisticFramesRequest -= Hub_OnStatisticFramesRequest;
+            hub.OnStatisticFramesForReferenceMarkerRequest -= Hub_OnStatisticFramesForReferenceMarkerRequest;
+            hub.OnVisualizationImagesRequest -= Hub_OnVisualizationImagesRequest;
+            hub.OnVisualizationImagesWithReferenceMarkerRequest -= Hub_OnVisualizationImagesWithReferenceMarkerRequest;
+            hub.OnVisualizationImagesWithMasspointHistoryRequest -= Hub_OnVisualizationImagesWithMasspointHistoryRequest;
+            hub.OnVisualizationCopImageRequest -= Hub_OnVisualizationCopImageRequest;
+            hub.OnVisualizationScaleImageRequest -= Hub_OnVisualizationScaleImageRequest;
+            hub.OnVisualizationBorderImageRequest -= Hub_OnVisualizationBorderImageRequest;
+            hub.OnVisCmdMenuButtonPressed -= Hub_OnVisCmdMenuButtonPressed;
+        }
+
+        // The hub calls in on a WCF thread; the page's state is read on its dispatcher.
+        private T OnPageThread<T>(Func<T> read) => Dispatcher.Invoke(read);
+        private Task<T> OnPageThreadAsync<T>(Func<Task<T>> read) => Dispatcher.Invoke(read);
+
+        private ISupportDataVisualizationPlugin ThisVisualization => (ISupportDataVisualizationPlugin)this;
+        private ISupportGeneralStatisticData2Plugin ThisStatistic => (ISupportGeneralStatisticData2Plugin)this;
+        private MatrixSensorDataRecordBase ThisRecord => ((ISupportRecordDataOperationPlugin)this).CurrentRecordData;
+
+        private string Hub_OnRecordDescriptionAndDateRequest()
+            => OnPageThread(() => ThisRecord == null ? null : ThisRecord.RecordDescription + " (" + ThisRecord.TimeStamp.ToLocalTime().ToString("g") + ")");
+        private int Hub_OnSensorCountRequest() => OnPageThread(() => ThisRecord == null ? 0 : (int)ThisRecord.StreamCount);
+        private string[] Hub_OnPressureUnitsTextRequest() => OnPageThread(() => ThisVisualization.PressureUnitsText);
+        private string[] Hub_OnSerialNumberTextRequest() => OnPageThread(() => SerialNumberText);
+        private string[] Hub_OnSensorTypeTextRequest() => OnPageThread(() => SensorTypeText);
+        private string[] Hub_OnSensorSizeTextRequest() => OnPageThread(() => SensorSizeText);
+        private float? Hub_OnScaleMinimumRequest() => OnPageThread<float?>(() => ThisVisualization.ScaleMinimum);
+        private float? Hub_OnScaleMaximumRequest() => OnPageThread<float?>(() => ThisVisualization.ScaleMaximum);
+        private bool? Hub_OnIsTaraSelectedRequest() => OnPageThread<bool?>(() => ThisVisualization.IsTaraSelected);
+        private Task<ReferenceMarkerItem[]> Hub_OnReferenceMarkerRequest() => OnPageThreadAsync(() => ThisStatistic.GetReferenceMarker(null));
+        private Task<FrameStatistic[]> Hub_OnStatisticFramesRequest(StatisticFrameType statisticFrameType, bool useTaredValues)
+            => OnPageThreadAsync(() => ((ISupportGeneralStatisticDataPlugin)this).GetStatisticFrames(null, statisticFrameType, useTaredValues));
+        private Task<FrameStatistic> Hub_OnStatisticFramesForReferenceMarkerRequest(ReferenceMarkerItem referenceMarker, bool useTaredValues)
+            => OnPageThreadAsync(() => ThisStatistic.GetStatisticFramesForReferenceMarker(null, referenceMarker, useTaredValues));
+        private Task<ImgDataContainer[]> Hub_OnVisualizationImagesRequest(float[][] sensorValues, bool withMaxMarker)
+            => OnPageThreadAsync(async () => ToImgDataContainers(await ThisVisualization.GetVisualizationImages(null, sensorValues, withMaxMarker)));
+        private Task<ImgDataContainer[]> Hub_OnVisualizationImagesWithReferenceMarkerRequest(float[][] sensorValues, ReferenceMarkerItem[] referenceMarkers)
+            => OnPageThreadAsync(async () => ToImgDataContainers(await ThisVisualization.GetVisualizationImagesWithReferenceMarker(null, sensorValues, referenceMarkers)));
+        private Task<ImgDataContainer[]> Hub_OnVisualizationImagesWithMasspointHistoryRequest(float[][] sensorValues, bool useTaredValues)
+            => OnPageThreadAsync(async () => ToImgDataContainers(await ThisVisualization.GetVisualizationImagesWithMasspointHistory(null, sensorValues, useTaredValues)));
+        private Task<ImgDataContainer> Hub_OnVisualizationCopImageRequest(float[][] sensorValues, bool useTaredValues)
+            => OnPageThreadAsync(async () => ToImgDataContainer(await ThisVisualization.GetVisualizationCopImage(null, sensorValues, useTaredValues)));
+        private Task<ImgDataContainer> Hub_OnVisualizationScaleImageRequest(uint width, uint height, uint labelCount)
+            => OnPageThreadAsync(async () => ToImgDataContainer(await ThisVisualization.GetVisualizationScaleImage(null, width, height, labelCount)));
+        private Task<ImgDataContainer[]> Hub_OnVisualizationBorderImageRequest()
+            => OnPageThreadAsync(async () => ToImgDataContainers(await ThisVisualization.GetVisualizationBorderImage(null)));
+        private Task<bool> Hub_OnVisCmdMenuButtonPressed(string btnName, bool newState)
+            => OnPageThreadAsync(() => PressVisCmdMenuButtonForComparision(btnName, newState));
 
         #endregion
     }

@@ -209,7 +209,7 @@ namespace VisuPress.PlantaPress
         /// sensor, or all slots when no record is loaded, read "unknown". This needs
         /// VizViewSingleton to be set.
         /// </summary>
-        public string[] SerialNumberText
+        public override string[] SerialNumberText
         {
             get
             {
@@ -231,7 +231,7 @@ namespace VisuPress.PlantaPress
         /// <summary>
         /// Same slot layout and "unknown" default as SerialNumberText, giving the sensor type name.
         /// </summary>
-        public string[] SensorTypeText
+        public override string[] SensorTypeText
         {
             get
             {
@@ -256,7 +256,7 @@ namespace VisuPress.PlantaPress
         /// Same slot layout and "unknown" default as SerialNumberText, giving the sensor variant
         /// (size) name.
         /// </summary>
-        public string[] SensorSizeText
+        public override string[] SensorSizeText
         {
             get
             {

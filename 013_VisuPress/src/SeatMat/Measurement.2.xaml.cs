@@ -189,6 +189,7 @@ namespace VisuPress.SeatMat {
 					// attach MainWindow_StateChanged more than once.
 					this.VisuPressApp.MainWindow.StateChanged -= MainWindow_StateChanged;
 					this.VisuPressApp.MainWindow.StateChanged += MainWindow_StateChanged;
+					AnswerComparisionRequests();
 
 					await ShowWaitScreenAsync(this.GetPageStringResource("WaitScreenMsg_ChangingSensorType"), 0);
 
@@ -407,6 +408,7 @@ namespace VisuPress.SeatMat {
 				await this.VisuPressApp.ProxySend_NotifyFinishComparision();				
 
 				this.VisuPressApp.MainWindow.StateChanged -= MainWindow_StateChanged;
+				StopAnsweringComparisionRequests();
 
 				this.DBRecordSelectionList = null;
 				this.DevRecordSelectionList = null;
