@@ -31,11 +31,17 @@ namespace VisuPress
         public CustomersWebAPIClient CustomersWebAPIClient { get; private set; }
 
         /// <summary>
-        /// New clients for the server address of the settings.
+        /// New clients for the given server address, by default the one of the settings. The
+        /// function calls the previous client follows end first: the server takes one subscription
+        /// of this installation's id at a time.
         /// </summary>
-        public void ResetWebApiClients()
+        public async Task ResetWebApiClients(string serverAddress = null)
         {
-            string serverAddress = VPResX.Settings.Default.DataBaseServerAddress;
+            if (UseDataBaseServer && FunctionsWebAPIClient != null)
+            {
+                await FunctionsWebAPIClient.UnsubscribeFunctionsAPI(VPResX.Settings.Default.VisuPressInstanceId);
+            }
+            serverAddress = serverAddress ?? VPResX.Settings.Default.DataBaseServerAddress;
             FunctionsWebAPIClient = new FunctionsWebAPIClient(serverAddress);
             RecordDataWebAPIClient = new RecordDataWebAPIClient(serverAddress);
             CustomersWebAPIClient = new CustomersWebAPIClient(serverAddress);
@@ -45,9 +51,9 @@ namespace VisuPress
         {
             if (CustomersWebAPIClient == null)
             {
-                ResetWebApiClients();
+                await ResetWebApiClients();
             }
-            IsDataBaseServerFound = UseDataBaseServer && await CustomersWebAPIClient.IsServerAliveAsync();
+            IsDataBaseServerFound = await CustomersWebAPIClient.IsServerAliveAsync();
         }
 
         /// <summary>
@@ -57,7 +63,7 @@ namespace VisuPress
         {
             await CheckDataBaseServer();
             string serverExecutable = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ServerExecutableName);
-            if (!IsDataBaseServerFound && UseDataBaseServer && File.Exists(serverExecutable))
+            if (!IsDataBaseServerFound && File.Exists(serverExecutable))
             {
                 Process.Start(new ProcessStartInfo(serverExecutable) { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory });
                 for (int attempt = 0; attempt < 10 && !IsDataBaseServerFound; attempt++)
@@ -165,13 +171,18 @@ namespace VisuPress
                         continue;
                     }
                     List<RecordShortInfo> storedRecords = await CustomersWebAPIClient.GetRecordsAsync(customer.AccountNumber) ?? new List<RecordShortInfo>();
-                    foreach (string recordFile in Directory.GetFiles(customerFolders[index], "*" + recordExtension))
+                    // A record's child records lie in the folder named after it; they follow their parents.
+                    List<string> recordFiles = Directory.GetFiles(customerFolders[index], "*" + recordExtension).ToList();
+                    recordFiles.AddRange(Directory.GetDirectories(customerFolders[index]).SelectMany(parentFolder => Directory.GetFiles(parentFolder, "*" + recordExtension)));
+                    foreach (string recordFile in recordFiles)
                     {
                         if (!overwriteExisting && storedRecords.Any(record => record.Id == Path.GetFileNameWithoutExtension(recordFile)))
                         {
                             continue;
                         }
-                        bResult &= await RecordDataWebAPIClient.Http_PutCustomerRecordAsync(customer.AccountNumber + "/" + Path.GetFileNameWithoutExtension(recordFile), recordFile);
+                        string parentFolder = Path.GetDirectoryName(recordFile);
+                        string parentPath = (parentFolder == customerFolders[index]) ? "" : Path.GetFileName(parentFolder) + "/";
+                        bResult &= await RecordDataWebAPIClient.Http_PutCustomerRecordAsync(customer.AccountNumber + "/" + parentPath + Path.GetFileNameWithoutExtension(recordFile), recordFile);
                     }
                     if (percentProgressed != null)
                     {
