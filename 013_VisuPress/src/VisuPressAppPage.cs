@@ -21,7 +21,7 @@ namespace VisuPress
     public abstract partial class VisuPressAppPage : VisuPressPageBase
     {
         private ResourceManager m_PageResourceManager;
-        private VisualizationMode m_CurrentVisualizationMode = VisualizationMode.None;
+        private VisualizationMode m_CurrentVisualizationMode;
         private MasterDataMode m_CurrentMasterDataMode;
 
         /// <summary>

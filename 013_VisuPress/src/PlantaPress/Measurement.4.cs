@@ -86,6 +86,11 @@ namespace VisuPress.PlantaPress
             {
                 return false;
             }
+            if (!await SelectCSVOptionsAsync())
+            {
+                // cancelled, as a cancelled save dialog below
+                return true;
+            }
 
             SaveFileDialog SaveExportCsvDialog = new SaveFileDialog();
             string Userpath = @Environment.GetFolderPath(Environment.SpecialFolder.Personal);

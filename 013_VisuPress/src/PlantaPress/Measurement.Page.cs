@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Navigation;
 using System.Windows.Threading;
 using Direct2D.Controls.Charts;
 using FtdiCommunication;
@@ -44,6 +45,7 @@ namespace VisuPress.PlantaPress
             Direct2DCtrls_IdleRefreshTimer.Tick += (s, e) => RefreshDirect2DControls();
             SystemEvents.SessionEnding += SystemEvents_SessionEnding;
             SystemEvents.SessionSwitch += SystemEvents_SessionSwitch;
+            Application.Current.Navigating += Application_Navigating;
             ResetPage();
         }
 
@@ -260,6 +262,21 @@ namespace VisuPress.PlantaPress
                 StopD2DControls(true);
             else if (m_bRenderingStoppedUnexpected)
                 ResetD2DControlsAfterUnexpectedStop();
+        }
+
+        /// <summary>
+        /// The main window's frame is about to change its page: Page_Loading runs before this page
+        /// comes (Page_Loaded waits for its connection manager switch), Page_Unloading before it
+        /// goes (Page_Unloaded waits for its signal).
+        /// </summary>
+        private async void Application_Navigating(object sender, NavigatingCancelEventArgs e)
+        {
+            if (!(e.Navigator is Frame frame) || frame.Content == e.Content)
+                return;
+            if (e.Content == this)
+                await Page_Loading(null, Name);
+            else if (frame.Content == this)
+                await Page_Unloading(null, (e.Content as FrameworkElement)?.Name);
         }
 
         private void ResetD2DControlsAfterUnexpectedStop()
@@ -730,6 +747,7 @@ namespace VisuPress.PlantaPress
             List<RecordInfo> records = selectionResult is RecordInfo single ? new List<RecordInfo>() { single } : (selectionResult as List<RecordInfo>) ?? new List<RecordInfo>();
             try
             {
+                CloseRecordSelection();
                 switch (action)
                 {
                     case RecordSelectionScreenAction.Open:
@@ -880,6 +898,22 @@ namespace VisuPress.PlantaPress
         #endregion
 
         #region CSV export
+
+        /// <summary>
+        /// Shows the main window's CSV options screen (the tared columns offered when the record
+        /// has a tara); true when the user confirmed the options, which the export then reads.
+        /// </summary>
+        private Task<bool> SelectCSVOptionsAsync()
+        {
+            TaskCompletionSource<bool> confirmed = new TaskCompletionSource<bool>();
+            ((ICSVOptionsSelection)VisuPressMainWindow).ShowSelection(() => IsTaraSet, selectionResult =>
+            {
+                ((ICSVOptionsSelection)VisuPressMainWindow).CloseSelection();
+                confirmed.TrySetResult(selectionResult is MessageBoxResult result && result == MessageBoxResult.OK);
+                return Task.FromResult(true);
+            });
+            return confirmed.Task;
+        }
 
         /// <summary>
         /// Writes the CSV files of the current record: the sensor values and statistics (raw and/or

@@ -373,7 +373,7 @@ namespace VisuPress.PlantaPress
             {
                 // deviceFileInfo must not be null. Its FirstFoundOnClientIndex chooses which
                 // client address the file is read from.
-                byte[] byArrDownload = await ConnectionManager.Files.DownloadFile(ConnectionManager.Connection.Clients.ClientAddressFromIndex(deviceFileInfo.FirstFoundOnClientIndex), deviceFileInfo.FilePathDevice, OnDownloadRecordProgress);
+                byte[] byArrDownload = await ConnectionManager.Files.DownloadFile(ConnectionManager.Connection.Clients.ClientAddressFromIndex(deviceFileInfo.FirstFoundOnClientIndex), deviceFileInfo.FilePathDevice, OnProgressFileTransferData);
                 SaveFileDialog saveFileDialog = new SaveFileDialog
                 {
                     FileName = "Client" + deviceFileInfo.FirstFoundOnClientIndex.ToString() + " " + deviceFileInfo.FileNameLocal,
@@ -446,7 +446,7 @@ namespace VisuPress.PlantaPress
                     // The processor is started before the download, so frames delivered through
                     // the callbacks have a consumer.
                     this.ProcessRecordData.Start();
-                    if (!await ConnectionManager.Record.DownloadRecordData(deviceFileInfo, onDownloadRecordFinished: OnDownloadRecordFinished, onDownloadRecordProgress: OnDownloadRecordProgress))
+                    if (!await ConnectionManager.Record.DownloadRecordData(deviceFileInfo, onDownloadRecordFinished: OnDownloadRecordFinished, onDownloadRecordProgress: OnProgressFileTransferData))
                     {
                         await CurrentAppDispatcher.InvokeAsync(async () =>
                         {
@@ -497,7 +497,7 @@ namespace VisuPress.PlantaPress
                         this.DownloadingRecord = true;
                         this.ProgressMessages = null;
                         this.ProcessRecordData.Start();
-                        if (!await ConnectionManager.Record.DownloadRecordData(deviceFileInfo, onDownloadRecordFinished: OnDownloadRecordFinished, onDownloadRecordProgress: OnDownloadRecordProgress))
+                        if (!await ConnectionManager.Record.DownloadRecordData(deviceFileInfo, onDownloadRecordFinished: OnDownloadRecordFinished, onDownloadRecordProgress: OnProgressFileTransferData))
                         {
                             await CurrentAppDispatcher.InvokeAsync(async () =>
                             {

@@ -417,11 +417,6 @@ namespace VisuPress.PlantaPress
             return Task.CompletedTask;
         }
 
-        protected async Task OnDownloadRecordProgress(ConnectionManagerFtdiBase sender, int nSensorConnectionIndex, string filename, int percentDone)
-        {
-            await ChangeWaitScreenMessageAsync(string.Format(GetPageStringResource("WaitScreenMsg_ReadRecordData"), percentDone));
-        }
-
         /// <summary>
         /// Adds the downloaded pressure frames of each client to the current record (once per
         /// client); the count of frames read is kept per client.

@@ -31,8 +31,7 @@ namespace VisuPress.SeatMat
             try
             {
                 DeviceSetLabel.Visibility = Visibility.Hidden;
-                if (CurrentVisualizationMode == VisualizationMode.Live || (CurrentVisualizationMode != VisualizationMode.None && await TryRestoreConnectionSession(false) == false)
-                    || CurrentVisualizationMode == VisualizationMode.None)
+                if (CurrentVisualizationMode == VisualizationMode.Live || (CurrentVisualizationMode != VisualizationMode.None && await TryRestoreConnectionSession(false) == false))
                 {
                     await ResetCompleteVisualization();
                     ResetIMUData();
