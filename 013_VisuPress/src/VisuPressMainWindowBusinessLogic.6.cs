@@ -245,7 +245,9 @@ namespace VisuPress
         /// <summary>
         /// Connects the current connection manager's devices: the USB receiver (chosen through the
         /// device selection when none is in use or a complete reconnect is asked for), its
-        /// handshake, then the clients' and sensors'. The connection screen shows the progress.
+        /// handshake, then the clients' and sensors'. The connection screen shows the progress and
+        /// tells the stage reached: nothing connected, or connected (again, for devices connected
+        /// before and kept) for the live view or the device records.
         /// True when all compatible clients and sensors are connected.
         /// </summary>
         public async Task<bool> ConnectDevices(IConnectionScreen connectionScreen, ConnectionScreenType screenType, bool forceCompleteReconnect)
@@ -254,6 +256,8 @@ namespace VisuPress
             if (connectionManager == null)
                 return false;
             int connectionManagerIdx = CurrentConnectionManagerIdx;
+            // Devices connected before and kept (no complete reconnect) are connected again.
+            bool bReconnect = !forceCompleteReconnect && connectionManager.Connection.Master.IsCurrentUSBMasterSet && connectionManager.Connection.HasCurrentConnectedDeviceSet;
             ShowConnectionViewForRecordDownload = screenType == ConnectionScreenType.Download;
             CancellationToken cancellationToken = (connectionManagerIdx == SeatMat_ConnectionManagerIdx) ? SeatMat_CancellationHandshakeOperations.Token : PlantaPress_CancellationHandshakeOperations.Token;
             ManualResetEvent operationsFinished = (connectionManagerIdx == SeatMat_ConnectionManagerIdx) ? SeatMat_SignalEvent_DeviceConnectionOperationsFinished : PlantaPress_SignalEvent_DeviceConnectionOperationsFinished;
@@ -281,9 +285,8 @@ namespace VisuPress
             {
                 MasterCount = await connectionManager.Connection.Master.HandleMasterHandshake(cancellationToken);
                 MasterReady = MasterCount > 0;
-                if (!MasterReady)
-                    return false;
-                await connectionManager.Connection.Clients.HandleClientSensorHandshake(cancellationToken);
+                if (MasterReady)
+                    await connectionManager.Connection.Clients.HandleClientSensorHandshake(cancellationToken);
 
                 int connectedClients = 0, connectedSensors = 0;
                 for (int clientIdx = 0; clientIdx < connectionManager.Connection.Clients.ConnectionCount; clientIdx++)
@@ -293,9 +296,11 @@ namespace VisuPress
                     connectedClients += ClientsReadyToMeasure[clientIdx] ? 1 : 0;
                     connectedSensors += SensorsReadyToMeasure[clientIdx] ? 1 : 0;
                 }
-                ConnectionStages connectionStage = (screenType == ConnectionScreenType.Download) ? ConnectionStages.ConnectForReadDeviceRecords : ConnectionStages.ConnectForLiveView;
+                ConnectionStages connectionStage = (connectedClients == 0) ? ConnectionStages.NothingConnected
+                    : (screenType == ConnectionScreenType.Download) ? (bReconnect ? ConnectionStages.ReconnectForReadDeviceRecords : ConnectionStages.ConnectForReadDeviceRecords)
+                    : (bReconnect ? ConnectionStages.ReconnectForLiveView : ConnectionStages.ConnectForLiveView);
                 await TackMainWindow.Dispatcher.InvokeAsync(() => connectionScreen.NotifyConnectionStageChanged(connectionStage, connectedClients, connectedSensors));
-                return connectionManager.Connection.AreAllCompatibleClientsAndSensorsConnected;
+                return MasterReady && connectionManager.Connection.AreAllCompatibleClientsAndSensorsConnected;
             }
             catch (Exception ex)
             {

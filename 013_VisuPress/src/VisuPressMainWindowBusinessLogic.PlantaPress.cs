@@ -33,9 +33,9 @@ namespace VisuPress
 
         public void PlantaPress_InitConnectionScreen()
         {
-            PlantaPress_ConnectionScreen.ScreenHeaderText = VPResX.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text;
-            PlantaPress_ConnectionScreen.OkayButtonLabel = VPResX.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content;
-            PlantaPress_ConnectionScreen.OkayButtonTooltip = VPResX.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content;
+            PlantaPress_ConnectionScreen.ScreenHeaderText = VPResX.VisuPressMainWindow.ConnectionScreenHeaderLiveView_Text;
+            PlantaPress_ConnectionScreen.OkayButtonLabel = VPResX.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
+            PlantaPress_ConnectionScreen.OkayButtonTooltip = VPResX.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
             PlantaPress_ConnectionScreen.CancelButtonLabel = VPResX.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
             PlantaPress_ConnectionScreen.OnOkayClick -= PlantaPress_DeviceConnectionOkay_Click;
             PlantaPress_ConnectionScreen.OnOkayClick += PlantaPress_DeviceConnectionOkay_Click;
@@ -55,6 +55,10 @@ namespace VisuPress
             ConnectionSelectionParameter<VisuPress.PlantaPress.ConnectionScreen> parameter = OnInitConnections() as ConnectionSelectionParameter<VisuPress.PlantaPress.ConnectionScreen>;
             ConnectionScreenType screenType = parameter == null ? ConnectionScreenType.LiveView : parameter.ScreenType;
             UsedPlantaPress_ConnectionScreen = parameter?.Screen ?? PlantaPress_ConnectionScreen;
+            bool bForDownload = screenType == ConnectionScreenType.Download;
+            UsedPlantaPress_ConnectionScreen.ScreenHeaderText = bForDownload ? VPResX.VisuPressMainWindow.ConnectionScreenHeaderRecordDownload_Text : VPResX.VisuPressMainWindow.ConnectionScreenHeaderLiveView_Text;
+            UsedPlantaPress_ConnectionScreen.OkayButtonLabel = bForDownload ? VPResX.VisuPressMainWindow.DeviceConnectionRecordDownloadOkayButton_Content : VPResX.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
+            UsedPlantaPress_ConnectionScreen.OkayButtonTooltip = bForDownload ? VPResX.VisuPressMainWindow.DeviceConnectionOkayRecordDownloadButtonToolTip_Content : VPResX.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
             await TackMainWindow.SetTopMostScreenVisibility(PlantaPress_ConnectionScreenElementName, Visibility.Visible);
             return await ConnectDevices(UsedPlantaPress_ConnectionScreen, screenType, false);
         }

@@ -46,6 +46,11 @@ namespace VisuPress.PlantaPress
             SystemEvents.SessionEnding += SystemEvents_SessionEnding;
             SystemEvents.SessionSwitch += SystemEvents_SessionSwitch;
             Application.Current.Navigating += Application_Navigating;
+            StartViewConnectionScreen.OkayButtonLabel = VPResX.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
+            StartViewConnectionScreen.OkayButtonTooltip = VPResX.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
+            StartViewConnectionScreen.CancelButtonLabel = VPResX.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
+            StartViewConnectionScreen.OnOkayClick += (s, e) => StartLiveViewButton_ClickAsync();
+            StartViewConnectionScreen.OnCancelClick += (s, e) => VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations();
             ResetPage();
         }
 
