@@ -242,7 +242,7 @@ namespace VisuPress.PlantaPress
                 }
 
                 // update the pressure unit from remote
-                UpdatePressureUnit();
+                await UpdatePressureUnit();
 
                 // Cleared before the SD card check so a stale true from an earlier connect cannot
                 // affect TimerRecordingAllowed, which is notified in the finally block.
@@ -421,6 +421,8 @@ namespace VisuPress.PlantaPress
                 // falls through to mode None and returns false.
                 if( ( selectionResult != null ) && ( CurrentDeviceSetInfo != null ) )
                 {
+                    // the unit and the tara the insoles keep
+                    await UpdatePressureUnit();
                     FlashStorageStatus[] arrStorageStates = await ConnectionManager.Record.CheckSDCardStatusCurrentDeviceSet();
 
                     if( arrStorageStates == null )

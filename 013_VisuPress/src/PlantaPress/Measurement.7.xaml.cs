@@ -219,7 +219,7 @@ namespace VisuPress.PlantaPress
 												// SetSensorDataByIndex, because that call put a new
 												// object in place of the one read earlier.
 												CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(nSensorConnectionIndex).SensorProperties = newDownloadedSensorInfo;
-												CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(nSensorConnectionIndex).SensorThresholdParameters.SetTaraThresholds(newDownloadedSensorTara, false);
+												CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(nSensorConnectionIndex).SensorThresholdParameters.SetTaraThresholds(newDownloadedSensorTara, newDownloadedSensorTara != null && !ArrayHelper.IfAll(newDownloadedSensorTara, 0f));
 
 												// Get settings for downloaded sensor values
 												//

@@ -135,8 +135,11 @@ namespace VisuPress.PlantaPress
         /// <summary>The pressure unit the connected insoles measure in, one entry per visualization.</summary>
         public string[] PressureUnitTextDevice { get; protected set; } = new[] { "N/cm²", "N/cm²" };
 
-        /// <summary>Reads the unit of the tara values of each connected client.</summary>
-        protected async void UpdatePressureUnit()
+        /// <summary>
+        /// Reads the tara each connected client keeps: its unit, and its values for the sensor of
+        /// the connected device set (a tara of zeros is no calibration).
+        /// </summary>
+        protected async Task UpdatePressureUnit()
         {
             if (ConnectionManager == null)
                 return;
@@ -148,9 +151,13 @@ namespace VisuPress.PlantaPress
                 KeyValuePair<string, float[]>? taraInfo = await ConnectionManager.Measure.GetTaraInfoFromClient(clientIdx);
                 if (taraInfo.HasValue && !string.IsNullOrEmpty(taraInfo.Value.Key))
                     units[clientIdx] = taraInfo.Value.Key;
+                MatrixDeviceSetInfo.MatrixSensorData sensorData = ConnectionManager.Connection.CurrentConnectedDeviceSet?.GetSensorDataByIndex(clientIdx);
+                if (taraInfo.HasValue && taraInfo.Value.Value != null && sensorData != null)
+                    sensorData.SensorThresholdParameters.SetTaraThresholds(taraInfo.Value.Value, !taraInfo.Value.Value.IfAll(0f));
             }
             PressureUnitTextDevice = units;
             NotifyPropertyChanged(nameof(PressureUnitTextDevice));
+            await RefreshIsDevicePairCalibrated();
         }
 
         #endregion
