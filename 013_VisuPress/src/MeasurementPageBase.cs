@@ -266,7 +266,8 @@ namespace VisuPress
         protected int m_nCuttingEndFrame = -1;
 
         protected List<LiveMarkerItem> m_LiveMarkerList = new List<LiveMarkerItem>();
-        public List<LiveMarkerItem> LiveMarkerList => m_LiveMarkerList;
+        /// <summary>The live markers, as a new list on each read, so a view bound to it shows each change announced.</summary>
+        public List<LiveMarkerItem> LiveMarkerList => new List<LiveMarkerItem>(m_LiveMarkerList);
         protected List<MatrixIMUData> m_lstCurrentIMUData = new List<MatrixIMUData>();
 
         /// <summary>Scale of the record (N); the view's scale is set from it.</summary>

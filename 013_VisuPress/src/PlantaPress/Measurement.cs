@@ -163,6 +163,8 @@ namespace VisuPress.PlantaPress
                 // Marks the record as started from this session. DoStopRunningRecord reads this
                 // flag to decide whether the fast save path is offered.
                 m_bRecordWasRunningWhileConnecting = false;
+                // The live markers of this record are kept under its start.
+                RecordTimestampForLiveMarkerUtc = ConnectionManager.Record.CurrentRecordTimeStampUtc;
 
                 // In single-file mode the new record replaces the old one on the device, so the
                 // live markers and their folders for the current devices are dropped. In

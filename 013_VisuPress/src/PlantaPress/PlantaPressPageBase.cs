@@ -537,12 +537,12 @@ namespace VisuPress.PlantaPress
 
         /// <summary>
         /// File of the live markers set during the record of a device: one folder per insole
-        /// (serial number), one file per record start.
+        /// (serial number), one file per record start (UTC, whatever its Kind says).
         /// </summary>
         protected string GetLiveMarkerFilepath(string deviceSerialNumber, DateTime? recordTimestampUtc)
         {
             string folder = Path.Combine(CurrentMasterData.DataFolderPath, "LiveMarker", deviceSerialNumber);
-            string name = recordTimestampUtc.HasValue ? recordTimestampUtc.Value.ToUniversalTime().ToString(PlantaPressDeviceFile.TIMESTAMP_FORMAT) : "current";
+            string name = recordTimestampUtc.HasValue ? recordTimestampUtc.Value.ToString(PlantaPressDeviceFile.TIMESTAMP_FORMAT) : "current";
             return Path.Combine(folder, name + ".json");
         }
 
@@ -588,7 +588,8 @@ namespace VisuPress.PlantaPress
         }
 
         /// <summary>
-        /// Hands the live markers set during the record to the current record: each one gets its
+        /// Hands the live markers set during the record to the current record, those of this
+        /// session and those saved for the insoles under the record's start: each one gets its
         /// time offset from the record's start.
         /// </summary>
         protected async Task RestoreLiveMarker()
@@ -596,6 +597,16 @@ namespace VisuPress.PlantaPress
             if (CurrentDataRecord == null)
                 return;
             DateTime recordStartUtc = (CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp).ToUniversalTime();
+            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
+            {
+                string file = GetLiveMarkerFilepath(serialNumber, recordStartUtc);
+                LiveMarkerListContainer saved = File.Exists(file) ? await CustomSerializer.LoadFromFile<LiveMarkerListContainer>(file, false, false, true) : null;
+                foreach (LiveMarkerItem marker in saved?.LiveMarkerList ?? new List<LiveMarkerItem>())
+                {
+                    if (!m_LiveMarkerList.Exists(it => it.CreationDateTime == marker.CreationDateTime))
+                        m_LiveMarkerList.Add(marker);
+                }
+            }
             foreach (LiveMarkerItem marker in m_LiveMarkerList)
             {
                 if (CurrentDataRecord.RemarkList.Exists(it => it.Id == marker.Id))
