@@ -425,7 +425,7 @@ namespace VisuPress
                     {
                         float[] values = m_arrClientsFrameSensorValueLine[sensorIdx][frame];
                         Point? rawCop = raw ? visualizer.FastCalculateCurrentMasspoint(values, thresholds, false) : null;
-                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(thresholds.TaraSensorValues(values), thresholds, true) : null;
+                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(values, thresholds, true) : null;
                         lines.Add(string.Join(delimiter, ExportTime(frame, absoluteTimeStamps), frame, sensorIdx, rawCop?.X, rawCop?.Y, taredCop?.X, taredCop?.Y));
                     }
                 }

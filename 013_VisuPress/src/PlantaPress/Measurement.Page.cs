@@ -20,6 +20,7 @@ using Helpers;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Microsoft.Win32;
+using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.CoreTypes;
@@ -366,6 +367,80 @@ namespace VisuPress.PlantaPress
                 if (visualizer != null && !visualizer.UseSameInterpolationParameters(sensorData))
                     await visualizer.Initalize(sensorData);
             }
+            for (int visIdx = 0; m_arrMassPointsOnVisCache != null && visIdx < m_arrMassPointsOnVisCache.Length; visIdx++)
+            {
+                m_arrMassPointsOnVisCache[visIdx] = new Point2F[0];
+                m_arrVisMasspointTimestamps[visIdx]?.Clear();
+            }
+            // The CoP view draws both insoles side by side, the right one LeftToRightOffset beside the left.
+            for (int copIdx = 0; CopCtrls != null && copIdx < CopCtrls.Length; copIdx++)
+            {
+                m_arrLiveCopCache[copIdx] = new Point2F[0];
+                m_arrCopMasspointTimestamps[copIdx].Clear();
+                if (!VizViewSingleton.GenerateLeftRightSensorCoordinateMapping(copIdx, 2 * copIdx, 2 * copIdx + 1, CopCtrls[copIdx].LeftToRightOffset))
+                    continue;
+                SizeU left = VizViewSingleton.GetVisualizer(2 * copIdx).VisualizationImageSize, right = VizViewSingleton.GetVisualizer(2 * copIdx + 1).VisualizationImageSize;
+                CopCtrls[copIdx].RenderWidth = (int)(left.Width + CopCtrls[copIdx].LeftToRightOffset + right.Width);
+                CopCtrls[copIdx].RenderHeight = (int)Math.Max(left.Height, right.Height);
+            }
+        }
+
+        /// <summary>
+        /// A mass point joins a trail, which keeps the points of the last
+        /// MaxMasspointsOnVisualizerDefinedByTime milliseconds; an earlier time stamp (a jump back
+        /// in the record) starts the trail anew, and a frame without load breaks the line.
+        /// </summary>
+        private Point2F[] AddToMasspointTrail(Point2F[] trail, List<DateTime> timestamps, Point? masspoint, DateTime timeStamp)
+        {
+            if (trail == null || (timestamps.Count > 0 && timeStamp < timestamps[timestamps.Count - 1]))
+            {
+                trail = new Point2F[0];
+                timestamps.Clear();
+            }
+            List<Point2F> points = trail.ToList();
+            timestamps.Add(timeStamp);
+            points.Add(masspoint.HasValue ? new Point2F((float)masspoint.Value.X, (float)masspoint.Value.Y) : new Point2F(-1, -1));
+            while (timestamps.Count > 1 && (timeStamp - timestamps[0]).TotalMilliseconds > MaxMasspointsOnVisualizerDefinedByTime)
+            {
+                timestamps.RemoveAt(0);
+                points.RemoveAt(0);
+            }
+            return points.ToArray();
+        }
+
+        /// <summary>The mass point of a sensor's frame joins the trail shown on its visualization.</summary>
+        private void ShowMasspoint(MatrixDeviceSetInfo deviceSet, int sensorIdx, float[] values, DateTime timeStamp)
+        {
+            MatrixDeviceSetInfo.MatrixSensorData sensorData = deviceSet?.GetSensorDataByIndex(sensorIdx);
+            int visIdx = sensorData == null ? -1 : (int)deviceSet.GetHorizontalPosition(sensorIdx);
+            if (values == null || VisCtrls == null || visIdx < 0 || visIdx >= VisCtrls.Length || VisCtrls[visIdx] == null || !VizViewSingleton.IsVisualizerInitialized(visIdx))
+                return;
+            Point? masspoint = VizViewSingleton.GetVisualizer(visIdx).FastCalculateCurrentMasspoint(values, sensorData.SensorThresholdParameters, ShowTara);
+            m_arrMassPointsOnVisCache[visIdx] = AddToMasspointTrail(m_arrMassPointsOnVisCache[visIdx], m_arrVisMasspointTimestamps[visIdx], masspoint, timeStamp);
+            VisCtrls[visIdx].ShowMasspoints = ShowMasspointsOnVisualizer;
+            VisCtrls[visIdx].MasspointHistory = m_arrMassPointsOnVisCache[visIdx].ToList();
+        }
+
+        /// <summary>The centre of pressure of both insoles (frames[sensorIdx]) joins the trail of the CoP view.</summary>
+        private void ShowCentreOfPressure(MatrixDeviceSetInfo deviceSet, float[][] frames, DateTime timeStamp)
+        {
+            for (int copIdx = 0; deviceSet != null && frames != null && CopCtrls != null && copIdx < CopCtrls.Length; copIdx++)
+            {
+                float[][] sides = new float[2][];
+                SensorThresholdParameters[] thresholds = new SensorThresholdParameters[2];
+                for (int sensorIdx = 0; sensorIdx < frames.Length && sensorIdx < deviceSet.SensorConnectionCount; sensorIdx++)
+                {
+                    int side = (int)deviceSet.GetHorizontalPosition(sensorIdx) - 2 * copIdx;
+                    if (side < 0 || side > 1 || deviceSet.GetSensorDataByIndex(sensorIdx) == null)
+                        continue;
+                    sides[side] = frames[sensorIdx];
+                    thresholds[side] = deviceSet.GetSensorDataByIndex(sensorIdx).SensorThresholdParameters;
+                }
+                Point? cop = thresholds.Contains(null) ? null : VizViewSingleton.FastCalculateCurrentMasspoint(copIdx, sides[0], sides[1], thresholds[0], thresholds[1], ShowTara);
+                m_arrLiveCopCache[copIdx] = AddToMasspointTrail(m_arrLiveCopCache[copIdx], m_arrCopMasspointTimestamps[copIdx], cop, timeStamp);
+                CopCtrls[copIdx].ShowMasspoints = ShowLiveCop;
+                CopCtrls[copIdx].MasspointHistory = m_arrLiveCopCache[copIdx].ToList();
+            }
         }
 
         /// <summary>An image a visualizer computed is shown in its Direct2D control.</summary>
@@ -399,12 +474,11 @@ namespace VisuPress.PlantaPress
             RecordTimeInMinutes = MaxRecordTimeInMinutes;
         }
 
-        /// <summary>Both visualizations and the centre of pressure view are shown.</summary>
+        /// <summary>Both visualizations are shown (the centre of pressure view follows ShowLiveCop).</summary>
         protected void SetCompleteVisDevVisible()
         {
             LeftVisCanvas.Visibility = Visibility.Visible;
             RightVisCanvas.Visibility = Visibility.Visible;
-            CopVisCanvas.Visibility = ShowLiveCop ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>Forgets the tara of the connected insoles shown by the page.</summary>
@@ -449,6 +523,9 @@ namespace VisuPress.PlantaPress
                 GaitProfileChartCtrl.UpdateContent();
             if (ChartPreviewCtrl != null && !ChartPreviewCtrl.IsDisposed)
                 ChartPreviewCtrl.UpdateContent();
+            if (CopCtrls != null)
+                foreach (var copCtrl in CopCtrls.Where(c => c != null && !c.IsDisposed))
+                    copCtrl.UpdateContent();
         }
 
         #endregion
@@ -487,6 +564,9 @@ namespace VisuPress.PlantaPress
             if (IsRecordModeRunning && CurrentFastDataRecord != null)
                 CurrentFastDataRecord.AddFrameValues(clientIdx, values, timeStamp);
             VisualizeFrame(deviceSet, clientIdx, values);
+            ShowMasspoint(deviceSet, clientIdx, values, timeStamp);
+            if (deviceSet != null && clientIdx == deviceSet.SensorConnectionCount - 1)
+                ShowCentreOfPressure(deviceSet, m_LastLiveFrames, timeStamp);
             return await Task.FromResult(true);
         }
 
@@ -502,8 +582,13 @@ namespace VisuPress.PlantaPress
             m_CurrentFrame = frameIndex;
             m_Analyse_CurrentlySelectedFrameRaw = null;
             m_Analyse_CurrentlySelectedFrameTared = null;
+            DateTime frameTime = CurrentDataRecord.TimeStamp + m_arrFramesTimeKeyLine[frameIndex];
             for (int sensorIdx = 0; sensorIdx < m_arrClientsFrameSensorValueLine.Length; sensorIdx++)
+            {
                 VisualizeFrame(CurrentDataRecord.DeviceSetInfo, sensorIdx, m_arrClientsFrameSensorValueLine[sensorIdx][frameIndex]);
+                ShowMasspoint(CurrentDataRecord.DeviceSetInfo, sensorIdx, m_arrClientsFrameSensorValueLine[sensorIdx][frameIndex], frameTime);
+            }
+            ShowCentreOfPressure(CurrentDataRecord.DeviceSetInfo, m_arrClientsFrameSensorValueLine.Select(frames => frames[frameIndex]).ToArray(), frameTime);
             await SetFramePositionMarker(frameIndex);
             if (!isPlaying)
                 NotifyPropertyChanged(nameof(CurrentFrame));
