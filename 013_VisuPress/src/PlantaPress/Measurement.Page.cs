@@ -760,11 +760,24 @@ namespace VisuPress.PlantaPress
             ChartPreviewCtrl.SetMarkerAreas(m_dictCuttingPreviewChartMarkerAreas.Values.ToList());
         }
 
-        /// <summary>The analysis view of a toolbar button is shown (gait profile: the marker's frame).</summary>
+        /// <summary>
+        /// The analysis view of a toolbar button is shown (gait profile: its chart, at the current
+        /// frame, e.g. a marker's).
+        /// </summary>
         protected async Task AnalyseToolbarButtonPressed(ToggleButton button)
         {
             if (button == AnalyseButton_GaitProfile)
+            {
+                button.IsChecked = true;
                 await SetCurrentFrameAsync(m_CurrentFrame, false);
+            }
+        }
+
+        /// <summary>The gait profile toggle shows (at the current frame) or hides the gait profile chart.</summary>
+        private async void AnalyseButton_GaitProfile_Click(object sender, RoutedEventArgs e)
+        {
+            if (AnalyseButton_GaitProfile.IsChecked == true)
+                await AnalyseToolbarButtonPressed(AnalyseButton_GaitProfile);
         }
 
         #endregion
