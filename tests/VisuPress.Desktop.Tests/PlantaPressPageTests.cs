@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 using FTD2XX_NET.Simulation;
@@ -62,6 +63,37 @@ namespace VisuPress.Desktop.Tests
             Assert.All(download.Frames.Values, f => Assert.Equal(4, f.Length));
             Assert.True(int.Parse(download.Info["UsedScanFrequency"]) > 0);
             Assert.Equal(patient.ToString(), download.Info["PatientId"]);
+        }
+
+        [Fact]
+        public async Task RecordOfAnEarlierSessionIsDownloadedWithoutChoosingIt()
+        {
+            Assert.True(await ConnectAsync(m_client));
+            Guid patient = Guid.NewGuid();
+            DeviceFileInfo recorded = await RecordAsync(patient, "walk");
+            Assert.Same(recorded, await PlantaPressDeviceFile.CurrentRecordOfClientsAsync(Manager));
+
+            // A later session: a manager that did not start the record finds it in the clients' record info.
+            m_manager.DisconnectSharedDevice();
+            var later = new MatrixConnectionManager<InsolePair>();
+            try
+            {
+                Assert.True(await later.Connection.Master.SetCurrentUSBMaster(later.Connection.Master.GetFTDIUSBDevices("sensor hub").Single()));
+                await later.Connection.Master.HandleMasterHandshake(CancellationToken.None);
+                Assert.True(await later.Connection.Clients.HandleClientSensorHandshake(CancellationToken.None));
+                var record = Assert.IsType<PlantaPressDeviceFile>(await PlantaPressDeviceFile.CurrentRecordOfClientsAsync(later));
+                Assert.Equal(recorded.FilePathDevice, record.FilePathDevice);
+                Assert.Equal(patient.ToString(), record.MasterDataId);
+
+                var finished = new TaskCompletionSource<bool>();
+                Assert.True(await later.Record.DownloadRecordData(record, (idx, pressure, imu, ok, sensorInfo, recordInfo, tara) =>
+                    Task.FromResult(finished.TrySetResult(ok && pressure.Count > 0))));
+                Assert.True(await Within(finished.Task));
+            }
+            finally
+            {
+                later.DisconnectSharedDevice();
+            }
         }
     }
 }

@@ -645,7 +645,7 @@ namespace VisuPress.PlantaPress
 					ProcessRecordData.Start();
 
 					//start the download process
-					var bSuccess = await ConnectionManager.Record.DownloadRecordData(null, OnDownloadRecordFinished, OnProgressFileTransferData);
+					var bSuccess = await ConnectionManager.Record.DownloadRecordData(await PlantaPressDeviceFile.CurrentRecordOfClientsAsync(ConnectionManager), OnDownloadRecordFinished, OnProgressFileTransferData);
 
 					// Only a failed start of the download is reported here, while completion and
 					// progress arrive through the callbacks.

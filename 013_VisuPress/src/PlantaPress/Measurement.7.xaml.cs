@@ -131,19 +131,9 @@ namespace VisuPress.PlantaPress
 												{
 													await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_InitializePressureValues"), 0, null);
 
-													// The temporary file is used only when the header
-													// names one and the setting allows it. Otherwise the
-													// data passed in this call is read.
-													if (strTmpPressureFile != null && VPResX.Settings.Default.PlantaPress_UseTmpFilesForRecord)
-													{
-														// LongRunning gives the read its own thread, so the
-														// UI thread stays free while the data loads.
-														await Task.Factory.StartNew(ReadOldPressureDataFromFile, TaskCreationOptions.LongRunning);
-													}
-													else
-													{
-														await Task.Factory.StartNew(ReadNewPressureData, TaskCreationOptions.LongRunning);
-													}
+													// LongRunning gives the read its own thread, so the
+													// UI thread stays free while the data loads.
+													await Task.Factory.StartNew(ReadNewPressureData, TaskCreationOptions.LongRunning);
 												}
 												catch (Exception)
 												{
@@ -249,14 +239,7 @@ namespace VisuPress.PlantaPress
 													{
 														await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_InitializeIMUValues"), 0, null);
 
-														if (strTmpIMUFile != null && VPResX.Settings.Default.PlantaPress_UseTmpFilesForRecord)
-														{
-															await Task.Factory.StartNew(ReadOldIMUDataFromFile, TaskCreationOptions.LongRunning);
-														}
-														else
-														{
-															await Task.Factory.StartNew(ReadNewIMUData, TaskCreationOptions.LongRunning);
-														}
+														await Task.Factory.StartNew(ReadNewIMUData, TaskCreationOptions.LongRunning);
 													}
 													catch (Exception)
 													{

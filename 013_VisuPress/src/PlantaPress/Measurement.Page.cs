@@ -926,12 +926,29 @@ namespace VisuPress.PlantaPress
             return await LoadRecordFileAsync(CurrentDataRecord.LastSavedAsPath);
         }
 
-        /// <summary>Downloads a record of the device list and waits until it was saved.</summary>
+        /// <summary>
+        /// Downloads a record or system file of the device list; its end sets
+        /// SignalEvent_DownloadAndSaveRecordFinished, also when no record download started.
+        /// </summary>
         protected async Task<bool> DownloadAndSaveRecordFileAsync(DeviceFileInfo deviceFileInfo)
         {
             if (deviceFileInfo is PlantaPressSystemFile)
                 return await DownloadSystemFile(deviceFileInfo);
-            return await DownloadRecordData(deviceFileInfo);
+            if (await DownloadRecordData(deviceFileInfo))
+                return true;
+            ReleaseRefusedDownload();
+            return false;
+        }
+
+        /// <summary>
+        /// A download that did not start (refused, declined or failed) ends as failed: nothing calls
+        /// back, so the waiting download sequence is released here.
+        /// </summary>
+        private void ReleaseRefusedDownload()
+        {
+            DownloadingRecordsSuccessStates.Add(DownloadFinishedState.Failed);
+            DownloadingRecord = false;
+            SignalEvent_DownloadAndSaveRecordFinished.Set();
         }
 
         #endregion

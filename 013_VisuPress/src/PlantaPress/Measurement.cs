@@ -428,6 +428,7 @@ namespace VisuPress.PlantaPress
             try
             {
                 await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_ReadRecordInfo"));
+                deviceFileInfo = deviceFileInfo ?? await PlantaPressDeviceFile.CurrentRecordOfClientsAsync(ConnectionManager);
                 // In multi-file mode the file is downloaded without the patient and consistency
                 // check used for single-file records.
                 if (ThisPage.MultiFileRecordingAllowed)
@@ -454,9 +455,11 @@ namespace VisuPress.PlantaPress
                         {
                             await new MessageDialog(GetPageStringResource("DownloadRecord_FailDialogText"), GetPageStringResource("DownloadRecord_FailDialogTitle"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand, System.Windows.MessageBoxResult.None).ShowAsync();
                         });
+                        ReleaseRefusedDownload();
                     }
                     // True means the download ran. A failure reported by the connection layer is
-                    // shown only as a dialog and does not change the return value.
+                    // shown as a dialog and ends the download (its waiters are released) but does
+                    // not change the return value.
                     return true;
                 }
                 else
@@ -505,6 +508,7 @@ namespace VisuPress.PlantaPress
                             {
                                 await new MessageDialog(GetPageStringResource("DownloadRecord_FailDialogText"), GetPageStringResource("DownloadRecord_FailDialogTitle"), MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None).ShowAsync();
                             });
+                            ReleaseRefusedDownload();
                         }
                         return true;
                     }

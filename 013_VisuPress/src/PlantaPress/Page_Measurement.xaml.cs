@@ -172,30 +172,10 @@ namespace VisuPress.PlantaPress
                                     // exactly one success state before the wait below returns.
                                     base.DownloadFileList.Enqueue(m_lstDownloadFiles[DownloadingRecordsSuccessStates.Count]);
 
-                                    // The exact type is compared, so a subclass of
-                                    // PlantaPressDeviceFile takes neither branch. No download
-                                    // starts and the wait below only ends when something else sets
-                                    // the signal.
-                                    if (m_lstDownloadFiles[m_CurrentDownloadFileIndex].GetType() == typeof(PlantaPressDeviceFile))
-                                    {
-                                        switch (((PlantaPressDeviceFile)m_lstDownloadFiles[m_CurrentDownloadFileIndex]).DataRecordingStructureType)
-                                        {
-                                            // In this case the queued file is not dequeued here;
-                                            // DownloadingRecord and the listening call take over,
-                                            // and the finished signal has to come from that side.
-                                            case DataRecordingStructureType.CompleteRecordByDevice:
-                                                DownloadingRecord = true;
-                                                _ = ConnectionManager.Record.ListeningForDataAsync(NotifyError_MeasureDataWriteError, NotifyError_MeasureDataWritePathTooLong, true);
-                                                break;
-                                            case DataRecordingStructureType.CompleteRecordByDriverApi:
-                                                // Driver-API records are dequeued and downloaded
-                                                // directly. The returned task is discarded, so
-                                                // completion is only seen through
-                                                // SignalEvent_DownloadAndSaveRecordFinished.
-                                                _ = DownloadAndSaveRecordFileAsync(base.DownloadFileList.Dequeue());
-                                                break;
-                                        }
-                                    }
+                                    // Records and system files are dequeued and downloaded
+                                    // directly. The returned task is discarded, so completion is
+                                    // only seen through SignalEvent_DownloadAndSaveRecordFinished.
+                                    _ = DownloadAndSaveRecordFileAsync(base.DownloadFileList.Dequeue());
                                 }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Current);
                             }
                             else

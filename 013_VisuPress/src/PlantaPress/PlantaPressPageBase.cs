@@ -458,30 +458,6 @@ namespace VisuPress.PlantaPress
         }
 
         /// <summary>
-        /// The connection manager hands the downloaded data over in memory, so the data of the
-        /// temporary files is the same.
-        /// </summary>
-        protected void ReadOldPressureDataFromFile()
-        {
-            ReadNewPressureData();
-        }
-
-        protected void ReadOldIMUDataFromFile()
-        {
-            ReadNewIMUData();
-        }
-
-        protected async Task NotifyError_MeasureDataWriteError(int nSensorConnectionIndex, string filePath)
-        {
-            await Logger.LogErrorAsync(string.Format("Writing the measure data of client {0} to '{1}' failed!", nSensorConnectionIndex, filePath));
-        }
-
-        protected async Task NotifyError_MeasureDataWritePathTooLong(int nSensorConnectionIndex, string filePath)
-        {
-            await Logger.LogErrorAsync(string.Format("The path '{1}' for the measure data of client {0} is too long!", nSensorConnectionIndex, filePath));
-        }
-
-        /// <summary>
         /// Deletes the records (with their .info and .tara files) on every client that holds them.
         /// </summary>
         protected async Task<bool> RemoveFiles(List<DeviceFileInfo> filesToRemove, bool reloadList)
