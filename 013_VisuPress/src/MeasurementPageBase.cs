@@ -273,6 +273,7 @@ namespace VisuPress
         /// <summary>Scale of the record (N); the view's scale is set from it.</summary>
         protected float m_MinNmScale = 0;
         protected float m_MaxNmScale = 100;
+        /// <summary>File name the shown record was loaded from or last saved under.</summary>
         protected string m_strCurrentLoadedRecordFile;
         protected bool m_IsRecordStopping = false;
 

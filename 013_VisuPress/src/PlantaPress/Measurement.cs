@@ -696,7 +696,7 @@ namespace VisuPress.PlantaPress
                 }
                 else
                 {
-                    string strRecordInfoPath = Path.Combine(this.CurrentMasterData.DataFolderPath, Path.GetFileNameWithoutExtension(CurrentDataRecord.RecordId) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
+                    string strRecordInfoPath = Path.Combine(this.CurrentMasterData.DataFolderPath, Path.GetFileNameWithoutExtension(m_strCurrentLoadedRecordFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
                     // If the local info file is missing, no dialog opens and nothing is reloaded.
                     if (File.Exists(strRecordInfoPath))
                     {

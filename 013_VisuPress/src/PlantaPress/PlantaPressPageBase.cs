@@ -300,6 +300,8 @@ namespace VisuPress.PlantaPress
                 }
                 else if (Directory.Exists(CurrentMasterData.DataFolderPath))
                 {
+                    // keeps the records' info files (".vprec~") beside them, which deleting a record reads
+                    await CurrentMasterData.CreateRecordInfoList();
                     string extension = GeneralSettings.GetVisuPressRecordDataFileExtension();
                     foreach (string file in Directory.GetFiles(CurrentMasterData.DataFolderPath, "*" + extension, SearchOption.AllDirectories))
                     {
@@ -375,7 +377,10 @@ namespace VisuPress.PlantaPress
                 return await SaveRecordFileAsync(CurrentDataRecord, CurrentMasterData.AccountNumber + "/" + CurrentDataRecord.RecordId, true, doOverwrite);
             bool bRes = await SaveRecordFileAsync(CurrentDataRecord, target, false, doOverwrite);
             if (bRes)
+            {
                 m_strCurrentLoadedRecordFile = Path.GetFileName(CurrentDataRecord.LastSavedAsPath);
+                await RefreshHasRecordState();
+            }
             return bRes;
         }
 

@@ -687,7 +687,7 @@ namespace VisuPress.SeatMat
                 else
                 {
                     // in this mode, the data will be deleted from the local disc
-                    string tempDataFile = System.IO.Path.Combine(CurrentMasterData.DataFolderPath, System.IO.Path.GetFileNameWithoutExtension(this.CurrentDataRecord.RecordId) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
+                    string tempDataFile = System.IO.Path.Combine(CurrentMasterData.DataFolderPath, System.IO.Path.GetFileNameWithoutExtension(m_strCurrentLoadedRecordFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
                     // Without the info file, nothing is offered for deletion and the view stays
                     // open.
                     if (System.IO.File.Exists(tempDataFile))
