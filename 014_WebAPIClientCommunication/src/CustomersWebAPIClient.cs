@@ -106,9 +106,28 @@ namespace WebAPIClientCommunication
         /// <summary>
         /// The record file, null when it failed.
         /// </summary>
-        public async Task<byte[]> GetRecordFileAsync(string accountNumber, string recordId)
+        public Task<byte[]> GetRecordFileAsync(string accountNumber, string recordId)
         {
-            string customerPath = Uri.EscapeDataString(accountNumber) + "/records/" + Uri.EscapeDataString(recordId);
+            return GetFileAsync(Uri.EscapeDataString(accountNumber) + "/records/" + Uri.EscapeDataString(recordId));
+        }
+
+        /// <summary>
+        /// Lets the server give the space of deleted data back.
+        /// </summary>
+        public Task<bool> CleanUpDatabaseAsync()
+        {
+            return SendAsync(HttpMethod.Delete, "dbcleanup", null);
+        }
+
+        #endregion
+
+        #region Protected methods
+
+        /// <summary>
+        /// The file the server sends for a customer path, null when it failed.
+        /// </summary>
+        protected async Task<byte[]> GetFileAsync(string customerPath)
+        {
             try
             {
                 using (HttpResponseMessage response = await m_HttpClient.GetAsync(m_strServerAddress + CustomersRoute + customerPath).ConfigureAwait(false))
@@ -126,18 +145,6 @@ namespace WebAPIClientCommunication
             }
             return null;
         }
-
-        /// <summary>
-        /// Lets the server give the space of deleted data back.
-        /// </summary>
-        public Task<bool> CleanUpDatabaseAsync()
-        {
-            return SendAsync(HttpMethod.Delete, "dbcleanup", null);
-        }
-
-        #endregion
-
-        #region Protected methods
 
         protected async Task<T> GetAsync<T>(string customerPath) where T : class
         {

@@ -89,6 +89,32 @@ namespace WebAPIClientCommunication
             return await SendAsync(HttpMethod.Put, customerPath, content).ConfigureAwait(false);
         }
 
+        /// <summary>
+        /// The file of a customer's record, recordPath as with Http_PutCustomerRecordAsync; null when
+        /// it failed.
+        /// </summary>
+        public Task<byte[]> Http_GetCustomerRecordAsync(string recordPath)
+        {
+            return GetFileAsync(RecordRoute(recordPath));
+        }
+
+        /// <summary>
+        /// Deletes a customer's record, recordPath as with Http_PutCustomerRecordAsync.
+        /// </summary>
+        public Task<bool> Http_DeleteCustomerRecordAsync(string recordPath)
+        {
+            return SendAsync(HttpMethod.Delete, RecordRoute(recordPath), null);
+        }
+
         #endregion
+
+        /// <summary>The route of "customer/record" or "customer/parent record/record".</summary>
+        private static string RecordRoute(string recordPath)
+        {
+            string[] pathParts = recordPath.Split('/');
+            return Uri.EscapeDataString(pathParts[0]) + "/records/" + (pathParts.Length > 2
+                ? Uri.EscapeDataString(pathParts[1]) + "/childrecords/" + Uri.EscapeDataString(pathParts[2])
+                : Uri.EscapeDataString(pathParts[1]));
+        }
     }
 }

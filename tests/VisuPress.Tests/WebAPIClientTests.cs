@@ -106,6 +106,27 @@ namespace VisuPress.Tests
         }
 
         [Fact]
+        public async Task RecordFiles_OfRecordAndChildRecord_ReadAndDeleted()
+        {
+            await PostCustomer("K-5");
+            var start = new DateTime(2024, 3, 2, 9, 15, 0, DateTimeKind.Utc);
+            var parent = new SolleVoTests.TestRecord("K-5", start);
+            var child = new SolleVoTests.TestRecord("K-5", start.AddMinutes(1), parent.RecordId);
+            await PutRecord($"{Customers}/K-5/records", parent);
+            await PutRecord($"{Customers}/K-5/records/{parent.RecordId}/childrecords", child);
+            var client = new RecordDataWebAPIClient(m_Server.Address);
+            string parentPath = "K-5/" + parent.RecordId, childPath = parentPath + "/" + child.RecordId;
+
+            Assert.Equal(SolleVoTests.RecordFile.Build(parent), await client.Http_GetCustomerRecordAsync(parentPath));
+            Assert.Equal(SolleVoTests.RecordFile.Build(child), await client.Http_GetCustomerRecordAsync(childPath));
+
+            Assert.True(await client.Http_DeleteCustomerRecordAsync(childPath));
+            Assert.Null(await client.Http_GetCustomerRecordAsync(childPath));
+            Assert.True(await client.Http_DeleteCustomerRecordAsync(parentPath));
+            Assert.Null(await client.Http_GetCustomerRecordInfoAsync("K-5", parent.RecordId));
+        }
+
+        [Fact]
         public async Task RecordInfo_OfMissingRecord_IsNull()
         {
             await PostCustomer("K-4");

@@ -840,6 +840,30 @@ namespace VisuPress.PlantaPress
             return await SetCurrentMode(VisualizationMode.Play) == VisualizationMode.Play;
         }
 
+        /// <summary>The path of a record on the database server: "account/record" or "account/parent/record".</summary>
+        private string ServerRecordPath(string parentRecordId, string recordId)
+        {
+            return CurrentMasterData.AccountNumber + "/" + (string.IsNullOrEmpty(parentRecordId) ? "" : parentRecordId + "/") + recordId;
+        }
+
+        /// <summary>Loads a record of the database server (through a temporary file) and plays it.</summary>
+        protected async Task<bool> LoadServerRecordAsync(RecordInfo record)
+        {
+            byte[] recordFile = await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
+            if (recordFile == null)
+                return false;
+            string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + GeneralSettings.GetVisuPressRecordDataFileExtension());
+            try
+            {
+                File.WriteAllBytes(tmpFile, recordFile);
+                return await LoadRecordFileAsync(tmpFile);
+            }
+            finally
+            {
+                File.Delete(tmpFile);
+            }
+        }
+
         /// <summary>
         /// What the user chose in the record selection: open a record, delete records or export
         /// records as CSV.
@@ -857,7 +881,8 @@ namespace VisuPress.PlantaPress
                         if (records.Count == 0)
                             return false;
                         await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_LoadingRecord"));
-                        bool bRes = await LoadRecordFileAsync(records[0].RecordFile ?? Path.Combine(CurrentMasterData.DataFolderPath, RecordInfo.CreateRecordFilename(records[0].RecordStart.ConvertToDateTimeEx())));
+                        bool bRes = VisuPressApp.UseDataBaseServer ? await LoadServerRecordAsync(records[0])
+                            : await LoadRecordFileAsync(records[0].RecordFile ?? Path.Combine(CurrentMasterData.DataFolderPath, RecordInfo.CreateRecordFilename(records[0].RecordStart.ConvertToDateTimeEx())));
                         if (bRes)
                             await ToggleAppBarButton(HistoryViewButton, AppPageBase.ToggleStatus.On);
                         return bRes;
@@ -873,7 +898,7 @@ namespace VisuPress.PlantaPress
                         bool bExported = true;
                         foreach (RecordInfo record in records)
                         {
-                            if (await LoadRecordFileAsync(record.RecordFile))
+                            if (VisuPressApp.UseDataBaseServer ? await LoadServerRecordAsync(record) : await LoadRecordFileAsync(record.RecordFile))
                                 bExported &= await AsyncExportCsvRecordData();
                         }
                         return bExported;
@@ -892,7 +917,10 @@ namespace VisuPress.PlantaPress
             }
         }
 
-        /// <summary>Asks whether the records shall be deleted and deletes them with their files.</summary>
+        /// <summary>
+        /// Asks whether the records shall be deleted and deletes them: on the database server, or
+        /// their files.
+        /// </summary>
         protected async Task<bool> OpenDeleteDialog(List<RecordInfoCore> records)
         {
             records = records.Where(r => r != null).ToList();
@@ -904,7 +932,9 @@ namespace VisuPress.PlantaPress
             foreach (RecordInfoCore core in records)
             {
                 RecordInfo record = await RecordInfo.FromCore(core);
-                if (record.RecordFile != null)
+                if (VisuPressApp.UseDataBaseServer)
+                    await VisuPressApp.RecordDataWebAPIClient.Http_DeleteCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
+                else if (record.RecordFile != null)
                     await DeleteRecordFilesAsync(record.RecordFile);
                 if (CurrentDataRecord != null && CurrentDataRecord.RecordId == record.Id)
                     await FreeCurrentRecordAndPlaySyncAndAnalyseData();

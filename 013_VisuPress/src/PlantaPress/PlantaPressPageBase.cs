@@ -343,12 +343,14 @@ namespace VisuPress.PlantaPress
                 return false;
             if (toDataBaseServer)
             {
-                // The server takes the record file: it is written to a temporary file first.
+                // The server takes the record file: it is written to a temporary file first (a
+                // child record into a folder named after its parent: LastSavedAsPath).
                 string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(filePath));
                 try
                 {
                     if (!await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, tmpFile, true))
                         return false;
+                    tmpFile = record.LastSavedAsPath;
                     return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, tmpFile);
                 }
                 finally
