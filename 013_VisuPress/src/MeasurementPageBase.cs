@@ -266,12 +266,14 @@ namespace VisuPress
         protected int m_nCuttingEndFrame = -1;
 
         protected List<LiveMarkerItem> m_LiveMarkerList = new List<LiveMarkerItem>();
-        public List<LiveMarkerItem> LiveMarkerList => m_LiveMarkerList;
+        /// <summary>The live markers, as a new list on each read, so a view bound to it shows each change announced.</summary>
+        public List<LiveMarkerItem> LiveMarkerList => new List<LiveMarkerItem>(m_LiveMarkerList);
         protected List<MatrixIMUData> m_lstCurrentIMUData = new List<MatrixIMUData>();
 
         /// <summary>Scale of the record (N); the view's scale is set from it.</summary>
         protected float m_MinNmScale = 0;
         protected float m_MaxNmScale = 100;
+        /// <summary>File name the shown record was loaded from or last saved under.</summary>
         protected string m_strCurrentLoadedRecordFile;
         protected bool m_IsRecordStopping = false;
 
@@ -424,7 +426,7 @@ namespace VisuPress
                     {
                         float[] values = m_arrClientsFrameSensorValueLine[sensorIdx][frame];
                         Point? rawCop = raw ? visualizer.FastCalculateCurrentMasspoint(values, thresholds, false) : null;
-                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(thresholds.TaraSensorValues(values), thresholds, true) : null;
+                        Point? taredCop = tared ? visualizer.FastCalculateCurrentMasspoint(values, thresholds, true) : null;
                         lines.Add(string.Join(delimiter, ExportTime(frame, absoluteTimeStamps), frame, sensorIdx, rawCop?.X, rawCop?.Y, taredCop?.X, taredCop?.Y));
                     }
                 }

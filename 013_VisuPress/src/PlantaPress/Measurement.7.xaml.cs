@@ -131,19 +131,9 @@ namespace VisuPress.PlantaPress
 												{
 													await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_InitializePressureValues"), 0, null);
 
-													// The temporary file is used only when the header
-													// names one and the setting allows it. Otherwise the
-													// data passed in this call is read.
-													if (strTmpPressureFile != null && VPResX.Settings.Default.PlantaPress_UseTmpFilesForRecord)
-													{
-														// LongRunning gives the read its own thread, so the
-														// UI thread stays free while the data loads.
-														await Task.Factory.StartNew(ReadOldPressureDataFromFile, TaskCreationOptions.LongRunning);
-													}
-													else
-													{
-														await Task.Factory.StartNew(ReadNewPressureData, TaskCreationOptions.LongRunning);
-													}
+													// LongRunning gives the read its own thread, so the
+													// UI thread stays free while the data loads.
+													await Task.Factory.StartNew(ReadNewPressureData, TaskCreationOptions.LongRunning);
 												}
 												catch (Exception)
 												{
@@ -219,7 +209,7 @@ namespace VisuPress.PlantaPress
 												// SetSensorDataByIndex, because that call put a new
 												// object in place of the one read earlier.
 												CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(nSensorConnectionIndex).SensorProperties = newDownloadedSensorInfo;
-												CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(nSensorConnectionIndex).SensorThresholdParameters.SetTaraThresholds(newDownloadedSensorTara, false);
+												CurrentDataRecord.DeviceSetInfo.GetSensorDataByIndex(nSensorConnectionIndex).SensorThresholdParameters.SetTaraThresholds(newDownloadedSensorTara, newDownloadedSensorTara != null && !ArrayHelper.IfAll(newDownloadedSensorTara, 0f));
 
 												// Get settings for downloaded sensor values
 												//
@@ -249,14 +239,7 @@ namespace VisuPress.PlantaPress
 													{
 														await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_InitializeIMUValues"), 0, null);
 
-														if (strTmpIMUFile != null && VPResX.Settings.Default.PlantaPress_UseTmpFilesForRecord)
-														{
-															await Task.Factory.StartNew(ReadOldIMUDataFromFile, TaskCreationOptions.LongRunning);
-														}
-														else
-														{
-															await Task.Factory.StartNew(ReadNewIMUData, TaskCreationOptions.LongRunning);
-														}
+														await Task.Factory.StartNew(ReadNewIMUData, TaskCreationOptions.LongRunning);
 													}
 													catch (Exception)
 													{

@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Navigation;
 using System.Windows.Threading;
 using Direct2D.Controls.Charts;
 using FtdiCommunication;
@@ -19,6 +20,7 @@ using Helpers;
 using MeasuringComponents;
 using MeasuringComponents.Pressure.MatrixSensor;
 using Microsoft.Win32;
+using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Talmevio.AppConstructionKit.AppControls;
 using Talmevio.AppConstructionKit.AppPage;
 using VisuPress.CoreTypes;
@@ -44,6 +46,12 @@ namespace VisuPress.PlantaPress
             Direct2DCtrls_IdleRefreshTimer.Tick += (s, e) => RefreshDirect2DControls();
             SystemEvents.SessionEnding += SystemEvents_SessionEnding;
             SystemEvents.SessionSwitch += SystemEvents_SessionSwitch;
+            Application.Current.Navigating += Application_Navigating;
+            StartViewConnectionScreen.OkayButtonLabel = VPResX.VisuPressMainWindow.DeviceConnectionOkayButton_Content;
+            StartViewConnectionScreen.OkayButtonTooltip = VPResX.VisuPressMainWindow.DeviceConnectionOkayButtonToolTip_Content;
+            StartViewConnectionScreen.CancelButtonLabel = VPResX.VisuPressMainWindow.DeviceConnectionCloseButton_Content;
+            StartViewConnectionScreen.OnOkayClick += (s, e) => StartLiveViewButton_ClickAsync();
+            StartViewConnectionScreen.OnCancelClick += (s, e) => VisuPressMainWindow.PlantaPress_StopDeviceConnectionOperations();
             ResetPage();
         }
 
@@ -262,6 +270,21 @@ namespace VisuPress.PlantaPress
                 ResetD2DControlsAfterUnexpectedStop();
         }
 
+        /// <summary>
+        /// The main window's frame is about to change its page: Page_Loading runs before this page
+        /// comes (Page_Loaded waits for its connection manager switch), Page_Unloading before it
+        /// goes (Page_Unloaded waits for its signal).
+        /// </summary>
+        private async void Application_Navigating(object sender, NavigatingCancelEventArgs e)
+        {
+            if (!(e.Navigator is Frame frame) || frame.Content == e.Content)
+                return;
+            if (e.Content == this)
+                await Page_Loading(null, Name);
+            else if (frame.Content == this)
+                await Page_Unloading(null, (e.Content as FrameworkElement)?.Name);
+        }
+
         private void ResetD2DControlsAfterUnexpectedStop()
         {
             StartD2DControls();
@@ -344,6 +367,80 @@ namespace VisuPress.PlantaPress
                 if (visualizer != null && !visualizer.UseSameInterpolationParameters(sensorData))
                     await visualizer.Initalize(sensorData);
             }
+            for (int visIdx = 0; m_arrMassPointsOnVisCache != null && visIdx < m_arrMassPointsOnVisCache.Length; visIdx++)
+            {
+                m_arrMassPointsOnVisCache[visIdx] = new Point2F[0];
+                m_arrVisMasspointTimestamps[visIdx]?.Clear();
+            }
+            // The CoP view draws both insoles side by side, the right one LeftToRightOffset beside the left.
+            for (int copIdx = 0; CopCtrls != null && copIdx < CopCtrls.Length; copIdx++)
+            {
+                m_arrLiveCopCache[copIdx] = new Point2F[0];
+                m_arrCopMasspointTimestamps[copIdx].Clear();
+                if (!VizViewSingleton.GenerateLeftRightSensorCoordinateMapping(copIdx, 2 * copIdx, 2 * copIdx + 1, CopCtrls[copIdx].LeftToRightOffset))
+                    continue;
+                SizeU left = VizViewSingleton.GetVisualizer(2 * copIdx).VisualizationImageSize, right = VizViewSingleton.GetVisualizer(2 * copIdx + 1).VisualizationImageSize;
+                CopCtrls[copIdx].RenderWidth = (int)(left.Width + CopCtrls[copIdx].LeftToRightOffset + right.Width);
+                CopCtrls[copIdx].RenderHeight = (int)Math.Max(left.Height, right.Height);
+            }
+        }
+
+        /// <summary>
+        /// A mass point joins a trail, which keeps the points of the last
+        /// MaxMasspointsOnVisualizerDefinedByTime milliseconds; an earlier time stamp (a jump back
+        /// in the record) starts the trail anew, and a frame without load breaks the line.
+        /// </summary>
+        private Point2F[] AddToMasspointTrail(Point2F[] trail, List<DateTime> timestamps, Point? masspoint, DateTime timeStamp)
+        {
+            if (trail == null || (timestamps.Count > 0 && timeStamp < timestamps[timestamps.Count - 1]))
+            {
+                trail = new Point2F[0];
+                timestamps.Clear();
+            }
+            List<Point2F> points = trail.ToList();
+            timestamps.Add(timeStamp);
+            points.Add(masspoint.HasValue ? new Point2F((float)masspoint.Value.X, (float)masspoint.Value.Y) : new Point2F(-1, -1));
+            while (timestamps.Count > 1 && (timeStamp - timestamps[0]).TotalMilliseconds > MaxMasspointsOnVisualizerDefinedByTime)
+            {
+                timestamps.RemoveAt(0);
+                points.RemoveAt(0);
+            }
+            return points.ToArray();
+        }
+
+        /// <summary>The mass point of a sensor's frame joins the trail shown on its visualization.</summary>
+        private void ShowMasspoint(MatrixDeviceSetInfo deviceSet, int sensorIdx, float[] values, DateTime timeStamp)
+        {
+            MatrixDeviceSetInfo.MatrixSensorData sensorData = deviceSet?.GetSensorDataByIndex(sensorIdx);
+            int visIdx = sensorData == null ? -1 : (int)deviceSet.GetHorizontalPosition(sensorIdx);
+            if (values == null || VisCtrls == null || visIdx < 0 || visIdx >= VisCtrls.Length || VisCtrls[visIdx] == null || !VizViewSingleton.IsVisualizerInitialized(visIdx))
+                return;
+            Point? masspoint = VizViewSingleton.GetVisualizer(visIdx).FastCalculateCurrentMasspoint(values, sensorData.SensorThresholdParameters, ShowTara);
+            m_arrMassPointsOnVisCache[visIdx] = AddToMasspointTrail(m_arrMassPointsOnVisCache[visIdx], m_arrVisMasspointTimestamps[visIdx], masspoint, timeStamp);
+            VisCtrls[visIdx].ShowMasspoints = ShowMasspointsOnVisualizer;
+            VisCtrls[visIdx].MasspointHistory = m_arrMassPointsOnVisCache[visIdx].ToList();
+        }
+
+        /// <summary>The centre of pressure of both insoles (frames[sensorIdx]) joins the trail of the CoP view.</summary>
+        private void ShowCentreOfPressure(MatrixDeviceSetInfo deviceSet, float[][] frames, DateTime timeStamp)
+        {
+            for (int copIdx = 0; deviceSet != null && frames != null && CopCtrls != null && copIdx < CopCtrls.Length; copIdx++)
+            {
+                float[][] sides = new float[2][];
+                SensorThresholdParameters[] thresholds = new SensorThresholdParameters[2];
+                for (int sensorIdx = 0; sensorIdx < frames.Length && sensorIdx < deviceSet.SensorConnectionCount; sensorIdx++)
+                {
+                    int side = (int)deviceSet.GetHorizontalPosition(sensorIdx) - 2 * copIdx;
+                    if (side < 0 || side > 1 || deviceSet.GetSensorDataByIndex(sensorIdx) == null)
+                        continue;
+                    sides[side] = frames[sensorIdx];
+                    thresholds[side] = deviceSet.GetSensorDataByIndex(sensorIdx).SensorThresholdParameters;
+                }
+                Point? cop = thresholds.Contains(null) ? null : VizViewSingleton.FastCalculateCurrentMasspoint(copIdx, sides[0], sides[1], thresholds[0], thresholds[1], ShowTara);
+                m_arrLiveCopCache[copIdx] = AddToMasspointTrail(m_arrLiveCopCache[copIdx], m_arrCopMasspointTimestamps[copIdx], cop, timeStamp);
+                CopCtrls[copIdx].ShowMasspoints = ShowLiveCop;
+                CopCtrls[copIdx].MasspointHistory = m_arrLiveCopCache[copIdx].ToList();
+            }
         }
 
         /// <summary>An image a visualizer computed is shown in its Direct2D control.</summary>
@@ -377,12 +474,11 @@ namespace VisuPress.PlantaPress
             RecordTimeInMinutes = MaxRecordTimeInMinutes;
         }
 
-        /// <summary>Both visualizations and the centre of pressure view are shown.</summary>
+        /// <summary>Both visualizations are shown (the centre of pressure view follows ShowLiveCop).</summary>
         protected void SetCompleteVisDevVisible()
         {
             LeftVisCanvas.Visibility = Visibility.Visible;
             RightVisCanvas.Visibility = Visibility.Visible;
-            CopVisCanvas.Visibility = ShowLiveCop ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>Forgets the tara of the connected insoles shown by the page.</summary>
@@ -427,6 +523,9 @@ namespace VisuPress.PlantaPress
                 GaitProfileChartCtrl.UpdateContent();
             if (ChartPreviewCtrl != null && !ChartPreviewCtrl.IsDisposed)
                 ChartPreviewCtrl.UpdateContent();
+            if (CopCtrls != null)
+                foreach (var copCtrl in CopCtrls.Where(c => c != null && !c.IsDisposed))
+                    copCtrl.UpdateContent();
         }
 
         #endregion
@@ -465,6 +564,9 @@ namespace VisuPress.PlantaPress
             if (IsRecordModeRunning && CurrentFastDataRecord != null)
                 CurrentFastDataRecord.AddFrameValues(clientIdx, values, timeStamp);
             VisualizeFrame(deviceSet, clientIdx, values);
+            ShowMasspoint(deviceSet, clientIdx, values, timeStamp);
+            if (deviceSet != null && clientIdx == deviceSet.SensorConnectionCount - 1)
+                ShowCentreOfPressure(deviceSet, m_LastLiveFrames, timeStamp);
             return await Task.FromResult(true);
         }
 
@@ -480,8 +582,13 @@ namespace VisuPress.PlantaPress
             m_CurrentFrame = frameIndex;
             m_Analyse_CurrentlySelectedFrameRaw = null;
             m_Analyse_CurrentlySelectedFrameTared = null;
+            DateTime frameTime = CurrentDataRecord.TimeStamp + m_arrFramesTimeKeyLine[frameIndex];
             for (int sensorIdx = 0; sensorIdx < m_arrClientsFrameSensorValueLine.Length; sensorIdx++)
+            {
                 VisualizeFrame(CurrentDataRecord.DeviceSetInfo, sensorIdx, m_arrClientsFrameSensorValueLine[sensorIdx][frameIndex]);
+                ShowMasspoint(CurrentDataRecord.DeviceSetInfo, sensorIdx, m_arrClientsFrameSensorValueLine[sensorIdx][frameIndex], frameTime);
+            }
+            ShowCentreOfPressure(CurrentDataRecord.DeviceSetInfo, m_arrClientsFrameSensorValueLine.Select(frames => frames[frameIndex]).ToArray(), frameTime);
             await SetFramePositionMarker(frameIndex);
             if (!isPlaying)
                 NotifyPropertyChanged(nameof(CurrentFrame));
@@ -653,11 +760,24 @@ namespace VisuPress.PlantaPress
             ChartPreviewCtrl.SetMarkerAreas(m_dictCuttingPreviewChartMarkerAreas.Values.ToList());
         }
 
-        /// <summary>The analysis view of a toolbar button is shown (gait profile: the marker's frame).</summary>
+        /// <summary>
+        /// The analysis view of a toolbar button is shown (gait profile: its chart, at the current
+        /// frame, e.g. a marker's).
+        /// </summary>
         protected async Task AnalyseToolbarButtonPressed(ToggleButton button)
         {
             if (button == AnalyseButton_GaitProfile)
+            {
+                button.IsChecked = true;
                 await SetCurrentFrameAsync(m_CurrentFrame, false);
+            }
+        }
+
+        /// <summary>The gait profile toggle shows (at the current frame) or hides the gait profile chart.</summary>
+        private async void AnalyseButton_GaitProfile_Click(object sender, RoutedEventArgs e)
+        {
+            if (AnalyseButton_GaitProfile.IsChecked == true)
+                await AnalyseToolbarButtonPressed(AnalyseButton_GaitProfile);
         }
 
         #endregion
@@ -720,6 +840,30 @@ namespace VisuPress.PlantaPress
             return await SetCurrentMode(VisualizationMode.Play) == VisualizationMode.Play;
         }
 
+        /// <summary>The path of a record on the database server: "account/record" or "account/parent/record".</summary>
+        private string ServerRecordPath(string parentRecordId, string recordId)
+        {
+            return CurrentMasterData.AccountNumber + "/" + (string.IsNullOrEmpty(parentRecordId) ? "" : parentRecordId + "/") + recordId;
+        }
+
+        /// <summary>Loads a record of the database server (through a temporary file) and plays it.</summary>
+        protected async Task<bool> LoadServerRecordAsync(RecordInfo record)
+        {
+            byte[] recordFile = await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
+            if (recordFile == null)
+                return false;
+            string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + GeneralSettings.GetVisuPressRecordDataFileExtension());
+            try
+            {
+                File.WriteAllBytes(tmpFile, recordFile);
+                return await LoadRecordFileAsync(tmpFile);
+            }
+            finally
+            {
+                File.Delete(tmpFile);
+            }
+        }
+
         /// <summary>
         /// What the user chose in the record selection: open a record, delete records or export
         /// records as CSV.
@@ -730,13 +874,15 @@ namespace VisuPress.PlantaPress
             List<RecordInfo> records = selectionResult is RecordInfo single ? new List<RecordInfo>() { single } : (selectionResult as List<RecordInfo>) ?? new List<RecordInfo>();
             try
             {
+                CloseRecordSelection();
                 switch (action)
                 {
                     case RecordSelectionScreenAction.Open:
                         if (records.Count == 0)
                             return false;
                         await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_LoadingRecord"));
-                        bool bRes = await LoadRecordFileAsync(records[0].RecordFile ?? Path.Combine(CurrentMasterData.DataFolderPath, RecordInfo.CreateRecordFilename(records[0].RecordStart.ConvertToDateTimeEx())));
+                        bool bRes = VisuPressApp.UseDataBaseServer ? await LoadServerRecordAsync(records[0])
+                            : await LoadRecordFileAsync(records[0].RecordFile ?? Path.Combine(CurrentMasterData.DataFolderPath, RecordInfo.CreateRecordFilename(records[0].RecordStart.ConvertToDateTimeEx())));
                         if (bRes)
                             await ToggleAppBarButton(HistoryViewButton, AppPageBase.ToggleStatus.On);
                         return bRes;
@@ -752,7 +898,7 @@ namespace VisuPress.PlantaPress
                         bool bExported = true;
                         foreach (RecordInfo record in records)
                         {
-                            if (await LoadRecordFileAsync(record.RecordFile))
+                            if (VisuPressApp.UseDataBaseServer ? await LoadServerRecordAsync(record) : await LoadRecordFileAsync(record.RecordFile))
                                 bExported &= await AsyncExportCsvRecordData();
                         }
                         return bExported;
@@ -771,7 +917,10 @@ namespace VisuPress.PlantaPress
             }
         }
 
-        /// <summary>Asks whether the records shall be deleted and deletes them with their files.</summary>
+        /// <summary>
+        /// Asks whether the records shall be deleted and deletes them: on the database server, or
+        /// their files.
+        /// </summary>
         protected async Task<bool> OpenDeleteDialog(List<RecordInfoCore> records)
         {
             records = records.Where(r => r != null).ToList();
@@ -783,7 +932,9 @@ namespace VisuPress.PlantaPress
             foreach (RecordInfoCore core in records)
             {
                 RecordInfo record = await RecordInfo.FromCore(core);
-                if (record.RecordFile != null)
+                if (VisuPressApp.UseDataBaseServer)
+                    await VisuPressApp.RecordDataWebAPIClient.Http_DeleteCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
+                else if (record.RecordFile != null)
                     await DeleteRecordFilesAsync(record.RecordFile);
                 if (CurrentDataRecord != null && CurrentDataRecord.RecordId == record.Id)
                     await FreeCurrentRecordAndPlaySyncAndAnalyseData();
@@ -805,12 +956,29 @@ namespace VisuPress.PlantaPress
             return await LoadRecordFileAsync(CurrentDataRecord.LastSavedAsPath);
         }
 
-        /// <summary>Downloads a record of the device list and waits until it was saved.</summary>
+        /// <summary>
+        /// Downloads a record or system file of the device list; its end sets
+        /// SignalEvent_DownloadAndSaveRecordFinished, also when no record download started.
+        /// </summary>
         protected async Task<bool> DownloadAndSaveRecordFileAsync(DeviceFileInfo deviceFileInfo)
         {
             if (deviceFileInfo is PlantaPressSystemFile)
                 return await DownloadSystemFile(deviceFileInfo);
-            return await DownloadRecordData(deviceFileInfo);
+            if (await DownloadRecordData(deviceFileInfo))
+                return true;
+            ReleaseRefusedDownload();
+            return false;
+        }
+
+        /// <summary>
+        /// A download that did not start (refused, declined or failed) ends as failed: nothing calls
+        /// back, so the waiting download sequence is released here.
+        /// </summary>
+        private void ReleaseRefusedDownload()
+        {
+            DownloadingRecordsSuccessStates.Add(DownloadFinishedState.Failed);
+            DownloadingRecord = false;
+            SignalEvent_DownloadAndSaveRecordFinished.Set();
         }
 
         #endregion
@@ -880,6 +1048,22 @@ namespace VisuPress.PlantaPress
         #endregion
 
         #region CSV export
+
+        /// <summary>
+        /// Shows the main window's CSV options screen (the tared columns offered when the record
+        /// has a tara); true when the user confirmed the options, which the export then reads.
+        /// </summary>
+        private Task<bool> SelectCSVOptionsAsync()
+        {
+            TaskCompletionSource<bool> confirmed = new TaskCompletionSource<bool>();
+            ((ICSVOptionsSelection)VisuPressMainWindow).ShowSelection(() => IsTaraSet, selectionResult =>
+            {
+                ((ICSVOptionsSelection)VisuPressMainWindow).CloseSelection();
+                confirmed.TrySetResult(selectionResult is MessageBoxResult result && result == MessageBoxResult.OK);
+                return Task.FromResult(true);
+            });
+            return confirmed.Task;
+        }
 
         /// <summary>
         /// Writes the CSV files of the current record: the sensor values and statistics (raw and/or

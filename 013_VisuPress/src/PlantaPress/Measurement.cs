@@ -163,6 +163,8 @@ namespace VisuPress.PlantaPress
                 // Marks the record as started from this session. DoStopRunningRecord reads this
                 // flag to decide whether the fast save path is offered.
                 m_bRecordWasRunningWhileConnecting = false;
+                // The live markers of this record are kept under its start.
+                RecordTimestampForLiveMarkerUtc = ConnectionManager.Record.CurrentRecordTimeStampUtc;
 
                 // In single-file mode the new record replaces the old one on the device, so the
                 // live markers and their folders for the current devices are dropped. In
@@ -373,7 +375,7 @@ namespace VisuPress.PlantaPress
             {
                 // deviceFileInfo must not be null. Its FirstFoundOnClientIndex chooses which
                 // client address the file is read from.
-                byte[] byArrDownload = await ConnectionManager.Files.DownloadFile(ConnectionManager.Connection.Clients.ClientAddressFromIndex(deviceFileInfo.FirstFoundOnClientIndex), deviceFileInfo.FilePathDevice, OnDownloadRecordProgress);
+                byte[] byArrDownload = await ConnectionManager.Files.DownloadFile(ConnectionManager.Connection.Clients.ClientAddressFromIndex(deviceFileInfo.FirstFoundOnClientIndex), deviceFileInfo.FilePathDevice, OnProgressFileTransferData);
                 SaveFileDialog saveFileDialog = new SaveFileDialog
                 {
                     FileName = "Client" + deviceFileInfo.FirstFoundOnClientIndex.ToString() + " " + deviceFileInfo.FileNameLocal,
@@ -426,6 +428,7 @@ namespace VisuPress.PlantaPress
             try
             {
                 await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_ReadRecordInfo"));
+                deviceFileInfo = deviceFileInfo ?? await PlantaPressDeviceFile.CurrentRecordOfClientsAsync(ConnectionManager);
                 // In multi-file mode the file is downloaded without the patient and consistency
                 // check used for single-file records.
                 if (ThisPage.MultiFileRecordingAllowed)
@@ -446,15 +449,17 @@ namespace VisuPress.PlantaPress
                     // The processor is started before the download, so frames delivered through
                     // the callbacks have a consumer.
                     this.ProcessRecordData.Start();
-                    if (!await ConnectionManager.Record.DownloadRecordData(deviceFileInfo, onDownloadRecordFinished: OnDownloadRecordFinished, onDownloadRecordProgress: OnDownloadRecordProgress))
+                    if (!await ConnectionManager.Record.DownloadRecordData(deviceFileInfo, onDownloadRecordFinished: OnDownloadRecordFinished, onDownloadRecordProgress: OnProgressFileTransferData))
                     {
                         await CurrentAppDispatcher.InvokeAsync(async () =>
                         {
                             await new MessageDialog(GetPageStringResource("DownloadRecord_FailDialogText"), GetPageStringResource("DownloadRecord_FailDialogTitle"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand, System.Windows.MessageBoxResult.None).ShowAsync();
                         });
+                        ReleaseRefusedDownload();
                     }
                     // True means the download ran. A failure reported by the connection layer is
-                    // shown only as a dialog and does not change the return value.
+                    // shown as a dialog and ends the download (its waiters are released) but does
+                    // not change the return value.
                     return true;
                 }
                 else
@@ -497,12 +502,13 @@ namespace VisuPress.PlantaPress
                         this.DownloadingRecord = true;
                         this.ProgressMessages = null;
                         this.ProcessRecordData.Start();
-                        if (!await ConnectionManager.Record.DownloadRecordData(deviceFileInfo, onDownloadRecordFinished: OnDownloadRecordFinished, onDownloadRecordProgress: OnDownloadRecordProgress))
+                        if (!await ConnectionManager.Record.DownloadRecordData(deviceFileInfo, onDownloadRecordFinished: OnDownloadRecordFinished, onDownloadRecordProgress: OnProgressFileTransferData))
                         {
                             await CurrentAppDispatcher.InvokeAsync(async () =>
                             {
                                 await new MessageDialog(GetPageStringResource("DownloadRecord_FailDialogText"), GetPageStringResource("DownloadRecord_FailDialogTitle"), MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None).ShowAsync();
                             });
+                            ReleaseRefusedDownload();
                         }
                         return true;
                     }
@@ -690,7 +696,7 @@ namespace VisuPress.PlantaPress
                 }
                 else
                 {
-                    string strRecordInfoPath = Path.Combine(this.CurrentMasterData.DataFolderPath, Path.GetFileNameWithoutExtension(CurrentDataRecord.RecordId) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
+                    string strRecordInfoPath = Path.Combine(this.CurrentMasterData.DataFolderPath, Path.GetFileNameWithoutExtension(m_strCurrentLoadedRecordFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
                     // If the local info file is missing, no dialog opens and nothing is reloaded.
                     if (File.Exists(strRecordInfoPath))
                     {

@@ -135,8 +135,11 @@ namespace VisuPress.PlantaPress
         /// <summary>The pressure unit the connected insoles measure in, one entry per visualization.</summary>
         public string[] PressureUnitTextDevice { get; protected set; } = new[] { "N/cm²", "N/cm²" };
 
-        /// <summary>Reads the unit of the tara values of each connected client.</summary>
-        protected async void UpdatePressureUnit()
+        /// <summary>
+        /// Reads the tara each connected client keeps: its unit, and its values for the sensor of
+        /// the connected device set (a tara of zeros is no calibration).
+        /// </summary>
+        protected async Task UpdatePressureUnit()
         {
             if (ConnectionManager == null)
                 return;
@@ -148,9 +151,13 @@ namespace VisuPress.PlantaPress
                 KeyValuePair<string, float[]>? taraInfo = await ConnectionManager.Measure.GetTaraInfoFromClient(clientIdx);
                 if (taraInfo.HasValue && !string.IsNullOrEmpty(taraInfo.Value.Key))
                     units[clientIdx] = taraInfo.Value.Key;
+                MatrixDeviceSetInfo.MatrixSensorData sensorData = ConnectionManager.Connection.CurrentConnectedDeviceSet?.GetSensorDataByIndex(clientIdx);
+                if (taraInfo.HasValue && taraInfo.Value.Value != null && sensorData != null)
+                    sensorData.SensorThresholdParameters.SetTaraThresholds(taraInfo.Value.Value, !taraInfo.Value.Value.IfAll(0f));
             }
             PressureUnitTextDevice = units;
             NotifyPropertyChanged(nameof(PressureUnitTextDevice));
+            await RefreshIsDevicePairCalibrated();
         }
 
         #endregion
@@ -293,6 +300,8 @@ namespace VisuPress.PlantaPress
                 }
                 else if (Directory.Exists(CurrentMasterData.DataFolderPath))
                 {
+                    // keeps the records' info files (".vprec~") beside them, which deleting a record reads
+                    await CurrentMasterData.CreateRecordInfoList();
                     string extension = GeneralSettings.GetVisuPressRecordDataFileExtension();
                     foreach (string file in Directory.GetFiles(CurrentMasterData.DataFolderPath, "*" + extension, SearchOption.AllDirectories))
                     {
@@ -334,12 +343,14 @@ namespace VisuPress.PlantaPress
                 return false;
             if (toDataBaseServer)
             {
-                // The server takes the record file: it is written to a temporary file first.
+                // The server takes the record file: it is written to a temporary file first (a
+                // child record into a folder named after its parent: LastSavedAsPath).
                 string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(filePath));
                 try
                 {
                     if (!await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, tmpFile, true))
                         return false;
+                    tmpFile = record.LastSavedAsPath;
                     return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, tmpFile);
                 }
                 finally
@@ -368,7 +379,10 @@ namespace VisuPress.PlantaPress
                 return await SaveRecordFileAsync(CurrentDataRecord, CurrentMasterData.AccountNumber + "/" + CurrentDataRecord.RecordId, true, doOverwrite);
             bool bRes = await SaveRecordFileAsync(CurrentDataRecord, target, false, doOverwrite);
             if (bRes)
+            {
                 m_strCurrentLoadedRecordFile = Path.GetFileName(CurrentDataRecord.LastSavedAsPath);
+                await RefreshHasRecordState();
+            }
             return bRes;
         }
 
@@ -417,11 +431,6 @@ namespace VisuPress.PlantaPress
             return Task.CompletedTask;
         }
 
-        protected async Task OnDownloadRecordProgress(ConnectionManagerFtdiBase sender, int nSensorConnectionIndex, string filename, int percentDone)
-        {
-            await ChangeWaitScreenMessageAsync(string.Format(GetPageStringResource("WaitScreenMsg_ReadRecordData"), percentDone));
-        }
-
         /// <summary>
         /// Adds the downloaded pressure frames of each client to the current record (once per
         /// client); the count of frames read is kept per client.
@@ -453,30 +462,6 @@ namespace VisuPress.PlantaPress
                     CurrentDataRecord.AddIMUFrameValues(idx, frame.Value, frame.Key);
                 m_DownloadedIMUData[idx] = null;
             }
-        }
-
-        /// <summary>
-        /// The connection manager hands the downloaded data over in memory, so the data of the
-        /// temporary files is the same.
-        /// </summary>
-        protected void ReadOldPressureDataFromFile()
-        {
-            ReadNewPressureData();
-        }
-
-        protected void ReadOldIMUDataFromFile()
-        {
-            ReadNewIMUData();
-        }
-
-        protected async Task NotifyError_MeasureDataWriteError(int nSensorConnectionIndex, string filePath)
-        {
-            await Logger.LogErrorAsync(string.Format("Writing the measure data of client {0} to '{1}' failed!", nSensorConnectionIndex, filePath));
-        }
-
-        protected async Task NotifyError_MeasureDataWritePathTooLong(int nSensorConnectionIndex, string filePath)
-        {
-            await Logger.LogErrorAsync(string.Format("The path '{1}' for the measure data of client {0} is too long!", nSensorConnectionIndex, filePath));
         }
 
         /// <summary>
@@ -535,12 +520,12 @@ namespace VisuPress.PlantaPress
 
         /// <summary>
         /// File of the live markers set during the record of a device: one folder per insole
-        /// (serial number), one file per record start.
+        /// (serial number), one file per record start (UTC, whatever its Kind says).
         /// </summary>
         protected string GetLiveMarkerFilepath(string deviceSerialNumber, DateTime? recordTimestampUtc)
         {
             string folder = Path.Combine(CurrentMasterData.DataFolderPath, "LiveMarker", deviceSerialNumber);
-            string name = recordTimestampUtc.HasValue ? recordTimestampUtc.Value.ToUniversalTime().ToString(PlantaPressDeviceFile.TIMESTAMP_FORMAT) : "current";
+            string name = recordTimestampUtc.HasValue ? recordTimestampUtc.Value.ToString(PlantaPressDeviceFile.TIMESTAMP_FORMAT) : "current";
             return Path.Combine(folder, name + ".json");
         }
 
@@ -586,7 +571,8 @@ namespace VisuPress.PlantaPress
         }
 
         /// <summary>
-        /// Hands the live markers set during the record to the current record: each one gets its
+        /// Hands the live markers set during the record to the current record, those of this
+        /// session and those saved for the insoles under the record's start: each one gets its
         /// time offset from the record's start.
         /// </summary>
         protected async Task RestoreLiveMarker()
@@ -594,6 +580,16 @@ namespace VisuPress.PlantaPress
             if (CurrentDataRecord == null)
                 return;
             DateTime recordStartUtc = (CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp).ToUniversalTime();
+            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
+            {
+                string file = GetLiveMarkerFilepath(serialNumber, recordStartUtc);
+                LiveMarkerListContainer saved = File.Exists(file) ? await CustomSerializer.LoadFromFile<LiveMarkerListContainer>(file, false, false, true) : null;
+                foreach (LiveMarkerItem marker in saved?.LiveMarkerList ?? new List<LiveMarkerItem>())
+                {
+                    if (!m_LiveMarkerList.Exists(it => it.CreationDateTime == marker.CreationDateTime))
+                        m_LiveMarkerList.Add(marker);
+                }
+            }
             foreach (LiveMarkerItem marker in m_LiveMarkerList)
             {
                 if (CurrentDataRecord.RemarkList.Exists(it => it.Id == marker.Id))
