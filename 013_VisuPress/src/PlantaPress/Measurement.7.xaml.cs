@@ -315,6 +315,8 @@ namespace VisuPress.PlantaPress
 						}
 
 						operationIsFinished = true;
+						// StartFileDownload waits for the end of the file's download.
+						SignalEvent_DownloadAndSaveRecordFinished.Set();
 					}
 					else
 					{

@@ -159,10 +159,10 @@ namespace VisuPress.PlantaPress
 
                         lock (AsyncDownloadQueueLock)
                         {
-                            // Last() relies on a handle state being added above for this file;
-                            // with MultiFileRecordingAllowed false nothing is added here, so the
-                            // list can be empty and Last() throws.
-                            if (DownloadingRecordsHandleStates.Last() != DownloadHandleState.Skip)
+                            // This reads the handle state just added for this file; with
+                            // MultiFileRecordingAllowed false no state is added and the file is
+                            // downloaded.
+                            if (!ThisPage.MultiFileRecordingAllowed || DownloadingRecordsHandleStates.Last() != DownloadHandleState.Skip)
                             {
                                 _ = Task.Factory.StartNew(async () =>
                                 {
@@ -173,9 +173,10 @@ namespace VisuPress.PlantaPress
                                     base.DownloadFileList.Enqueue(m_lstDownloadFiles[DownloadingRecordsSuccessStates.Count]);
 
                                     // Records and system files are dequeued and downloaded
-                                    // directly. The returned task is discarded, so completion is
-                                    // only seen through SignalEvent_DownloadAndSaveRecordFinished.
-                                    _ = DownloadAndSaveRecordFileAsync(base.DownloadFileList.Dequeue());
+                                    // directly, on the page's dispatcher (its dialogs). The
+                                    // returned task is discarded, so completion is only seen
+                                    // through SignalEvent_DownloadAndSaveRecordFinished.
+                                    _ = Dispatcher.Invoke(() => DownloadAndSaveRecordFileAsync(base.DownloadFileList.Dequeue()));
                                 }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Current);
                             }
                             else

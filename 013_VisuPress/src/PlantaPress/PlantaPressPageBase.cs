@@ -411,6 +411,14 @@ namespace VisuPress.PlantaPress
             SortedDictionary<DateTime, MatrixIMUData> newDownloadedRecordIMUData, bool finishedSuccessful, Dictionary<ushort, byte[]> newDownloadedSensorInfo,
             Dictionary<string, string> newDownloadedRecordInfo, float[] newDownloadedSensorTara)
         {
+            // The manager reports the end of a stream on its worker thread; the record and the view
+            // are handled on the page's.
+            if (!Dispatcher.CheckAccess())
+            {
+                await Dispatcher.InvokeAsync(() => OnDownloadRecordFinished(nSensorConnectionIndex, newDownloadedRecordPressureData, newDownloadedRecordIMUData,
+                    finishedSuccessful, newDownloadedSensorInfo, newDownloadedRecordInfo, newDownloadedSensorTara)).Task.Unwrap();
+                return;
+            }
             int count = Math.Max(nSensorConnectionIndex + 1, (int)ConnectionManager.Connection.Clients.ConnectionCount);
             if (m_DownloadedPressureData.Length < count)
             {
