@@ -222,6 +222,17 @@ namespace VisuPress
         /// <summary>Set when a download and the saving of its record has ended, however it ended.</summary>
         public ManualResetEvent SignalEvent_DownloadAndSaveRecordFinished { get; } = new ManualResetEvent(false);
 
+        /// <summary>
+        /// A download that did not start (refused, declined or failed) ends as failed: nothing calls
+        /// back, so the waiting download sequence is released here.
+        /// </summary>
+        protected void ReleaseRefusedDownload()
+        {
+            DownloadingRecordsSuccessStates.Add(DownloadFinishedState.Failed);
+            DownloadingRecord = false;
+            SignalEvent_DownloadAndSaveRecordFinished.Set();
+        }
+
         /// <summary>Measures how long the downloaded data takes to be processed.</summary>
         protected Benchmark ProcessRecordData { get; } = new Benchmark("ProcessRecordData");
 

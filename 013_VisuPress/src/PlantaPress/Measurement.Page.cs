@@ -970,17 +970,6 @@ namespace VisuPress.PlantaPress
             return false;
         }
 
-        /// <summary>
-        /// A download that did not start (refused, declined or failed) ends as failed: nothing calls
-        /// back, so the waiting download sequence is released here.
-        /// </summary>
-        private void ReleaseRefusedDownload()
-        {
-            DownloadingRecordsSuccessStates.Add(DownloadFinishedState.Failed);
-            DownloadingRecord = false;
-            SignalEvent_DownloadAndSaveRecordFinished.Set();
-        }
-
         #endregion
 
         #region Tara

@@ -355,8 +355,9 @@ namespace VisuPress.SeatMat
                     // first frames the callbacks deliver.
                     this.ProcessRecordData.Start();
 
-                    // A failed start is only reported through a dialog on the UI dispatcher. The
-                    // method still returns true, and completion is reported through
+                    // A failed start is reported through a dialog on the UI dispatcher and ends
+                    // the download as failed (nothing calls back, its waiters are released). The
+                    // method still returns true; completion is reported through
                     // OnDownloadRecordFinished.
                     if (!await ConnectionManager.Record.DownloadRecordData(deviceFileInfo, OnDownloadRecordFinished, OnDownloadRecordProgress))
                     {
@@ -366,6 +367,7 @@ namespace VisuPress.SeatMat
                                                 GetPageStringResource(nameof(VPResX.DownloadRecord_FailDialogTitle)),
                                                 MessageBoxButton.OK, MessageBoxImage.Hand).ShowAsync();
                         });
+                        ReleaseRefusedDownload();
                     }
                     return true;
                 }
@@ -424,6 +426,7 @@ namespace VisuPress.SeatMat
                                                 GetPageStringResource(nameof(VPResX.DownloadRecord_FailDialogTitle)),
                                                 MessageBoxButton.OK, MessageBoxImage.Hand).ShowAsync();
                         });
+                        ReleaseRefusedDownload();
                     }
                     return true;
                 }

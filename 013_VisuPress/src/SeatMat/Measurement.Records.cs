@@ -437,10 +437,7 @@ namespace VisuPress.SeatMat
             if (bSystemFile || !bStarted)
                 DownloadingRecord = false;
             if (!bSystemFile && !bStarted && !FileDownloadIsAborted)
-            {
-                DownloadingRecordsSuccessStates.Add(DownloadFinishedState.Failed);
-                SignalEvent_DownloadAndSaveRecordFinished.Set();
-            }
+                ReleaseRefusedDownload();
         }
         #endregion
 
