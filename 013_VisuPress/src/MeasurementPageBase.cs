@@ -369,6 +369,42 @@ namespace VisuPress
             }
         }
 
+        /// <summary>Mass point trace of every frame of the played record: [side (left 0, right 1)][0][frame].</summary>
+        protected List<Point2F>[][] m_arrAnalyseSensorMassPointsRaw = new List<Point2F>[0][];
+        protected List<Point2F>[][] m_arrAnalyseSensorMassPointsTared = new List<Point2F>[0][];
+
+        /// <summary>
+        /// The mass point trace of the whole record per side (the sensor's visualization: left 0,
+        /// right 1), raw and tared through the record's thresholds, which the plug-ins' pictures
+        /// with mass point history draw; an unloaded frame breaks it.
+        /// </summary>
+        protected void CalculateRecordMassPoints()
+        {
+            m_arrAnalyseSensorMassPointsRaw = new[] { new[] { new List<Point2F>() }, new[] { new List<Point2F>() } };
+            m_arrAnalyseSensorMassPointsTared = new[] { new[] { new List<Point2F>() }, new[] { new List<Point2F>() } };
+            var deviceSetInfo = ShownDataRecord.DeviceSetInfo;
+            for (int streamIdx = 0; streamIdx < m_arrClientsFrameSensorValueLine.Length; streamIdx++)
+            {
+                int visIdx = (int)deviceSetInfo.GetHorizontalPosition(streamIdx);
+                if (!deviceSetInfo.IsSensorDataDefined(streamIdx) || !VizViewSingleton.IsVisualizerInitialized(visIdx))
+                    continue;
+                int side = visIdx == (int)HorizontalPosition.Right ? 1 : 0;
+                var visualizer = VizViewSingleton.GetVisualizer(visIdx);
+                SensorThresholdParameters thresholds = ShownDataRecord.SensorThresholdParameters?.ElementAtOrDefault(streamIdx);
+                foreach (float[] values in m_arrClientsFrameSensorValueLine[streamIdx])
+                {
+                    m_arrAnalyseSensorMassPointsRaw[side][0].Add(MassPoint(visualizer.FastCalculateCurrentMasspoint(values, thresholds, false)));
+                    m_arrAnalyseSensorMassPointsTared[side][0].Add(MassPoint(thresholds == null ? null : visualizer.FastCalculateCurrentMasspoint(values, thresholds, true)));
+                }
+            }
+        }
+
+        /// <summary>A mass point in the visualization's pixels; none is (-1, -1), a break in a trace.</summary>
+        protected static Point2F MassPoint(Point? point)
+        {
+            return point.HasValue ? new Point2F((float)point.Value.X, (float)point.Value.Y) : new Point2F(-1, -1);
+        }
+
         /// <summary>Drops what CalculateRecordAnalyseData took from the record.</summary>
         protected void FreeRecordAnalyseData()
         {

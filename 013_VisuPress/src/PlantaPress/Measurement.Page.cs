@@ -112,6 +112,8 @@ namespace VisuPress.PlantaPress
                             CurrentDataRecord.CalculateComplementedRecordFramesets();
                         CalculateRecordAnalyseData(CurrentDataRecord);
                         await InitializeVisualizers(CurrentDataRecord.DeviceSetInfo);
+                        CalculateRecordMassPoints();
+                        CalculateRecordCentreOfPressure();
                         InitializeGaitProfileChart(0, CurrentDataRecord.FrameCount);
                         ResetCutting();
                         await LoadRemarkListFromCurrentDataRecord();
@@ -399,7 +401,7 @@ namespace VisuPress.PlantaPress
             }
             List<Point2F> points = trail.ToList();
             timestamps.Add(timeStamp);
-            points.Add(masspoint.HasValue ? new Point2F((float)masspoint.Value.X, (float)masspoint.Value.Y) : new Point2F(-1, -1));
+            points.Add(MassPoint(masspoint));
             while (timestamps.Count > 1 && (timeStamp - timestamps[0]).TotalMilliseconds > MaxMasspointsOnVisualizerDefinedByTime)
             {
                 timestamps.RemoveAt(0);
@@ -426,21 +428,41 @@ namespace VisuPress.PlantaPress
         {
             for (int copIdx = 0; deviceSet != null && frames != null && CopCtrls != null && copIdx < CopCtrls.Length; copIdx++)
             {
-                float[][] sides = new float[2][];
-                SensorThresholdParameters[] thresholds = new SensorThresholdParameters[2];
-                for (int sensorIdx = 0; sensorIdx < frames.Length && sensorIdx < deviceSet.SensorConnectionCount; sensorIdx++)
-                {
-                    int side = (int)deviceSet.GetHorizontalPosition(sensorIdx) - 2 * copIdx;
-                    if (side < 0 || side > 1 || deviceSet.GetSensorDataByIndex(sensorIdx) == null)
-                        continue;
-                    sides[side] = frames[sensorIdx];
-                    thresholds[side] = deviceSet.GetSensorDataByIndex(sensorIdx).SensorThresholdParameters;
-                }
-                Point? cop = thresholds.Contains(null) ? null : VizViewSingleton.FastCalculateCurrentMasspoint(copIdx, sides[0], sides[1], thresholds[0], thresholds[1], ShowTara);
+                Point? cop = CentreOfPressure(deviceSet, frames, copIdx, ShowTara);
                 m_arrLiveCopCache[copIdx] = AddToMasspointTrail(m_arrLiveCopCache[copIdx], m_arrCopMasspointTimestamps[copIdx], cop, timeStamp);
                 CopCtrls[copIdx].ShowMasspoints = ShowLiveCop;
                 CopCtrls[copIdx].MasspointHistory = m_arrLiveCopCache[copIdx].ToList();
             }
+        }
+
+        /// <summary>
+        /// The centre of pressure of both insoles (frames[sensorIdx]) on the plane of CoP view copIdx,
+        /// raw or tared; none without both insoles.
+        /// </summary>
+        private Point? CentreOfPressure(MatrixDeviceSetInfo deviceSet, float[][] frames, int copIdx, bool tared)
+        {
+            float[][] sides = new float[2][];
+            SensorThresholdParameters[] thresholds = new SensorThresholdParameters[2];
+            for (int sensorIdx = 0; sensorIdx < frames.Length && sensorIdx < deviceSet.SensorConnectionCount; sensorIdx++)
+            {
+                int side = (int)deviceSet.GetHorizontalPosition(sensorIdx) - 2 * copIdx;
+                if (side < 0 || side > 1 || deviceSet.GetSensorDataByIndex(sensorIdx) == null)
+                    continue;
+                sides[side] = frames[sensorIdx];
+                thresholds[side] = deviceSet.GetSensorDataByIndex(sensorIdx).SensorThresholdParameters;
+            }
+            return thresholds.Contains(null) ? null : VizViewSingleton.FastCalculateCurrentMasspoint(copIdx, sides[0], sides[1], thresholds[0], thresholds[1], tared);
+        }
+
+        /// <summary>
+        /// The centre of pressure of both insoles in every frame of the played record (on the plane
+        /// of the first CoP view), raw and tared, which the plug-ins' CoP picture draws.
+        /// </summary>
+        private void CalculateRecordCentreOfPressure()
+        {
+            float[][][] frames = Enumerable.Range(0, m_arrFramesTimeKeyLine.Length).Select(f => m_arrClientsFrameSensorValueLine.Select(s => s[f]).ToArray()).ToArray();
+            m_arrAnalyseAllSensorsMassPointsRaw = frames.Select(f => MassPoint(CentreOfPressure(CurrentDataRecord.DeviceSetInfo, f, 0, false))).ToArray();
+            m_arrAnalyseAllSensorsMassPointsTared = frames.Select(f => MassPoint(CentreOfPressure(CurrentDataRecord.DeviceSetInfo, f, 0, true))).ToArray();
         }
 
         /// <summary>An image a visualizer computed is shown in its Direct2D control.</summary>

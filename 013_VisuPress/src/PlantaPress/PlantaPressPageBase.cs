@@ -633,9 +633,7 @@ namespace VisuPress.PlantaPress
         protected CalculateFPS m_FPSLeftData = new CalculateFPS();
         protected CalculateFPS m_FPSRightData = new CalculateFPS();
 
-        /// <summary>Centre of pressure of every frame: [client][visualization] and of both insoles together.</summary>
-        protected Point2F[][][] m_arrAnalyseSensorMassPointsRaw = new Point2F[0][][];
-        protected Point2F[][][] m_arrAnalyseSensorMassPointsTared = new Point2F[0][][];
+        /// <summary>Centre of pressure of both insoles together in every frame of the played record.</summary>
         protected Point2F[] m_arrAnalyseAllSensorsMassPointsRaw = new Point2F[0];
         protected Point2F[] m_arrAnalyseAllSensorsMassPointsTared = new Point2F[0];
         protected StatisticFrameType m_CurrentShownVisualization = StatisticFrameType.CurrentSelected;

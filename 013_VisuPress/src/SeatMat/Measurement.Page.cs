@@ -208,37 +208,6 @@ namespace VisuPress.SeatMat
             visCtrl.MasspointHistory = ShowMasspointsOnVisualizer ? trail : point.HasValue ? new List<Point2F>() { MassPoint(point) } : new List<Point2F>();
         }
 
-        /// <summary>
-        /// The mass point trace of the whole record per mat side (left 0, right 1), raw and tared,
-        /// which the plug-ins' pictures with mass point history draw; an unloaded frame breaks it.
-        /// </summary>
-        private void CalculateRecordMassPoints()
-        {
-            m_arrAnalyseSensorMassPointsRaw = new[] { new[] { new List<Point2F>() }, new[] { new List<Point2F>() } };
-            m_arrAnalyseSensorMassPointsTared = new[] { new[] { new List<Point2F>() }, new[] { new List<Point2F>() } };
-            var deviceSetInfo = CurrentDataRecord.DeviceSetInfo;
-            for (int streamIdx = 0; streamIdx < m_arrClientsFrameSensorValueLine.Length; streamIdx++)
-            {
-                int visIdx = (int)deviceSetInfo.GetVisualizationPos(streamIdx);
-                if (!deviceSetInfo.IsSensorDataDefined(streamIdx) || !VizViewSingleton.IsVisualizerInitialized(visIdx))
-                    continue;
-                int side = deviceSetInfo.GetHorizontalPosition(streamIdx) == HorizontalPosition.Right ? 1 : 0;
-                var visualizer = VizViewSingleton.GetVisualizer(visIdx);
-                SensorThresholdParameters thresholds = CurrentDataRecord.SensorThresholdParameters?.ElementAtOrDefault(streamIdx);
-                foreach (float[] values in m_arrClientsFrameSensorValueLine[streamIdx])
-                {
-                    m_arrAnalyseSensorMassPointsRaw[side][0].Add(MassPoint(visualizer.FastCalculateCurrentMasspoint(values, thresholds, false)));
-                    m_arrAnalyseSensorMassPointsTared[side][0].Add(MassPoint(thresholds == null ? null : visualizer.FastCalculateCurrentMasspoint(values, thresholds, true)));
-                }
-            }
-        }
-
-        /// <summary>A mass point in the visualization's pixels; none is (-1, -1), a break in a trace.</summary>
-        private static Point2F MassPoint(Point? point)
-        {
-            return point.HasValue ? new Point2F((float)point.Value.X, (float)point.Value.Y) : new Point2F(-1, -1);
-        }
-
         private static float[] TaraValues(MatrixDeviceSetInfo deviceSetInfo, int streamIdx, float[] values)
         {
             var thresholds = deviceSetInfo.GetSensorDataByIndex(streamIdx)?.SensorThresholdParameters;

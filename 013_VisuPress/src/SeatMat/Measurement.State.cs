@@ -70,8 +70,6 @@ namespace VisuPress.SeatMat
         // record data of the current record prepared for playing and analysing
         private SeatMatDataRecord m_CurrentDataRecord = null;
         private SeatMatDataRecord m_CurrentFastDataRecord = null;
-        private List<Point2F>[][] m_arrAnalyseSensorMassPointsRaw = new List<Point2F>[0][];
-        private List<Point2F>[][] m_arrAnalyseSensorMassPointsTared = new List<Point2F>[0][];
         private SensorFramePresenter[] framePresenters = new SensorFramePresenter[0];
 
         // live data of the connected mats
