@@ -344,19 +344,12 @@ namespace VisuPress.PlantaPress
             if (toDataBaseServer)
             {
                 // The server takes the record file: it is written to a temporary file first (a
-                // child record into a folder named after its parent: LastSavedAsPath).
+                // child record into a folder named after its parent), which stays the record's
+                // LastSavedAsPath to open it from (a cut child record, a record just downloaded).
                 string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(filePath));
-                try
-                {
-                    if (!await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, tmpFile, true))
-                        return false;
-                    tmpFile = record.LastSavedAsPath;
-                    return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, tmpFile);
-                }
-                finally
-                {
-                    try { if (File.Exists(tmpFile)) File.Delete(tmpFile); } catch (IOException) { }
-                }
+                if (!await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, tmpFile, true))
+                    return false;
+                return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, record.LastSavedAsPath);
             }
             if (!Directory.Exists(CurrentMasterData.DataFolderPath))
                 Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
