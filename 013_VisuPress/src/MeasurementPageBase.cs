@@ -153,6 +153,28 @@ namespace VisuPress
         }
 
         /// <summary>
+        /// The stored info of the opened local record, from the info file beside the file it was
+        /// loaded from or saved under: in the customer folder, or a child record's in its parent's
+        /// subfolder, where the parent's list of child records writes it (CreateChildRecordsInfoList).
+        /// It names that file as its RecordFile (the info file does not keep it), which deleting
+        /// the record deletes. Null without an info file.
+        /// </summary>
+        protected async Task<RecordInfoCore> LoadShownRecordInfoCoreAsync()
+        {
+            string recordFile = ShownDataRecord?.LastSavedAsPath;
+            if (string.IsNullOrEmpty(recordFile))
+                return null;
+            string folder = Path.GetDirectoryName(recordFile);
+            RecordInfoCore parentRecord = CurrentMasterData.RecordInfoList.FirstOrDefault(r => Path.GetFileNameWithoutExtension(r.RecordFile) == Path.GetFileName(folder));
+            if (parentRecord != null)
+                await CurrentMasterData.CreateChildRecordsInfoList(parentRecord);
+            RecordInfoCore recordInfo = await RecordInfoCore.LoadRecordInfoCoreAsync(Path.Combine(folder, Path.GetFileNameWithoutExtension(recordFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension()));
+            if (recordInfo != null)
+                recordInfo.RecordFile = recordFile;
+            return recordInfo;
+        }
+
+        /// <summary>
         /// Deletes a stored record file and the record info file kept beside it; true when the
         /// record file is gone.
         /// </summary>

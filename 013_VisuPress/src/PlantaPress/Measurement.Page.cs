@@ -951,9 +951,10 @@ namespace VisuPress.PlantaPress
             if (await new MessageDialog(string.Format(GetPageStringResource("DeleteRecordDialogText"), records.Count), GetPageStringResource("DeleteRecordDialogTitle"),
                 MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No).ShowAsync() != MessageBoxResult.Yes)
                 return false;
-            foreach (RecordInfoCore core in records)
+            // Each record is deleted by its own info: a local record's info file keeps no original
+            // time stamp, without which RecordInfo.FromCore gives none.
+            foreach (RecordInfoCore record in records)
             {
-                RecordInfo record = await RecordInfo.FromCore(core);
                 if (VisuPressApp.UseDataBaseServer)
                     await VisuPressApp.RecordDataWebAPIClient.Http_DeleteCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
                 else if (record.RecordFile != null)

@@ -696,11 +696,11 @@ namespace VisuPress.PlantaPress
                 }
                 else
                 {
-                    string strRecordInfoPath = Path.Combine(this.CurrentMasterData.DataFolderPath, Path.GetFileNameWithoutExtension(m_strCurrentLoadedRecordFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
-                    // If the local info file is missing, no dialog opens and nothing is reloaded.
-                    if (File.Exists(strRecordInfoPath))
+                    // The info file lies beside the record (a child record's in its parent's
+                    // subfolder). If it is missing, no dialog opens and nothing is reloaded.
+                    recordInfoCore = await LoadShownRecordInfoCoreAsync();
+                    if (recordInfoCore != null)
                     {
-                        recordInfoCore = await RecordInfoCore.LoadRecordInfoCoreAsync(strRecordInfoPath);
                         List<RecordInfoCore> recordInfoCores = new List<RecordInfoCore>() { recordInfoCore };
                         bResult = await this.OpenDeleteDialog(recordInfoCores);
                     }

@@ -690,13 +690,12 @@ namespace VisuPress.SeatMat
                 else
                 {
                     // in this mode, the data will be deleted from the local disc
-                    string tempDataFile = System.IO.Path.Combine(CurrentMasterData.DataFolderPath, System.IO.Path.GetFileNameWithoutExtension(m_strCurrentLoadedRecordFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
-                    // Without the info file, nothing is offered for deletion and the view stays
+                    // The info file lies beside the record (a child record's in its parent's
+                    // subfolder). Without it, nothing is offered for deletion and the view stays
                     // open.
-                    if (System.IO.File.Exists(tempDataFile))
+                    infoData = await LoadShownRecordInfoCoreAsync();
+                    if (infoData != null)
                     {
-                        infoData = await VisuPress.CoreTypes.RecordInfoCore.LoadRecordInfoCoreAsync(tempDataFile);
-
                         List<RecordInfoCore> arrFiles = new List<RecordInfoCore>();
                         arrFiles.Add(infoData);
                         // Open the dialog to confirm the deletion
