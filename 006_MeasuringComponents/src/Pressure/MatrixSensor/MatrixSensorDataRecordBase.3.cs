@@ -51,7 +51,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                     resultChildRecordData = new T();
 
                     resultChildRecordData.InitInternal(parentRecord.StreamCount, parentRecord.m_OwnerGuid, parentRecord.m_MinNmScale, parentRecord.m_MaxNmScale, parentRecord.DeviceSetInfo, "",
-                                                       parentRecord.ParentRecordFileName, parentRecord.RecordId);
+                                                       Path.GetFileName(parentRecord.LastSavedAsPath), parentRecord.RecordId);
                     DateTime? tmpDT = resultChildRecordData.TimeStamp;
 
                     if (resultChildRecordData != null)
