@@ -200,6 +200,23 @@ namespace VisuPress
             return ShownDataRecord.GetFrameIndexByTimeKey(0, offset);
         }
 
+        /// <summary>The chart markers of a record's markers (each at its frame), then the given cutting markers.</summary>
+        protected List<MarkerPoint> GetChartMarkerPoints(IEnumerable<RemarkItem> remarks, Dictionary<string, MarkerPoint> cuttingMarkers)
+        {
+            return remarks.Where(r => r.IsMarker).Select(r => new MarkerPoint()
+            {
+                Id = r.Id,
+                DoRender = true,
+                Label = r.Label,
+                ToolTip = r.Text,
+                Index = GetFrameIndexFromMarker(r),
+                Color = System.Windows.Media.Colors.DarkOrange,
+                Thickness = 2f,
+                FontFamily = "Arial",
+                FontSize = 12
+            }).Concat(cuttingMarkers.Values).ToList();
+        }
+
         #endregion
 
         #region Device records and download

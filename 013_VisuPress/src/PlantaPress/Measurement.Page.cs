@@ -758,20 +758,8 @@ namespace VisuPress.PlantaPress
         {
             if (GaitProfileChartCtrl == null || ChartPreviewCtrl == null)
                 return;
-            List<MarkerPoint> markers = RemarkList.Where(r => r.IsMarker).Select(r => new MarkerPoint()
-            {
-                Id = r.Id,
-                DoRender = true,
-                Label = r.Label,
-                ToolTip = r.Text,
-                Index = GetFrameIndexFromMarker(r),
-                Color = Colors.DarkOrange,
-                Thickness = 2f,
-                FontFamily = "Arial",
-                FontSize = 12
-            }).ToList();
-            GaitProfileChartCtrl.SetMarkerPoints(markers.Concat(m_dictCuttingChartMarkers.Values).ToList());
-            ChartPreviewCtrl.SetMarkerPoints(markers.Concat(m_dictCuttingPreviewChartMarkers.Values).ToList());
+            GaitProfileChartCtrl.SetMarkerPoints(GetChartMarkerPoints(RemarkList, m_dictCuttingChartMarkers));
+            ChartPreviewCtrl.SetMarkerPoints(GetChartMarkerPoints(RemarkList, m_dictCuttingPreviewChartMarkers));
         }
 
         protected void UpdateGeneralMarkerAreasInCharts()

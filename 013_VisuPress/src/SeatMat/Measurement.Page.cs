@@ -431,20 +431,8 @@ namespace VisuPress.SeatMat
         /// <summary>The markers of the record and the cutting markers in both charts.</summary>
         private void UpdateGeneralMarkerInCharts()
         {
-            List<MarkerPoint> markers = RemarkList.Where(r => r.IsMarker).Select(r => new MarkerPoint()
-            {
-                Id = r.Id,
-                DoRender = true,
-                Label = r.Label,
-                ToolTip = r.Text,
-                Index = GetFrameIndexFromMarker(r),
-                Color = Colors.DarkOrange,
-                Thickness = 2f,
-                FontFamily = "Arial",
-                FontSize = 12
-            }).ToList();
-            GaitProfileChartCtrl?.SetMarkerPoints(markers.Concat(m_dictCuttingChartMarkers.Values).ToList());
-            ChartPreviewCtrl?.SetMarkerPoints(markers.Concat(m_dictCuttingPreviewChartMarkers.Values).ToList());
+            GaitProfileChartCtrl?.SetMarkerPoints(GetChartMarkerPoints(RemarkList, m_dictCuttingChartMarkers));
+            ChartPreviewCtrl?.SetMarkerPoints(GetChartMarkerPoints(RemarkList, m_dictCuttingPreviewChartMarkers));
         }
 
         private void UpdateGeneralMarkerAreasInCharts()
