@@ -42,6 +42,17 @@ namespace VisuPress.Tests
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         }
 
+        /// <summary>A new customer with a record and a child record of it on the server.</summary>
+        private async Task<(SolleVoTests.TestRecord parent, SolleVoTests.TestRecord child)> PutRecordAndChild(string accountNumber, DateTime start)
+        {
+            await PostCustomer(accountNumber);
+            var parent = new SolleVoTests.TestRecord(accountNumber, start);
+            var child = new SolleVoTests.TestRecord(accountNumber, start.AddMinutes(1), parent.RecordId);
+            await PutRecord($"{Customers}/{accountNumber}/records", parent);
+            await PutRecord($"{Customers}/{accountNumber}/records/{parent.RecordId}/childrecords", child);
+            return (parent, child);
+        }
+
         private static FunctionCallInfo Next(BlockingCollection<FunctionCallInfo> calls)
         {
             Assert.True(calls.TryTake(out FunctionCallInfo call, TimeSpan.FromSeconds(10)), "No function call arrived.");
@@ -85,12 +96,8 @@ namespace VisuPress.Tests
         [Fact]
         public async Task RecordInfo_OfRecordAndChildRecord_ComesBack()
         {
-            await PostCustomer("K-3");
             var start = new DateTime(2024, 3, 1, 9, 15, 0, DateTimeKind.Utc);
-            var parent = new SolleVoTests.TestRecord("K-3", start);
-            var child = new SolleVoTests.TestRecord("K-3", start.AddMinutes(1), parent.RecordId);
-            await PutRecord($"{Customers}/K-3/records", parent);
-            await PutRecord($"{Customers}/K-3/records/{parent.RecordId}/childrecords", child);
+            var (parent, child) = await PutRecordAndChild("K-3", start);
             var client = new RecordDataWebAPIClient(m_Server.Address);
 
             RecordInfoCore parentInfo = await client.Http_GetCustomerRecordInfoAsync("K-3", parent.RecordId);
@@ -108,12 +115,8 @@ namespace VisuPress.Tests
         [Fact]
         public async Task RecordFiles_OfRecordAndChildRecord_ReadAndDeleted()
         {
-            await PostCustomer("K-5");
             var start = new DateTime(2024, 3, 2, 9, 15, 0, DateTimeKind.Utc);
-            var parent = new SolleVoTests.TestRecord("K-5", start);
-            var child = new SolleVoTests.TestRecord("K-5", start.AddMinutes(1), parent.RecordId);
-            await PutRecord($"{Customers}/K-5/records", parent);
-            await PutRecord($"{Customers}/K-5/records/{parent.RecordId}/childrecords", child);
+            var (parent, child) = await PutRecordAndChild("K-5", start);
             var client = new RecordDataWebAPIClient(m_Server.Address);
             string parentPath = "K-5/" + parent.RecordId, childPath = parentPath + "/" + child.RecordId;
 
