@@ -54,6 +54,7 @@ namespace VisuPress
         public object AsyncLoadDeviceRecordListLock { get; } = new object();
         public bool IsAsyncLoadDeviceRecordListFinished { get; set; } = true;
         public bool ReConnectDialogIsOpen { get; set; } = false;
+        public object AsyncLockMasspointHandling { get; } = new object();
 
         public ManualResetEvent SignalEvent_ChooseRecordHandlingFinished { get; } = new ManualResetEvent(false);
         public ManualResetEvent SignalEvent_PageUnloadingFinished { get; } = new ManualResetEvent(false);
@@ -442,6 +443,87 @@ namespace VisuPress
         protected static Point2F MassPoint(Point? point)
         {
             return point.HasValue ? new Point2F((float)point.Value.X, (float)point.Value.Y) : new Point2F(-1, -1);
+        }
+
+        /// <summary>
+        /// Keeps the centre-of-mass trail to points within thresholdShowMasspointsTimesInMs of the
+        /// current timestamp, and returns the same list instance changed in place.
+        /// </summary>
+        protected List<Point2F> HandleMasspointsByTime(ref List<DateTime> lstTimestamps, List<Point2F> lstMasspoints, DateTime currTimestamp, Point2F currMassPoint, int thresholdShowMasspointsTimesInMs)
+        {
+            try
+            {
+                lock (AsyncLockMasspointHandling)
+                {
+                    if (lstTimestamps.Count > 0)
+                    {
+                        if (lstTimestamps.Last() == currTimestamp)
+                        {
+                            if (lstMasspoints.Count > 0)
+                            {
+                                if (lstMasspoints.Last() == currMassPoint)
+                                {
+                                    return lstMasspoints;
+                                }
+                            }
+                        }
+                    }
+                    lstTimestamps.Add(currTimestamp);
+                    lstMasspoints.Add(currMassPoint);
+                    int iTimestampListLenght = lstTimestamps.Count;
+                    if (iTimestampListLenght > 0)
+                    {
+                        // A timestamp older than the previous entry means a new measurement began,
+                        // so the trail restarts with only the current point.
+                        if (iTimestampListLenght > 1 && currTimestamp < lstTimestamps[iTimestampListLenght - 2])
+                        {
+                            //CurrTime ist kleiner als der letzte zugefügte Timestamp in Liste => Also neuer Messvorgang gestartet => Liste leeren
+                            lstTimestamps.Clear();
+                            lstMasspoints.Clear();
+                            lstTimestamps.Add(currTimestamp);
+                            lstMasspoints.Add(currMassPoint);
+                        }
+                        else
+                        {
+                            bool bListCleared = iTimestampListLenght <= 1 ? true : false;
+                            while (bListCleared == false)
+                            {
+                                // At least the newest point is always kept, even when the window
+                                // is zero or the clock jumps.
+                                if (lstTimestamps.Count <= 1)
+                                {
+                                    break;
+                                }
+                                // Points older than the window are dropped from the front until
+                                // the oldest fits; with a 500 ms window and points at 0, 300 and
+                                // 700 ms, the 0 ms point goes and 300 and 700 stay.
+                                if (Math.Abs((currTimestamp - lstTimestamps[0]).TotalMilliseconds) > thresholdShowMasspointsTimesInMs)
+                                {
+                                    //Differenz zwischen ältesten Zeitstempel in der Liste und dem aktuellen Zeitstempel ist größer als die Toleranz für die Anzeige => Zeitstempel aus der Liste entfernen und dann erneut prüfen
+                                    if (lstTimestamps.Count > 0)
+                                    {
+                                        lstTimestamps.RemoveAt(0);
+                                    }
+                                    if (lstMasspoints.Count > 0)
+                                    {
+                                        lstMasspoints.RemoveAt(0);
+                                    }
+                                }
+                                else
+                                {
+                                    //Differenz zwischen ältesten Zeitstempel in der Liste und dem aktuellen Zeitstempel ist kleiner als die Toleranz für die Anzeige => Schleife vorzeitig abbrechen
+                                    bListCleared = true;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.LogException("HandleMasspointsByTime(...) failed!", e);
+            }
+            return lstMasspoints;
         }
 
         /// <summary>Drops what CalculateRecordAnalyseData took from the record.</summary>

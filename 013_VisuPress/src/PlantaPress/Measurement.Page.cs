@@ -387,29 +387,6 @@ namespace VisuPress.PlantaPress
             }
         }
 
-        /// <summary>
-        /// A mass point joins a trail, which keeps the points of the last
-        /// MaxMasspointsOnVisualizerDefinedByTime milliseconds; an earlier time stamp (a jump back
-        /// in the record) starts the trail anew, and a frame without load breaks the line.
-        /// </summary>
-        private Point2F[] AddToMasspointTrail(Point2F[] trail, List<DateTime> timestamps, Point? masspoint, DateTime timeStamp)
-        {
-            if (trail == null || (timestamps.Count > 0 && timeStamp < timestamps[timestamps.Count - 1]))
-            {
-                trail = new Point2F[0];
-                timestamps.Clear();
-            }
-            List<Point2F> points = trail.ToList();
-            timestamps.Add(timeStamp);
-            points.Add(MassPoint(masspoint));
-            while (timestamps.Count > 1 && (timeStamp - timestamps[0]).TotalMilliseconds > MaxMasspointsOnVisualizerDefinedByTime)
-            {
-                timestamps.RemoveAt(0);
-                points.RemoveAt(0);
-            }
-            return points.ToArray();
-        }
-
         /// <summary>The mass point of a sensor's frame joins the trail shown on its visualization.</summary>
         private void ShowMasspoint(MatrixDeviceSetInfo deviceSet, int sensorIdx, float[] values, DateTime timeStamp)
         {
@@ -418,7 +395,7 @@ namespace VisuPress.PlantaPress
             if (values == null || VisCtrls == null || visIdx < 0 || visIdx >= VisCtrls.Length || VisCtrls[visIdx] == null || !VizViewSingleton.IsVisualizerInitialized(visIdx))
                 return;
             Point? masspoint = VizViewSingleton.GetVisualizer(visIdx).FastCalculateCurrentMasspoint(values, sensorData.SensorThresholdParameters, ShowTara);
-            m_arrMassPointsOnVisCache[visIdx] = AddToMasspointTrail(m_arrMassPointsOnVisCache[visIdx], m_arrVisMasspointTimestamps[visIdx], masspoint, timeStamp);
+            m_arrMassPointsOnVisCache[visIdx] = HandleMasspointsByTime(ref m_arrVisMasspointTimestamps[visIdx], m_arrMassPointsOnVisCache[visIdx].ToList(), timeStamp, MassPoint(masspoint), MaxMasspointsOnVisualizerDefinedByTime).ToArray();
             VisCtrls[visIdx].ShowMasspoints = ShowMasspointsOnVisualizer;
             VisCtrls[visIdx].MasspointHistory = m_arrMassPointsOnVisCache[visIdx].ToList();
         }
@@ -429,7 +406,7 @@ namespace VisuPress.PlantaPress
             for (int copIdx = 0; deviceSet != null && frames != null && CopCtrls != null && copIdx < CopCtrls.Length; copIdx++)
             {
                 Point? cop = CentreOfPressure(deviceSet, frames, copIdx, ShowTara);
-                m_arrLiveCopCache[copIdx] = AddToMasspointTrail(m_arrLiveCopCache[copIdx], m_arrCopMasspointTimestamps[copIdx], cop, timeStamp);
+                m_arrLiveCopCache[copIdx] = HandleMasspointsByTime(ref m_arrCopMasspointTimestamps[copIdx], m_arrLiveCopCache[copIdx].ToList(), timeStamp, MassPoint(cop), MaxMasspointsOnVisualizerDefinedByTime).ToArray();
                 CopCtrls[copIdx].ShowMasspoints = ShowLiveCop;
                 CopCtrls[copIdx].MasspointHistory = m_arrLiveCopCache[copIdx].ToList();
             }

@@ -91,8 +91,6 @@ namespace VisuPress.SeatMat
         #endregion
 
         #region Locks, signals and timers
-        public object AsyncLockMasspointHandling { get; } = new object();
-
         /// <summary>
         /// Set while a record is played, reset while it is paused; null until a record was played.
         /// </summary>
