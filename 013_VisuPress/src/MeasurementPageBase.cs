@@ -22,6 +22,7 @@ using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
+using VisuPress.Serializing;
 using VisuPressPlugins;
 
 namespace VisuPress
@@ -216,6 +217,80 @@ namespace VisuPress
                 FontFamily = "Arial",
                 FontSize = 12
             }).Concat(cuttingMarkers.Values).ToList();
+        }
+
+        #endregion
+
+        #region Live markers
+
+        /// <summary>The device set of the record shown in play mode, else the one connected.</summary>
+        protected abstract MatrixDeviceSetInfo ShownDeviceSetInfo { get; }
+
+        /// <summary>
+        /// File of the live markers set during the record of a device: one folder per device
+        /// (serial number), one file per record start (UTC, whatever its Kind says).
+        /// </summary>
+        protected string GetLiveMarkerFilepath(string deviceSerialNumber, DateTime? recordTimestampUtc)
+        {
+            string folder = Path.Combine(CurrentMasterData.DataFolderPath, "LiveMarker", deviceSerialNumber);
+            string name = recordTimestampUtc.HasValue ? recordTimestampUtc.Value.ToString(PlantaPressDeviceFile.TIMESTAMP_FORMAT) : "current";
+            return Path.Combine(folder, name + ".json");
+        }
+
+        /// <summary>Serial numbers of the shown device set's devices (none without master data).</summary>
+        private IEnumerable<string> LiveMarkerDeviceSerialNumbers()
+        {
+            MatrixDeviceSetInfo deviceSet = ShownDeviceSetInfo;
+            if (deviceSet == null || CurrentMasterData == null)
+                yield break;
+            for (int clientIdx = 0; clientIdx < deviceSet.SensorConnectionCount; clientIdx++)
+            {
+                string serialNumber = deviceSet.GetSensorDataByIndex(clientIdx)?.DeviceSerialNumber;
+                if (!string.IsNullOrEmpty(serialNumber))
+                    yield return serialNumber;
+            }
+        }
+
+        /// <summary>Saves the live markers of the running record, started at recordStartUtc, for every connected device.</summary>
+        protected async Task SaveLiveMarkerList(DateTime? recordStartUtc)
+        {
+            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
+            {
+                string file = GetLiveMarkerFilepath(serialNumber, recordStartUtc);
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                await CustomSerializer.SaveToFile(new PlantaPress.LiveMarkerListContainer() { TimeStamp = recordStartUtc, LiveMarkerList = m_LiveMarkerList }, file, false, false, true);
+            }
+        }
+
+        /// <summary>
+        /// Drops the live markers and their saved files for the connected devices (a new record
+        /// overwrites the device's single record).
+        /// </summary>
+        protected void ClearLiveMarkerListAndRemoveLiveMarkerFoldersForCurrentDevices()
+        {
+            m_LiveMarkerList.Clear();
+            NotifyPropertyChanged(nameof(LiveMarkerList));
+            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
+            {
+                string folder = Path.GetDirectoryName(GetLiveMarkerFilepath(serialNumber, null));
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>Takes the live markers saved for the devices under the record's start that the list does not hold yet.</summary>
+        protected async Task AddSavedLiveMarkers(DateTime recordStartUtc)
+        {
+            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
+            {
+                string file = GetLiveMarkerFilepath(serialNumber, recordStartUtc);
+                PlantaPress.LiveMarkerListContainer saved = File.Exists(file) ? await CustomSerializer.LoadFromFile<PlantaPress.LiveMarkerListContainer>(file, false, false, true) : null;
+                foreach (LiveMarkerItem marker in saved?.LiveMarkerList ?? new List<LiveMarkerItem>())
+                {
+                    if (!m_LiveMarkerList.Exists(it => it.CreationDateTime == marker.CreationDateTime))
+                        m_LiveMarkerList.Add(marker);
+                }
+            }
         }
 
         #endregion

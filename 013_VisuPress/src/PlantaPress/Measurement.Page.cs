@@ -785,7 +785,7 @@ namespace VisuPress.PlantaPress
             NotifyPropertyChanged(nameof(LiveMarkerList));
             UpdateLiveMarkerListVisibility();
             if (IsRecordModeRunning)
-                await SaveLiveMarkerList();
+                await SaveLiveMarkerList(RecordTimestampForLiveMarkerUtc);
         }
 
         public Visibility LiveMarkerListVisibility => m_LiveMarkerList.Count > 0 ? Visibility.Visible : Visibility.Collapsed;

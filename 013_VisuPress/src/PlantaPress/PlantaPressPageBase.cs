@@ -24,7 +24,6 @@ using VisuPress.CoreTypes;
 using VisuPress.DataTransfer;
 using VisuPress.Extensions;
 using VisuPress.Logging;
-using VisuPress.Serializing;
 using VisuPressPlugins;
 
 namespace VisuPress.PlantaPress
@@ -267,6 +266,7 @@ namespace VisuPress.PlantaPress
         }
 
         protected override MatrixSensorDataRecordBase ShownDataRecord => CurrentDataRecord;
+        protected override MatrixDeviceSetInfo ShownDeviceSetInfo => CurrentDeviceSetInfo;
 
         /// <summary>The record built from the live stream while a device record runs (fast save).</summary>
         public PlantaPressDataRecord CurrentFastDataRecord { get; protected set; }
@@ -520,58 +520,6 @@ namespace VisuPress.PlantaPress
         public string[] RecordTimestampHexStringForLiveMarker { get; set; }
 
         /// <summary>
-        /// File of the live markers set during the record of a device: one folder per insole
-        /// (serial number), one file per record start (UTC, whatever its Kind says).
-        /// </summary>
-        protected string GetLiveMarkerFilepath(string deviceSerialNumber, DateTime? recordTimestampUtc)
-        {
-            string folder = Path.Combine(CurrentMasterData.DataFolderPath, "LiveMarker", deviceSerialNumber);
-            string name = recordTimestampUtc.HasValue ? recordTimestampUtc.Value.ToString(PlantaPressDeviceFile.TIMESTAMP_FORMAT) : "current";
-            return Path.Combine(folder, name + ".json");
-        }
-
-        /// <summary>Serial numbers of the current device set's insoles (none without master data).</summary>
-        private IEnumerable<string> LiveMarkerDeviceSerialNumbers()
-        {
-            DeviceSetInfo_PlantaPress deviceSet = CurrentDeviceSetInfo;
-            if (deviceSet == null || CurrentMasterData == null)
-                yield break;
-            for (int clientIdx = 0; clientIdx < deviceSet.SensorConnectionCount; clientIdx++)
-            {
-                string serialNumber = deviceSet.GetSensorDataByIndex(clientIdx)?.DeviceSerialNumber;
-                if (!string.IsNullOrEmpty(serialNumber))
-                    yield return serialNumber;
-            }
-        }
-
-        /// <summary>Saves the live markers of the running record for every connected insole.</summary>
-        protected async Task SaveLiveMarkerList()
-        {
-            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
-            {
-                string file = GetLiveMarkerFilepath(serialNumber, RecordTimestampForLiveMarkerUtc);
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                await CustomSerializer.SaveToFile(new LiveMarkerListContainer() { TimeStamp = RecordTimestampForLiveMarkerUtc, LiveMarkerList = m_LiveMarkerList }, file, false, false, true);
-            }
-        }
-
-        /// <summary>
-        /// Drops the live markers and their saved files for the connected insoles (a new record
-        /// overwrites the device's single record).
-        /// </summary>
-        protected void ClearLiveMarkerListAndRemoveLiveMarkerFoldersForCurrentDevices()
-        {
-            m_LiveMarkerList.Clear();
-            NotifyPropertyChanged(nameof(LiveMarkerList));
-            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
-            {
-                string folder = Path.GetDirectoryName(GetLiveMarkerFilepath(serialNumber, null));
-                if (Directory.Exists(folder))
-                    Directory.Delete(folder, true);
-            }
-        }
-
-        /// <summary>
         /// Hands the live markers set during the record to the current record, those of this
         /// session and those saved for the insoles under the record's start: each one gets its
         /// time offset from the record's start.
@@ -581,16 +529,7 @@ namespace VisuPress.PlantaPress
             if (CurrentDataRecord == null)
                 return;
             DateTime recordStartUtc = (CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp).ToUniversalTime();
-            foreach (string serialNumber in LiveMarkerDeviceSerialNumbers())
-            {
-                string file = GetLiveMarkerFilepath(serialNumber, recordStartUtc);
-                LiveMarkerListContainer saved = File.Exists(file) ? await CustomSerializer.LoadFromFile<LiveMarkerListContainer>(file, false, false, true) : null;
-                foreach (LiveMarkerItem marker in saved?.LiveMarkerList ?? new List<LiveMarkerItem>())
-                {
-                    if (!m_LiveMarkerList.Exists(it => it.CreationDateTime == marker.CreationDateTime))
-                        m_LiveMarkerList.Add(marker);
-                }
-            }
+            await AddSavedLiveMarkers(recordStartUtc);
             foreach (LiveMarkerItem marker in m_LiveMarkerList)
             {
                 if (CurrentDataRecord.RemarkList.Exists(it => it.Id == marker.Id))
@@ -599,7 +538,6 @@ namespace VisuPress.PlantaPress
                 CurrentDataRecord.RemarkList.Add(recordMarker);
             }
             CurrentDataRecord.LiveMarkerList = new List<LiveMarkerItem>(m_LiveMarkerList);
-            await Task.CompletedTask;
         }
 
         #endregion

@@ -1,6 +1,5 @@
 ﻿using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -458,60 +457,6 @@ namespace VisuPress.SeatMat
             NotifyPropertyChanged(nameof(LiveMarkerList));
         }
 
-        private void ClearLiveMarkerListAndRemoveLiveMarkerFoldersForCurrentDevices()
-        {
-            m_LiveMarkerList.Clear();
-            UpdateLiveMarkerListVisibility();
-            foreach (string folder in LiveMarkerFoldersForCurrentDevices())
-            {
-                if (Directory.Exists(folder))
-                    Directory.Delete(folder, true);
-            }
-        }
-
-        /// <summary>
-        /// The folders of the live markers of the connected mats: one per mat (serial number) in
-        /// the live marker folder.
-        /// </summary>
-        private IEnumerable<string> LiveMarkerFoldersForCurrentDevices()
-        {
-            var deviceSet = ConnectionManager?.Connection.CurrentConnectedDeviceSet;
-            string liveMarkerFolder = GeneralSettings.GetVisuPressLiveMarkerFolder();
-            if (deviceSet == null || liveMarkerFolder == null)
-                yield break;
-            for (int clientIdx = 0; clientIdx < deviceSet.SensorConnectionCount; clientIdx++)
-            {
-                string serialNumber = deviceSet.GetSensorDataByIndex(clientIdx)?.DeviceSerialNumber;
-                if (!string.IsNullOrEmpty(serialNumber))
-                    yield return Path.Combine(liveMarkerFolder, serialNumber);
-            }
-        }
-
-        /// <summary>
-        /// The file of the live markers of a mat's record: named after the record's start (UTC).
-        /// </summary>
-        private static string LiveMarkerFile(string liveMarkerFolder, DateTime recordStartUtc)
-        {
-            return Path.Combine(liveMarkerFolder, recordStartUtc.ToUniversalTime().ToString("yyyyMMddHHmmss") + ".json");
-        }
-
-        /// <summary>
-        /// Saves the live markers of the running record for every connected mat, so that they are
-        /// found when the record is downloaded later.
-        /// </summary>
-        private async Task SaveLiveMarkerList()
-        {
-            DateTime? recordStartUtc = ConnectionManager.Record.CurrentRecordTimeStampUtc;
-            if (!recordStartUtc.HasValue)
-                return;
-            foreach (string folder in LiveMarkerFoldersForCurrentDevices())
-            {
-                Directory.CreateDirectory(folder);
-                await Serializing.CustomSerializer.SaveToFile(new PlantaPress.LiveMarkerListContainer() { TimeStamp = recordStartUtc, LiveMarkerList = m_LiveMarkerList },
-                    LiveMarkerFile(folder, recordStartUtc.Value), false, false, true);
-            }
-        }
-
         /// <summary>
         /// The live markers set while recording are kept as remarks of the recorded record: the
         /// ones set on the page, or else the ones saved for the record's start.
@@ -521,12 +466,7 @@ namespace VisuPress.SeatMat
             if (CurrentDataRecord == null)
                 return;
             if (m_LiveMarkerList.Count == 0)
-            {
-                DateTime recordStartUtc = CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp;
-                string file = LiveMarkerFoldersForCurrentDevices().Select(folder => LiveMarkerFile(folder, recordStartUtc)).FirstOrDefault(File.Exists);
-                if (file != null)
-                    m_LiveMarkerList.AddRange((await Serializing.CustomSerializer.LoadFromFile<PlantaPress.LiveMarkerListContainer>(file, false, false, true))?.LiveMarkerList ?? new List<LiveMarkerItem>());
-            }
+                await AddSavedLiveMarkers((CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp).ToUniversalTime());
             if (m_LiveMarkerList.Count > 0)
             {
                 CurrentDataRecord.RemarkList.AddRange(m_LiveMarkerList.Where(marker => !CurrentDataRecord.RemarkList.Exists(it => it.Id == marker.Id)));

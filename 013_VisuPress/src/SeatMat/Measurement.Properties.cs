@@ -34,6 +34,7 @@ namespace VisuPress.SeatMat
         }
 
         protected override MeasuringComponents.Pressure.MatrixSensor.MatrixSensorDataRecordBase ShownDataRecord => CurrentDataRecord;
+        protected override FtdiCommunication.MatrixSensor.Pressure.MatrixDeviceSetInfo ShownDeviceSetInfo => CurrentDeviceSetInfo;
 
         /// <summary>
         /// The record that is filled from the live stream while the mats record.

@@ -122,8 +122,9 @@ namespace VisuPress.SeatMat
             {
                 m_LiveMarkerList.Insert(0, new LiveMarkerItem(string.Format(GetPageStringResource("LiveMarkerLabelFormat"), m_LiveMarkerList.Count + 1), "") { IsMarker = true });
                 UpdateLiveMarkerListVisibility();
-                if (IsRecordModeRunning)
-                    await SaveLiveMarkerList();
+                DateTime? recordStartUtc = ConnectionManager.Record.CurrentRecordTimeStampUtc;
+                if (IsRecordModeRunning && recordStartUtc.HasValue)
+                    await SaveLiveMarkerList(recordStartUtc);
             }
             catch (Exception ex)
             {
