@@ -177,6 +177,20 @@ namespace VisuPress
         }
 
         /// <summary>
+        /// Stores a record on the database server under recordPath ("account/record" or
+        /// "account/parent record/record"). The server takes the record file: it is written to a
+        /// temporary file first (a child record into a folder named after its parent), which stays
+        /// the record's LastSavedAsPath to open it from (a cut child record, a record just
+        /// downloaded).
+        /// </summary>
+        protected async Task<bool> SaveRecordToDataBaseServerAsync<T>(MatrixSensorDataRecordBase record, string recordPath) where T : MatrixSensorDataRecordBase, new()
+        {
+            string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(recordPath));
+            return await MatrixSensorDataRecordBase.SaveRecordDataAsync<T>(record, tmpFile, true)
+                && await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(recordPath, record.LastSavedAsPath);
+        }
+
+        /// <summary>
         /// Deletes a stored record file and the record info file kept beside it; true when the
         /// record file is gone.
         /// </summary>

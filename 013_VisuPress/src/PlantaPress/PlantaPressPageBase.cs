@@ -342,15 +342,7 @@ namespace VisuPress.PlantaPress
             if (record == null || CurrentMasterData == null)
                 return false;
             if (toDataBaseServer)
-            {
-                // The server takes the record file: it is written to a temporary file first (a
-                // child record into a folder named after its parent), which stays the record's
-                // LastSavedAsPath to open it from (a cut child record, a record just downloaded).
-                string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(filePath));
-                if (!await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, tmpFile, true))
-                    return false;
-                return await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(filePath, record.LastSavedAsPath);
-            }
+                return await SaveRecordToDataBaseServerAsync<PlantaPressDataRecord>(record, filePath);
             if (!Directory.Exists(CurrentMasterData.DataFolderPath))
                 Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
             return await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, Path.Combine(CurrentMasterData.DataFolderPath, Path.GetFileName(filePath)), doOverwrite);

@@ -233,14 +233,7 @@ namespace VisuPress.SeatMat
             if (record == null || CurrentMasterData == null || string.IsNullOrEmpty(fileNameOrId))
                 return false;
             if (toDatabase)
-            {
-                // The server takes the record file: it is written to a temporary file first (a
-                // child record into its parent's subfolder), which stays the record's
-                // LastSavedAsPath to open it from.
-                string tmpFile = Path.Combine(Path.GetTempPath(), Path.GetFileName(fileNameOrId) + GeneralSettings.GetVisuPressRecordDataFileExtension());
-                return await MatrixSensorDataRecordBase.SaveRecordDataAsync<SeatMatDataRecord>(record, tmpFile, true)
-                    && await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(fileNameOrId, record.LastSavedAsPath);
-            }
+                return await SaveRecordToDataBaseServerAsync<SeatMatDataRecord>(record, fileNameOrId);
             if (!Directory.Exists(CurrentMasterData.DataFolderPath))
                 Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
             string filePath = Path.Combine(CurrentMasterData.DataFolderPath,
