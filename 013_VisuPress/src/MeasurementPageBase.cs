@@ -190,6 +190,26 @@ namespace VisuPress
                 && await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(recordPath, record.LastSavedAsPath);
         }
 
+        /// <summary>The path of a record on the database server: "account/record" or "account/parent/record".</summary>
+        protected string ServerRecordPath(string parentRecordId, string recordId)
+        {
+            return CurrentMasterData.AccountNumber + "/" + (string.IsNullOrEmpty(parentRecordId) ? "" : parentRecordId + "/") + recordId;
+        }
+
+        /// <summary>
+        /// A record of the database server (a child record by its parent's path) written to a
+        /// temporary file to load it from; null when the server does not give it.
+        /// </summary>
+        protected async Task<string> GetServerRecordFileAsync(RecordInfo record)
+        {
+            byte[] recordFile = await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
+            if (recordFile == null)
+                return null;
+            string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + GeneralSettings.GetVisuPressRecordDataFileExtension());
+            File.WriteAllBytes(tmpFile, recordFile);
+            return tmpFile;
+        }
+
         /// <summary>
         /// Deletes a stored record file and the record info file kept beside it; true when the
         /// record file is gone.

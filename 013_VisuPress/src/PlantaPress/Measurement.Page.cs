@@ -827,22 +827,14 @@ namespace VisuPress.PlantaPress
             return await SetCurrentMode(VisualizationMode.Play) == VisualizationMode.Play;
         }
 
-        /// <summary>The path of a record on the database server: "account/record" or "account/parent/record".</summary>
-        private string ServerRecordPath(string parentRecordId, string recordId)
-        {
-            return CurrentMasterData.AccountNumber + "/" + (string.IsNullOrEmpty(parentRecordId) ? "" : parentRecordId + "/") + recordId;
-        }
-
         /// <summary>Loads a record of the database server (through a temporary file) and plays it.</summary>
         protected async Task<bool> LoadServerRecordAsync(RecordInfo record)
         {
-            byte[] recordFile = await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
-            if (recordFile == null)
+            string tmpFile = await GetServerRecordFileAsync(record);
+            if (tmpFile == null)
                 return false;
-            string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + GeneralSettings.GetVisuPressRecordDataFileExtension());
             try
             {
-                File.WriteAllBytes(tmpFile, recordFile);
                 return await LoadRecordFileAsync(tmpFile);
             }
             finally

@@ -152,7 +152,7 @@ namespace VisuPress.SeatMat
         {
             string recordFile = recordInfo.RecordFile;
             if (string.IsNullOrEmpty(recordFile) && CurrentMasterData != null && recordInfo.Id != null)
-                recordFile = VisuPressApp.UseDataBaseServer ? await GetRecordFileFromDataBaseServerAsync(recordInfo.Id)
+                recordFile = VisuPressApp.UseDataBaseServer ? await GetServerRecordFileAsync(recordInfo)
                     : CurrentMasterData.RecordInfoList.FirstOrDefault(r => r.Id == recordInfo.Id)?.RecordFile;
             if (await LoadRecordFileAsync(recordFile))
             {
@@ -161,20 +161,6 @@ namespace VisuPress.SeatMat
             }
             await new ErrorMessageDialog(GetPageStringResource("LoadRecordFailedDialogText"), GetPageStringResource("LoadRecordFailedDialogTitle")).ShowAsync();
             return false;
-        }
-
-        /// <summary>
-        /// The record of the database server as a temporary file to load it from; null when the
-        /// server does not give it.
-        /// </summary>
-        private async Task<string> GetRecordFileFromDataBaseServerAsync(string recordId)
-        {
-            byte[] recordData = await VisuPressApp.RecordDataWebAPIClient.GetRecordFileAsync(CurrentMasterData.AccountNumber, recordId);
-            if (recordData == null)
-                return null;
-            string recordFile = Path.Combine(Path.GetTempPath(), recordId + GeneralSettings.GetVisuPressRecordDataFileExtension());
-            File.WriteAllBytes(recordFile, recordData);
-            return recordFile;
         }
 
         /// <summary>
