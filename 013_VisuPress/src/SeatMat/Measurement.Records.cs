@@ -164,8 +164,8 @@ namespace VisuPress.SeatMat
         }
 
         /// <summary>
-        /// Asks before deleting the records and deletes their files with the files kept beside
-        /// them; true when all were deleted.
+        /// Asks before deleting the records and deletes them: on the database server, or their
+        /// files with the files kept beside them; true when all were deleted.
         /// </summary>
         private async Task<bool> OpenDeleteDialog(List<RecordInfoCore> lstRecords)
         {
@@ -180,6 +180,11 @@ namespace VisuPress.SeatMat
             bool bAllDeleted = true;
             foreach (var record in lstRecords)
             {
+                if (VisuPressApp.UseDataBaseServer)
+                {
+                    bAllDeleted &= await VisuPressApp.RecordDataWebAPIClient.Http_DeleteCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
+                    continue;
+                }
                 string recordFile = record.RecordFile ?? CurrentMasterData?.RecordInfoList.FirstOrDefault(r => r.Id == record.Id)?.RecordFile;
                 if (recordFile == null)
                 {
