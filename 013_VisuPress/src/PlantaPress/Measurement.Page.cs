@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using System.Windows.Threading;
-using Direct2D.Controls.Charts;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
 using FtdiCommunication.MatrixSensor.IMU;

@@ -599,20 +599,6 @@ namespace VPResX
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        public bool PlantaPress_UseTmpFilesForRecord
-        {
-            get
-            {
-                return ((bool)(this["PlantaPress_UseTmpFilesForRecord"]));
-            }
-            set
-            {
-                this["PlantaPress_UseTmpFilesForRecord"] = value;
-            }
-        }
-
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool ShowHardwareLogFiles
         {
             get
