@@ -548,6 +548,17 @@ namespace VisuPress
             }
         }
 
+        /// <summary>The mass point trails shown on the visualizations start anew.</summary>
+        protected void ClearCopCtrlsMassPoints()
+        {
+            if (m_arrMassPointsOnVisCache != null)
+                for (int i = 0; i < m_arrMassPointsOnVisCache.Length; i++)
+                    m_arrMassPointsOnVisCache[i] = new Point2F[0];
+            if (m_arrVisMasspointTimestamps != null)
+                foreach (var timestamps in m_arrVisMasspointTimestamps.Where(t => t != null))
+                    timestamps.Clear();
+        }
+
         /// <summary>A mass point in the visualization's pixels; none is (-1, -1), a break in a trace.</summary>
         protected static Point2F MassPoint(Point? point)
         {

@@ -368,11 +368,7 @@ namespace VisuPress.PlantaPress
                 if (visualizer != null && !visualizer.UseSameInterpolationParameters(sensorData))
                     await visualizer.Initalize(sensorData);
             }
-            for (int visIdx = 0; m_arrMassPointsOnVisCache != null && visIdx < m_arrMassPointsOnVisCache.Length; visIdx++)
-            {
-                m_arrMassPointsOnVisCache[visIdx] = new Point2F[0];
-                m_arrVisMasspointTimestamps[visIdx]?.Clear();
-            }
+            ClearCopCtrlsMassPoints();
             // The CoP view draws both insoles side by side, the right one LeftToRightOffset beside the left.
             for (int copIdx = 0; CopCtrls != null && copIdx < CopCtrls.Length; copIdx++)
             {

@@ -255,16 +255,6 @@ namespace VisuPress.SeatMat
             }
         }
 
-        private void ClearCopCtrlsMassPoints()
-        {
-            if (m_arrMassPointsOnVisCache != null)
-                for (int i = 0; i < m_arrMassPointsOnVisCache.Length; i++)
-                    m_arrMassPointsOnVisCache[i] = new Point2F[0];
-            if (m_arrVisMasspointTimestamps != null)
-                foreach (var timestamps in m_arrVisMasspointTimestamps.Where(t => t != null))
-                    timestamps.Clear();
-        }
-
         /// <summary>
         /// Shows on the CoP button and on the mat whether the centre of pressure is shown: the
         /// seat mat has no second sensor for a centre of pressure between two sensors, so it is
