@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Threading.Tasks;
+using FtdiCommunication.MatrixSensor;
 
 namespace FtdiCommunication
 {
@@ -57,6 +59,29 @@ namespace FtdiCommunication
             TimestampUTC = timestampUtc;
             MasterDataId = masterDataId.ToString();
             return true;
+        }
+
+        /// <summary>
+        /// The record of the connected clients a download without a chosen file takes: the one the
+        /// manager started in this session, else the current or last one each client's record info
+        /// names (a record started before this session), as the page's device file
+        /// (newDeviceFile: path on the device, client index).
+        /// </summary>
+        public static async Task<DeviceFileInfo> CurrentRecordOfClientsAsync(IMatrixConnectionManager manager, Func<string, int, DeviceFileInfo> newDeviceFile)
+        {
+            if (manager.Record.CurrentRecordDeviceFile != null)
+                return manager.Record.CurrentRecordDeviceFile;
+            DeviceFileInfo file = null;
+            for (int clientIdx = 0; clientIdx < manager.Connection.Clients.ConnectionCount; clientIdx++)
+            {
+                Dictionary<string, string> recordInfo = manager.Connection.IsCompatibleClientConnected(clientIdx) ? await manager.Record.GetRecordInfo(clientIdx) : null;
+                string fileName;
+                if (recordInfo == null || !recordInfo.TryGetValue("FileName", out fileName))
+                    continue;
+                file = file ?? newDeviceFile(fileName, clientIdx);
+                file.SetRecordExistOnClient(clientIdx, true);
+            }
+            return file;
         }
 
         /// <summary>Start of the record in local time, as shown in the lists.</summary>

@@ -21,6 +21,7 @@ using MeasuringComponents.Pressure.MatrixSensor;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
+using VisuPress.Extensions;
 using VisuPress.Logging;
 using VisuPress.Serializing;
 using VisuPressPlugins;
@@ -188,6 +189,65 @@ namespace VisuPress
             string tmpFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(recordPath));
             return await MatrixSensorDataRecordBase.SaveRecordDataAsync<T>(record, tmpFile, true)
                 && await VisuPressApp.RecordDataWebAPIClient.Http_PutCustomerRecordAsync(recordPath, record.LastSavedAsPath);
+        }
+
+        /// <summary>
+        /// Saves a record: on the database server under filePath ("account/record" or
+        /// "account/parent/record"), or under filePath's file name in the master data's folder (a
+        /// child record in its parent's subfolder).
+        /// </summary>
+        protected async Task<bool> SaveRecordFileAsync<T>(T record, string filePath, bool toDataBaseServer, bool doOverwrite = true) where T : MatrixSensorDataRecordBase, new()
+        {
+            if (record == null || CurrentMasterData == null || string.IsNullOrEmpty(filePath))
+                return false;
+            if (toDataBaseServer)
+                return await SaveRecordToDataBaseServerAsync<T>(record, filePath);
+            Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
+            return await MatrixSensorDataRecordBase.SaveRecordDataAsync<T>(record, Path.Combine(CurrentMasterData.DataFolderPath,
+                Path.ChangeExtension(Path.GetFileName(filePath), GeneralSettings.GetVisuPressRecordDataFileExtension())), doOverwrite);
+        }
+
+        /// <summary>Saves the shown record through SaveRecordFileAsync, as the page's record type.</summary>
+        protected abstract Task<bool> SaveShownRecordFileAsync(string filePath, bool toDataBaseServer, bool doOverwrite);
+
+        /// <summary>Reads the page's record list again, and with it whether History has records.</summary>
+        protected abstract Task RefreshHasRecordState();
+
+        /// <summary>
+        /// Saves the shown record: on the database server when one is used (a child record under its
+        /// parent), else in the master data's folder under fileName (the loaded record's file when
+        /// null, else a name from the record's start). The record list is read again.
+        /// </summary>
+        protected async Task<bool> SaveCurrentRecordDataAsync(string fileName, bool doOverwrite)
+        {
+            MatrixSensorDataRecordBase record = ShownDataRecord;
+            if (record == null || CurrentMasterData == null)
+                return false;
+            record.AccountNumber = CurrentMasterData.AccountNumber;
+            bool toDataBaseServer = VisuPressApp.UseDataBaseServer;
+            string target = toDataBaseServer ? ServerRecordPath(record.ParentRecordId, record.RecordId) : fileName ?? m_strCurrentLoadedRecordFile;
+            if (string.IsNullOrEmpty(target))
+                target = RecordInfo.CreateRecordFilename((record.OriginalTimeStamp ?? record.TimeStamp).AsLocalTime());
+            bool bRes = await SaveShownRecordFileAsync(target, toDataBaseServer, doOverwrite);
+            if (bRes)
+            {
+                if (!toDataBaseServer)
+                    m_strCurrentLoadedRecordFile = Path.GetFileName(record.LastSavedAsPath);
+                await RefreshHasRecordState();
+            }
+            return bRes;
+        }
+
+        /// <summary>
+        /// The master data's records of the sensor type, child records included: from the database
+        /// server, or as RecordLists reads them from the master data's folder.
+        /// </summary>
+        protected async Task<List<RecordInfo>> ReadRecordListAsync(VisuPressSensorType sensorType, bool forceFullReadMetaInfo = false)
+        {
+            List<RecordInfoCore> infos = VisuPressApp.UseDataBaseServer
+                ? await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfosAsync(CurrentMasterData.AccountNumber) ?? new List<RecordInfoCore>()
+                : await RecordLists.ReadLocalRecordInfosAsync(CurrentMasterData, forceFullReadMetaInfo);
+            return await RecordLists.OfSensorTypeAsync(infos, sensorType);
         }
 
         /// <summary>The path of a record on the database server: "account/record" or "account/parent/record".</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using FtdiCommunication;
 using FtdiCommunication.MatrixSensor;
@@ -21,26 +20,10 @@ namespace VisuPress
                 FileNameLocal = MeasuringComponents.RecordInfo.CreateRecordFilename(TimestampUTC.ToLocalTime());
         }
 
-        /// <summary>
-        /// The record of the connected insoles a download without a chosen file takes: the one the
-        /// manager started in this session, else the current or last one each client's record info
-        /// names (a record started before this session).
-        /// </summary>
-        public static async Task<DeviceFileInfo> CurrentRecordOfClientsAsync(IMatrixConnectionManager manager)
+        /// <summary>The insoles' record a download without a chosen file takes (DeviceFileInfo.CurrentRecordOfClientsAsync).</summary>
+        public static Task<DeviceFileInfo> CurrentRecordOfClientsAsync(IMatrixConnectionManager manager)
         {
-            if (manager.Record.CurrentRecordDeviceFile != null)
-                return manager.Record.CurrentRecordDeviceFile;
-            DeviceFileInfo file = null;
-            for (int clientIdx = 0; clientIdx < manager.Connection.Clients.ConnectionCount; clientIdx++)
-            {
-                Dictionary<string, string> recordInfo = manager.Connection.IsCompatibleClientConnected(clientIdx) ? await manager.Record.GetRecordInfo(clientIdx) : null;
-                string fileName;
-                if (recordInfo == null || !recordInfo.TryGetValue("FileName", out fileName))
-                    continue;
-                file = file ?? new PlantaPressDeviceFile(fileName, null, clientIdx);
-                file.SetRecordExistOnClient(clientIdx, true);
-            }
-            return file;
+            return CurrentRecordOfClientsAsync(manager, (path, clientIdx) => new PlantaPressDeviceFile(path, null, clientIdx));
         }
     }
 

@@ -25,9 +25,9 @@ namespace VisuPress
         #region Constants and local variables
 
         private CancellationTokenSource PlantaPress_CancellationHandshakeOperations = new CancellationTokenSource();
-        private ManualResetEvent PlantaPress_SignalEvent_DeviceConnectionOperationsFinished = new ManualResetEvent(false);
+        private ManualResetEvent PlantaPress_SignalEvent_DeviceConnectionOperationsFinished = new ManualResetEvent(true);
         private CancellationTokenSource SeatMat_CancellationHandshakeOperations = new CancellationTokenSource();
-        private ManualResetEvent SeatMat_SignalEvent_DeviceConnectionOperationsFinished = new ManualResetEvent(false);
+        private ManualResetEvent SeatMat_SignalEvent_DeviceConnectionOperationsFinished = new ManualResetEvent(true);
 
         /// <summary>
         /// all declared pages should be set & opened in these name

@@ -190,7 +190,6 @@ namespace VisuPress
             {
                 PlantaPress_CancellationHandshakeOperations.Cancel();
                 WaitForEvent(PlantaPress_SignalEvent_DeviceConnectionOperationsFinished, TimeSpan.FromMilliseconds(2000));
-                PlantaPress_SignalEvent_DeviceConnectionOperationsFinished.Reset();
                 PlantaPress_CancellationHandshakeOperations = new CancellationTokenSource();
             }
             m_arrDeviceConnectionClosed[PlantaPress_ConnectionManagerIdx] = true;

@@ -338,16 +338,14 @@ namespace VisuPress
 
 		private void SeatMat_CancelAndWaitForDeviceConnectionOperationsFinished()
 		{
-			// Skipped if cancellation was already requested, which avoids waiting a second time on
-			// an event that was reset after the first wait.
+			// Skipped if cancellation was already requested.
 			if (SeatMat_CancellationHandshakeOperations.IsCancellationRequested)
 				return;
 
 			SeatMat_CancellationHandshakeOperations.Cancel();
-			// A timeout of -1 ms waits without limit, so this blocks until the handshake side sets
-			// the event.
+			// A timeout of -1 ms waits without limit until no connection round runs (the event is
+			// reset while ConnectDevices runs one).
 			WaitForEvent(SeatMat_SignalEvent_DeviceConnectionOperationsFinished, TimeSpan.FromMilliseconds(-1));
-			SeatMat_SignalEvent_DeviceConnectionOperationsFinished.Reset();
 
 			// A new token source lets the next connection round start uncancelled.
 			SeatMat_ResetWifiOperationCancelationToken();

@@ -79,7 +79,7 @@ namespace Direct2D
 
             m_SceneLeft = false;
             m_RenderTarget = CreateBackBuffer();
-            if (!m_Scene.IsDisposed)
+            if (!m_Scene.IsDisposed && m_RenderTarget != null)
                 m_Scene.Reenter(m_Factory, m_RenderTarget);
             InvalidateVisual();
         }
@@ -97,8 +97,11 @@ namespace Direct2D
                 m_Scene.Render();
         }
 
+        /// <summary>An element of no pixels (e.g. collapsed) has no surface to draw on: no render target.</summary>
         private RenderTarget CreateBackBuffer()
         {
+            if ((uint)ActualWidth == 0 || (uint)ActualHeight == 0)
+                return null;
             return new RenderTarget(new SizeU((uint)ActualWidth, (uint)ActualHeight));
         }
     }

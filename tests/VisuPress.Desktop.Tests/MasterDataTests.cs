@@ -5,8 +5,11 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using MasterDataComponents;
+using MeasuringComponents;
 using VisuPress;
+using VisuPress.CoreTypes;
 using VisuPress.Logging;
+using VisuPress.Tests;
 using Xunit;
 
 namespace VisuPress.Desktop.Tests
@@ -123,6 +126,54 @@ namespace VisuPress.Desktop.Tests
             HumanPatientDataCollection target = NewCollection("target");
             Assert.False(await target.ImportCollectionAsync(notAnExport));
             Assert.Empty(target.Collection);
+        }
+
+        /// <summary>A record's meta info: its sensor type, start day and parent record.</summary>
+        private sealed class RecordMetaInfo : RecordDataMetaInfo
+        {
+            public RecordMetaInfo(VisuPressSensorType sensorType, int day, string parentRecordId)
+            {
+                m_VisuPressSensorType = sensorType;
+                m_strParentRecordId = parentRecordId;
+                RecordGuid = Guid.NewGuid();
+                TimeStamp = new DateTime(2024, 3, day, 9, 0, 0, DateTimeKind.Utc);
+            }
+        }
+
+        /// <summary>Writes a record into the folder under the name made from its start, as VisuPress stores it.</summary>
+        private static RecordMetaInfo WriteRecord(string folder, VisuPressSensorType sensorType, int day, string parentRecordId = "")
+        {
+            var record = new RecordMetaInfo(sensorType, day, parentRecordId);
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(Path.Combine(folder, RecordInfo.CreateRecordFilename(record.TimeStamp.ToLocalTime())), RecordBytes.Build(record, new byte[] { 1 }, false));
+            return record;
+        }
+
+        [Fact]
+        public async Task RecordList_ListsParentsWithTheirChildrenAndARecordWithoutInfoFile()
+        {
+            HumanPatientDataCollection collection = NewCollection("db");
+            HumanPatientData customer = NewCustomer(collection, "K-3");
+            Assert.True(await collection.SaveDataAsync(customer));
+            string folder = customer.DataFolderPath;
+            RecordMetaInfo parent = WriteRecord(folder, VisuPressSensorType.PlantaPress, 1);
+            // a child record lies in the folder named after its parent's file
+            string parentFolder = Path.Combine(folder, Path.GetFileNameWithoutExtension(RecordInfo.CreateRecordFilename(parent.TimeStamp.ToLocalTime())));
+            RecordMetaInfo child = WriteRecord(parentFolder, VisuPressSensorType.PlantaPress, 2, parent.RecordId);
+            // the first listing writes their info files
+            await RecordLists.ReadLocalRecordInfosAsync(customer);
+            // a record just downloaded or saved, without its info file yet, and a seat-mat record
+            RecordMetaInfo later = WriteRecord(folder, VisuPressSensorType.PlantaPress, 3);
+            WriteRecord(folder, VisuPressSensorType.SeatMat, 4);
+
+            // the PlantaPress page's record selection: newest first, the child after its parent
+            List<RecordInfo> records = await RecordLists.OfSensorTypeAsync(await RecordLists.ReadLocalRecordInfosAsync(customer), VisuPressSensorType.PlantaPress);
+            List<RecordInfo> sorted = RecordInfo.SortParentsWithChildren(records);
+
+            Assert.Equal(new[] { later.RecordId, parent.RecordId, child.RecordId }, sorted.Select(r => r.Id));
+            // deleting and comparing take each entry back as its core info
+            foreach (RecordInfo record in sorted)
+                Assert.Equal(record.Id, (await RecordInfo.ToCore(record)).Id);
         }
     }
 }

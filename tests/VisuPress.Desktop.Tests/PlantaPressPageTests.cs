@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 
 using FTD2XX_NET.Simulation;
@@ -82,31 +81,7 @@ namespace VisuPress.Desktop.Tests
         public async Task RecordOfAnEarlierSessionIsDownloadedWithoutChoosingIt()
         {
             Assert.True(await ConnectAsync(m_client));
-            Guid patient = Guid.NewGuid();
-            DeviceFileInfo recorded = await RecordAsync(patient, "walk");
-            Assert.Same(recorded, await PlantaPressDeviceFile.CurrentRecordOfClientsAsync(Manager));
-
-            // A later session: a manager that did not start the record finds it in the clients' record info.
-            m_manager.DisconnectSharedDevice();
-            var later = new MatrixConnectionManager<InsolePair>();
-            try
-            {
-                Assert.True(await later.Connection.Master.SetCurrentUSBMaster(later.Connection.Master.GetFTDIUSBDevices("sensor hub").Single()));
-                await later.Connection.Master.HandleMasterHandshake(CancellationToken.None);
-                Assert.True(await later.Connection.Clients.HandleClientSensorHandshake(CancellationToken.None));
-                var record = Assert.IsType<PlantaPressDeviceFile>(await PlantaPressDeviceFile.CurrentRecordOfClientsAsync(later));
-                Assert.Equal(recorded.FilePathDevice, record.FilePathDevice);
-                Assert.Equal(patient.ToString(), record.MasterDataId);
-
-                var finished = new TaskCompletionSource<bool>();
-                Assert.True(await later.Record.DownloadRecordData(record, (idx, pressure, imu, ok, sensorInfo, recordInfo, tara) =>
-                    Task.FromResult(finished.TrySetResult(ok && pressure.Count > 0))));
-                Assert.True(await Within(finished.Task));
-            }
-            finally
-            {
-                later.DisconnectSharedDevice();
-            }
+            Assert.IsType<PlantaPressDeviceFile>(await RecordOfAnEarlierSessionIsDownloadedAsync(PlantaPressDeviceFile.CurrentRecordOfClientsAsync));
         }
     }
 }

@@ -61,6 +61,14 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
+        public async Task RecordOfAnEarlierSessionIsDownloadedWithoutChoosingIt()
+        {
+            m_hub.PlugSensor(m_client, new SeatMatSensor("MAT-1"));
+            Assert.True(await ConnectAsync(m_client));
+            Assert.IsType<SeatMatDeviceFile>(await RecordOfAnEarlierSessionIsDownloadedAsync(SeatMatDeviceFile.CurrentRecordOfClientsAsync));
+        }
+
+        [Fact]
         public void AutoScaleFollowsTheShownFrames()
         {
             float[][] frames = { new[] { -3f, 2.4f, 0f }, null, new[] { 17.2f, 5f } };

@@ -86,6 +86,40 @@ namespace VisuPress.Desktop.Tests
             return Manager.Record.CurrentRecordDeviceFile;
         }
 
+        /// <summary>
+        /// A record of the connected devices downloaded in a later session (a manager that did not
+        /// start it) without choosing it, as the page's download does: the record the page finds
+        /// through currentRecordOfClients, in this session and in the later one.
+        /// </summary>
+        protected async Task<DeviceFileInfo> RecordOfAnEarlierSessionIsDownloadedAsync(Func<IMatrixConnectionManager, Task<DeviceFileInfo>> currentRecordOfClients)
+        {
+            Guid patient = Guid.NewGuid();
+            DeviceFileInfo recorded = await RecordAsync(patient, "earlier");
+            Assert.Same(recorded, await currentRecordOfClients(Manager));
+
+            m_manager.DisconnectSharedDevice();
+            var later = new MatrixConnectionManager<TDeviceSet>();
+            try
+            {
+                Assert.True(await later.Connection.Master.SetCurrentUSBMaster(later.Connection.Master.GetFTDIUSBDevices("sensor hub").Single()));
+                await later.Connection.Master.HandleMasterHandshake(CancellationToken.None);
+                Assert.True(await later.Connection.Clients.HandleClientSensorHandshake(CancellationToken.None));
+                DeviceFileInfo record = await currentRecordOfClients(later);
+                Assert.Equal(recorded.FilePathDevice, record.FilePathDevice);
+                Assert.Equal(patient.ToString(), record.MasterDataId);
+
+                var finished = new TaskCompletionSource<bool>();
+                Assert.True(await later.Record.DownloadRecordData(record, (idx, pressure, imu, ok, sensorInfo, recordInfo, tara) =>
+                    Task.FromResult(finished.TrySetResult(ok && pressure.Count > 0))));
+                Assert.True(await Within(finished.Task));
+                return record;
+            }
+            finally
+            {
+                later.DisconnectSharedDevice();
+            }
+        }
+
         /// <summary>Downloads a record: whether it ended successfully, its frames and its record info.</summary>
         protected async Task<(bool Ok, SortedDictionary<DateTime, float[]> Frames, Dictionary<string, string> Info)> DownloadAsync(DeviceFileInfo file, NotifyProgressFileTransferData progress = null)
         {

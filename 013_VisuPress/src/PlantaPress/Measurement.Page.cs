@@ -130,7 +130,11 @@ namespace VisuPress.PlantaPress
                         IsPlayControlVisible = false;
                         VisualizationPage_Visibility = Visibility.Collapsed;
                         if (UseMeasurementStartView)
+                        {
                             StartViewPage_Visibility = Visibility.Visible;
+                            // back in the start view, in the state the page starts in: its start view connects again
+                            newMode = default(VisualizationMode);
+                        }
                         break;
                 }
                 CurrentVisualizationMode = newMode;
@@ -903,8 +907,7 @@ namespace VisuPress.PlantaPress
             if (await new MessageDialog(string.Format(GetPageStringResource("DeleteRecordDialogText"), records.Count), GetPageStringResource("DeleteRecordDialogTitle"),
                 MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No).ShowAsync() != MessageBoxResult.Yes)
                 return false;
-            // Each record is deleted by its own info: a local record's info file keeps no original
-            // time stamp, without which RecordInfo.FromCore gives none.
+            // Each record is deleted by its own info.
             foreach (RecordInfoCore record in records)
             {
                 if (VisuPressApp.UseDataBaseServer)

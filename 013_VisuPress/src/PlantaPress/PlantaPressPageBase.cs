@@ -292,24 +292,7 @@ namespace VisuPress.PlantaPress
             {
                 if (showWaitScreen)
                     await ShowElementWaitScreen(waitScreenCtrl, GetPageStringResource("WaitScreenMsg_ReadRecordList"));
-                List<RecordInfo> records = new List<RecordInfo>();
-                if (VisuPressApp.UseDataBaseServer)
-                {
-                    foreach (RecordInfoCore core in await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfosAsync(CurrentMasterData.AccountNumber))
-                        records.Add(new RecordInfoPlantaPress(await RecordInfo.FromCore(core)));
-                }
-                else if (Directory.Exists(CurrentMasterData.DataFolderPath))
-                {
-                    // keeps the records' info files (".vprec~") beside them, which deleting a record reads
-                    await CurrentMasterData.CreateRecordInfoList();
-                    string extension = GeneralSettings.GetVisuPressRecordDataFileExtension();
-                    foreach (string file in Directory.GetFiles(CurrentMasterData.DataFolderPath, "*" + extension, SearchOption.AllDirectories))
-                    {
-                        RecordInfoPlantaPress recordInfo = new RecordInfoPlantaPress(file, CurrentMasterData.MasterDataFullDisplayString, CurrentMasterData.RemarksShortString);
-                        if (recordInfo.IsInitialized)
-                            records.Add(recordInfo);
-                    }
-                }
+                List<RecordInfo> records = await ReadRecordListAsync(VisuPressSensorType.PlantaPress);
                 RecordList = records;
                 NotifyPropertyChanged(nameof(RecordList));
                 return true;
@@ -327,48 +310,15 @@ namespace VisuPress.PlantaPress
         }
 
         /// <summary>Tells the master data whether it has records now.</summary>
-        protected async Task RefreshHasRecordState()
+        protected override async Task RefreshHasRecordState()
         {
             await InitRecordList(false);
             NotifyPropertyChanged(nameof(CurrentMasterData));
         }
 
-        /// <summary>
-        /// Saves a record: on the database server under filePath ("account/parent/record"), or as a
-        /// file of that name in the master data's folder.
-        /// </summary>
-        protected async Task<bool> SaveRecordFileAsync(PlantaPressDataRecord record, string filePath, bool toDataBaseServer, bool doOverwrite = true)
+        protected override Task<bool> SaveShownRecordFileAsync(string filePath, bool toDataBaseServer, bool doOverwrite)
         {
-            if (record == null || CurrentMasterData == null)
-                return false;
-            if (toDataBaseServer)
-                return await SaveRecordToDataBaseServerAsync<PlantaPressDataRecord>(record, filePath);
-            if (!Directory.Exists(CurrentMasterData.DataFolderPath))
-                Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
-            return await MatrixSensorDataRecordBase.SaveRecordDataAsync<PlantaPressDataRecord>(record, Path.Combine(CurrentMasterData.DataFolderPath, Path.GetFileName(filePath)), doOverwrite);
-        }
-
-        /// <summary>
-        /// Saves the current record under fileName in the master data's folder (the loaded record's
-        /// file when fileName is null).
-        /// </summary>
-        protected async Task<bool> SaveCurrentRecordDataAsync(string fileName, bool doOverwrite)
-        {
-            if (CurrentDataRecord == null)
-                return false;
-            string target = fileName ?? m_strCurrentLoadedRecordFile;
-            if (string.IsNullOrEmpty(target))
-                target = RecordInfo.CreateRecordFilename((CurrentDataRecord.OriginalTimeStamp ?? CurrentDataRecord.TimeStamp).AsLocalTime());
-            CurrentDataRecord.AccountNumber = CurrentMasterData.AccountNumber;
-            if (VisuPressApp.UseDataBaseServer)
-                return await SaveRecordFileAsync(CurrentDataRecord, CurrentMasterData.AccountNumber + "/" + CurrentDataRecord.RecordId, true, doOverwrite);
-            bool bRes = await SaveRecordFileAsync(CurrentDataRecord, target, false, doOverwrite);
-            if (bRes)
-            {
-                m_strCurrentLoadedRecordFile = Path.GetFileName(CurrentDataRecord.LastSavedAsPath);
-                await RefreshHasRecordState();
-            }
-            return bRes;
+            return SaveRecordFileAsync(CurrentDataRecord, filePath, toDataBaseServer, doOverwrite);
         }
 
         /// <summary>Markers and remarks of the current record.</summary>

@@ -323,6 +323,7 @@ namespace VisuPress.SeatMat
             try
             {
                 await ShowWaitScreenAsync(GetPageStringResource(nameof(VPResX.WaitScreenMsg_ReadRecordInfo)));
+                deviceFileInfo = deviceFileInfo ?? await SeatMatDeviceFile.CurrentRecordOfClientsAsync(ConnectionManager);
 
                 int connectionCount;
                 // Multi-file recording skips the patient and record checks below. The record is

@@ -47,6 +47,9 @@ namespace VisuPress.SeatMat
             StartViewPage_Visibility = VisuPressApp.IsComparisionModeRunning && VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording
                 ? Visibility.Collapsed : Visibility.Visible;
             DeviceRecordsLoaded = false;
+            // back in the start view (after a close, or the page shown again), in the state the page starts in
+            if (CurrentVisualizationMode == VisualizationMode.None)
+                CurrentVisualizationMode = default(VisualizationMode);
             await Helpers.CurrentAppDispatcher.InvokeAsync(async () => await StartConnectionView(withReInit));
             return await LoadDBRecordList();
         }
@@ -68,15 +71,7 @@ namespace VisuPress.SeatMat
                 return false;
             try
             {
-                await CurrentMasterData.CreateRecordInfoList(bForceFullReadMetaInfo);
-                string seatMatTypeId = VisuPressSensorType.SeatMat.Stringified();
-                var lstRecords = new List<RecordInfo>();
-                List<RecordInfoCore> recordInfos = VisuPressApp.UseDataBaseServer
-                    ? await VisuPressApp.RecordDataWebAPIClient.Http_GetCustomerRecordInfosAsync(CurrentMasterData.AccountNumber) ?? new List<RecordInfoCore>()
-                    : CurrentMasterData.RecordInfoList;
-                foreach (var infoCore in recordInfos.Where(r => r.RecordInfoTypeId == seatMatTypeId))
-                    lstRecords.Add(new RecordInfoSeatMat(await RecordInfo.FromCore(infoCore)));
-                RecordList = lstRecords;
+                RecordList = await ReadRecordListAsync(VisuPressSensorType.SeatMat, bForceFullReadMetaInfo);
                 CurrentMasterData.RecordFiles = CurrentMasterData.RecordInfoList.Select(r => r.RecordFile).ToList();
                 return true;
             }
@@ -93,7 +88,7 @@ namespace VisuPress.SeatMat
             return await InitRecordList() && RecordList.Count > 0;
         }
 
-        private async Task RefreshHasRecordState()
+        protected override async Task RefreshHasRecordState()
         {
             HistoryViewButton_IsEnabled = await HasRecords();
         }
@@ -215,36 +210,9 @@ namespace VisuPress.SeatMat
             return true;
         }
 
-        /// <summary>
-        /// Saves a record in the current master data's folder under the file name, or on the
-        /// database server under its path ("account/record" or "account/parent record/record").
-        /// </summary>
-        private async Task<bool> SaveRecordFileAsync(SeatMatDataRecord record, string fileNameOrId, bool toDatabase, bool overwrite = true)
+        protected override Task<bool> SaveShownRecordFileAsync(string filePath, bool toDataBaseServer, bool doOverwrite)
         {
-            if (record == null || CurrentMasterData == null || string.IsNullOrEmpty(fileNameOrId))
-                return false;
-            if (toDatabase)
-                return await SaveRecordToDataBaseServerAsync<SeatMatDataRecord>(record, fileNameOrId);
-            if (!Directory.Exists(CurrentMasterData.DataFolderPath))
-                Directory.CreateDirectory(CurrentMasterData.DataFolderPath);
-            string filePath = Path.Combine(CurrentMasterData.DataFolderPath,
-                Path.ChangeExtension(fileNameOrId, GeneralSettings.GetVisuPressRecordDataFileExtension()));
-            return await MatrixSensorDataRecordBase.SaveRecordDataAsync<SeatMatDataRecord>(record, filePath, overwrite);
-        }
-
-        /// <summary>
-        /// Saves the current record under the file name, or under the name it was loaded from.
-        /// </summary>
-        private async Task<bool> SaveCurrentRecordDataAsync(string recordFileName, bool overwrite)
-        {
-            string fileName = recordFileName ?? m_strCurrentLoadedRecordFile;
-            bool bSaved = await SaveRecordFileAsync(CurrentDataRecord, fileName, false, overwrite);
-            if (bSaved)
-            {
-                m_strCurrentLoadedRecordFile = Path.GetFileName(CurrentDataRecord.LastSavedAsPath);
-                await RefreshHasRecordState();
-            }
-            return bSaved;
+            return SaveRecordFileAsync(CurrentDataRecord, filePath, toDataBaseServer, doOverwrite);
         }
 
         private async Task FreeCurrentRecordAndPlaySyncAndAnalyseData()

@@ -1,6 +1,8 @@
 ﻿using System;
 using System.IO;
+using System.Threading.Tasks;
 using FtdiCommunication;
+using FtdiCommunication.MatrixSensor;
 using MeasuringComponents;
 using VisuPress.Extensions;
 
@@ -20,6 +22,12 @@ namespace VisuPress
             IsInitialized = ParseName();
             if (IsInitialized && FileNameLocal == null)
                 FileNameLocal = RecordInfo.CreateRecordFilename(TimestampUTC.AsLocalTime());
+        }
+
+        /// <summary>The mats' record a download without a chosen file takes (DeviceFileInfo.CurrentRecordOfClientsAsync).</summary>
+        public static Task<DeviceFileInfo> CurrentRecordOfClientsAsync(IMatrixConnectionManager manager)
+        {
+            return CurrentRecordOfClientsAsync(manager, (path, clientIdx) => new SeatMatDeviceFile(path, null, clientIdx));
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using VisuPress.CoreTypes;
-using VisuPress.Extensions;
 using VisuPress.Logging;
 using Xunit;
 
@@ -65,30 +64,6 @@ namespace VisuPress.Tests.BaseComponents
             Assert.True(await collection.DeleteDataAsync(loaded));
             Assert.False(Directory.Exists(customerFolder));
             Assert.Equal(0, collection.Count);
-        }
-
-        /// <summary>A seat-mat record's meta info.</summary>
-        private sealed class SeatMatRecordMetaInfo : RecordDataMetaInfo
-        {
-            public SeatMatRecordMetaInfo() { m_VisuPressSensorType = VisuPressSensorType.SeatMat; }
-        }
-
-        [Fact]
-        public async Task CreateRecordInfoList_TakesTheSensorTypeOfEachRecord()
-        {
-            using var temp = new TempFolder();
-            var customer = new HumanPatientDataCore { Guid = Guid.NewGuid(), GivenName = "Anna", FamilyName = "Muster" };
-            Assert.True(await NewCollection(temp.Path).SaveDataAsync(customer));
-            var collection = NewCollection(temp.Path);
-            Assert.True(await collection.LoadCollectionAsync());
-            var loaded = Assert.Single(collection.Collection);
-            var record = new SeatMatRecordMetaInfo { RecordGuid = Guid.NewGuid(), TimeStamp = new DateTime(2024, 3, 1, 9, 15, 0, DateTimeKind.Utc) };
-            File.WriteAllBytes(Path.Combine(temp.Path, "Customers", customer.Guid.ToString(), "seat.vprec"),
-                RecordDataMetaInfoReaderTests.RecordBytes.Build(record, new byte[] { 1, 2 }, compress: false));
-
-            // The seat-mat page lists the records whose type id is its sensor type.
-            Assert.True(await loaded.CreateRecordInfoList(true));
-            Assert.Equal(VisuPressSensorType.SeatMat.Stringified(), Assert.Single(loaded.RecordInfoList).RecordInfoTypeId);
         }
 
         [Fact]

@@ -1,41 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using VisuPress.CoreTypes;
-using VisuPress.DataTransfer;
-using VisuPress.Extensions;
 using Xunit;
 
 namespace VisuPress.Tests.BaseComponents
 {
     public class RecordDataMetaInfoReaderTests
     {
-        /// <summary>
-        /// Lays out a record file with the reader's own table writers: flag byte, record info
-        /// table, then device, sensor and sensor data table of one device.
-        /// </summary>
-        internal sealed class RecordBytes : RecordDataMetaInfoReader
-        {
-            public static byte[] Build(RecordDataMetaInfo record, byte[] sensorData, bool compress)
-            {
-                var endianess = record.DataRecordEndianess;
-                var payload = CreateRecordInfoTableForWrite(ref record)
-                    .Concat(CreateDevicePropertyTableForWrite(ref record, 0))
-                    .Concat(CreateSensorPropertyTableForWrite(ref record, 0))
-                    .Concat(TransferData.ConvertToBytesFrom((uint)sensorData.Length, endianess))
-                    .Concat(sensorData)
-                    .ToArray();
-                if (compress)
-                {
-                    payload = payload.Compress();
-                }
-                return new[] { (byte)(compress ? 1 : 0) }.Concat(payload).ToArray();
-            }
-        }
-
         private static readonly Guid RecordGuid = new Guid("0f8e7d6c-5b4a-4938-8271-605f4e3d2c1b");
         private static readonly DateTime Start = new DateTime(2024, 3, 1, 9, 15, 0, 125, DateTimeKind.Utc);
 

@@ -510,6 +510,7 @@ namespace VisuPress.CoreTypes
                             recordInfo.AccountNumber = AccountNumber;
                             recordInfo.Id = tmpRecordData.RecordId;
                             recordInfo.RecordInfoTypeId = tmpRecordData.VisuPressSensorType.Stringified();
+                            recordInfo.OriginalTimeStamp = tmpRecordData.OriginalTimeStamp ?? tmpRecordData.TimeStamp;
                             recordInfo.UniqueRecordFilename =
                                 RecordInfoCore.CreateUniqueRecordFilename(tmpRecordData.TimeStamp,
                                     tmpRecordData.RecordGuid);
@@ -644,7 +645,7 @@ namespace VisuPress.CoreTypes
                                 {
                                     childRecordInfo.RecordFile = fileChildRecord;
                                     childRecordInfo.ParentRecordFileName = parentRecordInfo.RecordFile;
-                                    childRecordInfo.ParentRecordId = parentRecordInfo.ParentRecordId;
+                                    childRecordInfo.ParentRecordId = parentRecordInfo.Id;
                                     childRecordInfo.IsInitialized = true;
                                     // Ohne Read RecordData
                                     if (childRecordInfo.IsRecordFileChanged(fiBasicPropertiesChildRecordFile) ||
@@ -659,6 +660,7 @@ namespace VisuPress.CoreTypes
                                             childRecordInfo.RecordFormatVersion = childrenRecordData.Version;
                                             childRecordInfo.AccountNumber = AccountNumber;
                                             childRecordInfo.Id = childrenRecordData.RecordId;
+                                            childRecordInfo.RecordInfoTypeId = childrenRecordData.VisuPressSensorType.Stringified();
                                             childRecordInfo.UniqueRecordFilename =
                                                 RecordInfoCore.CreateUniqueRecordFilename(childrenRecordData.TimeStamp,
                                                     childrenRecordData.RecordGuid);
@@ -703,7 +705,7 @@ namespace VisuPress.CoreTypes
                             {
                                 childRecordInfo = new RecordInfoCore(fileChildRecord, MasterDataFullDisplayString);
                                 childRecordInfo.ParentRecordFileName = parentRecordInfo.RecordFile;
-                                childRecordInfo.ParentRecordId = parentRecordInfo.ParentRecordId;
+                                childRecordInfo.ParentRecordId = parentRecordInfo.Id;
 
                                 // Ohne Read RecordData
                                 var childrenRecordData =
@@ -714,6 +716,8 @@ namespace VisuPress.CoreTypes
                                     childRecordInfo.RecordFormatVersion = childrenRecordData.Version;
                                     childRecordInfo.AccountNumber = AccountNumber;
                                     childRecordInfo.Id = childrenRecordData.RecordId;
+                                    childRecordInfo.RecordInfoTypeId = childrenRecordData.VisuPressSensorType.Stringified();
+                                    childRecordInfo.OriginalTimeStamp = childrenRecordData.OriginalTimeStamp ?? childrenRecordData.TimeStamp;
                                     childRecordInfo.UniqueRecordFilename =
                                         RecordInfoCore.CreateUniqueRecordFilename(childrenRecordData.TimeStamp,
                                             childrenRecordData.RecordGuid);
