@@ -45,8 +45,9 @@ namespace Helpers
         public void Connect(string pipeName, TCallbackInterface callback, int sendTimeoutInMS = 5000, int ReceivedTimeoutInMS = 15000)
         {
             // Both limits are 10 MB, and the buffer size must not be smaller than the maximum
-            // message size on a buffered binding. Only the client binding sets them, while the
-            // host uses the binding defaults.
+            // message size on a buffered binding; the reader quotas let arrays (raw pixels) of that
+            // size through. Only the client binding sets them, while the host uses the binding
+            // defaults.
             long maxMsgSize = 1024 * 1024 * 10;
             int bufferSize = 1024 * 1024 * 10;
             var binding = new NetNamedPipeBinding
@@ -54,7 +55,8 @@ namespace Helpers
                 SendTimeout = TimeSpan.FromMilliseconds(sendTimeoutInMS),
                 ReceiveTimeout = TimeSpan.FromMilliseconds(ReceivedTimeoutInMS),
                 MaxReceivedMessageSize = maxMsgSize, // 10 MB
-                MaxBufferSize = bufferSize
+                MaxBufferSize = bufferSize,
+                ReaderQuotas = { MaxArrayLength = bufferSize }
             };
 
             var address = new EndpointAddress($"net.pipe://localhost/{pipeName}");

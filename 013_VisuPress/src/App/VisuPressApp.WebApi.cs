@@ -176,13 +176,19 @@ namespace VisuPress
                     recordFiles.AddRange(Directory.GetDirectories(customerFolders[index]).SelectMany(parentFolder => Directory.GetFiles(parentFolder, "*" + recordExtension)));
                     foreach (string recordFile in recordFiles)
                     {
-                        if (!overwriteExisting && storedRecords.Any(record => record.Id == Path.GetFileNameWithoutExtension(recordFile)))
+                        // the server knows a record by the record id and parent record id of its meta info
+                        RecordDataMetaInfo metaInfo = await RecordDataMetaInfoReader.LoadRecordFromBinaryFile<RecordDataMetaInfo>(recordFile);
+                        if (metaInfo == null)
+                        {
+                            bResult = false;
+                            continue;
+                        }
+                        if (!overwriteExisting && storedRecords.Any(record => record.Id == metaInfo.RecordId))
                         {
                             continue;
                         }
-                        string parentFolder = Path.GetDirectoryName(recordFile);
-                        string parentPath = (parentFolder == customerFolders[index]) ? "" : Path.GetFileName(parentFolder) + "/";
-                        bResult &= await RecordDataWebAPIClient.Http_PutCustomerRecordAsync(customer.AccountNumber + "/" + parentPath + Path.GetFileNameWithoutExtension(recordFile), recordFile);
+                        string parentPath = string.IsNullOrEmpty(metaInfo.ParentRecordId) ? "" : metaInfo.ParentRecordId + "/";
+                        bResult &= await RecordDataWebAPIClient.Http_PutCustomerRecordAsync(customer.AccountNumber + "/" + parentPath + metaInfo.RecordId, recordFile);
                     }
                     if (percentProgressed != null)
                     {
