@@ -17,11 +17,12 @@ namespace VisuPress
         /// <summary>
         /// The infos of the records in the master data's folder as CreateRecordInfoList reads them
         /// (writing the info file of a record that has none), each parent followed by the child
-        /// records of its subfolder.
+        /// records of its subfolder. The master data's HasRecords answers from this reading.
         /// </summary>
         public static async Task<List<RecordInfoCore>> ReadLocalRecordInfosAsync(HumanPatientDataCore masterData, bool forceFullReadMetaInfo = false)
         {
             await masterData.CreateRecordInfoList(forceFullReadMetaInfo);
+            masterData.RecordFiles = masterData.RecordInfoList.Select(r => r.RecordFile).ToList();
             var infos = new List<RecordInfoCore>();
             foreach (RecordInfoCore parent in masterData.RecordInfoList)
             {

@@ -292,8 +292,7 @@ namespace VisuPress.PlantaPress
             {
                 if (showWaitScreen)
                     await ShowElementWaitScreen(waitScreenCtrl, GetPageStringResource("WaitScreenMsg_ReadRecordList"));
-                List<RecordInfo> records = await ReadRecordListAsync(VisuPressSensorType.PlantaPress);
-                RecordList = records;
+                RecordList = await ReadRecordListAsync(VisuPressSensorType.PlantaPress);
                 NotifyPropertyChanged(nameof(RecordList));
                 return true;
             }

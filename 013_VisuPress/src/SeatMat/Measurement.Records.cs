@@ -72,7 +72,6 @@ namespace VisuPress.SeatMat
             try
             {
                 RecordList = await ReadRecordListAsync(VisuPressSensorType.SeatMat, bForceFullReadMetaInfo);
-                CurrentMasterData.RecordFiles = CurrentMasterData.RecordInfoList.Select(r => r.RecordFile).ToList();
                 return true;
             }
             catch (Exception ex)
