@@ -183,6 +183,8 @@ namespace VisuPress.Desktop.Tests
         public async Task DownloadThatTheDeviceBreaksOffEndsUnsuccessfully()
         {
             DeviceFileInfo file = await RecordAsync();
+            // frames far enough apart that the record is taken away while it is still streamed
+            m_hub.RecordStreamIntervalInMs = 50;
 
             var download = await DownloadAsync(file, (s, idx, name, percent) => { lock (m_client.Files) { m_client.Files.Remove(file.FilePathDevice); } return Task.FromResult(0); });
 
