@@ -1,5 +1,6 @@
 // Stand-in for the Direct2DControl of the Direct2D-in-WPF host: a WPF element that holds a Scene,
 // keeps a back buffer (render target) of its own pixel size and lets the scene draw on it.
+using System;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.WindowsAPICodePack.DirectX.Direct2D1;
@@ -79,7 +80,7 @@ namespace Direct2D
 
             m_SceneLeft = false;
             m_RenderTarget = CreateBackBuffer();
-            if (!m_Scene.IsDisposed && m_RenderTarget != null)
+            if (!m_Scene.IsDisposed)
                 m_Scene.Reenter(m_Factory, m_RenderTarget);
             InvalidateVisual();
         }
@@ -97,12 +98,10 @@ namespace Direct2D
                 m_Scene.Render();
         }
 
-        /// <summary>An element of no pixels (e.g. collapsed) has no surface to draw on: no render target.</summary>
+        /// <summary>A surface has at least one pixel each way, also for an element of no size (e.g. collapsed).</summary>
         private RenderTarget CreateBackBuffer()
         {
-            if ((uint)ActualWidth == 0 || (uint)ActualHeight == 0)
-                return null;
-            return new RenderTarget(new SizeU((uint)ActualWidth, (uint)ActualHeight));
+            return new RenderTarget(new SizeU(Math.Max(1u, (uint)ActualWidth), Math.Max(1u, (uint)ActualHeight)));
         }
     }
 }

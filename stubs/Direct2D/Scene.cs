@@ -67,9 +67,6 @@ namespace Direct2D
         internal void Attach(Direct2DControl host, D2DFactory factory, RenderTarget renderTarget)
         {
             m_Host = host;
-            // a host without a surface hands over the resources once it has one
-            if (renderTarget == null)
-                return;
             m_Factory = factory;
             m_RenderTarget = renderTarget;
             OnCreateResources();
