@@ -213,12 +213,15 @@ namespace VisuPress.PlantaPress
         internal async void CloseLiveViewButton_Click(object sender, RoutedEventArgs e)
         {
             await SetCurrentMode(VisualizationMode.None);
+            // the start view lists the records saved meanwhile
+            await LoadDBRecordList();
         }
 
         internal async void CloseRecordButton_Click(object sender, RoutedEventArgs e)
         {
             await SetCurrentMode(VisualizationMode.None);
             await FreeCurrentRecordAndPlaySyncAndAnalyseData();
+            await LoadDBRecordList();
         }
 
         private void TaraButton_Click(object sender, RoutedEventArgs e)

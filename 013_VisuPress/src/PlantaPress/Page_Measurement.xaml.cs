@@ -55,6 +55,8 @@ namespace VisuPress.PlantaPress
                 // then only covers the remaining files of this run, not later runs.
                 VPResX.Settings.Default.DontShowAgain_SaveRecordOverwrite = false;
                 VPResX.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult = 0;
+                // The files are saved, not opened as the record just made (DoStopRunningRecord).
+                UserChoiceOpenJustDownloadedFile = false;
 
                 if (ConnectionManager != null && ConnectionManager.Connection.CurrentConnectedDeviceSet != null && lstDeviceFileInfos != null)
                 {
