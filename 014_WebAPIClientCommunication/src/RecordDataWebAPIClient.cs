@@ -42,7 +42,8 @@ namespace WebAPIClientCommunication
         }
 
         /// <summary>
-        /// The infos of all records of a customer, null when the list could not be read.
+        /// The infos of all records of a customer, child records included, null when the list could
+        /// not be read.
         /// </summary>
         public async Task<List<RecordInfoCore>> Http_GetCustomerRecordInfosAsync(string customerId)
         {
@@ -59,6 +60,17 @@ namespace WebAPIClientCommunication
                 if (recordInfo != null)
                 {
                     recordInfos.Add(recordInfo);
+                }
+                // the server's list holds the top-level records; each one lists its child records
+                List<RecordShortInfo> childRecords = await GetAsync<List<RecordShortInfo>>(Uri.EscapeDataString(customerId) + "/records/" +
+                    Uri.EscapeDataString(record.Id) + "/childrecords").ConfigureAwait(false);
+                foreach (RecordShortInfo childRecord in childRecords ?? new List<RecordShortInfo>())
+                {
+                    RecordInfoCore childRecordInfo = await Http_GetCustomerChildRecordInfoAsync(customerId, record.Id, childRecord.Id).ConfigureAwait(false);
+                    if (childRecordInfo != null)
+                    {
+                        recordInfos.Add(childRecordInfo);
+                    }
                 }
             }
             return recordInfos;

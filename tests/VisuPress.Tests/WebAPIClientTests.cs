@@ -110,6 +110,9 @@ namespace VisuPress.Tests
             Assert.Equal(child.RecordId, childInfo.Id);
             Assert.Equal(parent.RecordId, childInfo.ParentRecordId);
             Assert.True(childInfo.IsChildRecord);
+
+            // the record list holds the child record too
+            Assert.Equal(new[] { parent.RecordId, child.RecordId }, (await client.Http_GetCustomerRecordInfosAsync("K-3")).Select(info => info.Id));
         }
 
         [Fact]
