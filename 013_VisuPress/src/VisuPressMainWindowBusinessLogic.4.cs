@@ -40,7 +40,9 @@ namespace VisuPress
                             // The record's parent folder name must be the patient's Guid; any
                             // other folder name throws a FormatException and the file is silently
                             // ignored.
-                            var id = new Guid(directory.Name);
+                            // The reference instance of a comparison opens it for the comparison's customer.
+                            var id = VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording
+                                ? VisuPressApp.ComparisionMasterDataId : new Guid(directory.Name);
                             var dataset = (HumanPatientData)CurrentMasterDataCollection.GetDataById(id);
                             if (dataset != null)
                             {

@@ -1,4 +1,6 @@
 using System.Globalization;
+using System.IO;
+using System.Runtime.Serialization;
 using System.Threading;
 using Talmevio.AppConstructionKit.AppControls;
 using VisuPress.CoreTypes;
@@ -51,17 +53,19 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
-        public void ReferenceMarkerItem_TypedCloneKeepsFrameAndData()
+        public void ReferenceMarkerItem_CrossesTheComparisionPipeWithItsFrameAndData()
         {
-            ReferenceMarkerItem marker = Marker(3f, "N");
+            // the pipe between the comparison's instances serializes by data contract
+            var serializer = new DataContractSerializer(typeof(ReferenceMarkerItem));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, Marker(3f, "N"));
+            stream.Position = 0;
 
-            ReferenceMarkerItem clone = marker.TypedClone();
+            var received = (ReferenceMarkerItem)serializer.ReadObject(stream);
 
-            Assert.NotSame(marker, clone);
-            Assert.Equal(marker.Id, clone.Id);
-            Assert.Equal(4, clone.FrameIndex);
-            Assert.Equal(3f, clone.SensorValue);
-            Assert.Equal("#1", clone.Label);
+            Assert.Equal(4, received.FrameIndex);
+            Assert.Equal(3f, received.SensorValue);
+            Assert.Equal("#1", received.Label);
         }
     }
 }

@@ -135,8 +135,9 @@ namespace VisuPress
                 ThisInstanceComparisionType = VisuPressComparisionInstanceType.CurrentRecording;
                 m_ComparisionIpc = new ComparisionIpc(LocalIpcHub.GetPipeName(m_ComparisionSessionId, VisuPressComparisionInstanceType.CurrentRecording), true, m_ComparisionHub);
 
-                string referenceRecordFile = Path.Combine(GeneralSettings.GetVisuPressDatabaseFolder(), masterDataId.ToString(),
-                    Path.GetFileNameWithoutExtension(referenceRecording.RecordFile ?? referenceRecording.Id) + GeneralSettings.GetVisuPressRecordDataFileExtension());
+                // the record's own file (a child record lies in its parent's folder); a record of the database server by its id
+                string referenceRecordFile = referenceRecording.RecordFile ?? Path.Combine(GeneralSettings.GetVisuPressDatabaseFolder(), masterDataId.ToString(),
+                    referenceRecording.Id + GeneralSettings.GetVisuPressRecordDataFileExtension());
                 Process.Start(new ProcessStartInfo(Assembly_Location, "\"" + referenceRecordFile + "\" " + ComparisionArgument + " " + m_ComparisionSessionId));
                 IsComparisionModeRunning = true;
                 _ = ConnectComparisionReference(m_ComparisionIpc);

@@ -9,6 +9,7 @@ namespace Talmevio.AppConstructionKit.AppControls {
 	/// </summary>
 	[DataContract(Name = "ReferenceMarkerItem")]
 	public class ReferenceMarkerItem : RemarkItem {
+		[DataMember(Name = "FrameIndex")]
 		private int m_FrameIndex = -1;
 
 		#region Constructors
