@@ -41,7 +41,7 @@ namespace VisuPress
                             // other folder name throws a FormatException and the file is silently
                             // ignored.
                             // The reference instance of a comparison opens it for the comparison's customer.
-                            var id = VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording
+                            var id = VisuPressApp.IsComparisionModeRunning && VisuPressApp.ThisInstanceComparisionType == VisuPressComparisionInstanceType.ReferenceRecording
                                 ? VisuPressApp.ComparisionMasterDataId : new Guid(directory.Name);
                             var dataset = (HumanPatientData)CurrentMasterDataCollection.GetDataById(id);
                             if (dataset != null)
