@@ -271,6 +271,17 @@ namespace VisuPress
         }
 
         /// <summary>
+        /// Deletes a stored record by its info: on the database server, or its files; true when it
+        /// is gone.
+        /// </summary>
+        protected async Task<bool> DeleteStoredRecordAsync(RecordInfoCore record)
+        {
+            if (VisuPressApp.UseDataBaseServer)
+                return await VisuPressApp.RecordDataWebAPIClient.Http_DeleteCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
+            return record.RecordFile != null && await DeleteRecordFilesAsync(record.RecordFile);
+        }
+
+        /// <summary>
         /// Deletes a stored record file and the record info file kept beside it; true when the
         /// record file is gone.
         /// </summary>

@@ -913,10 +913,7 @@ namespace VisuPress.PlantaPress
             // Each record is deleted by its own info.
             foreach (RecordInfoCore record in records)
             {
-                if (VisuPressApp.UseDataBaseServer)
-                    await VisuPressApp.RecordDataWebAPIClient.Http_DeleteCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
-                else if (record.RecordFile != null)
-                    await DeleteRecordFilesAsync(record.RecordFile);
+                await DeleteStoredRecordAsync(record);
                 if (CurrentDataRecord != null && CurrentDataRecord.RecordId == record.Id)
                     await FreeCurrentRecordAndPlaySyncAndAnalyseData();
             }

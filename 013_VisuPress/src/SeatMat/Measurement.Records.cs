@@ -173,20 +173,7 @@ namespace VisuPress.SeatMat
 
             bool bAllDeleted = true;
             foreach (var record in lstRecords)
-            {
-                if (VisuPressApp.UseDataBaseServer)
-                {
-                    bAllDeleted &= await VisuPressApp.RecordDataWebAPIClient.Http_DeleteCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
-                    continue;
-                }
-                string recordFile = record.RecordFile ?? CurrentMasterData?.RecordInfoList.FirstOrDefault(r => r.Id == record.Id)?.RecordFile;
-                if (recordFile == null)
-                {
-                    bAllDeleted = false;
-                    continue;
-                }
-                bAllDeleted &= await DeleteRecordFilesAsync(recordFile);
-            }
+                bAllDeleted &= await DeleteStoredRecordAsync(record);
             return bAllDeleted;
         }
         #endregion
