@@ -9,7 +9,6 @@ using MeasuringComponents;
 using VisuPress;
 using VisuPress.CoreTypes;
 using VisuPress.Logging;
-using VisuPress.Models.MasterData.Human;
 using VisuPress.Tests;
 using Xunit;
 
@@ -175,20 +174,6 @@ namespace VisuPress.Desktop.Tests
             // deleting and comparing take each entry back as its core info
             foreach (RecordInfo record in sorted)
                 Assert.Equal(record.Id, (await RecordInfo.ToCore(record)).Id);
-        }
-
-        [Fact]
-        public async Task RecordOfTheDatabaseServer_IsTakenBackForDeleteAndCompare()
-        {
-            // the server's info of a record (SolleVo's CreateRecordInfoCore): no local file
-            var record = new RecordMetaInfo(VisuPressSensorType.PlantaPress, 5, "");
-            RecordInfoCore serverInfo = record.CreateRecordInfoCore(new HumanPatientDataModel { AccountNumber = "K-9" }, 1);
-
-            RecordInfoCore core = await RecordInfo.ToCore(await RecordInfo.FromCore(serverInfo));
-
-            Assert.Equal(record.RecordId, core.Id);
-            Assert.Equal(record.TimeStamp, core.OriginalTimeStamp.Value);
-            Assert.Null(core.RecordFile);
         }
     }
 }

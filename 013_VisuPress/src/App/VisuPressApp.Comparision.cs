@@ -135,8 +135,8 @@ namespace VisuPress
                 ThisInstanceComparisionType = VisuPressComparisionInstanceType.CurrentRecording;
                 m_ComparisionIpc = new ComparisionIpc(LocalIpcHub.GetPipeName(m_ComparisionSessionId, VisuPressComparisionInstanceType.CurrentRecording), true, m_ComparisionHub);
 
-                // the record's own file (a child record lies in its parent's folder); a record of the database server by its id
-                string referenceRecordFile = referenceRecording.RecordFile ?? Path.Combine(GeneralSettings.GetVisuPressDatabaseFolder(), masterDataId.ToString(),
+                // a local record by its own file (a child record lies in its parent's folder); a record of the database server by its id
+                string referenceRecordFile = !UseDataBaseServer ? referenceRecording.RecordFile : Path.Combine(GeneralSettings.GetVisuPressDatabaseFolder(), masterDataId.ToString(),
                     referenceRecording.Id + GeneralSettings.GetVisuPressRecordDataFileExtension());
                 Process.Start(new ProcessStartInfo(Assembly_Location, "\"" + referenceRecordFile + "\" " + ComparisionArgument + " " + m_ComparisionSessionId));
                 IsComparisionModeRunning = true;

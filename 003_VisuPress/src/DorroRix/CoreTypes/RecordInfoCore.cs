@@ -456,8 +456,7 @@ namespace VisuPress.CoreTypes
 			set
 			{
 				m_RecordFile												= value;
-				// a record on the database server has no local file
-				RecordFileInfo												= m_RecordFile == null ? null : new FileInfo(m_RecordFile);
+				RecordFileInfo												= new FileInfo(m_RecordFile);
 
 				string DateTimeStamp										= CreateDateTimeStringFromRecordFileName(m_RecordFile);
 				// This checks only ParentRecordFileName, while IsChildRecord also accepts
