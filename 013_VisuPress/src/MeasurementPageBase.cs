@@ -270,6 +270,25 @@ namespace VisuPress
             return tmpFile;
         }
 
+        /// <summary>Loads a record file and makes it the page's record; true when it is loaded.</summary>
+        protected abstract Task<bool> LoadRecordFileAsync(string filePath);
+
+        /// <summary>Loads a record of the database server through a temporary file (LoadRecordFileAsync).</summary>
+        protected async Task<bool> LoadServerRecordAsync(RecordInfo record)
+        {
+            string tmpFile = await GetServerRecordFileAsync(record);
+            if (tmpFile == null)
+                return false;
+            try
+            {
+                return await LoadRecordFileAsync(tmpFile);
+            }
+            finally
+            {
+                File.Delete(tmpFile);
+            }
+        }
+
         /// <summary>
         /// Deletes a stored record by its info: on the database server, or its files; true when it
         /// is gone.

@@ -817,7 +817,7 @@ namespace VisuPress.PlantaPress
         #region Records
 
         /// <summary>Loads a record file of the master data and plays it.</summary>
-        protected async Task<bool> LoadRecordFileAsync(string filePath)
+        protected override async Task<bool> LoadRecordFileAsync(string filePath)
         {
             PlantaPressDataRecord record = await MatrixSensorDataRecordBase.LoadRecordDataAsync<PlantaPressDataRecord>(filePath);
             if (record == null)
@@ -827,22 +827,6 @@ namespace VisuPress.PlantaPress
             m_strCurrentLoadedRecordFile = Path.GetFileName(filePath);
             CurrentLoadedRecordDescription = record.RecordDescription;
             return await SetCurrentMode(VisualizationMode.Play) == VisualizationMode.Play;
-        }
-
-        /// <summary>Loads a record of the database server (through a temporary file) and plays it.</summary>
-        protected async Task<bool> LoadServerRecordAsync(RecordInfo record)
-        {
-            string tmpFile = await GetServerRecordFileAsync(record);
-            if (tmpFile == null)
-                return false;
-            try
-            {
-                return await LoadRecordFileAsync(tmpFile);
-            }
-            finally
-            {
-                File.Delete(tmpFile);
-            }
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace VisuPress.PlantaPress
     /// the page's jobs (connection, live view, recording, device records, download, play, analysis)
     /// and the parts of those jobs that need no control of the page's view.
     /// </summary>
-    public class PlantaPressPageBase : MeasurementPageBase
+    public abstract class PlantaPressPageBase : MeasurementPageBase
     {
         /// <summary>Name prefix of the records a PlantaPress insole writes to its flash storage.</summary>
         public const string PLANTAPRESS_RECORDFILENAMEPREFIX = "PP_";

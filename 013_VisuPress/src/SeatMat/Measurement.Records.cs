@@ -146,9 +146,8 @@ namespace VisuPress.SeatMat
         {
             string recordFile = recordInfo.RecordFile;
             if (string.IsNullOrEmpty(recordFile) && CurrentMasterData != null && recordInfo.Id != null)
-                recordFile = VisuPressApp.UseDataBaseServer ? await GetServerRecordFileAsync(recordInfo)
-                    : CurrentMasterData.RecordInfoList.FirstOrDefault(r => r.Id == recordInfo.Id)?.RecordFile;
-            if (await LoadRecordFileAsync(recordFile))
+                recordFile = CurrentMasterData.RecordInfoList.FirstOrDefault(r => r.Id == recordInfo.Id)?.RecordFile;
+            if (VisuPressApp.UseDataBaseServer ? await LoadServerRecordAsync(recordInfo) : await LoadRecordFileAsync(recordFile))
             {
                 StartViewPage_Visibility = Visibility.Collapsed;
                 return await SetCurrentMode(VisualizationMode.Play) == VisualizationMode.Play;
@@ -182,7 +181,7 @@ namespace VisuPress.SeatMat
         /// <summary>
         /// Loads a seat-mat record file and makes it the current record.
         /// </summary>
-        private async Task<bool> LoadRecordFileAsync(string recordFilePath)
+        protected override async Task<bool> LoadRecordFileAsync(string recordFilePath)
         {
             var record = await MatrixSensorDataRecordBase.LoadRecordDataAsync<SeatMatDataRecord>(recordFilePath);
             if (record == null || record.StreamCount == 0)
