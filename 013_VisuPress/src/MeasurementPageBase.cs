@@ -297,7 +297,7 @@ namespace VisuPress
         {
             if (VisuPressApp.UseDataBaseServer)
                 return await VisuPressApp.RecordDataWebAPIClient.Http_DeleteCustomerRecordAsync(ServerRecordPath(record.ParentRecordId, record.Id));
-            return record.RecordFile != null && await DeleteRecordFilesAsync(record.RecordFile);
+            return await DeleteRecordFilesAsync(record.RecordFile);
         }
 
         /// <summary>
