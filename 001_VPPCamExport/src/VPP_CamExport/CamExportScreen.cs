@@ -53,6 +53,8 @@ namespace VPP_CamExport
     #region ressource handling
     // handling language changes within plugin
     private List<string> m_lstAddedTranslationDictionaries = new List<string>();
+    private Dictionary<string, System.Windows.ResourceDictionary> m_dictAddedTranslationDictionaries =
+                                        new Dictionary<string, System.Windows.ResourceDictionary>();
 
     protected readonly string AssemblyName =
                        System.Reflection.Assembly.GetCallingAssembly().GetName().Name;
@@ -110,8 +112,8 @@ namespace VPP_CamExport
         System.Windows.ResourceDictionary dict = new System.Windows.ResourceDictionary();
 
         // Each language is merged into the application resources only once. m_RM is reset on every
-        // culture change, but this list is not, so switching back to a language does not add its
-        // dictionary a second time.
+        // culture change, but this list is not, so switching back to a language moves its existing
+        // dictionary to the end instead of adding it a second time.
         if (!m_lstAddedTranslationDictionaries.Exists(it => it == CurrentSelectedLanguage.Name))
         {
           // load strings for msg boxes of this class
@@ -129,7 +131,15 @@ namespace VPP_CamExport
             }
           }
           m_lstAddedTranslationDictionaries.Add(CurrentSelectedLanguage.Name);
+          m_dictAddedTranslationDictionaries[CurrentSelectedLanguage.Name] = dict;
           Application.Current.Resources.MergedDictionaries.Add(dict);
+        }
+        else if (m_dictAddedTranslationDictionaries.TryGetValue(CurrentSelectedLanguage.Name,
+                                                                 out System.Windows.ResourceDictionary addedDict))
+        {
+          // merged last, so this language wins the lookups again
+          Application.Current.Resources.MergedDictionaries.Remove(addedDict);
+          Application.Current.Resources.MergedDictionaries.Add(addedDict);
         }
       }
     }
