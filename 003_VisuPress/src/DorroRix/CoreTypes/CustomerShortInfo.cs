@@ -132,9 +132,8 @@ namespace VisuPress.CoreTypes
                 {
                     timezoneOffset = TimeSpan.FromHours(double.Parse(writtenHours) * -1) + TimeSpan.FromMinutes(double.Parse(writtenMinutes) * -1);
                 }
-                // The UTC milliseconds are taken as clock time at the written offset rather than
-                // shifted into it.
-                DateTimeOffset dateTimeOffset = new DateTimeOffset(DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(strTimestamp)).DateTime, timezoneOffset);
+                // The UTC milliseconds are shifted into the written offset.
+                DateTimeOffset dateTimeOffset = DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(strTimestamp)).ToOffset(timezoneOffset);
                 strDateTime = dateTimeOffset.ToString("O");     // roundtrip pattern for ISO 8601
                 // Parsing the "O" text with RoundtripKind turns the offset value into a local-kind
                 // DateTime.
