@@ -75,6 +75,12 @@ namespace VisuPress.CoreTypes
             m_Blue = 0;
             m_bIsInitialized = true;
         }
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            m_Label = "";
+            m_dictClientMacAddressList = new Dictionary<int, PhysicalAddress>();
+        }
         public bool IsInitialized
         {
             get
@@ -164,9 +170,9 @@ namespace VisuPress.CoreTypes
                     Init();
                     return false;
                 }
-                // Empty entries are removed, so an empty value such as "TXT;;RGB" shifts every
-                // later name/value pair by one.
-                string[] strTokens = stringDictionary.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                // Empty entries are kept, so an empty value such as "TXT;;RGB" keeps every
+                // later name/value pair in place.
+                string[] strTokens = stringDictionary.Split(new string[] { ";" }, StringSplitOptions.None);
                 if (strTokens == null || strTokens.Length == 0)
                 {
                     Init();
