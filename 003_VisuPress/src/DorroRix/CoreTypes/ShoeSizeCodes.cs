@@ -9,7 +9,7 @@ namespace VisuPress.CoreTypes
     /// <summary>
     /// Left and right size codes; -1 means no code for that side.
     /// </summary>
-    public class ShoeSizeCodes
+    public class ShoeSizeCodes : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         protected void NotifyPropertyChanged([CallerMemberName] string propertyName = null)
