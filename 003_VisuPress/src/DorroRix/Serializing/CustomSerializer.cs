@@ -123,7 +123,7 @@ namespace VisuPress.Serializing
         /// </summary>
         public async Task<T> LoadFromFile<T>(string folder, string file)
         {
-            object objRes = null;
+            object objRes = default(T);
             try
             {
                 if (!Directory.Exists(folder))
@@ -220,9 +220,9 @@ namespace VisuPress.Serializing
             }
 
 
-            // The dirty flag is cleared even when the write returned false, but not when an
+            // The dirty flag is cleared only when the write succeeded, and not when an
             // exception was caught above.
-            if (dataToSave is IDirtyFlag)
+            if (bRes && dataToSave is IDirtyFlag)
             {
                 ((IDirtyFlag)dataToSave).IsDirty = false;
             }
@@ -382,7 +382,7 @@ namespace VisuPress.Serializing
         public static async Task<T> LoadFromFile<T>(string filepath, bool fromBinary = false, bool doDecompress = false, bool bUseISO8601DateTime = UseISO8601DateTime)
         {
 
-            object objRes = null;
+            object objRes = default(T);
 
             try
             {
