@@ -147,9 +147,8 @@ namespace VisuPress.CoreTypes
         {
             // A record counts as a child if either parent reference is set.
             get { return !string.IsNullOrEmpty(ParentRecordFileName) || !string.IsNullOrEmpty(ParentRecordId); }
-            // Setting this to false clears only the file name. If a parent id is still set, the
-            // record stays a child.
-            set { if (!value) { ParentRecordFileName = ""; } }
+            // Setting this to false clears both parent references.
+            set { if (!value) { ParentRecordFileName = ""; ParentRecordId = ""; } }
         }
 
         /// <summary>
