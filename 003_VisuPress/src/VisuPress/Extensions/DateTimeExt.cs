@@ -42,14 +42,14 @@ namespace VisuPress.Extensions
 
         public static DateTimeOffset AsUniversalTime(this DateTimeOffset dateTimeToConvert)
         {
-            // Ticks hold the clock time without its offset, so pinning the offset to zero reads
-            // the wall-clock time as UTC.
-            return new DateTimeOffset(dateTimeToConvert.Ticks, TimeSpan.FromTicks(0)).ToUniversalTime();
+            // Ticks hold the clock time without its offset, so the original offset is kept to
+            // convert the same instant.
+            return new DateTimeOffset(dateTimeToConvert.Ticks, dateTimeToConvert.Offset).ToUniversalTime();
         }
 
         public static DateTimeOffset AsLocalTime(this DateTimeOffset dateTimeToConvert)
         {
-            return new DateTimeOffset(dateTimeToConvert.Ticks, TimeSpan.FromTicks(0)).ToLocalTime();
+            return new DateTimeOffset(dateTimeToConvert.Ticks, dateTimeToConvert.Offset).ToLocalTime();
         }
 
         /// <summary>
@@ -165,6 +165,9 @@ namespace VisuPress.Extensions
         public static int GetCalendarWeek(this DateTime dt)
         {
             CultureInfo ci = new CultureInfo("de-DE", false);
+            DayOfWeek day = ci.Calendar.GetDayOfWeek(dt);
+            if (day >= DayOfWeek.Monday && day <= DayOfWeek.Wednesday)
+                dt = dt.AddDays(3);
             return ci.Calendar.GetWeekOfYear(dt, ci.DateTimeFormat.CalendarWeekRule, ci.DateTimeFormat.FirstDayOfWeek);
         }
     }
