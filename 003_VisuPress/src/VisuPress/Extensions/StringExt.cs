@@ -15,15 +15,15 @@ namespace VisuPress.Extensions
         /// <returns>Null if the string parameter is not a valid timestamp</returns>
         public static DateTime? ToExactUtcDateTime(this String exactUtcTimestampString)
         {
-            // Every "-" becomes ":" and "UTC" becomes "Z", so "UTC-00:15" turns into "Z:00:15"
-            // before the exact pattern is applied. A null string throws here instead of returning
-            // null.
-            var dt = exactUtcTimestampString.Replace("-", ":").Replace("UTC", "Z");
+            // "UTC" becomes "Z", so "UTC-00:15" turns into "Z-00:15" before the exact patterns are
+            // applied; the file-name form "23-59-59" has a pattern of its own. A null string
+            // throws here instead of returning null.
+            var dt = exactUtcTimestampString.Replace("UTC", "Z");
 
             DateTimeOffset exactDate = DateTimeOffset.MinValue;
 
 
-            if (DateTimeOffset.TryParseExact(dt, "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff Z", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out exactDate))
+            if (DateTimeOffset.TryParseExact(dt, new[] { "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff \\Zzzz", "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff Z", "dd\\.MM\\.yyyy HH\\-mm\\-ss\\.fff Z" }, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out exactDate))
             {
                 // Returns the parsed DateTime without its offset, so the offset information is
                 // dropped.
@@ -43,12 +43,12 @@ namespace VisuPress.Extensions
         /// <returns>Null if the string parameter is not a valid timestamp</returns>
         public static DateTimeOffset? ToExactUtcDateTimeOffset(this String exactUtcTimestampString)
         {
-            var dt = exactUtcTimestampString.Replace("-", ":").Replace("UTC", "Z");
+            var dt = exactUtcTimestampString.Replace("UTC", "Z");
 
             DateTimeOffset exactDate = DateTimeOffset.MinValue;
 
 
-            if (DateTimeOffset.TryParseExact(dt, "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff Z", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out exactDate))
+            if (DateTimeOffset.TryParseExact(dt, new[] { "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff \\Zzzz", "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff Z", "dd\\.MM\\.yyyy HH\\-mm\\-ss\\.fff Z" }, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out exactDate))
             {
                 return exactDate;
             }
@@ -74,15 +74,15 @@ namespace VisuPress.Extensions
                 bool bNegativ = false;
                 if(offsetIndex == -1)
                 {
-                    // Without a "+", the first "-" is taken as the offset sign. For a negative
-                    // millisecond value this splits the number at its own sign.
-                    offsetIndex = dt1.IndexOf("-");
+                    // Without a "+", the last "-" after the first character is taken as the offset
+                    // sign, so the sign of a negative millisecond value is kept.
+                    offsetIndex = dt1.LastIndexOf("-");
                     bNegativ = true;
                 }
 
                 var hours = "00";
                 var mins = "00";
-                if(offsetIndex != -1)
+                if(offsetIndex > 0)
                 {
                     hours = dt1.Substring(offsetIndex + 1, 2);
                     // Minutes are everything after the two hour digits. For example, "+0130" gives
@@ -98,9 +98,9 @@ namespace VisuPress.Extensions
                     offset2 = TimeSpan.FromHours(double.Parse(hours) * -1.0) + TimeSpan.FromMinutes(double.Parse(mins) * -1.0);
                 }
 
-                // The UTC instant is combined with the offset as if it were local wall time.
-                // "/Date(0+0100)/" therefore gives midnight at +01:00, not 01:00 at +01:00.
-                var dateTimeOffset = new System.DateTimeOffset(DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(dt1)).DateTime, offset2);
+                // The UTC instant is converted to the given offset.
+                // "/Date(0+0100)/" therefore gives 01:00 at +01:00.
+                var dateTimeOffset = DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(dt1)).ToOffset(offset2);
 
                 strDateTime = dateTimeOffset.ToString("O");
 
