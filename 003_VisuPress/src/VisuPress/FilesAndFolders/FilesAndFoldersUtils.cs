@@ -129,8 +129,8 @@ namespace VisuPress.FilesAndFolders
 		public static List<string> GetFilesWith(string path, string searchPattern,
 			SearchOption searchOption = SearchOption.TopDirectoryOnly)
 		{
-			// Here a single denied subfolder empties the whole result, since the system recursion
-			// below stops on the first UnauthorizedAccessException.
+			// Denied subfolders are skipped by the walk below; only a denied root empties the
+			// result.
 			try
 			{
 				if (!Directory.Exists(path))
@@ -159,9 +159,19 @@ namespace VisuPress.FilesAndFolders
 					return new List<string>();
 				}
 
-				// One system call lists the whole tree; it fails as a whole rather than skipping
-				// denied folders.
-				return Directory.GetFiles(path, searchPattern, SearchOption.AllDirectories).ToList();
+				// Each folder is listed on its own, so a denied folder is skipped and the rest kept.
+				List<string> files = new List<string>();
+				foreach (string dir in new[] { path }.Concat(GetDirectories(path, "*", SearchOption.AllDirectories)))
+				{
+					try
+					{
+						files.AddRange(Directory.GetFiles(dir, searchPattern));
+					}
+					catch (UnauthorizedAccessException)
+					{
+					}
+				}
+				return files;
 			}
 			catch (UnauthorizedAccessException)
 			{
@@ -204,9 +214,20 @@ namespace VisuPress.FilesAndFolders
 					return new List<FileInfo>();
 				}
 
-				DirectoryInfo di = new DirectoryInfo(path);
-				// A denied subfolder anywhere in the tree empties the whole result.
-				return di.GetFiles(searchPattern, SearchOption.AllDirectories).ToList();
+				// Each folder is listed on its own, so a denied folder is skipped and the rest kept.
+				List<FileInfo> files = new List<FileInfo>();
+				foreach (string dir in new[] { path }.Concat(GetDirectories(path, "*", SearchOption.AllDirectories)))
+				{
+					try
+					{
+						DirectoryInfo di = new DirectoryInfo(dir);
+						files.AddRange(di.GetFiles(searchPattern));
+					}
+					catch (UnauthorizedAccessException)
+					{
+					}
+				}
+				return files;
 			}
 			catch (UnauthorizedAccessException)
 			{
