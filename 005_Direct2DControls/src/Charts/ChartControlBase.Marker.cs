@@ -234,7 +234,7 @@ namespace Direct2D.Controls.Charts
             //Berechnung des Rechtecks
             int dataIndexStart = 0;
             //Falls der Startwert im aktuellen Bereich liegt
-            if ((markerArea.StartIndex >= CurrentChartDataStartIndex) && (markerArea.StartIndex < CurrentChartDataEndIndex))
+            if ((markerArea.StartIndex >= CurrentChartDataStartIndex) && (markerArea.StartIndex <= CurrentChartDataEndIndex))
             {
                 dataIndexStart += markerArea.StartIndex - CurrentChartDataStartIndex;
             }
@@ -245,10 +245,8 @@ namespace Direct2D.Controls.Charts
                 return;
             }
 
-            // Defaults to the absolute end index, not an offset from the window start. An end past
-            // the window therefore extends by CurrentChartDataStartIndex whenever that is
-            // non-zero.
-            int dataIndexEnd = CurrentChartDataEndIndex;
+            // Defaults to the window's end index, as an offset from the window start.
+            int dataIndexEnd = CurrentChartDataEndIndex - CurrentChartDataStartIndex;
             //Falls der Endwert im aktuellen Bereich liegt
             if ((markerArea.EndIndex >= CurrentChartDataStartIndex) && (markerArea.EndIndex < CurrentChartDataEndIndex))
             {
