@@ -8,6 +8,7 @@ namespace Direct2D.Controls.Charts
     {
         public virtual void OnPointerPressed(object sender, MouseButtonEventArgs e)
         {
+            IsDragPossible = IsMouseOverDragArea(e.GetPosition(CanvasControl));
             if (IsDragPossible)
                 IsDragging = true;
         }
