@@ -267,8 +267,8 @@ namespace Direct2D.Controls.PressureVisualization {
         public void ShowImage (BitmapSource imageSource) {
             // BitmapSource.Width and Height are in device-independent units. They equal the pixel
             // count only for a 96 DPI source.
-            this.RenderWidth = (int)imageSource.Width;
-            this.RenderHeight = (int)imageSource.Height;
+            this.RenderWidth = imageSource.PixelWidth;
+            this.RenderHeight = imageSource.PixelHeight;
             lock ( this.m_RenderLock ) {
                 // The frame is converted to a byte array inside the lock, so OnRender sees either
                 // the old buffer or the new one in full.
@@ -291,13 +291,14 @@ namespace Direct2D.Controls.PressureVisualization {
         /// <summary>
         /// Draws one frame under the render lock. Pre/post hooks always run unless this is a
         /// clear-only pass. Content is drawn only while rendering is started. Any exception is
-        /// discarded.
+        /// logged.
         /// </summary>
         protected override void OnRender () {
             try {
                 if( !IsReadyToRender ) { return; }
                 lock ( this.m_RenderLock ) {
                     this.DrawingSession.BeginDraw();
+                    try {
                     this.DrawingSession.AntiAliasMode = AntiAliasMode.PerPrimitive;
                     this.DrawingSession.TextAntiAliasMode = TextAntiAliasMode.Aliased;
                     // Transparent cannot go through FromColor, because that would make it opaque
@@ -319,12 +320,17 @@ namespace Direct2D.Controls.PressureVisualization {
                     if( DoClearOnly ) {
                         DoClearOnly = false;
                     }
-                    this.DrawingSession.EndDraw();
-                    // Only passes that reach EndDraw are counted in the redraw rate.
+                    }
+                    finally {
+                        this.DrawingSession.EndDraw();
+                    }
+                    // Only passes that complete without an exception are counted in the redraw rate.
                     this.RedrawRate.Calculate();
                 }
             }
-            catch( Exception ) { }
+            catch( Exception ex ) {
+                Logger.LogException( "OnRender() failed!", ex );
+            }
         }
         /// <summary>
         /// Computed in double precision. For example, (0,0) to (3,4) gives 5.
