@@ -243,7 +243,7 @@ namespace Direct2D.Controls.PressureVisualization {
                 }
 
                 // draw x scale bars
-                if( lineThicknessScale > 0 ) {
+                if( lineThicknessScale > 0 && scaleDistance > 0 ) {
                     // Ticks are placed outward from the centre, so one always sits at the origin.
                     // For a width of 200 and a distance of 50, the ticks fall at 100 and 50, then
                     // 100 and 150. Neither edge gets a tick.
@@ -277,6 +277,7 @@ namespace Direct2D.Controls.PressureVisualization {
 
                 // The cache copies the whole render target at its current pixel size. A resize
                 // needs the cache dropped, which UpdateContent does.
+                if( CoordinateSystemCache != null ) { CoordinateSystemCache.Dispose(); }
                 CoordinateSystemCache = DrawingSession.CreateBitmap( DrawingSession.PixelSize, BitmapProperties );
                 CoordinateSystemCache.CopyFromRenderTarget( DrawingSession, new Point2U( 0, 0 ), new RectU( 0, 0, DrawingSession.PixelSize.Width, DrawingSession.PixelSize.Height ) );
 

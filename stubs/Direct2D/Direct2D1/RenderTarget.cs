@@ -103,7 +103,7 @@ namespace Microsoft.WindowsAPICodePack.DirectX.Direct2D1
     /// <summary>
     /// Bitmap living on a render target; only its pixel size is kept.
     /// </summary>
-    public class D2DBitmap
+    public class D2DBitmap : IDisposable
     {
         private readonly SizeU m_PixelSize;
 
@@ -118,5 +118,7 @@ namespace Microsoft.WindowsAPICodePack.DirectX.Direct2D1
         }
 
         public void CopyFromRenderTarget(RenderTarget renderTarget, Point2U destPoint, RectU srcRect) { }
+
+        public void Dispose() { }
     }
 }
