@@ -303,7 +303,7 @@ namespace Direct2D.Controls.PressureVisualization
                 int iSttIndexOffset = 1;
                 Point2F startPoint = ConvertPixelCoordinate(lstMasspoints[startIndex]);
                 /* Get next valid start point last some n-dummy points after the given start index */
-                for (int i = lstMasspoints.Count - iSttIndexOffset; i >= 0; i--)
+                for (int i = startIndex; i >= 0; i--)
                 {
                     startPoint = ConvertPixelCoordinate(lstMasspoints[i]);
                     if (startPoint.X >= 0.0f && startPoint.Y >= 0.0f)
@@ -328,13 +328,14 @@ namespace Direct2D.Controls.PressureVisualization
                         for (int i = startIndex - iSttIndexOffset; i >= 0; i--)
                         {
                             iNextIndex = i;
-                            if (startPoint.X >= 0.0f && startPoint.Y >= 0.0f)
+                            Point2F nextPoint = ConvertPixelCoordinate(lstMasspoints[i]);
+                            if (nextPoint.X < 0.0f || nextPoint.Y < 0.0f)
                             {
                                 break;
                             }
                             else
                             {
-                                geometrySink.AddLine(ConvertPixelCoordinate(lstMasspoints[i]));
+                                geometrySink.AddLine(nextPoint);
                             }
                         }
 
@@ -368,18 +369,8 @@ namespace Direct2D.Controls.PressureVisualization
         {
             try
             {
-                //Rendering the colored Image
-                uint stride = (uint)RenderSize.Width * 4;
-
-                D2DBitmap bitmap1 = DrawingSession.CreateBitmap(RenderSize, RenderBitmapSource, stride, BitmapProperties);
-
-                DrawingSession.DrawBitmap(bitmap1, 1.0f, BitmapInterpolationMode, new RectF(0, 0, (float)DrawingSession.Size.Width, (float)DrawingSession.Size.Height), new RectF(0, 0, (float)RenderSize.Width, (float)RenderSize.Height));
-
-                if (ShowMasspoints)
-                    RenderMasspoints(MasspointConnectionColor, MasspointConnectionThickness, MasspointRadius);
-
-                // The rotation is set after this frame's drawing, so it applies to the drawing
-                // that follows it on this session, not to what was drawn above.
+                // The rotation is set before this frame's drawing, so it applies to what is drawn
+                // below; a zero angle restores the identity transform.
                 if (RotationAngle != 0.0f)
                 {
                     // The rotation centre is the middle of the drawing surface.
@@ -387,6 +378,21 @@ namespace Direct2D.Controls.PressureVisualization
                     // Matrix3x2F.Rotation takes its angle in degrees.
                     DrawingSession.Transform = Matrix3x2F.Rotation(RotationAngle, rotPoint);
                 }
+                else
+                {
+                    DrawingSession.Transform = Matrix3x2F.Identity;
+                }
+
+                //Rendering the colored Image
+                uint stride = (uint)RenderSize.Width * 4;
+
+                D2DBitmap bitmap1 = DrawingSession.CreateBitmap(RenderSize, RenderBitmapSource, stride, BitmapProperties);
+
+                DrawingSession.DrawBitmap(bitmap1, 1.0f, BitmapInterpolationMode, new RectF(0, 0, (float)DrawingSession.Size.Width, (float)DrawingSession.Size.Height), new RectF(0, 0, (float)RenderSize.Width, (float)RenderSize.Height));
+                bitmap1.Dispose();
+
+                if (ShowMasspoints)
+                    RenderMasspoints(MasspointConnectionColor, MasspointConnectionThickness, MasspointRadius);
             }
             catch (Exception)
             {

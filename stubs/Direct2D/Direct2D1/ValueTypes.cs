@@ -155,6 +155,12 @@ namespace Microsoft.WindowsAPICodePack.DirectX.Direct2D1
         public float M31 { get; set; }
         public float M32 { get; set; }
 
+        /// <summary>The transform that leaves every point in place.</summary>
+        public static Matrix3x2F Identity
+        {
+            get { return new Matrix3x2F() { M11 = 1, M22 = 1 }; }
+        }
+
         /// <summary>
         /// Rotation by <paramref name="angle"/> degrees (clockwise on screen) around <paramref name="center"/>.
         /// </summary>
