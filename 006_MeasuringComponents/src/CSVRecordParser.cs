@@ -287,8 +287,8 @@ namespace MeasuringComponents
                         {
                             // The first field is in microseconds and integer division drops the
                             // remainder: 1500 gives 1 ms.
-                            int msec = Convert.ToInt32(arrExtractedDatafields[nDatafieldIndex]) / 1000; //!!mikro second to milli second
-                            timestamp = new TimeSpan(0, 0, 0, 0, msec);
+                            long msec = Convert.ToInt64(arrExtractedDatafields[nDatafieldIndex]) / 1000; //!!mikro second to milli second
+                            timestamp = TimeSpan.FromTicks(msec * TimeSpan.TicksPerMillisecond);
                             continue;
                         }
                         // Parsed with the current culture. A value outside -32768..32767 or a
