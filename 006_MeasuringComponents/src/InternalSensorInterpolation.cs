@@ -240,6 +240,9 @@ namespace MeasuringComponents
                     // calculate the subpixel offsets
                     float fx = floatX - sensorPositions[nearestSensorIndex * 2];
                     float fy = floatY - sensorPositions[nearestSensorIndex * 2 + 1];
+                    // keep the fractions in [0, 1) by stepping back to the lower neighbour
+                    if (fx < 0) { ix -= 1; fx += 1; }
+                    if (fy < 0) { iy -= 1; fy += 1; }
 
                     // Extract the 4x4 neighborhood around the point for bicubic interpolation
                     float[,] pressurePoints = new float[4, 4];
