@@ -140,7 +140,8 @@ namespace MeasuringComponents.Pressure.GaitAnalysis
                         int Steps = 0;
 
                         // Keeps only runs of at least MinimumAmountSteps consecutive contacts no
-                        // longer than MaximumContactTime. This loop walks the unfiltered Start/End
+                        // longer than MaximumContactTime and no shorter than MinimumContactTime.
+                        // This loop walks the unfiltered Start/End
                         // lists, not Time1/Time2. MaximumContactTime may already have been derived
                         // from the median by TimeDependendContact.
                         if (FilterPara.MinimumAmountSteps != 0 && Time1.Count > 0)
@@ -150,7 +151,7 @@ namespace MeasuringComponents.Pressure.GaitAnalysis
                             for (int i = 0; i < Start.Count; i++)
                             {
                                 TimeSpan duration = (m_arrTimeKeysFrames[End[i]] - m_arrTimeKeysFrames[Start[i]]);
-                                if (duration.TotalMilliseconds > FilterPara.MaximumContactTime)
+                                if (duration.TotalMilliseconds > FilterPara.MaximumContactTime || duration.TotalMilliseconds < FilterPara.MinimumContactTime)
                                     Steps = 0;
                                 else
                                     Steps++;
@@ -465,7 +466,7 @@ namespace MeasuringComponents.Pressure.GaitAnalysis
                                     if (isTargetPeak)
                                     {
                                         isTargetPeak = false;
-                                        for (j = diff_sign_away[i]; j >= diff_sign_towards[i - 1] - 3; j--)
+                                        for (j = diff_sign_away[i]; j > diff_sign_towards[i - 1]; j--)
                                         {
                                             diffLocalMinPressesMins[0] = Math.Abs(Press[j] - Press[j - 1]);
                                             diffLocalMinPressesMins[1] = Math.Abs(Press[j - 1] - Press[j - 2]);
