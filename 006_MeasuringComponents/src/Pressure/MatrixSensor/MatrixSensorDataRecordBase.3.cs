@@ -183,6 +183,9 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                         // front, which keeps their original order in the child. Markers are kept
                         // only if they were created inside the extracted absolute time range;
                         // plain notes are always carried over.
+                        if (parentRecord.RemarkList == null)
+                            parentRecord.RemarkList = new List<RemarkItem>();
+
                         for (int remIdx = parentRecord.RemarkList.Count - 1; remIdx >= 0; remIdx--)
                         {
                             RemarkItem itmRemark = parentRecord.RemarkList[remIdx];
@@ -199,9 +202,6 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                         // Its label number is the note count plus one, so with 3 copied notes it
                         // is labelled "#4".
                         resultChildRecordData.RemarkList.Insert(0, new RemarkItem("#" + (resultChildRecordData.RemarkList.Count + 1).ToString(), strInitialRemarkText));
-
-                        if (parentRecord.RemarkList == null)
-                            parentRecord.RemarkList = new List<RemarkItem>();
 
                         if (parentRecord.IsSensorShapeTransformed)
                         {
@@ -257,6 +257,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 catch (Exception excp)
                 {
                     await Logger.LogExceptionAsync("ExtractChildRecordData() failed!", excp);
+                    resultChildRecordData = null;
                 }
 
                 // A final 100 percent is always reported, even after a failure, so progress
@@ -265,6 +266,9 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 {
                     await percentProgressCallback(100);
                 }
+
+                if (resultChildRecordData == null)
+                    return null;
 
                 resultChildRecordData.AccountNumber = parentRecord.AccountNumber;
                 // The child's own timestamp becomes its original timestamp, so the child does not
@@ -338,12 +342,14 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 }
                 return true;
             }
-            // Setting this to false clears only the parent file name. If a parent id is still set,
-            // the getter keeps returning true.
+            // Setting this to false clears both parent references.
             set
             {
                 if (!value)
+                {
                     ParentRecordFileName = "";
+                    ParentRecordId = "";
+                }
             }
         }
         #endregion
