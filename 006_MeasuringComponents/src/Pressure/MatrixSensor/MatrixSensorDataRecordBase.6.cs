@@ -259,8 +259,8 @@ namespace MeasuringComponents.Pressure.MatrixSensor
             Parallel.For(0, arrPreSensorValues.Length, (x) => arrVisSensorValues[x] = (float)Math.Floor(arrPreSensorValues[x]));
 
             // Tared values come from the threshold set built above; that set is created only when
-            // thresholds exist for this stream, so the loop relies on thresholds being present.
-            float[] arrVisTaredSensorValues = cSensorThresholdParameters.TaraSensorValues(arrVisSensorValues);
+            // thresholds exist for this stream, otherwise the floored raw values are used.
+            float[] arrVisTaredSensorValues = cSensorThresholdParameters?.TaraSensorValues(arrVisSensorValues) ?? arrVisSensorValues;
 
             for (int j = 0; j < visualizerCellCount; j++)
             {
