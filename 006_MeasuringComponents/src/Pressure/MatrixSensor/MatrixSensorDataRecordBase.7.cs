@@ -279,7 +279,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                             arrVisSensorValues[j] = arrSensorValues[j];
                         });
 
-                        var arrValuesTared = taraParameters.TaraSensorValues(arrVisSensorValues);
+                        var arrValuesTared = (taraParameters != null) ? taraParameters.TaraSensorValues(arrVisSensorValues) : arrVisSensorValues;
 
                         for (int j = 0; j < cellCount; j++)
                         {
