@@ -121,10 +121,10 @@ namespace MeasuringComponents.Pressure.MatrixSensor
         }
 
         /// <summary>
-        /// This overload sets neither the visualization count nor the coordinate lists, so the
-        /// count stays 0, every index check fails and the center-of-pressure code returns early.
+        /// This overload sets the visualization count and the coordinate lists like the other one
+        /// and then takes the given gradient.
         /// </summary>
-        public MatrixVisualizationViewSingleton(uint visualizationCount, ColorGradient colorGradient)
+        public MatrixVisualizationViewSingleton(uint visualizationCount, ColorGradient colorGradient) : this(visualizationCount)
         {
             // generate input filter class
             InputFilterScaler = new Scaler(LowCutFilter, HighCutFilter);
@@ -160,9 +160,9 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 // update gradient in visualizers
                 for (int i = 0; i < m_nVisualizationCount; ++i)
                 {
-                    // These loops over m_arrVisualizer need SetVisualizer to have run at least
-                    // once first, since the array stays null until then.
-                    if (m_arrVisualizer[i] != null)
+                    // These loops over m_arrVisualizer skip every slot until SetVisualizer has run
+                    // at least once, since the array stays null until then.
+                    if (m_arrVisualizer != null && m_arrVisualizer[i] != null)
                     {
                         m_arrVisualizer[i].ColorGradient = this.m_ColorGradient;
                     }
@@ -199,7 +199,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 // update visualizers
                 for (int i = 0; i < m_nVisualizationCount; ++i)
                 {
-                    if (m_arrVisualizer[i] != null)
+                    if (m_arrVisualizer != null && m_arrVisualizer[i] != null)
                     {
                         m_arrVisualizer[i].LowCutFilter = this.m_LowFilter;
                     }
@@ -219,7 +219,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 // update visualizers
                 for (int i = 0; i < m_nVisualizationCount; ++i)
                 {
-                    if (m_arrVisualizer[i] != null)
+                    if (m_arrVisualizer != null && m_arrVisualizer[i] != null)
                     {
                         m_arrVisualizer[i].HighCutFilter = this.m_HighFilter;
                     }
@@ -238,7 +238,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 // update visualizer
                 for (int i = 0; i < m_nVisualizationCount; ++i)
                 {
-                    if (m_arrVisualizer[i] != null)
+                    if (m_arrVisualizer != null && m_arrVisualizer[i] != null)
                     {
                         m_arrVisualizer[i].ColorGradient = this.m_ColorGradient;
                     }
@@ -574,11 +574,9 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 return ptDefault;
             }
 
-            int nnumberOfCopVisualizerPair = VisualizationCount / 2;
-
-            // The left visualizer index comes from copIdx times the number of pairs, not copIdx
-            // times 2; the two agree only when there are at most two pairs.
-            var visIdx = copIdx * nnumberOfCopVisualizerPair;
+            // The left visualizer index is copIdx times 2, since each pair takes an even and an
+            // odd slot.
+            var visIdx = copIdx * 2;
             float[] sensorValueMatrixLeft = new float[sensorValuesLeft.Length];
             if (IsVisualizerInitialized(visIdx))
             {
@@ -602,7 +600,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
                 sensorValuesLeft.CopyTo(sensorValueMatrixLeft, 0);
             }
 
-            visIdx = copIdx * nnumberOfCopVisualizerPair + 1;
+            visIdx = copIdx * 2 + 1;
             float[] sensorValueMatrixRight = new float[sensorValuesRight.Length];
             if (IsVisualizerInitialized(visIdx))
             {
