@@ -55,10 +55,7 @@ namespace MeasuringComponents
                     if (p.X > .96 && p.Y > .96)
                     {
                         contourValuesList.Add(p);
-                        contourCoordinatesList.Add(CorrectPixelOrientation(m_bMirrorInXDirection,
-                                                                      m_bMirrorInYDirection,
-                                                                      correctedPixelPoint)
-                        );
+                        contourCoordinatesList.Add(correctedPixelPoint);
                     }
 
                     // Storing pixel coordinates squared coords in XY2List
@@ -348,6 +345,7 @@ namespace MeasuringComponents
                 var referencePoint = candidatesCoords[0];
                 var lstZW = new List<Point2F>();
                 var lstZW2 = new List<Point2F>();
+                var usedIndices = new List<int>();
 
                 // check every element in the list
                 for (int i = 0; i < candidatesCoords.Count; i++)
@@ -360,6 +358,7 @@ namespace MeasuringComponents
                     {
                         lstZW.Add(point);
                         lstZW2.Add(val);
+                        usedIndices.Add(i);
                     }
                 }
                 partitionedCandidateCoordinates.Add(lstZW);
@@ -374,9 +373,9 @@ namespace MeasuringComponents
                 partitionedCandidateValues.Add(lstZW2);
 
                 // remove already used partition
-                foreach (var item in lstZW2)
+                for (int k = usedIndices.Count - 1; k >= 0; k--)
                 {
-                    candidatesVals.Remove(item);
+                    candidatesVals.RemoveAt(usedIndices[k]);
                 }
 
                 //if list is empty abort loop
