@@ -670,8 +670,7 @@ namespace MeasuringComponents
 
 
         /// <summary>
-        /// Returns true when the handle is zero after the call. The dispose call itself does not
-        /// reset the property.
+        /// Returns true when the handle is zero after the call.
         /// </summary>
         public bool DisposeKoehlerLineInterpolationHandle()
         {
@@ -679,6 +678,7 @@ namespace MeasuringComponents
             {
 #pragma warning disable
                 ExternalSensorInterpolation.DisposeSensorInterpolation(this.KoehlerLineInterpolationHandle);
+                this.KoehlerLineInterpolationHandle = IntPtr.Zero;
             }
 #pragma warning restore
 
