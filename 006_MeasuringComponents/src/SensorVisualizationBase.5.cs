@@ -68,6 +68,7 @@ namespace MeasuringComponents
 
                         maxXPoint = m_lstContour_Interpolation.OrderByDescending(p => p.X).FirstOrDefault();
                         maxYPoint = m_lstContour_Interpolation.OrderByDescending(p => p.Y).FirstOrDefault();
+                    }
 
                         if (koehlerLinePointArray.Length > 0 && m_arrXYSensorCellPositions.Length > 0)
                         {
@@ -131,7 +132,7 @@ namespace MeasuringComponents
                             rowsYCoords.Sort();
 
                             // Abstand Spalten
-                            if (colsXCoords.Count > 2)
+                            if (colsXCoords.Count >= 2)
                             {
                                 // The spacing is taken from the first two sorted distinct
                                 // positions, so the real cells are assumed to lie on a regular
@@ -139,7 +140,7 @@ namespace MeasuringComponents
                                 ColDist = (colsXCoords[1]) - (colsXCoords[0]);
                             }
                             // Abstand Zeilen
-                            if (rowsYCoords.Count > 2) 
+                            if (rowsYCoords.Count >= 2) 
                             {
                                 RowDist = (rowsYCoords[1]) - (rowsYCoords[0]);
                             }
@@ -260,7 +261,6 @@ namespace MeasuringComponents
 
                             return true;
                         }
-                    }
 
                     return false;
                 });
@@ -302,6 +302,7 @@ namespace MeasuringComponents
 
             double MaxSensorCellValue = 0;
             double MaxValueSensorCellIdx = -1;
+            object maxLock = new object();
             Parallel.For(0, sensorValueMatrix.Length, (cellIdx) =>
             {
                 float multiplier = 1.0f;
@@ -314,7 +315,7 @@ namespace MeasuringComponents
 
                 // Cells with a zero multiplier are left out of the maximum. The maximum is taken
                 // from the raw value, before the multiplier is applied.
-                if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue && multiplier != 0f)
+                lock (maxLock) if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue && multiplier != 0f)
                 {
                     MaxSensorCellValue = sensorValueMatrix[cellIdx];
                     MaxValueSensorCellIdx = cellIdx;
@@ -450,6 +451,7 @@ namespace MeasuringComponents
 
                 double MaxSensorCellValue = 0;
                 double MaxValueSensorCellIdx = -1;
+                object maxLock = new object();
                 Parallel.For(0, sensorValueMatrix.Length, (cellIdx) =>
                 {
                     float multiplier = 1.0f;
@@ -458,7 +460,7 @@ namespace MeasuringComponents
                         multiplier = (float)SensorCellMultiplierMask[cellIdx];
                     }
 
-                    if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue && multiplier != 0f)
+                    lock (maxLock) if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue && multiplier != 0f)
                     {
                         MaxSensorCellValue = sensorValueMatrix[cellIdx];
                         MaxValueSensorCellIdx = cellIdx;
@@ -530,6 +532,7 @@ namespace MeasuringComponents
 
             double MaxSensorCellValue = 0;
             double MaxValueSensorCellIdx = -1;
+            object maxLock = new object();
             Parallel.For(0, sensorValueMatrix.Length, (cellIdx) =>
             {
                 float multiplier = 1.0f;
@@ -540,7 +543,7 @@ namespace MeasuringComponents
                     multiplier = (float)SensorCellMultiplierMask[cellIdx];
                 }
 
-                if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue && multiplier != 0f)
+                lock (maxLock) if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue && multiplier != 0f)
                 {
                     MaxSensorCellValue = sensorValueMatrix[cellIdx];
                     MaxValueSensorCellIdx = cellIdx;
