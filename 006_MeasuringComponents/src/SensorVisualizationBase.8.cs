@@ -59,9 +59,9 @@ namespace MeasuringComponents
                     drawContext.DrawImage(drawOnBitmap, new System.Windows.Rect(0, 0, drawOnBitmap.PixelWidth, drawOnBitmap.PixelHeight));
                     drawContext.DrawEllipse(new System.Windows.Media.SolidColorBrush(markerColor), new System.Windows.Media.Pen(new System.Windows.Media.SolidColorBrush(markerColor), markerStrokeThickness), currentMasspoint.Value, markerRadius, markerRadius);
                 }
-                // The render target copies the source size, DPI and format, so the result can
-                // stand in for the input image.
-                var render = new RenderTargetBitmap(drawOnBitmap.PixelWidth, drawOnBitmap.PixelHeight, drawOnBitmap.DpiX, drawOnBitmap.DpiY, drawOnBitmap.Format);
+                // The render target copies the source pixel size at 96 DPI in Pbgra32, so the
+                // pixel-sized drawing maps one to one and the result can stand in for the input image.
+                var render = new RenderTargetBitmap(drawOnBitmap.PixelWidth, drawOnBitmap.PixelHeight, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
                 render.Render(drawingVisual);
                 return render;
             }
