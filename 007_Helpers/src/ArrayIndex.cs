@@ -140,16 +140,18 @@ namespace Helpers {
 						break;
 					default: throw new ArgumentException("Nur 90°-Schritte sind erlaubt!");
 				}
-				// Mirroring is applied after rotation, against xdim and ydim as passed, not
-				// against the rotated sizes.
+				// Mirroring is applied after rotation, against the rotated sizes.
+				bool swapped = ra90 == 90 || ra90 == -90 || ra90 == 270;
+				uint rxdim = swapped ? ydim : xdim;
+				uint rydim = swapped ? xdim : ydim;
 				if (bMirrorX) {
-					x2 = (int)(xdim - 1) - x2;
+					x2 = (int)(rxdim - 1) - x2;
 				}
 				if (bMirrorY) {
-					y2 = (int)(ydim - 1) - y2;
+					y2 = (int)(rydim - 1) - y2;
 				}
-				// The column stride is always ydim, also after rotation.
-				var res = x2 * (int)ydim + y2;
+				// The column stride is the column height of the rotated grid.
+				var res = x2 * (int)rydim + y2;
 				return res;
 			}
 		}
