@@ -281,13 +281,13 @@ namespace Helpers
             switch (cr)
             {
                 case ColorRamp.RAINBOW:
-                    uiColor = RAINBOW[index];
+                    uiColor = RAINBOW[Math.Min(index, RAINBOW.Length - 1)];
                     break;
                 case ColorRamp.RED_WHITE_BLUE:
-                    uiColor = RED_WHITE_BLUE[index];
+                    uiColor = RED_WHITE_BLUE[Math.Min(index, RED_WHITE_BLUE.Length - 1)];
                     break;
                 case ColorRamp.THERMAL:
-                    uiColor = THERMAL[index];
+                    uiColor = THERMAL[Math.Min(index, THERMAL.Length - 1)];
                     break;
                 case ColorRamp.HEATMAP:
                     uiColor = HEATMAP[index];
@@ -327,13 +327,13 @@ namespace Helpers
                 switch (cr)
                 {
                     case ColorRamp.RAINBOW:
-                        uiColor = RAINBOW[index];
+                        uiColor = RAINBOW[Math.Min(index, RAINBOW.Length - 1)];
                         break;
                     case ColorRamp.RED_WHITE_BLUE:
-                        uiColor = RED_WHITE_BLUE[index];
+                        uiColor = RED_WHITE_BLUE[Math.Min(index, RED_WHITE_BLUE.Length - 1)];
                         break;
                     case ColorRamp.THERMAL:
-                        uiColor = THERMAL[index];
+                        uiColor = THERMAL[Math.Min(index, THERMAL.Length - 1)];
                         break;
                     case ColorRamp.HEATMAP:
                         uiColor = HEATMAP[index];
