@@ -55,8 +55,12 @@ namespace Helpers
                 dispatcherThread.IsBackground = true;
                 dispatcherThread.Start();
                 // The delay only gives the thread time to assign the instance; it is not a
-                // handshake, so a slow start can still leave the instance null after this await.
+                // handshake, so the loop below waits until the instance is assigned.
                 await Task.Delay(10); // Give this short time to create and register the currentdispatcher
+            }
+            while (CurrentDispatcherMessageLoopIsStarted && CurrentDispatcherInstance == null)
+            {
+                await Task.Delay(10);
             }
             return CurrentDispatcherMessageLoopIsStarted;
         }
