@@ -17,8 +17,9 @@ namespace Helpers
 			System.Globalization.CultureInfo culture) {
 			var valueAsString = value as string;
 
-			// Parses with the current thread culture rather than the culture passed in.
-			if (DateTime.TryParse(valueAsString, out DateTime dateTime)) {
+			// Parses the fixed display format first, then falls back to the current thread culture.
+			if (DateTime.TryParseExact(valueAsString, "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime dateTime)
+				|| DateTime.TryParse(valueAsString, out dateTime)) {
 				return dateTime;
 			}
 
@@ -40,7 +41,8 @@ namespace Helpers
 			System.Globalization.CultureInfo culture) {
 			var valueAsString = value as string;
 
-			if (DateTime.TryParse(valueAsString, out DateTime dateTime)) {
+			if (DateTime.TryParseExact(valueAsString, "dd.MM.yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime dateTime)
+				|| DateTime.TryParse(valueAsString, out dateTime)) {
 				return dateTime;
 			}
 
