@@ -104,10 +104,10 @@ namespace Helpers
 
                 // Grab the state for a positive/negative interpretation
                 // example: uh_Enum.Delay_on; assume that the Delay_on-value equals '1'
-                var parameterValue = System.Convert.ChangeType(parameter, typeName);
-                // NegativeEnumValue must be set for enum targets, since ChangeType cannot turn
-                // null into an enum type.
-                var negativeValue = System.Convert.ChangeType(NegativeEnumValue, typeName);
+                var parameterValue = ToEnumValue(parameter, typeName);
+                // NegativeEnumValue must be set for enum targets, since null cannot be turned
+                // into an enum type.
+                var negativeValue = ToEnumValue(NegativeEnumValue, typeName);
 
                 // Postive or negative state is the result?
                 bool bGetPositive = bNewState;
@@ -152,6 +152,14 @@ namespace Helpers
                     // Unselect state = 0
                     return negativeValue;
             }
+        }
+
+        private static object ToEnumValue(object source, Type enumType)
+        {
+            var text = source as string;
+            if (text != null)
+                return Enum.Parse(enumType, text);
+            return Enum.ToObject(enumType, source);
         }
     }
 }
