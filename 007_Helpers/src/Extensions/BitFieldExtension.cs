@@ -51,7 +51,7 @@ namespace Helpers.Extensions
             // "01010000".
             for (int i = bitCount.BitCount - 1; i >= 0; i--)
             {
-                sb.Append((result & (1L << i)) > 0 ? "1" : "0");
+                sb.Append((result & (1L << i)) != 0 ? "1" : "0");
             }
             return sb.ToString();
         }
