@@ -68,16 +68,16 @@ namespace Helpers.Extensions
         /// <returns></returns>
         public static DateTimeOffset AsUniversalTime(this DateTimeOffset dateTimeToConvert)
         {
-            // The original offset is dropped and the clock time is read as UTC. For example, 10:00
-            // +02:00 becomes 10:00 +00:00, not 08:00.
-            DateTimeOffset dt = new(dateTimeToConvert.Ticks, TimeSpan.FromTicks(0));
+            // The original offset is kept, so the same instant is converted. For example, 10:00
+            // +02:00 becomes 08:00 +00:00.
+            DateTimeOffset dt = new(dateTimeToConvert.Ticks, dateTimeToConvert.Offset);
             return dt.ToUniversalTime();
         }
         public static DateTimeOffset AsLocalTime(this DateTimeOffset dateTimeToConvert)
         {
-            // The offset is set to zero first, so the clock time is read as UTC before it is
-            // converted to the local offset.
-            DateTimeOffset dt = new(dateTimeToConvert.Ticks, TimeSpan.FromTicks(0));
+            // The original offset is kept, so the clock time is read with its own offset before it
+            // is converted to the local offset.
+            DateTimeOffset dt = new(dateTimeToConvert.Ticks, dateTimeToConvert.Offset);
             return dt.ToLocalTime();
         }
         /// <summary>
