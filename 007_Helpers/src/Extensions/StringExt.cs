@@ -103,9 +103,9 @@ namespace Helpers.Extensions
                 }
 
 
-                // Offset is attached to the UTC wall time without shifting it, so the instant
-                // moves by the offset; the ISO round trip below keeps that offset.
-                DateTimeOffset dtOffset = new DateTimeOffset(DateTimeOffset.FromUnixTimeMilliseconds(Int64.Parse(unixMs)).DateTime, offset);
+                // The UTC instant is converted to the offset, so the instant is kept; the ISO
+                // round trip below keeps that offset.
+                DateTimeOffset dtOffset = DateTimeOffset.FromUnixTimeMilliseconds(Int64.Parse(unixMs)).ToOffset(offset);
 
                 strDateTime = dtOffset.ToString("O");  // ISO8601;
                 
