@@ -259,10 +259,9 @@ namespace Helpers
                     return new List<string>();
                 }
 
-                // The pattern goes straight to Directory.GetFiles, so a '|'-separated list is
-                // taken as one literal pattern.
+                // A '|'-separated list is split and each pattern goes to Directory.GetFiles.
                 if (searchOption == SearchOption.TopDirectoryOnly)
-                    return Directory.GetFiles(path, searchPattern).ToList();
+                    return searchPattern.Split('|').SelectMany(p => Directory.GetFiles(path, p)).Distinct().ToList();
 
                 // The recursive search stops entirely on the first access error and returns an
                 // empty list.
@@ -284,8 +283,19 @@ namespace Helpers
                     return new List<string>();
                 }
 
-                // With AllDirectories, one inaccessible subfolder aborts the whole result.
-                return Directory.GetFiles(path, searchPattern, SearchOption.AllDirectories).ToList();
+                // Each folder is listed on its own, so an inaccessible folder is skipped and the rest kept.
+                var files = new List<string>();
+                foreach (var folder in new[] { path }.Concat(GetDirectories(path, "*", SearchOption.AllDirectories)))
+                {
+                    try
+                    {
+                        files.AddRange(searchPattern.Split('|').SelectMany(p => Directory.GetFiles(folder, p)));
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
+                }
+                return files.Distinct().ToList();
             }
             catch (UnauthorizedAccessException)
             {
@@ -312,7 +322,7 @@ namespace Helpers
                     return fileInfos;
                 }
 
-                // An access error anywhere gives an empty list.
+                // Folders that deny access are skipped.
                 return GetFileInfosWith(path, searchPattern);
             }
             catch (UnauthorizedAccessException)
@@ -331,10 +341,18 @@ namespace Helpers
                     return new List<FileInfo>();
                 }
 
-                var dir = new DirectoryInfo(path);
-                // A single inaccessible subfolder empties the result.
-                var fileInfos = dir.GetFiles(searchPattern, SearchOption.AllDirectories).ToList<System.IO.FileInfo>();
-
+                // Each folder is listed on its own, so an inaccessible folder is skipped and the rest kept.
+                var fileInfos = new List<FileInfo>();
+                foreach (var folder in new[] { path }.Concat(GetDirectories(path, "*", SearchOption.AllDirectories)))
+                {
+                    try
+                    {
+                        fileInfos.AddRange(new DirectoryInfo(folder).GetFiles(searchPattern));
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
+                }
                 return fileInfos;
             }
             catch (UnauthorizedAccessException)
