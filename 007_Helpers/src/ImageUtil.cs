@@ -47,14 +47,14 @@ namespace Helpers
             if (inputBitmap != null)
             {
                 DrawingVisual drawingVisual = new DrawingVisual();
-                Rect myRect = new Rect(0, 0, inputBitmap.PixelWidth, inputBitmap.PixelHeight);
+                Rect myRect = new Rect(0, 0, inputBitmap.Width, inputBitmap.Height);
                 using (DrawingContext drawingContext = drawingVisual.RenderOpen())
                 {
                     drawingContext.DrawRectangle(new SolidColorBrush(background), null, myRect);
                     drawingContext.DrawImage(inputBitmap, myRect);
                 }
                 // The target size is in pixels. Together with the source DPI, it maps the
-                // pixel-sized rectangle onto the same pixel grid.
+                // DIP-sized rectangle onto the same pixel grid.
                 RenderTargetBitmap bmp = new RenderTargetBitmap(inputBitmap.PixelWidth, inputBitmap.PixelHeight, (inputBitmap as BitmapSource).DpiX, (inputBitmap as BitmapSource).DpiY, DefaultPixelformat);
                 bmp.Render(drawingVisual);
                 return bmp;
@@ -206,8 +206,8 @@ namespace Helpers
 
         /// <summary>
         /// A stride of 0 means tightly packed rows. Bits are rounded up to bytes for the whole row:
-        /// 10 pixels at 1 bpp gives (10 + 7) / 8 = 2 bytes. The palette parameter is never passed
-        /// on.
+        /// 10 pixels at 1 bpp gives (10 + 7) / 8 = 2 bytes. The palette parameter is passed on
+        /// to BitmapSource.Create.
         /// </summary>
         public static BitmapSource BytesToImage(
             byte[] imageDataArray,
@@ -224,7 +224,7 @@ namespace Helpers
             {
                 stride = (width * pixelFormat.BitsPerPixel + 7) / 8;
             }
-            return BitmapSource.Create(width, height, dpiX, dpiY, pixelFormat, null, imageDataArray, stride);
+            return BitmapSource.Create(width, height, dpiX, dpiY, pixelFormat, palette, imageDataArray, stride);
         }
 
         /// <summary>
@@ -253,7 +253,12 @@ namespace Helpers
             {
                 stride = (width * pixelFormat.BitsPerPixel + 7) / 8;
             }
-            var result = await Task.Run(() => BitmapSource.Create(width, height, dpiX, dpiY, pixelFormat, null, imageDataArray, stride));
+            var result = await Task.Run(() =>
+            {
+                var bitmap = BitmapSource.Create(width, height, dpiX, dpiY, pixelFormat, null, imageDataArray, stride);
+                bitmap.Freeze();
+                return bitmap;
+            });
             return result;
         }
 
@@ -450,13 +455,12 @@ namespace Helpers
                     VisualTreeHelper.GetDpi(new System.Windows.Controls.TextBlock()).PixelsPerDip);
                 formattedText.TextAlignment = System.Windows.TextAlignment.Left;
                 double txtWidth = formattedText.Width / 2;
-                // Centring uses the DIP size (Width/Height), while the canvas uses pixel size.
-                // These agree only for 96 DPI sources.
-                double bmpWidth = inputBitmap.Width / 2;
+                // Centring uses the pixel size, which matches the 96 DPI canvas.
+                double bmpWidth = inputBitmap.PixelWidth / 2.0;
 
 
                 double txtHeigt = formattedText.Height / 2;
-                double bmpHeigt = inputBitmap.Height / 2;
+                double bmpHeigt = inputBitmap.PixelHeight / 2.0;
 
 
                 Point p = new Point(bmpWidth - txtWidth + xCenteredOffset, bmpHeigt - txtHeigt + yCenteredOffset);
@@ -468,7 +472,7 @@ namespace Helpers
             return bmp;
         }
         /// <summary>
-        /// Every pixel that is not fully transparent gets newColor's RGB and keeps its own alpha.
+        /// Every pixel that is not fully transparent gets newColor's RGB scaled by its own alpha, which it keeps.
         /// colorToChange is used only for the early return when it equals newColor. The loop
         /// assumes 4 bytes per pixel, and the output is labelled as Pbgra32.
         /// </summary>
@@ -490,9 +494,9 @@ namespace Helpers
 
                 if (cA != 0)
                 {
-                    cR = newColor.R;
-                    cG = newColor.G;
-                    cB = newColor.B;
+                    cR = (byte)(newColor.R * cA / 255);
+                    cG = (byte)(newColor.G * cA / 255);
+                    cB = (byte)(newColor.B * cA / 255);
 
                     pixels[x * 4] = cB;
                     pixels[x * 4 + 1] = cG;
