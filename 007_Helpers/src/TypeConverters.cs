@@ -369,9 +369,15 @@ namespace Helpers {
 				System.Globalization.NumberStyles.Number;
 			System.Globalization.CultureInfo invariantCulture = System.Globalization.CultureInfo.InvariantCulture;
 
-			// Expects a boxed double, not the formatted string that Convert returns, so a text box
-			// bound back through this converter would fail the cast.
-			double uiValue = (double)value;
+			// Accepts a boxed double or the formatted string that Convert returns; the string is
+			// parsed with the current culture, as Convert formats it.
+			double uiValue;
+			if (value is string uiString) {
+				if (!double.TryParse(uiString, out uiValue)) {
+					return DependencyProperty.UnsetValue;
+				}
+			} else
+				uiValue = (double)value;
 			double multiplier = 1;
 
 			if (parameter != null) {
