@@ -1353,6 +1353,19 @@ namespace SolleVo.Controllers
                     var existingCustomer = await GetCustomerById(id);
                     if (existingCustomer != null)
                     {
+                        var existingChildRecInfo = await GetCustomerRecordInfoById(existingCustomer.AccountNumber, parentRecordId, childRecordId);
+                        if (existingChildRecInfo == null)
+                        {
+                            return NotFound();
+                        }
+
+                        var existingParentRecInfo = await GetCustomerRecordInfoById(existingCustomer.AccountNumber, parentRecordId);
+                        var existingChildRecInfos = await GetCustomerChildRecordInfosById(existingCustomer.AccountNumber, parentRecordId);
+                        if ((existingParentRecInfo != null) && (existingChildRecInfos != null) && (existingChildRecInfos.Count <= 1))
+                        {
+                            existingParentRecInfo.HasChildRecords = false;
+                        }
+
                         int res = await RemoveCustomerRecord(existingCustomer.AccountNumber, childRecordId);
 
                         if (res == 1)
