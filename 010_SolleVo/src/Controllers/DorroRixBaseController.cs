@@ -132,11 +132,11 @@ namespace SolleVo.Controllers
         /// </summary>
         /// <param name="status">Http status code as int.</param>
         /// <param name="message">Result message string.</param>
-        protected async void SendHttpResponse(HttpStatusCode status, string message)
+        protected void SendHttpResponse(HttpStatusCode status, string message)
         {
             Response.StatusCode = (int)status;
             Response.ContentType = "text/plain; charset=utf-8";
-            await Response.WriteAsync(message);
+            Response.WriteAsync(message).GetAwaiter().GetResult();
         }
 
         #endregion
