@@ -38,6 +38,7 @@ namespace SolleVo.Controllers
             if (!ValidateId(subscriberid))
             {
                 SendHttpResponse(HttpStatusCode.Conflict, "Invalid subscription. The subscriber id is empty!");
+                return;
             }
 
             string sLinkBaseUrl = CreateLinkBaseUrl();
