@@ -163,12 +163,12 @@ namespace SolleVo
                                                     // A host that is not among the filtered DNS values
                                                     // is replaced by every known value. This yields one
                                                     // URL per entry instead of the configured host.
-                                                    if (!dictFilteredDnsAddresses.ContainsValue(httpHost))
+                                                    if (!dictFilteredDnsAddresses.Values.Contains(httpHost, StringComparer.OrdinalIgnoreCase))
                                                     {
                                                         foreach (KeyValuePair<string, string> DnsAndAddress in dictFilteredDnsAddresses)
                                                         {
                                                             Logger.LogError($"Configured http hostname: {httpHost} does not match any of the found systems hostnames {DnsAndAddress.Value}! Fallback using system hostname for listening!");
-                                                            lstDnsAddresses.Add(httpurl.Replace(httpHost, DnsAndAddress.Value));
+                                                            lstDnsAddresses.Add(httpurl.Replace(httpHost, DnsAndAddress.Value, StringComparison.OrdinalIgnoreCase));
                                                         }
                                                         // No matching hostname found => go on with next config file entry...
                                                         continue;
@@ -234,12 +234,12 @@ namespace SolleVo
                                                 // Just to check if DNS and hostname availability in config file matches
                                                 if (httpsHost != "localhost")
                                                 {
-                                                    if (!dictFilteredDnsAddresses.ContainsValue(httpsHost))
+                                                    if (!dictFilteredDnsAddresses.Values.Contains(httpsHost, StringComparer.OrdinalIgnoreCase))
                                                     {
                                                         foreach (KeyValuePair<string, string> DnsAndAddress in dictFilteredDnsAddresses)
                                                         {
                                                             Logger.LogError($"Configured https hostname: {httpsHost} does not match the system hostname {DnsAndAddress.Value}! Fallback using system hostname for listening and certification!");
-                                                            lstDnsAddresses.Add(httpsurl.Replace(httpsHost, DnsAndAddress.Value));
+                                                            lstDnsAddresses.Add(httpsurl.Replace(httpsHost, DnsAndAddress.Value, StringComparison.OrdinalIgnoreCase));
                                                         }
                                                         // No matching hostname found => go on with next config file entry...
                                                         continue;
