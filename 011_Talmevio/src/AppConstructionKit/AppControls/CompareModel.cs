@@ -50,10 +50,17 @@ namespace Talmevio.AppConstructionKit.AppControls {
 			get {
 				return m_SelectedA;
 			}
-			// Setting A does not move the existing link to B, so links made by an earlier A stay
-			// in place.
+			// Setting A moves the existing link to B from the earlier A to the new A.
 			set {
+				// clean
+				if(m_SelectedA!=null) {
+					m_SelectedA.UnlinkCoMarker(m_SelectedB);
+				}
 				m_SelectedA = value;
+				// reset
+				if(m_SelectedA!=null) {
+					m_SelectedA.LinkAsCoMarker(m_SelectedB);
+				}
 				this.NotifyPropertyChanged("SelectedA");
 				this.NotifyPropertyChanged("SensorValueA");
 				this.NotifyPropertyChanged("ColorA");
