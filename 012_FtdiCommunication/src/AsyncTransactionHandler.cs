@@ -62,10 +62,16 @@ namespace FtdiCommunication
             }
             
             // The reset clears a stale signal from earlier use of the handle. A reply that arrived
-            // before the reset is still found in the list below.
+            // before the reset is found in the list, and then the wait is skipped.
             request.ResponseReceivedWaitEventHandle.Reset();
 
-            bool bEvtRtn = Helpers.EventHandling.WaitForEvent(request.ResponseReceivedWaitEventHandle, TimeSpan.FromMilliseconds(responseTimeoutInMs));
+            bool bQueued;
+            lock (m_lockAsync)
+            {
+                bQueued = m_listResponses.Exists(item => item.Response.MessageId == request.MessageId);
+            }
+
+            bool bEvtRtn = bQueued || Helpers.EventHandling.WaitForEvent(request.ResponseReceivedWaitEventHandle, TimeSpan.FromMilliseconds(responseTimeoutInMs));
 
             lock (m_lockAsync)
             {
