@@ -589,10 +589,10 @@ namespace FtdiCommunication
             try
             {
                 bool tempBool = false;
-                // This lookup uses devAddr as the key, while SubscribeEvents writes under the
-                // hardware device type, so the entry is found only when the two values coincide.
-                // An address with no entry counts as not subscribed.
-                if (DevicesSupportingDefaultHandshakeEvents.TryGetValue(devAddr, out tempBool))
+                // The hub's entry is keyed by its hardware device type, as SubscribeEvents writes
+                // it, a client's by its address. A key with no entry counts as not subscribed.
+                ushort key = devAddr == (ushort)EInternalClientAddresses.HubDevAddrZero && ConnectionManager?.PnpDevInfo != null ? ConnectionManager.PnpDevInfo.HwDev.HwDevType : devAddr;
+                if (DevicesSupportingDefaultHandshakeEvents.TryGetValue(key, out tempBool))
                     return tempBool;
                 else
                     return false;
