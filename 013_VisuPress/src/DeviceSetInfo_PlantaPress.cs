@@ -482,7 +482,7 @@ namespace VisuPress
                         // microprocessor major version with product version string match one of
                         // these rows. The "v47" literal must stay in step with the "v47" variants
                         // registered in SetSupportedDeviceParameters.
-                        if ((senorTypeValue == (ushort)dfuVS_Normal) || (senorTypeValue == (ushort)dfuVS_Express) &&
+                        if (((senorTypeValue == (ushort)dfuVS_Normal) || (senorTypeValue == (ushort)dfuVS_Express)) &&
                             ((m_arrClientFWMicroProcVersions[clientIdx].Major == 2) && (productVersion == PlantaPressProductVersion.Weich.Stringified()) ||  // over RS232, PlantaPressWeich has Value = 2, easier to check prod version -> Weich v21
                             (m_arrClientFWMicroProcVersions[clientIdx].Major == 3) && (productVersion == PlantaPressHWVersion.v20.Stringified()) ||    // normal and wide shape
                             (m_arrClientFWMicroProcVersions[clientIdx].Major == 4) && (productVersion == PlantaPressHWVersion.v21.Stringified()) ||    
