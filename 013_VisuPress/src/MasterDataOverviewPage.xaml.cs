@@ -902,6 +902,7 @@ namespace VisuPress
                         m_FilteredDataItems = FilterAndGetSearchItemsBySearchStringFilter(selectedSearchResultItem.MasterDataTag);
                         if (isSelected)
                         {
+                            VPResX.Settings.Default.SearchFilterButtonDefault = "";
                             VPResX.Settings.Default.SearchBoxTextDefault = selectedSearchResultItem.MasterDataTag;
                         }
                     }
@@ -918,6 +919,7 @@ namespace VisuPress
                     m_FilteredDataItems = FilterAndGetSearchItemsBySearchStringFilter( selectedSearchResultItem.MasterDataTag);
                     if (isSelected)
                     {
+                        VPResX.Settings.Default.SearchFilterButtonDefault = "";
                         VPResX.Settings.Default.SearchBoxTextDefault = selectedSearchResultItem.MasterDataTag;
 
                         CurrentSearchMode = SearchMode.SearchMasterDataItems;
