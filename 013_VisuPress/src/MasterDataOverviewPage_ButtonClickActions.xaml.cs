@@ -197,7 +197,13 @@ namespace VisuPress
                 // either after a successful copy or after a cancel.
                 ret = exitFileDialog;
             }
-            catch { }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("ExportSelectedData(...) failed! ", ex);
+                await HideWaitScreenAsync();
+                var errorMessageDialog = new ErrorMessageDialog(GetPageStringResource("ExportDatabaseFailedText"), GetPageStringResource("ExportDatabaseFailedTitle"));
+                await errorMessageDialog.ShowAsync();
+            }
             finally
             {
                 // The temporary export folder is deleted on every exit path, including the early
@@ -215,8 +221,8 @@ namespace VisuPress
                 {
                     await Logger.LogExceptionAsync(String.Format("ExportRecRecordData() failed! Could not delete temporary folder '{0}'.", tmpfilepath), ex);
                 }
-                // The wait screen is hidden here again, because an exception swallowed by the
-                // empty catch above skips the earlier hide calls.
+                // The wait screen is hidden here again, because an exception caught by the
+                // catch above skips the earlier hide calls.
                 await HideWaitScreenAsync();
             }
             return ret;
@@ -431,7 +437,13 @@ namespace VisuPress
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("DeleteSelectedData(...) failed! ", ex);
+                await HideWaitScreenAsync();
+                var errorMessageDialog = new ErrorMessageDialog(GetPageStringResource("DeleteRecordFailedDialogText"), GetPageStringResource("DeleteRecordFailedDialogTitle"));
+                await errorMessageDialog.ShowAsync();
+            }
             finally
             {
                 await HideWaitScreenAsync();
@@ -564,11 +576,13 @@ namespace VisuPress
                             var act100PercentUpdMessageCall = 0;
                             foreach (var hpd in tagHPDList)
                             {
-                                // The tag is added without checking for duplicates. A record that
-                                // already has it, or that appears twice in tagHPDList, gets it
-                                // again.
-                                hpd.TagList.Add(newTagUpper);
-                                var saveSucc = await hpd.SaveMasterDataAsync();
+                                // A record that already has the tag, or that appears twice in
+                                // tagHPDList, is left as it is.
+                                if (!hpd.TagList.Contains(newTagUpper))
+                                {
+                                    hpd.TagList.Add(newTagUpper);
+                                    var saveSucc = await hpd.SaveMasterDataAsync();
+                                }
 
                                 act100PercentUpdMessageCall = act100PercentUpdMessageCall + 1;
                                 // The progress percent is counted per record. For example, with 4
@@ -594,7 +608,13 @@ namespace VisuPress
                     }
                 } while (true);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                await Logger.LogExceptionAsync("AddTagToSelectedData(...) failed! ", ex);
+                await HideWaitScreenAsync();
+                var errorMessageDialog = new ErrorMessageDialog(ex.Message, GetPageStringResource("QueryAddTagsDialogTitle"));
+                await errorMessageDialog.ShowAsync();
+            }
             finally
             {
                 await HideWaitScreenAsync();
