@@ -342,6 +342,7 @@ namespace VisuPress.PlantaPress {
 											}
 											perc = percNew;
 										} catch(Exception ex) {
+											bCleanUpPossible = false;
 											Debug.WriteLine("Create FileInfo failed. " + ex.Message);
 											await Logger.LogExceptionAsync($"GetDeviceFileList() Create FileInfo failed unexpected!", ex);
 										}
