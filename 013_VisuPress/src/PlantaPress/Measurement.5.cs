@@ -302,9 +302,9 @@ namespace VisuPress.PlantaPress
                                         DictDeviceRecordFiles.Add(newRecordsFile.TimestampUTC, newRecordsFile);
                                     }
                                 }
-                                // These entries are cleared only when the block above completed.
-                                // An exception leaves the recording's entries in place, and they
-                                // are deleted from the device along with the rest.
+                                // These entries are cleared here when the block above completed.
+                                // On an exception, the catch below clears them so the recording
+                                // is kept on the device.
                                 infoFileNames[recordIdx] = null;
                                 errorLogFileNames[errorFileIndex] = null;
 
@@ -327,9 +327,13 @@ namespace VisuPress.PlantaPress
                             }
                             catch (Exception ex)
                             {
-                                // A failure in one file is logged and the loop continues. Success
-                                // is still assigned after the loop, which overwrites this status.
+                                // A failure in one file is logged and the loop continues. This
+                                // status is kept after the loop instead of Success.
                                 readFileListInfoResult = ReadFileListInfoResult.DeviceFileInfoCreationError;
+                                infoFileNames[recordIdx] = null;
+                                errorLogFileNames[errorFileIndex] = null;
+                                if (taraFileIndex != -1)
+                                    tareFileNames[taraFileIndex] = null;
                                 await Logger.LogExceptionAsync("UpdateAndReadFileListInfoAsync() Create FileInfo failed unexpected!", ex);
                             }
                         }
@@ -370,7 +374,8 @@ namespace VisuPress.PlantaPress
 
                     // This is reached both after processing and when the list holds no "fil"
                     // entries. In the empty case, nothing is registered or deleted.
-                    readFileListInfoResult = ReadFileListInfoResult.Success;
+                    if (readFileListInfoResult == ReadFileListInfoResult.Unknown)
+                        readFileListInfoResult = ReadFileListInfoResult.Success;
                     return readFileListInfoResult;
                 }
                 catch (OperationCanceledException)
