@@ -88,14 +88,14 @@ namespace VisuPress.PlantaPress
 
 					if (bFileAlreadyExist)
 					{
-						var doNotOpenAlreadyOpenFilesCheckbox = GetInputCheckbox( EInputDict.DoNotOpenFilesIfItIsAlreadyOpen, false );
+						var doNotOpenAlreadyOpenFilesCheckbox = Dispatcher.Invoke(() => GetInputCheckbox( EInputDict.DoNotOpenFilesIfItIsAlreadyOpen, false ));
 
 						// An existing local file is downloaded again only when opening is
 						// requested, and either no window has it open or the "do not open if
 						// already open" box is not checked.
 						if ((bOpenDownloadedFiles) &&
 							(!m_cDataContext.WindowManager.FindExistsingWindow(strRecordFileName, bOpenInNewWindow, false) ||
-							(doNotOpenAlreadyOpenFilesCheckbox.IsChecked != true)))
+							(Dispatcher.Invoke(() => doNotOpenAlreadyOpenFilesCheckbox.IsChecked) != true)))
 							bResAll &= DownloadSensorBasedFile( m_lstDownloadFiles[ m_CurrentDownloadFileIndex ] ).GetAwaiter().GetResult();
 					}
 					else
@@ -111,7 +111,7 @@ namespace VisuPress.PlantaPress
 
 				// If row selected, download windows completes after last downloaded file was dispplays.				
 				if (m_nDownloadedFilesCount > 0 &&
-					!string.IsNullOrWhiteSpace(ModeLabel.Content.ToString()))
+					!string.IsNullOrWhiteSpace(Dispatcher.Invoke(() => ModeLabel.Content.ToString())))
 				{
 					string strMoreDownloadedFilesMessageKey = m_bDirectDownloadAllFiles ? nameof( MessageResRec.DownloadCompletedDirect )
 						: ( bOpenDownloadedFiles ? nameof( MessageResRec.DownloadCompletedDirectOpenWindow )
@@ -194,11 +194,11 @@ namespace VisuPress.PlantaPress
 
 					if (bFileAlreadyExist)
 					{
-						var doNotOpenAlreadyOpenFilesCheckbox = GetInputCheckbox(EInputDict.DoNotOpenFilesIfItIsAlreadyOpen, false);
+						var doNotOpenAlreadyOpenFilesCheckbox = Dispatcher.Invoke(() => GetInputCheckbox(EInputDict.DoNotOpenFilesIfItIsAlreadyOpen, false));
 
 						if ((bOpenDownloadedFiles) &&
 							(!m_cDataContext.WindowManager.FindExistsingWindow(strRecordFileName, bOpenInNewWindow, false) ||
-							(doNotOpenAlreadyOpenFilesCheckbox.IsChecked != true)))
+							(Dispatcher.Invoke(() => doNotOpenAlreadyOpenFilesCheckbox.IsChecked) != true)))
 							bResAll &= DownloadSensorBasedFile(m_lstDownloadFiles[m_CurrentDownloadFileIndex]).GetAwaiter().GetResult();
 					}
 					else
@@ -212,7 +212,7 @@ namespace VisuPress.PlantaPress
 
 				// If row selected, download windows completes after last downloaded file was dispplays.				
 				if (m_nDownloadedFilesCount > 0 &&
-					!string.IsNullOrWhiteSpace(ModeLabel.Content.ToString()))
+					!string.IsNullOrWhiteSpace(Dispatcher.Invoke(() => ModeLabel.Content.ToString())))
 				{
 					string strMoreDownloadedFilesMessageKey = m_bDirectDownloadAllFiles ? nameof(MessageResRec.DownloadCompletedDirect)
 						: (bOpenDownloadedFiles ? nameof(MessageResRec.DownloadCompletedDirectOpenWindow)
@@ -678,13 +678,13 @@ namespace VisuPress.PlantaPress
 					{
 						//New format dd.MM.yyyy HH:mm:ss.fff
 						DateTime startDateTimeUtc = DateTime.SpecifyKind(newDataRecord.RecordStartDate.ToUniversalTime(), DateTimeKind.Utc);
-						var time = TimeSpan.ParseExact(
+						var time = DateTime.ParseExact(
 							strPressures[ 0 ],
-							$@"{CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern} hh\:mm\:ss\.fff",
-							CultureInfo.InvariantCulture);
+							$@"{CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern} HH\:mm\:ss\.fff",
+							CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) - startDateTimeUtc;
 
-						// In the new layout field 0 holds a span that is added to the UTC record
-						// start, and the record offset is added on top; the start-time check above
+						// In the new layout field 0 holds a UTC date and time, taken as a span from
+						// the UTC record start, and the record offset is added on top; the start-time check above
 						// subtracts that same offset again.
 						cDownloadedDateTimeUTC = startDateTimeUtc.Add(time) + newDataRecord.TimeStampRecordOffset;
 					}
@@ -786,9 +786,10 @@ namespace VisuPress.PlantaPress
 						else
 						{
 							//New format dd.MM.yyyy HH:mm:ss.fff
-							time = TimeSpan.ParseExact(
-								strCalibration[ 0 ], $"{CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern} hh\\:mm\\:ss\\.fff",
-								CultureInfo.InvariantCulture);
+							time = DateTime.ParseExact(
+								strCalibration[ 0 ], $"{CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern} HH\\:mm\\:ss\\.fff",
+								CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal)
+								- DateTime.SpecifyKind(newDataRecord.RecordStartDate.ToUniversalTime(), DateTimeKind.Utc);
 						}
 
 						DateTime startDateTime = DateTime.SpecifyKind(newDataRecord.RecordStartDate.ToUniversalTime(), DateTimeKind.Utc);
@@ -806,11 +807,13 @@ namespace VisuPress.PlantaPress
 					for (var i = 0; i < nColumns && i < strCalibration.Length; i++)
 						newCalibFrame[ i ] = float.Parse(strCalibration[ i + 7 ], System.Globalization.NumberStyles.Float, in_cultureStyle);
 
-					// The key for the calibration frame is always taken from the last field parsed
-					// in the new layout, whatever the plausibility branch above parsed. A line
-					// without that field throws and returns false.
-					time = TimeSpan.ParseExact(strCalibration[ strCalibration.Length - 1 ], $"{CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern} hh\\:mm\\:ss\\.fff", CultureInfo.InvariantCulture);
+					// The key for the calibration frame is always taken from the timestamp field,
+					// whatever the plausibility branch above parsed. A line whose timestamp does
+					// not parse throws and returns false.
 					DateTime startDateTimeUtc = DateTime.SpecifyKind(newDataRecord.RecordStartDate.ToUniversalTime(), DateTimeKind.Utc);
+					time = newDataRecord.RecordStartDate == default
+						? TimeSpan.ParseExact(strCalibration[ 1 ], "hh\\:mm\\:ss\\.fff", CultureInfo.InvariantCulture)
+						: DateTime.ParseExact(strCalibration[ 0 ], $"{CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern} HH\\:mm\\:ss\\.fff", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal) - startDateTimeUtc;
 					DateTime cDownloadedDateTimeUtc = startDateTimeUtc.Add(time) + newDataRecord.TimeStampRecordOffset;
 
 					newCalibData.Add(cDownloadedDateTimeUtc, (float[])newCalibFrame.Clone());
@@ -859,7 +862,7 @@ namespace VisuPress.PlantaPress
 
 		void AssignRawDataProperties(PlantaPressDataRecord record, int columns, int rows)
 		{
-			record.Width = columns;
+			record.Width = rows;
 			record.Height = rows;
 			record.MatrixValueCount = columns;
 			// Every value is assigned a fixed resolution of 16.
