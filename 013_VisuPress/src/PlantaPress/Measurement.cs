@@ -351,7 +351,7 @@ namespace VisuPress.PlantaPress
             {
                 // Any live, starting or recording mode is reset to None first, so the connection
                 // selection for download does not run against an active stream.
-                if (this.CurrentVisualizationMode == VisualizationMode.None || this.StartingLiveMode || CurrentVisualizationMode == VisualizationMode.Record)
+                if (this.CurrentVisualizationMode == VisualizationMode.Live || this.StartingLiveMode || CurrentVisualizationMode == VisualizationMode.Record)
                 {
                     await SetCurrentMode(VisualizationMode.None);
                 }
