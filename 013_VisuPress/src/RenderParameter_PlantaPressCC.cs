@@ -10,10 +10,9 @@ namespace VisuPress
         #region CTOR
         public RenderParameter_PlantaPressCC_StumpShapeV10_Left() : base() { }
         /// <summary>
-        /// The source is not passed to base here, so this constructor yields the base defaults
-        /// rather than the source's values.
+        /// The source is passed to base here, so this constructor copies the source's values.
         /// </summary>
-        public RenderParameter_PlantaPressCC_StumpShapeV10_Left(RenderParameter_PlantaPressCC_StumpShapeV10_Left other) : base() { }
+        public RenderParameter_PlantaPressCC_StumpShapeV10_Left(RenderParameter_PlantaPressCC_StumpShapeV10_Left other) : base(other) { }
         #endregion
 
         #region Public METHODS
@@ -33,10 +32,10 @@ namespace VisuPress
         #region CTOR
         public RenderParameter_PlantaPressCC_StumpShapeV10_Right() : base() { }
         /// <summary>
-        /// Like the left variant, the source is not handed to base, so the result carries the base
-        /// defaults.
+        /// Like the left variant, the source is handed to base, so the result carries the source's
+        /// values.
         /// </summary>
-        public RenderParameter_PlantaPressCC_StumpShapeV10_Right(RenderParameter_PlantaPressCC_StumpShapeV10_Right other) : base() { }
+        public RenderParameter_PlantaPressCC_StumpShapeV10_Right(RenderParameter_PlantaPressCC_StumpShapeV10_Right other) : base(other) { }
         #endregion
 
         #region Public METHODS
