@@ -530,8 +530,8 @@ namespace VisuPress.SeatMat
         {
             float[] afSensorValuesRAW = Utils.LoadPressureDataFromFile(strPressureDataFrameFileToProcess);
 
-            // Only an empty array ends the export early.
-            if (afSensorValuesRAW?.Length == 0)
+            // A missing or empty array ends the export early.
+            if (afSensorValuesRAW == null || afSensorValuesRAW.Length == 0)
             {
                 return;
             }
@@ -598,7 +598,7 @@ namespace VisuPress.SeatMat
                     // and once as raw frames plus IMU values. The plantar values use a fixed cell
                     // count of SeatMatLogic.MAX_PRESS_CELLS_R2020 and a fixed value of 75.0F. The
                     // same frame index nFrame is used for PlantarSensorValues and RawFrames.
-                    for (int nFrame = 0; (nFrame < ConnectionStatus.DecodedApplicationFrame.PlantarSensorValues.Length)|| (nFrame < ConnectionStatus.DecodedApplicationFrame.NumberOfRawFrames); nFrame++)
+                    for (int nFrame = 0; (nFrame < ConnectionStatus.DecodedApplicationFrame.PlantarSensorValues.Length) && (nFrame < ConnectionStatus.DecodedApplicationFrame.NumberOfRawFrames); nFrame++)
                     {
                         LiveData.LiveDataStream.AddFrame(ConnectionStatus.DecodedApplicationFrame.PlantarSensorValues[nFrame], SeatMatLogic.MAX_PRESS_CELLS_R2020, 0, ConnectionStatus.DecodedApplicationFrame.CurrentSensorConfigFromSensor, 75.0F, 0, ConnectionStatus.DecodedApplicationFrame.SensorActivityStatus, ConnectionStatus.DecodedApplicationFrame.IsFrameSqueezed);
                         LiveData.LiveDataStream.AddRawFramesAndIMU(ConnectionStatus.DecodedApplicationFrame.RawFrames[nFrame],  ConnectionStatus.DecodedApplicationFrame.RawIMUValues);
