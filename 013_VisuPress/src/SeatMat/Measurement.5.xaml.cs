@@ -151,7 +151,8 @@ namespace VisuPress.SeatMat
 				using ( Logger.LogInfoWhenExecutionTakesAtLestTimeSpanAsync( $"{nameof( this.UpdateAndReadFileListInfoAsync )}( {filePath} ) finished!" ) )
 				{
 					// Update file list info.
-					this.DictDeviceRecordFiles.Clear(); // To get latest files.
+					if ( clientIdx == 0 )
+						this.DictDeviceRecordFiles.Clear(); // To get latest files.
 					nFileCount = await this.ConnectionManager.Files.GetNumberOfFiles( this.ConnectionManager.Connection.Clients.ClientAddressFromIndex( clientIdx ), filePath );
 
 					// Check for success.
@@ -656,6 +657,14 @@ namespace VisuPress.SeatMat
 										catch ( Exception e )
 										{
 											await VisuPress.Logging.Logger.LogExceptionAsync( $"{nameof( this.GetDeviceFileList )}() Create FileInfo failed unexpected!", e );
+
+											// Keep this record and its files on the device.
+											lstPinshotFiles[ j ] = null;
+											lstPinshotInfoFiles[ iFileIndex_info ] = null;
+											if ( iFileIndex_tara != -1 )
+											{
+												lstPinshotTaraFiles[ iFileIndex_tara ] = null;
+											}
 										}
 									}
 								}
