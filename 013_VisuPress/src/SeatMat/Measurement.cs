@@ -183,7 +183,7 @@ namespace VisuPress.SeatMat
 				{
 					// System files are not checked against the master data id.
 					if (itm is SeatMatSystemFile)
-						isErrorInSelection = false;
+						continue;
 					else if (!(((SeatMatDeviceFile)itm).MasterDataId.Contains(currentMasterDataId)))
 						isErrorInSelection = true;					
 				}
