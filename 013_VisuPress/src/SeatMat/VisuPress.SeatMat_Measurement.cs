@@ -458,10 +458,10 @@ namespace VisuPress.SeatMat {
 				DeviceSetLabel.Visibility = Visibility.Collapsed;
 				DeviceSetLabel.UpdateLayout();
 
-				// A new connection is chosen when live view is already running, or when a session
-				// in another non-None mode cannot be restored; in None mode nothing happens here.
+				// A new connection is chosen when live view is already running, or when the
+				// previous session cannot be restored.
 				if (CurrentVisualizationMode == VisualizationMode.Live ||
-				    (CurrentVisualizationMode != VisualizationMode.None && await TryRestoreConnectionSession(false) == false)) {
+				    (await TryRestoreConnectionSession(false) == false)) {
 					await ShowWaitScreenAsync(GetPageStringResource("WaitScreenMsg_StartingLiveView"));
 					await StartConnectionSelection(false);
 				}
