@@ -46,6 +46,7 @@ namespace VPP_PdfReport
     public partial class PdfOptionsScreen
     {
         private List<string> m_lstAddedTranslationDictionaries = new List<string>();
+        private Dictionary<string, ResourceDictionary> m_dictAddedTranslationDictionaries = new Dictionary<string, ResourceDictionary>();
         private bool m_bIsPluginInitialized = false;
         private bool m_bIsPluginStarted = false;
         private FileVersionInfo m_VPVersionInfo;
@@ -87,12 +88,19 @@ namespace VPP_PdfReport
 
         /// <summary>
         /// Merges the texts of the current language into the application's resources once per
-        /// language, for the DynamicResource lookups of the view.
+        /// language, for the DynamicResource lookups of the view. Switching back to a language moves
+        /// its dictionary to the end, so it wins the lookups again.
         /// </summary>
         private void InitResourceManager()
         {
-            if (m_lstAddedTranslationDictionaries.Contains(CurrentSelectedLanguage.Name) || Application.Current == null)
+            if (Application.Current == null)
             {
+                return;
+            }
+            if (m_dictAddedTranslationDictionaries.TryGetValue(CurrentSelectedLanguage.Name, out ResourceDictionary addedDict))
+            {
+                Application.Current.Resources.MergedDictionaries.Remove(addedDict);
+                Application.Current.Resources.MergedDictionaries.Add(addedDict);
                 return;
             }
             ResourceDictionary dict = new ResourceDictionary();
@@ -104,6 +112,7 @@ namespace VPP_PdfReport
                 }
             }
             m_lstAddedTranslationDictionaries.Add(CurrentSelectedLanguage.Name);
+            m_dictAddedTranslationDictionaries[CurrentSelectedLanguage.Name] = dict;
             Application.Current.Resources.MergedDictionaries.Add(dict);
         }
 
