@@ -219,9 +219,9 @@ namespace MeasuringComponents
 							// than -0:30.
 							offset = TimeSpan.FromHours(double.Parse(strOffsetHours) * -1d) + TimeSpan.FromMinutes(double.Parse(strOffsetMinutes) * -1d);
 						}
-						// The UTC instant is taken as a plain clock time and relabelled with the
-						// offset, e.g. ms 0 with "+0200" becomes 1970-01-01T00:00:00+02:00.
-						DateTimeOffset dateTimeOffset = new DateTimeOffset(DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(strMilliseconds)).DateTime, offset);
+						// The UTC instant is shifted into the offset, e.g. ms 0 with "+0200"
+						// becomes 1970-01-01T02:00:00+02:00.
+						DateTimeOffset dateTimeOffset = DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(strMilliseconds)).ToOffset(offset);
 						strDateTime = dateTimeOffset.ToString("O");
 						dateTime = DateTime.Parse(strDateTime, null, System.Globalization.DateTimeStyles.RoundtripKind);
 					}
