@@ -65,7 +65,7 @@ namespace VisuPress.Extensions
             // are left out.
             for (int i = (sbaAttrib.BitCount - 1); i >= 0; i--)
             {
-                sb.Append(((val & ((long)1 << i)) > 0) ? "1" : "0");
+                sb.Append(((val & ((long)1 << i)) != 0) ? "1" : "0");
             }
 
             return sb.ToString();
