@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Microsoft.WindowsAPICodePack.DirectX.DirectWrite;
+using VisuPress.Logging;
 
 namespace Direct2D.Controls.Charts
 {
@@ -292,6 +293,7 @@ namespace Direct2D.Controls.Charts
                     return;
 
                 RenderTarget.BeginDraw();
+                try {
 
                 UsedDragAreaColor = DragNotPossibleColor;
                 UsedBackgroundColor = BackgroundColor;
@@ -333,11 +335,15 @@ namespace Direct2D.Controls.Charts
                         RenderDataAsYValues(UsedRightDataColor, m_DataStrokeThickness, CurrentChartData_RightValues, 0, CurrentChartData_RightValues.Length - 1);
                     }
                 }
-                RenderTarget.EndDraw();
+                }
+                finally {
+                    RenderTarget.EndDraw();
+                }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.LogException("OnRender() failed!", ex);
             }
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Media;
+using VisuPress.Logging;
 
 namespace Direct2D.Controls.Charts
 {
@@ -76,6 +77,7 @@ namespace Direct2D.Controls.Charts
                 if (IsReadyToRender == false)
                     return;
                 RenderTarget.BeginDraw();
+                try {
                 UsedBackgroundColor = BackgroundColor;
                 if (IsRendering)
                 {
@@ -93,10 +95,14 @@ namespace Direct2D.Controls.Charts
                     if (ShowPreviewWindow && IsCompleteDataPreviewCalculated)
                         RenderPreviewWindow(UsedDragAreaColor, UsedCurrentBorderColor, WindowBorderThickness, CurrentDataLineThickness, UsedCurrentDataLineColor, StartIndexPreviewWindow, EndIndexPreviewWindow);
                 }
-                RenderTarget.EndDraw();
+                }
+                finally {
+                    RenderTarget.EndDraw();
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.LogException("OnRender() failed!", ex);
             }
         }
     }
