@@ -503,6 +503,7 @@ namespace MeasuringComponents
             double MaxSensorCellValue = 0;
             double MaxValueSensorCellIdx = -1;
 
+            object maxLock = new object();
             Parallel.For(0, sensorValueMatrix.Length, (cellIdx) => {
                 float mult = 1;
                 if (null != this.SensorCellMultiplierMask)
@@ -516,9 +517,8 @@ namespace MeasuringComponents
                     }
                 }
 
-                // Several threads update the maximum here without a lock, so the value found is
-                // not guaranteed to be the largest.
-                if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue)
+                // Several threads update the maximum here, so the compare and write are locked.
+                lock (maxLock) if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue)
                 {
                     if (mult != 0)
                     {
@@ -661,6 +661,7 @@ namespace MeasuringComponents
             {
                 floatSensorValueMatrix = new float[sensorValueMatrix.Length];
 
+                object maxLock = new object();
                 Parallel.For(0, sensorValueMatrix.Length, (cellIdx) => {
                     float mult = 1;
                     if (null != this.SensorCellMultiplierMask)
@@ -674,7 +675,7 @@ namespace MeasuringComponents
                         }
                     }
 
-                    if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue)
+                    lock (maxLock) if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue)
                     {
                         if (mult != 0)
                         {
@@ -762,6 +763,7 @@ namespace MeasuringComponents
             double MaxSensorCellValue = 0;
             double MaxValueSensorCellIdx = -1;
 
+            object maxLock = new object();
             Parallel.For(0, sensorValueMatrix.Length, (cellIdx) => {
                 float mult = 1;
                 if (null != this.SensorCellMultiplierMask)
@@ -777,7 +779,7 @@ namespace MeasuringComponents
                     }
                 }
 
-                if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue)
+                lock (maxLock) if (sensorValueMatrix[cellIdx] >= MaxSensorCellValue)
                 {
                     if (mult != 0)
                     {
