@@ -235,7 +235,7 @@ namespace VisuPress.SeatMat
             try
             {
                 // check the current mode/state before donwload the record data
-                if (CurrentVisualizationMode == VisualizationMode.None || StartingLiveMode || CurrentVisualizationMode == VisualizationMode.Record)
+                if (CurrentVisualizationMode == VisualizationMode.Live || StartingLiveMode || CurrentVisualizationMode == VisualizationMode.Record)
                 {
                     await SetCurrentMode(VisualizationMode.None);
                 }
