@@ -42,12 +42,27 @@ namespace VisuPress.SeatMat {
 		/// </summary>
 		~Measurement() {
 
-			// stop aquiring if still running
-			if (ConnectionManager != null)
-				ConnectionManager.Measure.AbortStreamingAndListening();
+			// The teardown is handed to the dispatcher thread, as the PlantaPress page does.
+			try {
+				System.Windows.Threading.Dispatcher pageDispatcher = this.Dispatcher;
+				if (pageDispatcher != null && !pageDispatcher.HasShutdownStarted && !pageDispatcher.HasShutdownFinished) {
+					pageDispatcher.BeginInvoke(new Action(() => {
+						try {
+							// stop aquiring if still running
+							if (ConnectionManager != null)
+								ConnectionManager.Measure.AbortStreamingAndListening();
 
-			// stop event handler
-			ResetPage(true, true);
+							// stop event handler
+							ResetPage(true, true);
+						}
+						catch (Exception ex) {
+							Logger.LogException("Measurement finalizer teardown failed!", ex);
+						}
+					}), System.Windows.Threading.DispatcherPriority.Normal);
+				}
+			}
+			catch (Exception) {
+			}
 		}
 
 		#endregion
