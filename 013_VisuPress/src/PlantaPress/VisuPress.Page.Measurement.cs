@@ -964,11 +964,9 @@ namespace VisuPress.PlantaPress
                 {
                     if (item is PlantaPressDeviceFile)
                     {
-                        // A system file sets the flag back to false, which also drops a mismatch
-                        // found in an earlier item.
+                        // System files are not checked against the master data id.
                         if (item is PlantaPressSystemFile)
                         {
-                            blnMasterdataIsDifferent = false;
                             continue;
                         }
                         else
