@@ -56,6 +56,7 @@ namespace VisuPress.Desktop.Tests
             Assert.Equal(0, await Manager.Connection.Master.HandleMasterHandshake(CancellationToken.None));
 
             Assert.True(Manager.Connection.Master.IsCurrentUSBMasterSet);
+            Assert.True(Manager.Connection.AreHandshakeEventsSubscribed(0));
             Assert.Equal("COM7", hub.ComPort);
             Assert.Equal(new ushort[] { CommunicationBase.EVT_CLIENTCONNECTED, CommunicationBase.EVT_CLIENTDISCONNECTED },
                 (await Manager.Connection.Master.GetEvents()).OrderBy(e => e));
@@ -94,6 +95,7 @@ namespace VisuPress.Desktop.Tests
 
             Assert.Equal(HandshakeState.FoundIncompatibleDevice, Assert.Single(states));
             Assert.False(Manager.Connection.IsCompatibleClientConnected(0));
+            Assert.False(Manager.Connection.AreHandshakeEventsSubscribed(1));
         }
 
         [Fact]

@@ -166,6 +166,9 @@ namespace VisuPress.Tests
                 Assert.Equal(HttpStatusCode.NotFound, await Send(HttpMethod.Get, $"{level}/pdfreport"));
             }
 
+            // A record is deleted as a child only under its own parent.
+            Assert.Equal(HttpStatusCode.NotFound, await Send(HttpMethod.Delete, $"{Customers}/K-2/records/{child1.RecordId}/childrecords/{parent.RecordId}"));
+            Assert.Equal(2, (await GetJson($"{records}/childrecords")).Count());
             Assert.Equal(HttpStatusCode.OK, await Send(HttpMethod.Delete, child));
             Assert.Single(await GetJson($"{records}/childrecords"));
             Assert.Equal(HttpStatusCode.OK, await Send(HttpMethod.Delete, $"{records}/childrecords"));
@@ -186,6 +189,8 @@ namespace VisuPress.Tests
         [Fact]
         public async Task Functions_StreamCallsToSubscriberAndShutDown()
         {
+            Assert.Equal(HttpStatusCode.Conflict, await Send(HttpMethod.Get, $"{Functions}/%20/subscribe"));
+
             using var stream = await Client.GetAsync($"{Functions}/app-1/subscribe", HttpCompletionOption.ResponseHeadersRead);
             using var reader = new StreamReader(await stream.Content.ReadAsStreamAsync());
 
