@@ -204,13 +204,13 @@
                                                         if (recordInfo != null && recordInfo.TryGetValue("RecordGuid", out recordGuidStr) && recordInfo.TryGetValue("PatientId", out patientIdStr))
                                                         {
                                                             var masterDataId = Guid.Empty;
-                                                            var patientId = Guid.Empty;
-                                                            if (Guid.TryParse(deviceFileInfo.MasterDataId, out masterDataId) && Guid.TryParse(recordGuidStr, out patientId))
+                                                            var recordGuid = Guid.Empty;
+                                                            if (Guid.TryParse(deviceFileInfo.MasterDataId, out masterDataId) && Guid.TryParse(recordGuidStr, out recordGuid))
                                                             {
                                                                 // Check if record (TimestampUTC is the same but the additional data may have changed...) is not locally exists...
                                                                 if (VisuPressApp.UseDataBaseServer)
                                                                 {
-                                                                    string recordId = MeasuringComponents.RecordInfo.CreateRecordId(deviceFileInfo.TimestampUTC, patientId);
+                                                                    string recordId = MeasuringComponents.RecordInfo.CreateRecordId(deviceFileInfo.TimestampUTC, recordGuid);
                                                                     recordExist = await this.RecordAlreadyExist(masterDataId, recordId);
                                                                 }
                                                                 else
