@@ -41,7 +41,7 @@ namespace VisuPress.Desktop.Tests
             Guid patient = Guid.NewGuid();
             await RecordAsync(patient, "sitting");
 
-            // The page's listing without the list file (Measurement.5.xaml.cs): the count, then
+            // The page's listing without the list file (Measurement.DeviceFiles.cs): the count, then
             // each file's path; the .bin entries with the seat-mat prefix as SeatMatDeviceFile,
             // each one's record info read by its listed path.
             string folder = Manager.Record.RecordsFolderOnDevice;

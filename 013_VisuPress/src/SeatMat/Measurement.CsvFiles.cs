@@ -30,7 +30,7 @@ using static VPResX.VisuPressMainWindow;
 
 namespace VisuPress.SeatMat
 {
-    // Export helpers of Measurement.7.xaml.cs written against another export API (record info
+    // Export helpers of Measurement.CsvExport.cs written against another export API (record info
     // lists, CSV text generators, export versions): out of the build, see the README ("Left out
     // of the build").
     public partial class Measurement
