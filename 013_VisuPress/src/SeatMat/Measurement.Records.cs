@@ -144,10 +144,7 @@ namespace VisuPress.SeatMat
 
         private async Task<bool> OpenRecordAsync(RecordInfo recordInfo)
         {
-            string recordFile = recordInfo.RecordFile;
-            if (string.IsNullOrEmpty(recordFile) && CurrentMasterData != null && recordInfo.Id != null)
-                recordFile = CurrentMasterData.RecordInfoList.FirstOrDefault(r => r.Id == recordInfo.Id)?.RecordFile;
-            if (VisuPressApp.UseDataBaseServer ? await LoadServerRecordAsync(recordInfo) : await LoadRecordFileAsync(recordFile))
+            if (VisuPressApp.UseDataBaseServer ? await LoadServerRecordAsync(recordInfo) : await LoadRecordFileAsync(recordInfo.RecordFile))
             {
                 StartViewPage_Visibility = Visibility.Collapsed;
                 return await SetCurrentMode(VisualizationMode.Play) == VisualizationMode.Play;
