@@ -45,7 +45,6 @@ namespace VPP_PdfReport
     [Export(typeof(IRecordDataComparisionPlugin))]
     public partial class PdfOptionsScreen
     {
-        private List<string> m_lstAddedTranslationDictionaries = new List<string>();
         private Dictionary<string, ResourceDictionary> m_dictAddedTranslationDictionaries = new Dictionary<string, ResourceDictionary>();
         private bool m_bIsPluginInitialized = false;
         private bool m_bIsPluginStarted = false;
@@ -111,7 +110,6 @@ namespace VPP_PdfReport
                     dict.Add(key, res);
                 }
             }
-            m_lstAddedTranslationDictionaries.Add(CurrentSelectedLanguage.Name);
             m_dictAddedTranslationDictionaries[CurrentSelectedLanguage.Name] = dict;
             Application.Current.Resources.MergedDictionaries.Add(dict);
         }

@@ -52,7 +52,6 @@ namespace VPP_CamExport
   {
     #region ressource handling
     // handling language changes within plugin
-    private List<string> m_lstAddedTranslationDictionaries = new List<string>();
     private Dictionary<string, System.Windows.ResourceDictionary> m_dictAddedTranslationDictionaries =
                                         new Dictionary<string, System.Windows.ResourceDictionary>();
 
@@ -112,9 +111,10 @@ namespace VPP_CamExport
         System.Windows.ResourceDictionary dict = new System.Windows.ResourceDictionary();
 
         // Each language is merged into the application resources only once. m_RM is reset on every
-        // culture change, but this list is not, so switching back to a language moves its existing
+        // culture change, but this map is not, so switching back to a language moves its existing
         // dictionary to the end instead of adding it a second time.
-        if (!m_lstAddedTranslationDictionaries.Exists(it => it == CurrentSelectedLanguage.Name))
+        if (!m_dictAddedTranslationDictionaries.TryGetValue(CurrentSelectedLanguage.Name,
+                                                            out System.Windows.ResourceDictionary addedDict))
         {
           // load strings for msg boxes of this class
           foreach (System.Collections.DictionaryEntry entry in m_RM.GetResourceSet(CurrentSelectedLanguage,
@@ -130,12 +130,10 @@ namespace VPP_CamExport
               }
             }
           }
-          m_lstAddedTranslationDictionaries.Add(CurrentSelectedLanguage.Name);
           m_dictAddedTranslationDictionaries[CurrentSelectedLanguage.Name] = dict;
           Application.Current.Resources.MergedDictionaries.Add(dict);
         }
-        else if (m_dictAddedTranslationDictionaries.TryGetValue(CurrentSelectedLanguage.Name,
-                                                                 out System.Windows.ResourceDictionary addedDict))
+        else
         {
           // merged last, so this language wins the lookups again
           Application.Current.Resources.MergedDictionaries.Remove(addedDict);
