@@ -214,20 +214,8 @@ namespace VisuPress.FilesAndFolders
 					return new List<FileInfo>();
 				}
 
-				// Each folder is listed on its own, so a denied folder is skipped and the rest kept.
-				List<FileInfo> files = new List<FileInfo>();
-				foreach (string dir in new[] { path }.Concat(GetDirectories(path, "*", SearchOption.AllDirectories)))
-				{
-					try
-					{
-						DirectoryInfo di = new DirectoryInfo(dir);
-						files.AddRange(di.GetFiles(searchPattern));
-					}
-					catch (UnauthorizedAccessException)
-					{
-					}
-				}
-				return files;
+				// The files of GetFilesWith's walk, which skips a denied folder and keeps the rest.
+				return GetFilesWith(path, searchPattern).Select(file => new FileInfo(file)).ToList();
 			}
 			catch (UnauthorizedAccessException)
 			{
