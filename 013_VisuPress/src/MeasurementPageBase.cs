@@ -47,6 +47,38 @@ namespace VisuPress
         /// <summary>The record the page shows (its CurrentDataRecord).</summary>
         protected abstract MatrixSensorDataRecordBase ShownDataRecord { get; }
 
+        /// <summary>
+        /// The finalizers' teardown, handed to the page's dispatcher thread: there it stops streaming
+        /// first, then resets the page (resetPage, with both flags set, so the unload path queues no
+        /// further work). Nothing is queued once the dispatcher shuts down.
+        /// </summary>
+        protected void TearDownOnDispatcher(Action resetPage)
+        {
+            try
+            {
+                System.Windows.Threading.Dispatcher pageDispatcher = this.Dispatcher;
+                if (pageDispatcher != null && !pageDispatcher.HasShutdownStarted && !pageDispatcher.HasShutdownFinished)
+                {
+                    pageDispatcher.BeginInvoke(new Action(() =>
+                    {
+                        try
+                        {
+                            if (ConnectionManager != null)
+                                ConnectionManager.Measure.AbortStreamingAndListening();
+                            resetPage();
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.LogException("Measurement finalizer teardown failed!", ex);
+                        }
+                    }), System.Windows.Threading.DispatcherPriority.Normal);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         #region Locks and signals of the asynchronous handlers
 
         public object AsyncCmdBarBtnLock { get; } = new object();

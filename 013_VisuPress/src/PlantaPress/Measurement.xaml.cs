@@ -41,31 +41,7 @@ namespace VisuPress.PlantaPress
         /// </summary>
         ~Measurement()
         {
-            // The finalizer hands the teardown to the dispatcher thread. There it stops streaming
-            // first, then resets with both flags set, so the unload path queues no further work.
-            try
-            {
-                Dispatcher pageDispatcher = this.Dispatcher;
-                if (pageDispatcher != null && !pageDispatcher.HasShutdownStarted && !pageDispatcher.HasShutdownFinished)
-                {
-                    pageDispatcher.BeginInvoke(new Action(() =>
-                    {
-                        try
-                        {
-                            if (ConnectionManager != null)
-                                ConnectionManager.Measure.AbortStreamingAndListening();
-                            ResetPage(true, true);
-                        }
-                        catch (Exception ex)
-                        {
-                            Logger.LogException("Measurement finalizer teardown failed!", ex);
-                        }
-                    }), DispatcherPriority.Normal);
-                }
-            }
-            catch (Exception)
-            {
-            }
+            TearDownOnDispatcher(() => ResetPage(true, true));
         }
 
         #endregion Destcructor

@@ -42,27 +42,8 @@ namespace VisuPress.SeatMat {
 		/// </summary>
 		~Measurement() {
 
-			// The teardown is handed to the dispatcher thread, as the PlantaPress page does.
-			try {
-				System.Windows.Threading.Dispatcher pageDispatcher = this.Dispatcher;
-				if (pageDispatcher != null && !pageDispatcher.HasShutdownStarted && !pageDispatcher.HasShutdownFinished) {
-					pageDispatcher.BeginInvoke(new Action(() => {
-						try {
-							// stop aquiring if still running
-							if (ConnectionManager != null)
-								ConnectionManager.Measure.AbortStreamingAndListening();
-
-							// stop event handler
-							ResetPage(true, true);
-						}
-						catch (Exception ex) {
-							Logger.LogException("Measurement finalizer teardown failed!", ex);
-						}
-					}), System.Windows.Threading.DispatcherPriority.Normal);
-				}
-			}
-			catch (Exception) {
-			}
+			// stops aquiring if still running, then the event handlers
+			TearDownOnDispatcher(() => ResetPage(true, true));
 		}
 
 		#endregion
