@@ -7,6 +7,13 @@ namespace VisuPress.Extensions
     public static class StringExt
     {
         /// <summary>
+        /// The exact UTC timestamp forms, after "UTC" became "Z": with an offset ("Z-00:15"), without,
+        /// and the file-name form "23-59-59".
+        /// </summary>
+        private static readonly string[] ExactUtcTimestampFormats =
+            { "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff \\Zzzz", "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff Z", "dd\\.MM\\.yyyy HH\\-mm\\-ss\\.fff Z" };
+
+        /// <summary>
         /// Converts a timestamp string of the form "13.12.2022 23:02:20.147 UTC-00:15"
         /// to a DateTime
         /// This Method supports only the so called Exact UTC timestamps
@@ -23,7 +30,7 @@ namespace VisuPress.Extensions
             DateTimeOffset exactDate = DateTimeOffset.MinValue;
 
 
-            if (DateTimeOffset.TryParseExact(dt, new[] { "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff \\Zzzz", "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff Z", "dd\\.MM\\.yyyy HH\\-mm\\-ss\\.fff Z" }, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out exactDate))
+            if (DateTimeOffset.TryParseExact(dt, ExactUtcTimestampFormats, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out exactDate))
             {
                 // Returns the parsed DateTime without its offset, so the offset information is
                 // dropped.
@@ -48,7 +55,7 @@ namespace VisuPress.Extensions
             DateTimeOffset exactDate = DateTimeOffset.MinValue;
 
 
-            if (DateTimeOffset.TryParseExact(dt, new[] { "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff \\Zzzz", "dd\\.MM\\.yyyy HH\\:mm\\:ss\\.fff Z", "dd\\.MM\\.yyyy HH\\-mm\\-ss\\.fff Z" }, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out exactDate))
+            if (DateTimeOffset.TryParseExact(dt, ExactUtcTimestampFormats, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out exactDate))
             {
                 return exactDate;
             }
