@@ -88,14 +88,14 @@ namespace VisuPress.PlantaPress
 
 					if (bFileAlreadyExist)
 					{
-						var doNotOpenAlreadyOpenFilesCheckbox = Dispatcher.Invoke(() => GetInputCheckbox( EInputDict.DoNotOpenFilesIfItIsAlreadyOpen, false ));
+						var doNotOpenAlreadyOpenFilesChecked = Dispatcher.Invoke(() => GetInputCheckbox( EInputDict.DoNotOpenFilesIfItIsAlreadyOpen, false ).IsChecked);
 
 						// An existing local file is downloaded again only when opening is
 						// requested, and either no window has it open or the "do not open if
 						// already open" box is not checked.
 						if ((bOpenDownloadedFiles) &&
 							(!m_cDataContext.WindowManager.FindExistsingWindow(strRecordFileName, bOpenInNewWindow, false) ||
-							(Dispatcher.Invoke(() => doNotOpenAlreadyOpenFilesCheckbox.IsChecked) != true)))
+							(doNotOpenAlreadyOpenFilesChecked != true)))
 							bResAll &= DownloadSensorBasedFile( m_lstDownloadFiles[ m_CurrentDownloadFileIndex ] ).GetAwaiter().GetResult();
 					}
 					else
@@ -194,11 +194,11 @@ namespace VisuPress.PlantaPress
 
 					if (bFileAlreadyExist)
 					{
-						var doNotOpenAlreadyOpenFilesCheckbox = Dispatcher.Invoke(() => GetInputCheckbox(EInputDict.DoNotOpenFilesIfItIsAlreadyOpen, false));
+						var doNotOpenAlreadyOpenFilesChecked = Dispatcher.Invoke(() => GetInputCheckbox(EInputDict.DoNotOpenFilesIfItIsAlreadyOpen, false).IsChecked);
 
 						if ((bOpenDownloadedFiles) &&
 							(!m_cDataContext.WindowManager.FindExistsingWindow(strRecordFileName, bOpenInNewWindow, false) ||
-							(Dispatcher.Invoke(() => doNotOpenAlreadyOpenFilesCheckbox.IsChecked) != true)))
+							(doNotOpenAlreadyOpenFilesChecked != true)))
 							bResAll &= DownloadSensorBasedFile(m_lstDownloadFiles[m_CurrentDownloadFileIndex]).GetAwaiter().GetResult();
 					}
 					else
