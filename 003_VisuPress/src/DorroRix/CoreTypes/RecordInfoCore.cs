@@ -90,11 +90,6 @@ namespace VisuPress.CoreTypes
                 m_Version = FORMATVERSION;
 
                 m_RecordFile = recordFilePathname;
-                // These statics are shared by every instance, so building one RecordInfoCore from
-                // a file with another extension changes the extension used by
-                // CreateRecordFilename, GetTmpInfoFilenameForStorageFile and all other instances.
-                RecordFileExtension = Path.GetExtension(recordFilePathname);
-                RecordInfoFileExtension = RecordFileExtension + "~";
                 RecordFileInfo = new FileInfo(recordFilePathname);										//By that recordFileItem can be accessed from here
 
                 string DateTimeStamp = CreateDateTimeStringFromRecordFileName(m_RecordFile);

@@ -479,9 +479,8 @@ namespace VisuPress.CoreTypes
                     var strChildRecordPath = Path.Combine(Path.GetDirectoryName(recordFilepath), Path.GetFileNameWithoutExtension(recordFilepath));
                     var parentRecordFolder = Path.GetDirectoryName(recordFilepath);
 
-                    // If deleting the parent fails, the error is logged and the children are left
-                    // untouched, yet the method still returns true below. Only an exception
-                    // produces false.
+                    // If deleting the parent fails, the error is logged, the children are left
+                    // untouched and false is returned.
                     bool bOK = await DeleteRecordAndInfoFile(recordFilepath);
                     if (bOK == true)
                     {
@@ -526,9 +525,9 @@ namespace VisuPress.CoreTypes
                                     if (bOK == true)
                                     {
                                         // After a move the child's record info is written again
-                                        // next to it in the parent folder, using the temporary
-                                        // info extension.
-                                        var pathToChildInfo = Path.Combine(parentRecordFolder, Path.GetFileNameWithoutExtension(strChildRecordFilepath) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
+                                        // next to it in the parent folder, under the name the
+                                        // record got there, using the temporary info extension.
+                                        var pathToChildInfo = Path.Combine(parentRecordFolder, Path.GetFileNameWithoutExtension(childRecFile.RecordFile) + GeneralSettings.GetVisuPressRecordDataTmpInfoFileExtension());
                                         await RecordInfoCore.SaveRecordInfoCoreAsync(childRecFile, pathToChildInfo);
                                     }
                                 }
@@ -558,7 +557,7 @@ namespace VisuPress.CoreTypes
                         await Logger.LogErrorAsync("DeleteRecordAndInfoFile(...) failed!");
                     }
 
-                    return true;
+                    return false;
                 });
 
                 return result;
@@ -651,9 +650,9 @@ namespace VisuPress.CoreTypes
         }
 
         /// <summary>
-        /// Moves the record file into folderToMove and then its info file. The new names get a
-        /// numeric suffix when they would clash. True is returned only when the record file reached
-        /// its new place.
+        /// Moves the record file into folderToMove and then its info file, which takes the record's
+        /// new name. The record file gets a numeric suffix when it would clash, and recInfo names
+        /// its new place. True is returned only when the record file reached its new place.
         /// </summary>
         private async Task<bool> MoveRecordAndInfoFile(RecordInfoCore recInfo, String folderToMove)
         {
@@ -692,7 +691,8 @@ namespace VisuPress.CoreTypes
                 {
                     var recInfoFilename = RecordInfoCore.GetTmpInfoFilenameForStorageFile(filepathRecToDelete);
                     var recInfoSource = Path.Combine(Path.GetDirectoryName(filepathRecToDelete), recInfoFilename);
-                    var recInfoDest = Path.Combine(folderToMove, recInfoFilename);
+                    var recInfoDest = Path.Combine(folderToMove, RecordInfoCore.GetTmpInfoFilenameForStorageFile(newRecFileLocation));
+                    recInfo.RecordFile = newRecFileLocation;
 
                     recInfoDest = CreateAlternateFileNameForExistingFile(recInfoDest);
 

@@ -850,12 +850,12 @@ namespace VisuPress.CoreTypes
         public string MasterDataShortDisplayString => GivenName + " " + FamilyName;
 
         /// <summary>
-        /// Parses with DateTime.Parse, so a null or malformed string throws here and is not
+        /// Parses with DateTimeOffset.Parse, so a null or malformed string throws here and is not
         /// reported as empty.
         /// </summary>
         public static bool IsEmptyDate(string dateToCheck)
         {
-            var dt = DateTime.Parse(dateToCheck, null, DateTimeStyles.RoundtripKind);
+            var dt = DateTimeOffset.Parse(dateToCheck, null, DateTimeStyles.RoundtripKind);
             if (dt.Equals(EMPTYDATE))
                 return true;
             return false;
