@@ -48,10 +48,6 @@ namespace MeasuringComponents
 				// anyway; just to be sure to avoid any app crashes due to file problems
 				m_strRecordFile = recordFilePathname;
 				String strFilenameOnly = Path.GetFileNameWithoutExtension(recordFilePathname);
-				RecordFileExtension = Path.GetExtension(recordFilePathname);
-				// !! This file does not exist, since it is our final database file (yet!)
-				// !!	We need this info to indicate our info file if it exists to indicate, that we have to recover from crash
-				RecordInfoFileExtension = RecordFileExtension + "~";
 
 				// FileInfo does not require the file to exist, but Length below throws if it does
 				// not; the catch then leaves IsInitialized false.
@@ -669,7 +665,7 @@ namespace MeasuringComponents
 			if (-1 != indexOfMinus)
 			{
 				// Path contains "-" -> so this must be a child record!
-				strDateTimeCandidate = strFilenameOnly.Substring(indexOfMinus + 1).Replace(strFileExtension, "").Replace("_", " ");  // May be "yyMMdd_HHmmss_FFF-Therxy.vprec" -> yyMMdd_HHmmss_FFF-Therxy -> remove (-Therxy) -> yyMMdd_HHmmss_FFF
+				strDateTimeCandidate = strFilenameOnly.Substring(0, indexOfMinus).Replace(strFileExtension, "").Replace("_", " ");  // May be "yyMMdd_HHmmss_FFF-Therxy.vprec" -> yyMMdd_HHmmss_FFF-Therxy -> remove (-Therxy) -> yyMMdd_HHmmss_FFF
 			}
 			else
 			{

@@ -196,6 +196,11 @@ namespace VisuPress.Desktop.Tests
 
                 Assert.True(info.IsInitialized);
                 Assert.Equal("Record: 24.03.14 10:30:05 123", info.RecordDateTimeLabel);
+
+                // a suffix after a minus is not part of the time stamp
+                string copy = Path.Combine(folder.Path, "240314_103005_123-copy.vprec");
+                File.WriteAllText(copy, "record");
+                Assert.Equal("Record: 24.03.14 10:30:05 123", new RecordInfo(copy).RecordDateTimeLabel);
             }
         }
 
