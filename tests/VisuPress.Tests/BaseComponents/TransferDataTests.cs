@@ -13,6 +13,9 @@ namespace VisuPress.Tests.BaseComponents
 
             Assert.Equal(0x0102, TransferData.ConvertBytesTo<ushort>(new byte[] { 0x01, 0x02 }, 0, Endianess.BigEndian));
             Assert.Equal(0x0201, TransferData.ConvertBytesTo<ushort>(new byte[] { 0x01, 0x02 }, 0, Endianess.LittleEndian));
+            var frame = new byte[] { 0xAA, 0xBB, 0x01, 0x02 };
+            Assert.Equal(0x0102, TransferData.ConvertBytesTo<ushort>(frame, 2, Endianess.BigEndian));
+            Assert.Equal(0xAABB, TransferData.ConvertBytesTo<ushort>(frame, 0, Endianess.BigEndian));
 
             var stamp = new System.DateTime(2024, 3, 1, 12, 30, 15, 250, System.DateTimeKind.Utc);
             Assert.Equal(stamp, TransferData.GetTimestampFromBytes(TransferData.GetUnixTimeStampBytes(stamp, Endianess.BigEndian), Endianess.BigEndian));

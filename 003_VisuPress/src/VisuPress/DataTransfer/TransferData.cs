@@ -64,10 +64,11 @@ namespace VisuPress.DataTransfer
             CommunicationIsBigEndian = bCommunicationIsBigEndian;
             if (bCommunicationIsBigEndian && BitConverter.IsLittleEndian)
             {
-                // Reverses the caller's array in place, and startAtByteIndex then counts from the
-                // reversed start. For example, the big-endian int 00 00 01 02 becomes 02 01 00 00
-                // and reads as 258 on a little-endian host.
-                Array.Reverse(bytesInput);
+                // Reverses the value's bytes in a copy, so the caller's array and startAtByteIndex
+                // stay as they are. For example, the big-endian int 00 00 01 02 becomes 02 01 00 00
+                // and reads as 258 on a little-endian host. A string takes the rest of the array.
+                bytesInput = (byte[])bytesInput.Clone();
+                Array.Reverse(bytesInput, startAtByteIndex, typeof(T) == typeof(string) ? bytesInput.Length - startAtByteIndex : m_dictToByteConverterFunctions[typeof(T)].Invoke(default(T)).Length);
             }
             // A type T without a table entry throws KeyNotFoundException.
             object objRetVal = m_dictFromBytesConverterFunctions[typeof(T)].Invoke(bytesInput, startAtByteIndex);
