@@ -87,13 +87,13 @@ namespace Helpers
                     // field bit checked. All other property types take the masked value unchanged.
                     if (tP == typeof(short) || tP == typeof(int) || tP == typeof(long))
                     {
-                        bool signBitSet = (propertyValue & 1 << (attr.Length - 1)) != 0;
+                        bool signBitSet = (propertyValue & 1L << (attr.Length - 1)) != 0;
                         if (signBitSet)
                         {
                             int typeSize = Marshal.SizeOf(tP) * 8;
                             for (int i = attr.Length - 1; i < typeSize; i++)
                             {//1en Auffüllen.
-                                propertyValue |= (1 << i);
+                                propertyValue |= (1L << i);
                             }
                             long propertyValueSigned = propertyValue;
 
@@ -107,7 +107,7 @@ namespace Helpers
                             } // casten notwendig, da z.B. bei einer 9Bit-Int-Breite das Bit 10 für den short-bereich bereits + (2^15) wäre wäre, was jedoch über den max Bereich von short liegt.
                             else if (tP == typeof(long))
                             {
-                                propertyValueSigned = (long)(Int64.MaxValue + (propertyValue) + 1);
+                                propertyValueSigned = propertyValue;
                             }
 
                             // Convert.ChangeType throws OverflowException if the value does not

@@ -204,13 +204,14 @@ namespace Helpers
 
             // Breadth-first walk: the list grows while it is iterated, so each added folder is
             // visited once.
-            var dirs = new List<string>(GetDirectories(path, searchPattern));
+            var dirs = new List<string>(GetDirectories(path, "*"));
 
             // Folders that deny access add nothing and the walk goes on.
             for (var i = 0; i < dirs.Count; i++)
-                dirs.AddRange(GetDirectories(dirs[i], searchPattern));
+                dirs.AddRange(GetDirectories(dirs[i], "*"));
 
-            return dirs;
+            // The walk takes every folder, so matching folders beneath non-matching parents are found.
+            return new[] { path }.Concat(dirs).SelectMany(dir => GetDirectories(dir, searchPattern)).ToList();
         }
 
         /// <summary>

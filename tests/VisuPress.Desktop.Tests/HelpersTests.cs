@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Helpers;
 using Helpers.Extensions;
 using Helpers.Space3D;
 using VisuPress.DataTransfer;
+using VisuPress.Tests;
 using Xunit;
 using IBitField = VisuPress.Extensions.IBitField;
 
@@ -17,6 +19,12 @@ namespace VisuPress.Desktop.Tests
             [BitFieldInfo(0, 1)] public bool Enabled { get; set; }
             [BitFieldInfo(1, 3)] public byte Mode { get; set; }
             [BitFieldInfo(4, 4)] public int Level { get; set; }
+        }
+
+        [BitFieldNumberOfBits(48)]
+        public struct CounterBits : IBitField
+        {
+            [BitFieldInfo(8, 40)] public long Counter { get; set; }
         }
 
         private class Cloneable : ICloneable
@@ -37,11 +45,25 @@ namespace VisuPress.Desktop.Tests
         }
 
         [Fact]
-        public void BitField_SignedIntFieldWithTopBitSetIsNegative()
+        public void BitField_SignedFieldsWithTopBitSetAreNegative()
         {
             StatusBits bits = BitField.Create<StatusBits>(0xE0);
 
             Assert.Equal(-2, bits.Level);
+            Assert.Equal(-(1L << 39), BitField.Create<CounterBits>(0x8000000000FF).Counter);
+        }
+
+        [Fact]
+        public void FileAndFolderHelper_AllDirectoriesFindsMatchesBeneathFoldersThatDoNotMatch()
+        {
+            using (TempFolder temp = new TempFolder())
+            {
+                Directory.CreateDirectory(Path.Combine(temp.Path, "1001", "24122023_153045"));
+                Directory.CreateDirectory(Path.Combine(temp.Path, "24122023_160000"));
+
+                Assert.Equal(new[] { Path.Combine(temp.Path, "24122023_160000"), Path.Combine(temp.Path, "1001", "24122023_153045") },
+                    FileAndFolderHelper.GetDirectories(temp.Path, "2412*", SearchOption.AllDirectories));
+            }
         }
 
         [Fact]

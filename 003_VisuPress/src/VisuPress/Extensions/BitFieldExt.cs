@@ -60,7 +60,7 @@ namespace VisuPress.Extensions
 
                     // Only short, int and long properties are sign-extended, and only when the top
                     // bit of the field is set. Every other type receives the raw unsigned bits.
-                    if ((propType == typeof(short) || propType == typeof(int) || propType == typeof(long)) && (raw & (1 << (info.Length - 1))) != 0)
+                    if ((propType == typeof(short) || propType == typeof(int) || propType == typeof(long)) && (raw & (1L << (info.Length - 1))) != 0)
                     {
                         // Figure out how many bits the type has
                         int typeBits = Marshal.SizeOf(propType) * 8;
@@ -68,7 +68,7 @@ namespace VisuPress.Extensions
                         // Make the value negative by setting all of the upper bits
                         for (int x = info.Length - 1; x < typeBits; ++x)
                         {
-                            raw |= (1 << x);
+                            raw |= (1L << x);
                         }
 
                         long result = raw;
@@ -82,7 +82,7 @@ namespace VisuPress.Extensions
                         }
                         else if (propType == typeof(long))
                         {
-                            result = long.MaxValue + raw + 1;
+                            result = raw;
                         }
 
                         // Two's complement

@@ -94,14 +94,15 @@ namespace VisuPress.FilesAndFolders
 
 			// The walk appends children to the list it is iterating, so the growing Count makes it
 			// breadth first with no explicit queue.
-			List<string> directories = new List<string>(GetDirectories(path, searchPattern));
+			List<string> directories = new List<string>(GetDirectories(path, "*"));
 
 			// A subtree whose listing is denied adds nothing and the walk carries on, instead of
 			// aborting the whole listing.
 			for (int i = 0; i < directories.Count; i++)
-				directories.AddRange(GetDirectories(directories[i], searchPattern));
+				directories.AddRange(GetDirectories(directories[i], "*"));
 
-			return directories;
+			// The walk takes every folder, so matching folders beneath non-matching parents are found.
+			return new[] { path }.Concat(directories).SelectMany(dir => GetDirectories(dir, searchPattern)).ToList();
 		}
 
 		/// <summary>
