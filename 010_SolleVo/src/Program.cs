@@ -115,7 +115,8 @@ namespace SolleVo
 
                     // Listening addresses are worked out only when no command line arguments are
                     // given; any given arguments go to the host builder unchanged.
-                    if (args == null || args.Length == 0)
+                    bool argsAreUrls = args == null || args.Length == 0;
+                    if (argsAreUrls)
                     {
                         Dictionary<string, string> dictDnsAddresses = NetworkHelper.GetDnsEntriesForAllIPAddresses(false);
                         Dictionary<string, string> dictFilteredDnsAddresses = NetworkHelper.FilterRelevantDnsEntries(dictDnsAddresses);
@@ -276,8 +277,9 @@ namespace SolleVo
                         args = lstDnsAddresses.ToArray();
                     }
 
-                    // Build host from builder including potential args for host binding
-                    host = CreateHostBuilder(args).Build();
+                    // Build host from builder including potential args for host binding; only
+                    // the worked-out URLs are bound through UseUrls.
+                    host = CreateHostBuilder(args, argsAreUrls).Build();
 
                     // Check if the database needs an update in the migrations history and update it if needed...
                     using (var scope = host.Services.CreateScope())
@@ -499,13 +501,16 @@ namespace SolleVo
         /// Create a builder for the host containing following parameters...
         /// </summary>
         /// <param name="args"></param>
+        /// <param name="argsAreUrls">True when args are the listening URLs, bound through UseUrls;
+        /// false when they are the command line's own arguments.</param>
         /// <returns></returns>
-        public static IHostBuilder CreateHostBuilder(string[] args) =>
+        public static IHostBuilder CreateHostBuilder(string[] args, bool argsAreUrls = true) =>
             Host.CreateDefaultBuilder(args)
                 .UseWindowsService()
                 .ConfigureWebHostDefaults(webBuilder =>
                 {
-                    webBuilder.UseUrls(args);
+                    if (argsAreUrls)
+                        webBuilder.UseUrls(args);
                     webBuilder.UseStartup<Startup>();
                 })
                 .ConfigureAppConfiguration((hostContext, builder) =>

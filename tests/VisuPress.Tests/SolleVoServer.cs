@@ -13,13 +13,15 @@ namespace VisuPress.Tests
     /// Runs SolleVo's own Program.Main on a free loopback port, with documents and logs in a temp
     /// folder and the database there too (set through the database location file beside the
     /// program). Tests using it share the collection "SolleVo server", as Program is static.
+    /// Given arguments (e.g. an environment switch) are passed as they are, and the URL goes
+    /// through ASPNETCORE_URLS.
     /// </summary>
     internal sealed class SolleVoServer : IDisposable
     {
         private readonly TempFolder m_TempFolder = new TempFolder();
         private readonly string m_LocationFile;
 
-        public SolleVoServer()
+        public SolleVoServer(params string[] args)
         {
             var settings = Settings.Default;
             settings.VisuPressModeSpecificSettings[settings.VisuPressMode]["VisuPressDocumentFolder"] = m_TempFolder.Path;
@@ -28,7 +30,8 @@ namespace VisuPress.Tests
 
             int port = Loopback.FreePort();
             Program.ShutDown_CancelationToken = new CancellationTokenSource();
-            Server = Task.Run(() => Program.Main(new[] { "--urls", $"http://127.0.0.1:{port}" }));
+            Environment.SetEnvironmentVariable("ASPNETCORE_URLS", args.Length > 0 ? $"http://127.0.0.1:{port}" : null);
+            Server = Task.Run(() => Program.Main(args.Length > 0 ? args : new[] { "--urls", $"http://127.0.0.1:{port}" }));
             Address = $"http://127.0.0.1:{port}/";
             Client = new HttpClient { BaseAddress = new Uri(Address), Timeout = TimeSpan.FromSeconds(30) };
 
@@ -54,6 +57,7 @@ namespace VisuPress.Tests
             Client.Dispose();
             Program.ShutDown_CancelationToken.Cancel();
             Server.Wait(TimeSpan.FromSeconds(30));
+            Environment.SetEnvironmentVariable("ASPNETCORE_URLS", null);
             var settings = Settings.Default;
             settings.VisuPressModeSpecificSettings[settings.VisuPressMode].Remove("VisuPressDocumentFolder");
             settings.Save();

@@ -241,4 +241,17 @@ namespace VisuPress.Tests
             Assert.Equal(HttpStatusCode.NotFound, await Send(HttpMethod.Get, $"{Customers}/K-404/masterdata"));
         }
     }
+
+    [Collection("SolleVo server")]
+    public sealed class SolleVoStartTests
+    {
+        [Fact]
+        public async Task Start_WithAnEnvironmentSwitchServesOnTheConfiguredUrl()
+        {
+            using var solleVo = new SolleVoServer("--environment", "Production");
+            using var response = await solleVo.Client.SendAsync(new HttpRequestMessage(HttpMethod.Head, "dorrorix/api/1.0"));
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        }
+    }
 }
