@@ -274,7 +274,7 @@ namespace MeasuringComponents
             {
                 int width = (int)pixelSize.Width;
                 int height = (int)pixelSize.Height;
-                Color borderBackgroundColor = this.BorderColor;
+                Color borderBackgroundColor = borderColor;
 
                 // Use the white background color only if no outer color is given.
                 Color outerBackgroundColor = Colors.White;

@@ -79,9 +79,8 @@ namespace Direct2D.Controls.Charts
                     }
                     m_CurrentChartData_LeftValues = value;
                 }
-                // This assignment also clears a dirty flag set earlier when the new data is
-                // unchanged.
-                IsDirty = bDirtyNeeded;
+                // Unchanged data keeps a dirty flag set earlier, e.g. by the right values.
+                IsDirty |= bDirtyNeeded;
             }
         }
         public float[] CurrentChartData_RightValues
@@ -107,8 +106,8 @@ namespace Direct2D.Controls.Charts
                     }
                     m_CurrentChartData_RightValues = value;
                 }
-                // As for the left values, unchanged data sets IsDirty to false.
-                IsDirty = bDirtyNeeded;
+                // As for the left values, unchanged data keeps a pending dirty flag.
+                IsDirty |= bDirtyNeeded;
             }
         }
         Color m_colLeftDataColor = Colors.Red;

@@ -299,8 +299,7 @@ namespace Direct2D.Controls.Charts
         /// <param name="maxLabel">Beschriftung des größten Achsenwertes</param>
         public void SetXAxisLabels(string minLabel, string midLabel, string maxLabel)
         {
-            // IsDirty is assigned, not OR-ed, so a call with unchanged labels can clear a pending
-            // dirty flag.
+            // IsDirty is OR-ed, so a call with unchanged labels keeps a pending dirty flag.
             bool isDirty = false;
             if (minLabel != AxisXLabel_Min)
             {
@@ -317,7 +316,7 @@ namespace Direct2D.Controls.Charts
                 AxisXLabel_Max = maxLabel;
                 isDirty = true;
             }
-            this.IsDirty = isDirty;
+            this.IsDirty |= isDirty;
         }
         ///<summary>
         /// Beschriftung der X-Achse kleinster Wert
@@ -375,7 +374,7 @@ namespace Direct2D.Controls.Charts
             Size textSize = Helpers.Extensions.StringExt.MeasureString(AxisYLabel_Max, 10d, "Arial");
             // This is recalculated on every call, even when no label changed.
             this.YLegendWidth = (float)textSize.Width;
-            this.IsDirty = isDirty;
+            this.IsDirty |= isDirty;
         }
         ///<summary>
         /// Beschriftung der Y-Achse kleinster Wert

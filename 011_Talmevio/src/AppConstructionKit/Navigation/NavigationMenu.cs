@@ -232,7 +232,9 @@ namespace Talmevio.AppConstructionKit.Navigation {
 
 
 			public bool DeactivateAll() {
-				// Throws if no list box is bound to this menu.
+				if (this.m_BoundListBoxInGui == null) {
+					return false;
+				}
 				this.m_BoundListBoxInGui.SelectedIndex = -1;
 				this.NotifyPropertyChanged("MenuItemsSource");
 				return true;
