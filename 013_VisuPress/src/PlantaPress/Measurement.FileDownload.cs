@@ -298,8 +298,8 @@ namespace VisuPress.PlantaPress
             }
             catch (Exception exc)
             {
-                // Exceptions are logged and not rethrown. bResAll stays true unless a failure was
-                // already counted, so the caller can get true after an exception.
+                // Exceptions are logged and not rethrown; the caller gets false.
+                bResAll = false;
                 await Logger.LogExceptionAsync(@"StartFileDowload(...) failed!", exc);
             }
             finally

@@ -191,8 +191,8 @@ namespace VisuPress.PlantaPress
                     m_ReadDeviceFileListCancellationTokenSource.Cancel();
 
                     // The start view is hidden on the dispatcher before the record is handed over,
-                    // so the record view replaces it.
-                    await Dispatcher.InvokeAsync(async () =>
+                    // so the record view replaces it; the record has loaded when this returns.
+                    await await Dispatcher.InvokeAsync(async () =>
                     {
                         StartViewPage_Visibility = Visibility.Collapsed;
                         return await RecordSelectionFinished(selectedItem, RecordSelectionScreenAction.Open);
@@ -448,7 +448,7 @@ namespace VisuPress.PlantaPress
 
             try
             {
-                await Dispatcher.InvokeAsync(async () =>
+                await await Dispatcher.InvokeAsync(async () =>
                 {
                     // Tells the delete step which wait screen to use, then reloads the list so
                     // deleted records disappear.
@@ -509,7 +509,7 @@ namespace VisuPress.PlantaPress
             {
                 if (DBRecordListView.SelectedItem != null)
                 {
-                    await Dispatcher.InvokeAsync(async () =>
+                    await await Dispatcher.InvokeAsync(async () =>
                     {
                         // Export keeps the start view visible, unlike opening a record, because
                         // the user stays on the list.

@@ -463,6 +463,10 @@ namespace VisuPress.SeatMat {
 
 							if (this.VisCtrls != null) {
 								for (int i = 0; i < this.VisCtrls.Length; i++) {
+									// Entries without a canvas stay null (StartD2DControls) and
+									// are skipped.
+									if (this.VisCtrls[i] == null)
+										continue;
 									// Canvases are invalidated only up to the canvas array length,
 									// because there can be more controls than canvases.
 									if (this.VisCtrls[i].IsRendering == false)
