@@ -519,8 +519,6 @@ namespace VisuPress.CoreTypes
                             {
                                 foreach (var childRecFile in recordInfoToDelete.ChildRecordsInfoList)
                                 {
-                                    var strChildRecordFilepath = childRecFile.RecordFile;
-
                                     bOK = await MoveRecordAndInfoFile(childRecFile, parentRecordFolder);
                                     if (bOK == true)
                                     {
