@@ -64,6 +64,7 @@ namespace VisuPress.Tests.BaseComponents
             Assert.Equal("Anna Muster (?)", loaded.MasterDataFullDisplayString);
             Assert.Equal((ushort)172, loaded.Height);
 
+            Directory.CreateDirectory(Path.Combine(customerFolder, "Exports"));
             Assert.True(await collection.DeleteDataAsync(loaded));
             Assert.False(Directory.Exists(customerFolder));
             Assert.Equal(0, collection.Count);

@@ -22,6 +22,20 @@ namespace VisuPress.Tests.BaseComponents
         }
 
         [Fact]
+        public void Strings_TakeTheirCallsByteOrderAndStartIndex()
+        {
+            byte[] wire = TransferData.ConvertToBytesFrom("AB", Endianess.BigEndian);
+            Assert.Equal(new byte[] { (byte)'B', (byte)'A' }, wire);
+            Assert.Equal("AB", TransferData.ConvertBytesTo<string>(new byte[] { (byte)'x', wire[0], wire[1] }, 1, Endianess.BigEndian));
+            // a big-endian read before it does not change the next big-endian write
+            Assert.Equal(wire, TransferData.ConvertToBytesFrom("AB", Endianess.BigEndian));
+            Assert.Equal("AB", TransferData.ConvertBytesTo<string>(new byte[] { (byte)'x', (byte)'A', (byte)'B' }, 1, Endianess.LittleEndian));
+
+            // UTF-16 ends at the first zero character, not at the zero high byte of 'A'
+            Assert.Equal("AB", TransferData.ByteArrayToUnicodeString(new byte[] { 0x41, 0, 0x42, 0, 0, 0, 0x43, 0 }, true, false));
+        }
+
+        [Fact]
         public void GetTimestampFromBytes_TooFewBytes_ReturnsNull()
         {
             Assert.Null(TransferData.GetTimestampFromBytes(new byte[] { 1, 2, 3, 4 }, Endianess.LittleEndian));

@@ -299,14 +299,12 @@ namespace VisuPress.CoreTypes
                     if (Directory.Exists(completeDataFolder))
                     {
                         DirectoryInfo directory = new DirectoryInfo(completeDataFolder);
-                        // Only top-level files are deleted. If the folder has subfolders,
-                        // directory.Delete() throws, the catch returns false, and the record stays
-                        // removed from the list without being re-added.
+                        // The folder goes with its subfolders and their files.
                         foreach (var fileInfo in directory.GetFiles())
                         {
                             fileInfo.Delete();
                         }
-                        directory.Delete();
+                        directory.Delete(true);
                     }
                     if (Directory.Exists(completeDataFolder))
                     {

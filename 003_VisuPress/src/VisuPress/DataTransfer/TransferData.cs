@@ -12,12 +12,6 @@ namespace VisuPress.DataTransfer
     /// </summary>
     public static class TransferData
     {
-        /// <summary>
-        /// Shared by all callers. ConvertBytesTo sets it, and the string converter in the tables
-        /// reads it.
-        /// </summary>
-        private static bool CommunicationIsBigEndian = false; //little endian is standard communication endianess
-
         //###################################################################
         private static Dictionary<Type, Func<object, byte[]>> m_dictToByteConverterFunctions = new Dictionary<Type, Func<object, byte[]>>
         {
@@ -29,7 +23,7 @@ namespace VisuPress.DataTransfer
             { typeof(int), (inputValue) => { return BitConverter.GetBytes((int)inputValue); } },
             { typeof(long), (inputValue) => { return BitConverter.GetBytes((long)inputValue); } },
             { typeof(float), (inputValue) => { return BitConverter.GetBytes((float)inputValue); } },
-            { typeof(string), (inputValue) => { return TransferData.StringToByteArray((string)inputValue, CommunicationIsBigEndian); } },
+            { typeof(string), (inputValue) => { return TransferData.StringToByteArray((string)inputValue, false); } },
             { typeof(ushort), (inputValue) => { return BitConverter.GetBytes((ushort)inputValue); } },
             { typeof(uint), (inputValue) => { return BitConverter.GetBytes((uint)inputValue); } },
             { typeof(ulong), (inputValue) => { return BitConverter.GetBytes((ulong)inputValue); } },
@@ -46,7 +40,7 @@ namespace VisuPress.DataTransfer
             { typeof(int), (arrInputBytes, startByteIndex) => { return BitConverter.ToInt32(arrInputBytes, startByteIndex); } },
             { typeof(long), (arrInputBytes, startByteIndex) => { return BitConverter.ToInt64(arrInputBytes, startByteIndex); } },
             { typeof(float), (arrInputBytes, startByteIndex) => { return BitConverter.ToSingle(arrInputBytes, startByteIndex); } },
-            { typeof(string), (arrInputBytes, startByteIndex) => { return TransferData.ByteArrayToString(arrInputBytes, false, CommunicationIsBigEndian);} },
+            { typeof(string), (arrInputBytes, startByteIndex) => { return new ASCIIEncoding().GetString(arrInputBytes, startByteIndex, arrInputBytes.Length - startByteIndex);} },
             { typeof(ushort), (arrInputBytes, startByteIndex) => { return BitConverter.ToUInt16(arrInputBytes, startByteIndex); } },
             { typeof(uint), (arrInputBytes, startByteIndex) => { return BitConverter.ToUInt32(arrInputBytes, startByteIndex); } },
             { typeof(ulong), (arrInputBytes, startByteIndex) => { return BitConverter.ToUInt64(arrInputBytes, startByteIndex); } },
@@ -59,9 +53,6 @@ namespace VisuPress.DataTransfer
         }
         public static T ConvertBytesTo<T>(byte[] bytesInput, int startAtByteIndex = 0, bool bCommunicationIsBigEndian = false)
         {
-            // Must be set before the table lookup so the string converter sees the requested
-            // endianness.
-            CommunicationIsBigEndian = bCommunicationIsBigEndian;
             if (bCommunicationIsBigEndian && BitConverter.IsLittleEndian)
             {
                 // Reverses the value's bytes in a copy, so the caller's array and startAtByteIndex
@@ -156,8 +147,9 @@ namespace VisuPress.DataTransfer
             int searchIdx = bytesInput.Length;
             if (bStringWasNullTerminated)
             {
-                searchIdx = Array.FindIndex(bytesInput, it => it == 0x00);
-                if (searchIdx == -1)
+                // The terminator is a zero character, two zero bytes at a character's start.
+                searchIdx = new UnicodeEncoding().GetString(bytesInput).IndexOf('\0') * 2;
+                if (searchIdx < 0)
                 {
                     searchIdx = bytesInput.Length;
                 }
