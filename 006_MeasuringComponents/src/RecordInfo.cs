@@ -300,7 +300,7 @@ namespace MeasuringComponents
 			m_strParentRecordFileName = other.ParentRecordFileName;
 			RecordDateTimeLabel = other.RecordDateTimeLabel;
 			RecordFileInfo = other.RecordFileInfo;
-			m_RemarkList = new List<RemarkItem>(other.RemarkList);
+			m_RemarkList = other.RemarkList == null ? null : new List<RemarkItem>(other.RemarkList);
 			IsInitialized = other.IsInitialized;
 			UniqueRecordFilename = other.UniqueRecordFilename;
 			m_strMasterDataDisplayString = other.MasterDataDisplayString;

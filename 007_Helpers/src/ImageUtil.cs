@@ -512,12 +512,13 @@ namespace Helpers
 
         /// <summary>
         /// Replaces only pixels whose B, G, R and A all match colorToChange exactly, and writes all
-        /// four channels of newColor. The loop assumes 4 bytes per pixel in BGRA order.
+        /// four channels of newColor. The pixels are read and written as straight-alpha Bgra32.
         /// </summary>
         public static BitmapSource ChangeColorInImage(BitmapSource inputBitmap, Color colorToChange, Color newColor)
         {
             if (inputBitmap == null) { return inputBitmap; }
             if (colorToChange == newColor) { return inputBitmap; }
+            inputBitmap = ConvertToBgra32(inputBitmap);
             int width = inputBitmap.PixelWidth;
             int height = inputBitmap.PixelHeight;
             int strideLocal = width * ((inputBitmap.Format.BitsPerPixel + 7) / 8);
@@ -545,7 +546,7 @@ namespace Helpers
                 }
             }
 
-            BitmapSource outputBitmap = BytesToImage(pixels, inputBitmap.PixelWidth, inputBitmap.PixelHeight, ImageUtil.DefaultPixelformat, inputBitmap.DpiX, inputBitmap.DpiY, strideLocal);
+            BitmapSource outputBitmap = BytesToImage(pixels, inputBitmap.PixelWidth, inputBitmap.PixelHeight, ImageUtil.Bgra32, inputBitmap.DpiX, inputBitmap.DpiY, strideLocal);
             return outputBitmap;
         }
 

@@ -196,6 +196,8 @@ namespace VisuPress.Desktop.Tests
 
                 Assert.True(info.IsInitialized);
                 Assert.Equal("Record: 24.03.14 10:30:05 123", info.RecordDateTimeLabel);
+                // a copy of an info without remarks
+                Assert.Equal(info.RecordDateTimeLabel, new RecordInfo(info).RecordDateTimeLabel);
 
                 // a suffix after a minus is not part of the time stamp
                 string copy = Path.Combine(folder.Path, "240314_103005_123-copy.vprec");

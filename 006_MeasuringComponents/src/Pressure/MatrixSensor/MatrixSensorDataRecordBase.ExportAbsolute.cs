@@ -19,7 +19,7 @@ namespace MeasuringComponents.Pressure.MatrixSensor
   public partial class MatrixSensorDataRecordBase : INotifyPropertyChanged, ILastModified
   {
     public async Task<bool> ExportDataCSVSensor_AbsoluteTimeStamps(string fullExportPath, PercentProgressCallbackEx progressCallback = null, int streamIdx = 0, int streamVisIndex = 0,
-      string delimiter = ",", bool doWrite_SensorValues_Raw = true, bool doWrite_SensorValues_Tared = true, bool doWrite_StatisticValues_Raw = true, bool doWrite_StatisticValues_Tared = true,
+      string delimiter = ";", bool doWrite_SensorValues_Raw = true, bool doWrite_SensorValues_Tared = true, bool doWrite_StatisticValues_Raw = true, bool doWrite_StatisticValues_Tared = true,
       List<RemarkItem> lstLiveMarker = null, bool doWrite_IMUValues = true)
     {
       try
