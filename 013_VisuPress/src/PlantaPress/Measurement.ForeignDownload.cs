@@ -428,7 +428,7 @@ namespace VisuPress.PlantaPress
 						#region Open File from sensor
 
 						SortedDictionary<DateTime, float[]> newDownloadedRecordPressureData =
-							BackwardsCSV_RecordOpener_Planta_Press4(newDataRecord, newDataRecordRecordStartDate);
+							BackwardsCSV_RecordOpener_Planta_Press4(newDataRecord, newDataRecordRecordStartDate, nConnection);
 
 						if (newDownloadedRecordPressureData != null)
 						{
@@ -629,11 +629,11 @@ namespace VisuPress.PlantaPress
 		/// </summary>
 		/// <param name="newDataRecord"></param>
 		/// <param name="targetRecordStartTime"> This must be the start time of the original record measured in UTC used as filter because of altering record offset parameter </param>
+		/// <param name="nConnection">The sensor connection whose pressure file is read</param>
 		/// <returns></returns>
-		SortedDictionary<DateTime, float[]> BackwardsCSV_RecordOpener_Planta_Press4(PlantaPressDataRecord newDataRecord, DateTime targetRecordStartTime)
+		SortedDictionary<DateTime, float[]> BackwardsCSV_RecordOpener_Planta_Press4(PlantaPressDataRecord newDataRecord, DateTime targetRecordStartTime, int nConnection)
 		{
-			// Always reads connection 0's file, whichever connection the caller is handling.
-			string strPressureDataPath = GlobalProperties.PressureRecordFilePath(0);
+			string strPressureDataPath = GlobalProperties.PressureRecordFilePath(nConnection);
 			string strPressureFile = strPressureDataPath + PressureDataFileExtension;
 
 			if (!File.Exists(strPressureFile))
@@ -747,7 +747,7 @@ namespace VisuPress.PlantaPress
 		/// <summary>
 		/// This method loads the calibration data from the pressure record files. It is possible to specify at the CSV setting if the data should be loaded from calibration file or
 		/// pressure record file.
-		/// Will be called only once for a import of a complete record in method <see cref="BackwardsCSV_RecordOpener_Planta_Press4(PlantaPressDataRecord, DateTime)"/>
+		/// Will be called only once for a import of a complete record in method <see cref="BackwardsCSV_RecordOpener_Planta_Press4(PlantaPressDataRecord, DateTime, int)"/>
 		/// </summary>
 		bool BackwardsCSV_Calibration_Opener_Planta_Press4(PlantaPressDataRecord newDataRecord)
 		{

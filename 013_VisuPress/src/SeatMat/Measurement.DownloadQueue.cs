@@ -206,6 +206,11 @@ namespace VisuPress.SeatMat
 									{
 										bOverWriteData = false;
 									}
+									else if (2 == VPResX.Settings.Default.DontShowAgain_SaveRecordOverwrite_MessageBoxResult)
+									{
+										bOverWriteData = false;
+										bSkipFile = true;
+									}
 								}
 								if (bSkipFile)
 								{
